@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Kernel.Domain.DTO.Configuration.Agreement
+{
+    /// <summary>
+    /// Chart payload whose series and labels pair up by index.
+    /// </summary>
+    public class GetAllAgreementsCompany
+    {
+        public List<decimal> series { get; set; }
+        public List<string> labels { get; set; }
+    }
+}

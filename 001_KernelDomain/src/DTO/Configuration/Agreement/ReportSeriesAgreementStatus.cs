@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Kernel.Domain.DTO.Configuration.Agreement
+{
+    /// <summary>
+    /// Named series of amounts.
+    /// </summary>
+    public class ReportSeriesAgreementStatus
+    {
+        public string name { get; set; }
+        public List<decimal> data { get; set; }
+    }
+}

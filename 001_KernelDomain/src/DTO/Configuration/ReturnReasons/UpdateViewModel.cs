@@ -1,0 +1,18 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Kernel.Domain.DTO.Configuration.ReturnReasons
+{
+    /// <summary>
+    /// Return reason update; reason is not validated here.
+    /// </summary>
+    public class UpdateViewModel
+    {
+        [Required]
+        public int id_return_reason { get; set; }
+        public string reason { get; set; }
+        public bool is_sample { get; set; }
+        public bool is_work_order { get; set; }
+        public bool is_tracking { get; set; }
+        public bool is_send { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Kernel.Domain.DTO.Configuration.Sellers
+{
+    /// <summary>
+    /// Seller record as read.
+    /// </summary>
+    public class SellerViewModel
+    {
+        public int id_seller { get; set; }
+        public string name { get; set; }
+        public string paternal_surname { get; set; }
+        public string maternal_surname { get; set; }
+        public string number_phone { get; set; }
+        public string email { get; set; }
+    }
+}

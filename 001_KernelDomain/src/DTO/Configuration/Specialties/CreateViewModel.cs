@@ -1,0 +1,7 @@
+namespace Kernel.Domain.DTO.Configuration.Specialties
+{
+    public class CreateViewModel
+    {
+        public string name { get; set; }
+    }
+}

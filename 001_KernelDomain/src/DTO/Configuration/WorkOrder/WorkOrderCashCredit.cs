@@ -1,0 +1,15 @@
+namespace Kernel.Domain.DTO.Configuration.WorkOrder
+{
+    /// <summary>
+    /// Summary of a cash cut covering credit orders; totals mix double and decimal types.
+    /// </summary>
+    public class WorkOrderCashCredit
+    {
+        public List<WorkOrderDetailCash> WorkOrderDetailCash { get; set; }
+        public List<ListMovement> ListMovement { get; set; }
+        public double total_devolution { get; set; }
+        public decimal total_discount { get; set; }
+        public int total_patien { get; set; }
+        public double total_iva { get; set; }
+    }
+}

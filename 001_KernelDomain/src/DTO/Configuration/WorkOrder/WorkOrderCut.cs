@@ -1,0 +1,21 @@
+namespace Kernel.Domain.DTO.Configuration.WorkOrder
+{
+    /// <summary>
+    /// Totals for a cash cut over the range of orders from id_work_order_first to
+    /// id_work_order_last.
+    /// </summary>
+    public class WorkOrderCut
+    {
+        public List<WorkOrderCash> WorkOrderCash { get; set; }
+        public int total_work_orders { get; set; }
+        public decimal total_discounts { get; set; }
+        public decimal total_work_order_cancels { get; set; }
+        public int id_work_order_first { get; set; }
+        public int id_work_order_last { get; set; }
+        /// <summary>
+        /// Count of cancelled orders; cancellAndIva holds the cancelled amount including tax.
+        /// </summary>
+        public int cancell { get; set; }
+        public decimal cancellAndIva { get; set; }
+    }
+}

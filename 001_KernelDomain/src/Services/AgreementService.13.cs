@@ -1,0 +1,6 @@
+using Kernel.Domain.Interfaces;
+
+namespace Kernel.Domain.Services {
+    public partial class AgreementService : IAgreementService {
+    }
+}

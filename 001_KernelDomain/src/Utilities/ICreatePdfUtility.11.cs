@@ -1,0 +1,6 @@
+namespace Kernel.Domain.Utilities
+{
+  public partial class ICreatePdfUtility
+  {
+  }
+}
