@@ -13,7 +13,7 @@ public class ExamProductionCost : ICreate, IUpdate, ISoftDelete
     [Required]    
     public int id_exam {get; set;}
     [Required]    
-    [Column(TypeName="18,4")]
+    [Column(TypeName="decimal(18,4)")]
     public decimal cost {get; set;}
     /// <summary>
     /// from and to bound the period; a new cost period should start where the previous one ends.

@@ -1,4 +1,3 @@
-using Kernel.Contracts.Repository;
 using Kernel.Entities.Security;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -18,7 +17,7 @@ namespace Kernel.Entities.Configuration
         /// <summary>
         /// Stored with the column type given here, so values keep four decimal places.
         /// </summary>
-        [Column(TypeName = "18,4"), Required]
+        [Column(TypeName = "decimal(18,4)"), Required]
         public decimal price { set; get; }
         [Required]
         public DateTime from { set; get; }

@@ -1,4 +1,3 @@
-using Kernel.Contracts.Repository;
 
 namespace Kernel.Entities.Configuration
 {

@@ -1,4 +1,3 @@
-using Kernel.Contracts.Repository;
 using Kernel.Entities.Configuration.CfdiCatalogs;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,4 +1,3 @@
-using Kernel.Contracts.Repository;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Kernel.Entities.Configuration

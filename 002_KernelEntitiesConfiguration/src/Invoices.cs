@@ -1,4 +1,3 @@
-using Kernel.Contracts.Repository;
 using Kernel.Entities.Configuration.CfdiCatalogs;
 using Kernel.Entities.Security;
 using System.ComponentModel;

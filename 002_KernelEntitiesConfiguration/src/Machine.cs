@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Kernel.Contracts.Repository;
 
 namespace Kernel.Entities.Configuration
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Kernel.Contracts.Repository;
 
 namespace Kernel.Entities.Configuration
 {

@@ -1,5 +1,4 @@
 using Kernel.Entities.Configuration;
-using Kernel.Contracts.Repository;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -31,7 +30,7 @@ namespace Kernel.Entities.Configuration
         /// <summary>
         /// Stored with the column type given here, so totals keep two decimal places.
         /// </summary>
-        [Column(TypeName = "18,2"), Required]
+        [Column(TypeName = "decimal(18,2)"), Required]
         public decimal total { get; set; }
         [Required]
         public string cfdi_type { get; set; }

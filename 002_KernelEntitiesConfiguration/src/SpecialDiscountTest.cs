@@ -1,4 +1,3 @@
-using Kernel.Entities.Cashier;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -18,7 +18,7 @@ namespace Kernel.Entities.Configuration
         /// <summary>
         /// TypeName holds only precision and scale, with no database type name.
         /// </summary>
-        [Required][Column(TypeName = "18,4")]
+        [Required][Column(TypeName = "decimal(18,4)")]
         public decimal amount { get; set; }
         public bool fully_paid { get; set; }
         public int id_user { get; set; }

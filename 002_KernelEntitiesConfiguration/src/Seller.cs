@@ -1,0 +1,12 @@
+namespace Kernel.Entities.Configuration
+{
+    public class Seller
+    {
+        public int id_seller { get; set; }
+        public string? email { get; set; }
+        public string? maternal_surname { get; set; }
+        public string? name { get; set; }
+        public string? number_phone { get; set; }
+        public string? paternal_surname { get; set; }
+    }
+}

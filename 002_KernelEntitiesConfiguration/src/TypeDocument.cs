@@ -1,0 +1,8 @@
+namespace Kernel.Entities.Configuration
+{
+    public class TypeDocument
+    {
+        public int id_type_document { get; set; }
+        public string? name { get; set; }
+    }
+}
