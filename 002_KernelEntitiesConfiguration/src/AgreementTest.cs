@@ -12,7 +12,7 @@ namespace Kernel.Entities.Configuration
         public int id_test { get; set; }
 
         [ForeignKey("id_agreement")] public Agreement? Agreement { get; set; }
-        public ICollection<AgreementTestRange>? AgreementTestRanges { get; set; }
+        [ForeignKey("id_agreement_test")] public ICollection<AgreementTestRange>? AgreementTestRanges { get; set; }
         [ForeignKey("id_exam")] public Exam? Exam { get; set; }
         [ForeignKey("id_profile")] public Profile? Profile { get; set; }
     }

@@ -25,7 +25,7 @@ namespace Kernel.Entities.Configuration
         public DateTime created_at { get; set; }
         public DateTime updated_at { get; set; }
         public DateTime? deleted_at { get; set; }
-        [ForeignKey("work_order_exam")]
+        [ForeignKey("id_work_order_exam")]
         public WorkOrderExam WorkOrderExam { get; set; }
         [ForeignKey("id_analyte")]
         public Analyte analyte { get; set; }

@@ -1,4 +1,3 @@
-using Kernel.Entities.Security;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 

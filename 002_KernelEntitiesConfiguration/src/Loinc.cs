@@ -1,4 +1,3 @@
-using Kernel.Entities.Security;
 using System.ComponentModel.DataAnnotations;
 
 namespace Kernel.Entities.Configuration

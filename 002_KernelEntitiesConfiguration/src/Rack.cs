@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Kernel.Entities.Configuration
 {
     public class Rack
@@ -7,6 +9,6 @@ namespace Kernel.Entities.Configuration
         public string? name { get; set; }
         public int slots { get; set; }
 
-        public ICollection<RackAvailable>? racks_available { get; set; }
+        [ForeignKey("id_rack")] public ICollection<RackAvailable>? racks_available { get; set; }
     }
 }

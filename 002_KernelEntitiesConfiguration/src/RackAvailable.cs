@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Kernel.Entities.Configuration
 {
     public class RackAvailable
@@ -14,5 +16,7 @@ namespace Kernel.Entities.Configuration
         public int? next_position_process { get; set; }
         public bool reserved { get; set; }
         public int ultimate_position_process { get; set; }
+
+        [ForeignKey("id_rack_available")] public ICollection<Tracking>? Tracking { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using Kernel.Entities.Security;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Kernel.Entities.Security
 {
     public class Role : ISoftDelete
@@ -6,6 +8,6 @@ namespace Kernel.Entities.Security
         public string? name { get; set; }
         public DateTime? deleted_at { get; set; }
 
-        public ICollection<RoleView>? roleViews { get; set; }
+        [ForeignKey("id_role")] public ICollection<RoleView>? roleViews { get; set; }
     }
 }
