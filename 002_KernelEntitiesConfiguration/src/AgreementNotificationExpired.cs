@@ -4,7 +4,6 @@ namespace Kernel.Entities.Configuration
 {
     public class AgreementNotificationExpired
     {
-        public int id_agreement_notification_expired { get; set; }
         public int id_agreement_notification { get; set; }
         public DateTime send_at { get; set; }
         public int id_agreement { get; set; }

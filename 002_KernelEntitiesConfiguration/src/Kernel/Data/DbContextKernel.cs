@@ -242,7 +242,7 @@ namespace Kernel.Data
             modelBuilder.Entity<Agreement>().HasKey(x => x.id_agreement);
             modelBuilder.Entity<AgreementBranch>().HasKey(x => new { x.id_agreement, x.id_branch });
             modelBuilder.Entity<AgreementNotification>().HasKey(x => x.id_agreement_notification);
-            modelBuilder.Entity<AgreementNotificationExpired>().HasKey(x => x.id_agreement_notification_expired);
+            modelBuilder.Entity<AgreementNotificationExpired>().HasKey(x => x.id_agreement_notification);
             modelBuilder.Entity<AgreementPaymentPeriod>().HasKey(x => new { x.id_agreement_payment, x.id_agreement_period });
             modelBuilder.Entity<AgreementPayments>().HasKey(x => x.id_agreement_payment);
             modelBuilder.Entity<AgreementPeriod>().HasKey(x => x.id_agreement_period);
