@@ -1,5 +1,6 @@
 using Kernel.Domain.DTO.Security.Roles;
 using Kernel.Domain.DTO.Security.Users;
+using LoginResultModel = Kernel.Domain.DTO.Configuration.Companies.LoginResultModel;
 using Kernel.Domain.Services;
 using Kernel.Entities.Security;
 using Microsoft.AspNetCore.Http;

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
+using Kernel.Domain.DTO.Configuration.Methods;
 using Kernel.Utils;
 using Newtonsoft.Json;
 

@@ -6,6 +6,7 @@ using Kernel.Domain.DTO.Toxicology.Orders;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
+using Sampling = Kernel.Entities.Configuration.Micro.Sampling;
 using Kernel.Domain.DTO.Wordsheet;
 using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;

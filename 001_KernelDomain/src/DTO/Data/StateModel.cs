@@ -1,0 +1,7 @@
+namespace Kernel.Domain.DTO.Data
+{
+    public class StateModel
+    {
+        public int id_state { get; set; }
+    }
+}

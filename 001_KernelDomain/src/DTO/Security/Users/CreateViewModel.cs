@@ -1,0 +1,6 @@
+namespace Kernel.Domain.DTO.Security.Users
+{
+    public class CreateViewModel
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Kernel.Domain.DTO.Security.Users
+{
+    /// <summary>
+    /// Login credentials of the sampling, tracking and send-sample logins.
+    /// </summary>
+    public class LoginSamplingViewModel
+    {
+        public string password { get; set; }
+    }
+}
