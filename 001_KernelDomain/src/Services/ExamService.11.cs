@@ -14,7 +14,7 @@ using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;
-using Exceptions = System.Exception;
+using SysException = System.Exception;
 
 namespace Kernel.Domain.Services
 {
@@ -85,7 +85,7 @@ namespace Kernel.Domain.Services
 
                                         id_indication = newExamIndication.id_exam_indication;
                                     }
-                                    catch (Exceptions e)
+                                    catch (SysException e)
                                     {
                                         throw new KernelConflictException(e.Message);
                                     }
@@ -117,7 +117,7 @@ namespace Kernel.Domain.Services
                                                 _context.ExamsIndications.Add(examsIndications);
                                                 await _context.SaveChangesAsync();
                                             }
-                                            catch (Exceptions e)
+                                            catch (SysException e)
                                             {
                                                 throw new KernelConflictException(e.Message);
                                             }
@@ -126,7 +126,7 @@ namespace Kernel.Domain.Services
                                 }
                             }
                         }
-                        catch(Exceptions e)
+                        catch(SysException e)
                         {
                             // The row's first column is appended to the message so the failing
                             // exam code can be found in the console output.
@@ -215,7 +215,7 @@ namespace Kernel.Domain.Services
                     work_order_exam_analyte = await _context.WorkOrderExamAnalyte.FindAsync(id_work_order_exam_analyte);
                     result = work_order_exam_analyte != null;
                 }
-                catch (Exceptions)
+                catch (SysException)
                 {
                     result = false;
                 }

@@ -22,6 +22,10 @@ namespace Kernel.Domain.Utilities
         /// </summary>
         [DefaultValue(10)]
         public int Size { get; set; }
+        /// <summary>
+        /// Tamaño de la página (otro nombre de Size)
+        /// </summary>
+        public int PageSize { get => Size; set => Size = value; }
 
         /// <summary>
         /// Constructor
@@ -89,6 +93,23 @@ namespace Kernel.Domain.Utilities
                 return 0;
             }
             return (RecordsCount / Size) + 1;
+        }
+        /// <summary>
+        /// Número del primer registro de la página (base 1)
+        /// </summary>
+        /// <returns></returns>
+        public int SetRecord()
+        {
+            return Skip() + 1;
+        }
+        /// <summary>
+        /// Número del último registro de la página, sin pasar del total
+        /// </summary>
+        /// <param name="total"></param>
+        /// <returns></returns>
+        public int RecordNumberFrom(int total)
+        {
+            return Math.Min(Page * Size, total);
         }
     }
 }
