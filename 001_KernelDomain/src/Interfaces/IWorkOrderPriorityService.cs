@@ -1,4 +1,3 @@
-using Kernel.Domain.DTO.Configuration.TestActions;
 using Kernel.Domain.DTO.Configuration.WorkOrderPriority;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using Kernel.Domain.DTO.Configuration.Quoter;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderDay;
 using Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderUpdate;
-using Kernel.Domain.Helpers;
 using Kernel.Domain.Utilities;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,34 +1,23 @@
 using System.Linq.Expressions;
-using Kernel.Data.Interfaces;
 using Kernel.Domain.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Views;
-using Kernel.Data.Context;
 using Kernel.Entities.Security;
 using Microsoft.IdentityModel.Tokens;
-using Kernel.Domain.Helpers;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System.Data;
-using Kernel.Domain.DTO.Warehouse.Envelope;
 using Microsoft.AspNetCore.Http.Features;
 using Kernel.Domain.DTO.Configuration.Agreement;
-using Kernel.Entities.Configuration.Schemas;
-using Kernel.Domain.DTO.Audit;
 using Kernel.Domain.DTO;
-using Kernel.Domain.DTO.Configuration.Seally;
-using SpreadsheetLight;
 using System.Web;
 using System.Security.Cryptography.X509Certificates;
 using System.Drawing.Imaging;
 using Microsoft.AspNetCore.Mvc.Formatters;
 using HtmlAgilityPack;
-using Kernel.Domain.DTO.Configuration.Pays;
 using Microsoft.AspNetCore.Http.Extensions;
-using Kernel.Entities.Configuration.Invoice;
 
 namespace Kernel.Domain.Services;
 

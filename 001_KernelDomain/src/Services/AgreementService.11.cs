@@ -1,14 +1,8 @@
-using Kernel.Data.IRepository;
 using Kernel.Domain.DTO.Configuration.Agreement;
-using Kernel.Domain.DTO.Security;
-using Kernel.Domain.DTO.Util;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
 using Kernel.Entities.Utils;
-using Kernel.Utils.Enums;
-using Kernel.Utils.Extensions;
-using Kernel.Utils.ObjectsValidator;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

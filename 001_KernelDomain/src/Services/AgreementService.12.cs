@@ -1,4 +1,3 @@
-using Kernel.Domain.DTO.Configuration.AccountingAccount;
 using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
@@ -8,18 +7,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using static System.Collections.Specialized.BitVector32;
 using static System.Net.Mime.MediaTypeNames;
-using Kernel.Domain.DTO.Outpatient.Dental.Dentition;
-using Kernel.Entities.Inventories;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Entities;
-using Kernel.Domain.DTO.Configuration.BookKeeping;
 using static Kernel.Domain.DTO.Configuration.Agreement.GridAgreement;
 using System.IO.Pipes;
-using Kernel.Domain.DTO.Configuration.Agreement.PaymentPeriod;
-using Kernel.Entities.Inventories.Enum;
-using Kernel.Domain.DTO.Configuration.Agreement.Installment;
-using Kernel.Domain.DTO.Configuration.Agreement.Status;
-using Kernel.Domain.DTO.Outpatient.Dental;
 
 namespace Kernel.Domain.Services
 {

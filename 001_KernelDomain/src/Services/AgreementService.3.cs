@@ -4,31 +4,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Kernel.Bundle.Management;
 using Kernel.Data;
 using Kernel.Domain.DTO;
-using Kernel.Domain.DTO.Base;
 using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Domain.DTO.Configuration.AgreementTest;
 using Kernel.Domain.DTO.Configuration.AgreementTestRange;
-using Kernel.Domain.DTO.Configuration.CompanyBusinessName;
-using Kernel.Domain.DTO.Configuration.Details;
-using Kernel.Domain.DTO.Configuration.Exam;
-using Kernel.Domain.DTO.HumanResource.Validity;
-using Kernel.Domain.DTO.Notification;
-using Kernel.Domain.DTO.Payroll;
-using Kernel.Domain.DTO.Shipment;
-using Kernel.Domain.DTO.Samples;
-using Kernel.Domain.DTO.SapIntegration;
-using Kernel.Domain.DTO.WhatsApp;
-using Kernel.Domain.Enums;
-using Kernel.Domain.Extension;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Validations.Configuration.AgreementTest;
-using Kernel.Domain.Validations.Configuration.AgreementTestRange;
-using Kernel.Domain.Validations.Configuration.Exam;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.HumanResource;
 using Microsoft.Extensions.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
@@ -39,9 +21,6 @@ using Microsoft.IdentityModel.Tokens;
 using System.Security.Claims;
 
 using System.Net.Mail;
-using Kernel.Domain.DTO.User;
-using Kernel.Domain.DTO.EmailNotification;
-using Kernel.Domain.DTO.ErrorServices;
 
 namespace Kernel.Domain.Services
 {

@@ -1,10 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Kernel.Domain.DTO.Configuration.Agreement;
-using Kernel.Domain.DTO.Configuration.Card;
-using Kernel.Domain.Extensions;
-using Kernel.Domain.Helpers.Configuration;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.QueryFilters;
 using Kernel.Entities.Configuration;
 using System;
 using System.Collections.Generic;

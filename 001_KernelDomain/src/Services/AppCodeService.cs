@@ -1,7 +1,6 @@
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.AppCodes;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Extensions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Utils;

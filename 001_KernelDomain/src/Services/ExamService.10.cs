@@ -12,15 +12,11 @@ using Kernel.Domain.Exceptions;
 
 using Microsoft.EntityFrameworkCore;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
-using Kernel.Domain.DTO.Configuration.EntryPatient;
 
 using System.Data;
 using System.Data.SqlClient;
 
-using Kernel.Domain.DTO.Configuration.ExamsAnalytes;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.LotControl;
-using Kernel.Domain.DTO.LotControl.Equipment;
 using System.Linq.Expressions;
 
 namespace Kernel.Domain.Services

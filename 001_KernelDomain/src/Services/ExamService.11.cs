@@ -1,9 +1,5 @@
-using Kernel.Common.Result;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.DTO.Configuration.PrecodedTexts;
-using Kernel.Domain.DTO.Configuration.Results.BatteryExams;
-using Kernel.Domain.DTO.Configuration.Results.RangoEdadSexo;
-using Kernel.Domain.DTO.Configuration.Results.Resultados;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;

@@ -3,7 +3,6 @@ using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Configuration.View;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System;

@@ -1,17 +1,8 @@
 using Kernel.Data;
 using Kernel.Domain.DTO;
-using Kernel.Domain.DTO.Configuration.Evolution;
 using Kernel.Domain.DTO.Configuration.Exams;
-using Kernel.Domain.DTO.Configuration.Patient;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Configuration.Enums;
-using Kernel.Entities.Configuration.Evolution;
-using Kernel.Entities.Configuration.Exam;
-using Kernel.Entities.Configuration.Indicators;
-using Kernel.Entities.Configuration.PricingQuotation;
-using Kernel.Entities.Configuration.Shifts;
-using Kernel.Entities.Configuration.TimeTracking;
 using Kernel.Entities.Configuration.Worklist;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;

@@ -1,14 +1,11 @@
-using Kernel.Data.Interfaces;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.DTO.Configuration.Patients;
 using Kernel.Domain.DTO.Configuration.Price;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Mapper.Configuration.Exam;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
-using Kernel.Utilities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

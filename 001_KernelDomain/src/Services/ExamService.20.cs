@@ -1,15 +1,10 @@
 using CodingSeb.ExpressionEvaluator;
-using Kernel.Data.Context;
 using Kernel.Domain.DTO;
 using Kernel.Domain.DTO.Configuration;
-using Kernel.Domain.Extensions;
-using Kernel.Domain.Helpers;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
-using Kernel.Entities.Resources;
-using Kernel.Entities.Schemas;
 using Kernel.Entities.Security;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -27,9 +22,7 @@ using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
 using static Kernel.Domain.DTO.Configuration.Reports.ExecutionActResultParams;
 using static Kernel.Domain.DTO.Configuration.OrderWP;
-using Kernel.Entities.Configuration.Bacteriology;
 using Newtonsoft.Json;
-using Kernel.Domain.DTO.Configuration.ResultCapture.Profile27;
 
 namespace Kernel.Domain.Services
 {

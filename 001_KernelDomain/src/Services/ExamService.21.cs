@@ -3,16 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Health;
 using Microsoft.EntityFrameworkCore;
-using Kernel.Domain.DTO.Configuration.AdministrativeProcess;
-using Kernel.Domain.DTO.Configuration.Struct;
 using Kernel.Domain.DTO.Configuration.Agreement;
-using Kernel.Domain.DTO.Health.Widget;
-using Kernel.Domain.DTO.Health.Exam;
-using Kernel.Entities.EntitiesResult;
-using Kernel.Entities.Health.Exam;
-using Kernel.Domain.DTO.Configuration.File;
 using System.Drawing.Imaging;
 namespace Kernel.Domain.Services
 {

@@ -1,14 +1,6 @@
 using Kernel.Domain.DTO.Configuration.Exams;
 using System.Linq.Expressions;
 using Kernel.Domain.DTO.Configuration.Agreement;
-using Kernel.Domain.DTO.Configuration.ExamsSampleTaking;
-using Kernel.Domain.DTO.Configuration.PeopleComesPreference;
-using Kernel.Domain.DTO.Configuration.RequestExams;
-using Kernel.Domain.DTO.Configuration.TestIndication;
-using Kernel.Domain.DTO.Configuration.VerificationExams;
-using Kernel.Domain.DTO.Configuration.VirtualPackage;
-using Kernel.Domain.DTO.Configuration.WorkTables;
-using Kernel.Domain.Util;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;

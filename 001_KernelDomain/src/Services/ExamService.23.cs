@@ -1,30 +1,23 @@
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Extensions;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
 using System;
-using Kernel.Domain.Config;
-using RestSharp;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Text.Json;
 using Kernel.Data;
 using System.Security.Cryptography;
 using Kernel.Domain.DTO;
-using Kernel.Entities.Files;
 using Microsoft.AspNetCore.Http;
 using ClosedXML.Excel;
 using Kernel.Entities;
-using Kernel.Entities.Str.Laboratories;
 using HtmlAgilityPack;
 using Microsoft.Extensions.Configuration;
-using Kernel.Domain.Helpers;
 using Newtonsoft.Json;
 using System.Drawing.Imaging;
 using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Domain.Interfaces;
-using Kernel.Entities.Str.Session;
 
 namespace Kernel.Domain.Services
 {

@@ -4,7 +4,6 @@ using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.LaboratoryInformation;
 using Microsoft.EntityFrameworkCore;
-using Kernel.Domain.Generics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

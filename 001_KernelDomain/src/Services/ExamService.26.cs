@@ -14,8 +14,6 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using System.IO;
 using System.Drawing.Imaging;
-using Tesseract;
-using RestSharp;
 using HtmlAgilityPack;
 using iTextSharp.text;
 using Kernel.Domain.DTO.Configuration;
@@ -28,12 +26,10 @@ using System.Xml.Serialization;
 using System.Data;
 using System.Linq.Expressions;
 using ClosedXML.Excel;
-using SpreadsheetLight;
 using System.Security.Claims;
 using System.Data.Common;
 using static System.Net.WebRequestMethods;
 using System.Transactions;
-using RestSharp.Serializers;
 
 namespace Kernel.Domain.Services
 {

@@ -3,7 +3,6 @@ using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Mappers;
 using Kernel.Entities.Configuration;
 using Kernel.Data;
 using Microsoft.EntityFrameworkCore;
@@ -14,7 +13,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using JsonSerializer = System.Text.Json.JsonSerializer;
-using Kernel.Resources.Enums;
 using Kernel.Domain.Utils;
 
 namespace Kernel.Domain.Services

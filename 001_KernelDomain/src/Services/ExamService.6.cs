@@ -1,15 +1,12 @@
-using Kernel.Domain.DTO.Configuration.DiseaseMonitoring;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
 using Kernel.Domain.Helper;
 using Kernel.Entities.Configuration;
-using Kernel.Domain.DTO.Common;
 using Kernel.Domain.DTO.Configuration.Exams;
 using System;
 using Kernel.Data;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Kernel.Domain.DTO.NIM;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Mail;
 using Kernel.Domain.Interfaces;

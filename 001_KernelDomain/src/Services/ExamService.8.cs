@@ -13,8 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Kernel.Domain.DTO.General;
-using Kernel.Domain.DTO.Configuration.Exam;
 
 namespace Kernel.Domain.Services
 {

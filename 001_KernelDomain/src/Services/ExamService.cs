@@ -7,7 +7,6 @@ using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Requests;
 using Kernel.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

@@ -4,7 +4,6 @@ using System.Linq;
 using Kernel.Entities.Configuration;
 using Kernel.Domain.Interfaces;
 using Kernel.Data;
-using Kernel.Domain.Services.Logs;
 using Microsoft.AspNetCore.Http.Features;
 using System.Linq.Expressions;
 using System.Threading.Tasks;

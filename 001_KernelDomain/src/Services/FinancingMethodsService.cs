@@ -2,13 +2,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Kernel.Domain.DTO.Configuration.FinancingMethods;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.DTO.Attendance;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Data;
 using System.Linq;
-using RestSharp;
-using Kernel.Domain.DTO.Intrega;
 using Newtonsoft.Json;
 using System;
 namespace Kernel.Domain.Services

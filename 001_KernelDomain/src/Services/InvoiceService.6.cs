@@ -1,9 +1,7 @@
-using Kernel.Data.Configuration;
 using Kernel.Domain.DTO.Configuration.Invoices;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Configuration.Responses;
 using Kernel.Entities.Configuration.Responses.Invoices;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

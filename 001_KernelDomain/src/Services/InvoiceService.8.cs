@@ -7,7 +7,6 @@ using HtmlAgilityPack;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.tool.xml;
-using Kernel.Data.Interfaces.Commons;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.DTO;
 using Kernel.Domain.Utilities;
@@ -15,7 +14,6 @@ using Microsoft.EntityFrameworkCore;
 using Image = iTextSharp.text.Image;
 using Rectangle = iTextSharp.text.Rectangle;
 using Kernel.Entities.Configuration.Invoices.Relations;
-using Kernel.Entities.Movements;
 using Kernel.Entities.Commons.Relations;
 using Kernel.Domain.DTO.Configuration.Invoices;
 

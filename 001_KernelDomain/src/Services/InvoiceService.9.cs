@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using Kernel.Domain.Utilities;
 using Kernel.Domain.DTO;
 using Kernel.Domain.DTO.Configuration.Invoices;
-using Kernel.Data.migrations;
 
 namespace Kernel.Domain.Services
 {

@@ -7,7 +7,6 @@ using Kernel.Data;
 using System.Linq;
 using System.Net.Mime;
 using Kernel.Entities.Configuration;
-using Kernel.Domain.DTO.Configuration.GeneralPublic;
 using Kernel.Domain.DTO.Configuration.Invoices;
 using Kernel.Entities.Configuration.CfdiCatalogs;
 

@@ -16,7 +16,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using Microsoft.EntityFrameworkCore;
-using Kernel.Support;
 using System.Net;
 using Newtonsoft.Json;
 using Kernel.Domain.DTO.Security.Users;

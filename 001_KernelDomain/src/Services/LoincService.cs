@@ -3,8 +3,6 @@ using Kernel.Data;
 using Kernel.Domain.DTO;
 using Kernel.Domain.DTO.Configuration.Companies;
 using Kernel.Domain.DTO.Configuration.Loincs;
-using Kernel.Domain.DTO.Configuration.Proceedings;
-using Kernel.Domain.DTO.Configuration.Sections;
 using Kernel.Domain.DTO.Configuration.Sticker;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;

@@ -1,4 +1,3 @@
-using Kernel.Data.Repositories.Configuration;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;

@@ -9,7 +9,6 @@ using Kernel.Entities.Configuration.Micro;
 using Kernel.Entities.Security;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using SpreadsheetLight;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -4,17 +4,10 @@ using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.draw;
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
-using Kernel.Domain.DTO.Configuration.PrintResultCaptures.LaboratoryPrint;
-using Kernel.Domain.DTO.Configuration.PrintResultCaptures.MedicalEvaluation;
-using Kernel.Domain.DTO.Configuration.PrintResultCaptures.MedicalExam;
-using Kernel.Domain.DTO.Configuration.PrintResultCaptures.MedicalResult;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Configuration.Laboratory;
-using Kernel.Entities.Configuration.Medical;
-using Kernel.Entities.Configuration.Results;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Primitives;
@@ -33,8 +26,6 @@ using Kernel.Domain.DTO.Configuration.PrintResultCaptures.MicroSanitary;
 using Kernel.Entities.Configuration.Micro;
 using QRCoder;
 using Font = iTextSharp.text.Font;
-using Kernel.Domain.DTO.Medical.Filter;
-using Kernel.Domain.DTO.Configuration.PrintResultCaptures.IntegrativeResultHeader;
 
 namespace Kernel.Domain.Services
 {

@@ -1,15 +1,11 @@
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures.Micro;
-using Kernel.Domain.Helpers;
-using Kernel.Domain.Helpers.Attributes;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
-using Kernel.Entities.Configuration.Profiles;
 using iTextSharp.text;
 using iTextSharp.text.html.simpleparser;
 using iTextSharp.text.pdf;
-using Kernel.Data._Context;
 using Kernel.Domain.DTO.Configuration;
 using Microsoft.EntityFrameworkCore;
 

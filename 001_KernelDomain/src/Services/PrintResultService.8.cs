@@ -1,7 +1,5 @@
 using System.Drawing;
-using Kernel.Domain.Abstractions;
 using Kernel.Domain.Constants;
-using Kernel.Domain.DTO.Configuration.AnalytesAgeRanges;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using CodingSeb.ExpressionEvaluator;
@@ -10,7 +8,6 @@ using System.IO;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
 using Kernel.Domain.Utilities;
 using Microsoft.EntityFrameworkCore;
-using Kernel.Types.Utilities.Globalization;
 using Microsoft.AspNetCore.Hosting;
 
 namespace Kernel.Domain.Services

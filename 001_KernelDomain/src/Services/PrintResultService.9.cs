@@ -1,8 +1,6 @@
-using Kernel.Domain.DTO.Configuration.Export;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Generic;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Cryptography;
 

@@ -15,7 +15,6 @@ using Kernel.Entities.Configuration;
 using Microsoft.Extensions.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
-using Kernel.Domain.DTO.Generic;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Kernel.Domain.Services

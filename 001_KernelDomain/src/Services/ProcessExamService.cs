@@ -10,7 +10,6 @@ using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using RestSharp;
 
 namespace Kernel.Domain.Services
 {

@@ -1,17 +1,11 @@
 using CsvHelper.Configuration;
-using DocumentFormat.OpenXml.Bibliography;
 using Kernel.Data;
-using Kernel.Domain.DTO.Analyze.Process;
-using Kernel.Domain.DTO.Common;
 using Kernel.Domain.DTO.Configuration.Processes;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Helpers;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Analyze;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
-using SpreadsheetLight.Charts;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;

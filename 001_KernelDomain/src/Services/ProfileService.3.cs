@@ -1,16 +1,7 @@
-using Kernel.Domain.DTO.CommercialAdministration;
-using Kernel.Domain.DTO.Configuration.CharacteristicTest;
-using Kernel.Domain.DTO.Configuration.Exam;
-using Kernel.Domain.DTO.Configuration.ExternalXmlSent;
-using Kernel.Domain.DTO.Configuration.Loyalty;
-using Kernel.Domain.DTO.Configuration.PanicValues;
 using Kernel.Domain.DTO.Configuration.Price;
 using Kernel.Domain.DTO.Configuration.Profiles;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Reposiroty.Config;
-using Kernel.Reposiroty.Config.Query;
-using Kernel.Utilities.Support;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System;

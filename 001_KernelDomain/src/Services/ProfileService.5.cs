@@ -1,13 +1,9 @@
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Resources.Enuns;
-using Kernel.Domain.Resources.Extensions;
 using Kernel.Domain.DTO.Configuration.Profiles;
-using Kernel.Data.Contexts;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Entities.Configuration;
 using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
-using Kernel.Domain.Resources.Attributes;
 
 namespace Kernel.Domain.Services
 {

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using Kernel.Data;
 using Kernel.Entities.Configuration;
 using Microsoft.AspNetCore.Http;
-using Kernel.Domain.DTO.Personal;
-using Kernel.Domain.DTO.Historial;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.DTO.Configuration.Profiles;
 using Microsoft.EntityFrameworkCore;

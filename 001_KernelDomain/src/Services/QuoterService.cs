@@ -3,7 +3,6 @@ using Kernel.Domain.DTO.Configuration;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.DTO.Configuration.Profiles;
 using Kernel.Domain.DTO.Configuration.Quoter;
-using Kernel.Domain.DTO.GeneratePdf;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;

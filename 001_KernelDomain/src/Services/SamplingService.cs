@@ -1,12 +1,9 @@
 using CodingSeb.ExpressionEvaluator;
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Samplings;
-using Kernel.Domain.DTO.Toxicology;
-using Kernel.Domain.DTO.Toxicology.Orders;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Domain.DTO.Wordsheet;
 using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;
 using System.Data;

@@ -4,19 +4,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Kernel.Domain.DTO.Configuration.Api;
-using Kernel.Domain.DTO.Configuration.Regions;
-using Kernel.Domain.DTO.Configuration.template;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Statistics;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Common;
 using Microsoft.Extensions.Configuration;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Sockets;
 using Kernel.Domain.DTO.Configuration.Sass;
-using Kernel.ADO.Interfaces;
 using Kernel.Domain.DTO.Configuration.Companies;
 
 namespace Kernel.Domain.Services

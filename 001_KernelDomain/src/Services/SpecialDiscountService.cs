@@ -1,9 +1,7 @@
 using ClosedXML.Excel;
 using Kernel.Data;
-using Kernel.Domain.DTO.Configuration.QuotationCommercial;
 using Kernel.Domain.DTO.Configuration.SpecialDiscounts;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Helpers;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;

@@ -15,7 +15,6 @@ using Kernel.Entities.Configuration;
 using Kernel.Domain.Interfaces;
 using Kernel.Data;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Common;
 using Kernel.Domain.DTO.Configuration.Trackings;
 
 namespace Kernel.Domain.Services

@@ -8,8 +8,6 @@ using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Domain.DTO.Configuration.Trackings;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.DTO.Security;
-using Kernel.Domain.DTO.GeneralIntegratorModel;
 using Kernel.Domain.DTO;
 namespace Kernel.Domain.Services;
 

@@ -6,16 +6,10 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Kernel.Entities;
 using Kernel.Domain.Interfaces;
-using Kernel.Data.Context;
 using Kernel.Domain.Services;
-using Kernel.Data.Repositories;
-using Kernel.Data.Interface;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Domain.DTO.Configuration.Trackings;
 using Kernel.Domain.DTO.Configuration.Exams;
-using Kernel.Domain.DTO.Configuration.Registros;
-using Kernel.Domain.DTO.Configuration.WorkOrders;
-using Kernel.Helpers.Extensions;
 using Microsoft.VisualBasic;
 
 namespace Kernel.Domain.Services

@@ -1,11 +1,6 @@
 using CsvHelper;
-using Kernel.Domain.DTO.Configuration.AuditTrails;
-using Kernel.Domain.DTO.Configuration.Projects;
-using Kernel.Domain.DTO.Configuration.Tracking;
 using Kernel.Domain.DTO.Configuration.Trackings;
-using Kernel.Domain.DTO.Configuration.Visits;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Helpers;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;

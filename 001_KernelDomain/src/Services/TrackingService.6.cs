@@ -1,11 +1,7 @@
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Trackings;
-using Kernel.Domain.DTO.ReportViews;
-using Kernel.Domain.DTO.Services;
-using Kernel.Domain.Extensions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Reports;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

@@ -2,18 +2,12 @@ using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Results;
 using Kernel.Domain.DTO.Configuration.Sass;
 using Kernel.Domain.DTO.Configuration.Trackings;
-using Kernel.Domain.DTO.Configuration.Users;
-using Kernel.Domain.DTO.Configuration.WorkOrders;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Repository;
-using Kernel.Domain.Request;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
-using Kernel.Resources.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using RestSharp;
 
 namespace Kernel.Domain.Services
 {

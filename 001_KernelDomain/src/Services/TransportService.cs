@@ -1,8 +1,6 @@
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Transports;
-using Kernel.Domain.DTO.Filters;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Extensions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;

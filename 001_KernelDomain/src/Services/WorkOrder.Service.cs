@@ -7,22 +7,13 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Dtos;
 using Kernel.Domain.DTO;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Utilities;
 using System.Net.Http;
-using Kernel.Domain.DTO.Security;
-using Kernel.Domain.DTO.Configuration.billSerie;
-using Kernel.Domain.DTO.Configuration.VariableConfigurations;
-using Kernel.Domain.DTO.Reports.ReportSales;
 using Microsoft.AspNetCore.Http;
 using Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderUpdate;
 using Kernel.Entities.Configuration;
-using Kernel.Domain.DTO.Reports.ReportSales.AnalitesNoValid;
-using Kernel.Entities.Migrations;
-using Kernel.Domain.DTO.Reports;
-using Kernel.Domain.DTO.Reports.WorkOrder;
 
 namespace Kernel.Domain.Services
 {

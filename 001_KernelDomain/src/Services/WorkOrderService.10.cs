@@ -1,34 +1,15 @@
-using DocumentFormat.OpenXml.Drawing.Diagrams;
-using Kernel.Domain.DTO.Configuration.Branch;
-using Kernel.Domain.DTO.Configuration.Document;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Integration.Lis;
-using Kernel.Domain.DTO.Integration.Lis.Model;
-using Kernel.Domain.DTO.Integration.Lis.USA;
-using Kernel.Domain.Integration.Lis;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Observer;
-using Kernel.Domain.Response;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Global;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using Org.BouncyCastle.Asn1.Esf;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Kernel.Domain.DTO.Configuration.Documents;
-using Kernel.Domain.DTO.Configuration.Invoice;
-using Kernel.Infra.Concretion.External;
 using Kernel.Data;
-using Kernel.Domain.DTO.Configuration.Client;
-using Kernel.Domain.DTO.Configuration.Client.ClientContract;
-using Kernel.Domain.DTO.Configuration.Client.ClientLocation;
 
 namespace Kernel.Domain.Services
 {

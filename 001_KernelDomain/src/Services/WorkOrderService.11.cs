@@ -1,14 +1,7 @@
-using Kernel.Domain.Core.Base;
-using Kernel.Domain.DTO.Configuration.Dashboard;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Shared.Paging;
-using Kernel.Domain.Extensions.Kernel.Domain.Core;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Models.Configuration;
-using Kernel.Entities.Models.Shared;
-using Kernel.Entities.Shared;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System;

@@ -1,17 +1,8 @@
-using Kernel.Domain.Commons;
 using Kernel.Domain.Constants;
 using Kernel.Domain.DTO;
-using Kernel.Domain.DTO.Configuration.PDFViewerObject;
-using Kernel.Domain.DTO.Configuration.SectionReports;
-using Kernel.Domain.DTO.Configuration.Tray;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Models.ModelIndexCanvasObject;
-using Kernel.Domain.DTO.Read.Email;
-using Kernel.Domain.DTO.Response;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Logger;
-using Kernel.Entities.Results;
 using Microsoft.EntityFrameworkCore;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory;
 using static System.Net.Mime.MediaTypeNames;

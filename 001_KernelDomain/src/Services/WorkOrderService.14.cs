@@ -13,12 +13,8 @@ using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Entities.Configuration;
 using System.Net.Http;
 using Newtonsoft.Json;
-using RestSharp;
 using Microsoft.Extensions.Configuration;
-using Kernel.Domain.DTO.Configuration.ExamBranch;
 using System.Data.Common;
-using Kernel.Domain.DTO.Configuration.Issued;
-using Kernel.Domain.DTO.Configuration.Print;
 
 using HtmlAgilityPack;
 

@@ -6,16 +6,9 @@ using Microsoft.EntityFrameworkCore;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Domain.DTO;
-using Kernel.Domain.DTO.Configuration.Security;
-using Kernel.Domain.DTO.Configuration.Branch;
-using Kernel.Domain.DTO.Configuration.Branch.AssignedAnalytes;
-using Kernel.Domain.DTO.Configuration.Branch.Price;
-using Kernel.Domain.DTO.Configuration.Branch.UsersBranch;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Configuration.WorkOrder.Historical;
 using Kernel.Entities.Configuration;
 using Kernel.Data;
-using Kernel.Domain.Interfaces.Configuration;
 
 namespace Kernel.Domain.Services
 {

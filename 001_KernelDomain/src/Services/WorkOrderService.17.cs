@@ -1,11 +1,6 @@
-using Kernel.Domain.Businnes;
-using Kernel.Domain.DTO.Configuration.Equipment;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Tools;
-using Kernel.Identity;
-using Kernel.Repository;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

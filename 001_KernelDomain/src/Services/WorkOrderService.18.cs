@@ -6,11 +6,9 @@ using System.Data;
 using System.Text.Json;
 using Kernel.Domain.DTO.Configuration;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Operation;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Operation;
-using Kernel.Entities.View;
 
 namespace Kernel.Domain.Services {
     public partial class WorkOrderService: IWorkOrderService {

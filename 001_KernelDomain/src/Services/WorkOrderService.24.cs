@@ -1,33 +1,18 @@
 using ClosedXML.Excel;
-using Kernel.Domain.DTO.Configuration.EInvoice;
-using Kernel.Domain.DTO.Configuration.PaymentMethod;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.DataModel.ResultModels;
-using Kernel.Domain.Enums;
 using Kernel.Domain.Interfaces;
 using Kernel.Data;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Configuration.Security;
 using Microsoft.EntityFrameworkCore;
-using SpreadsheetLight;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Kernel.Domain.DTO.Configuration.Quotation;
 using System.Linq;
-using Kernel.Domain.DTO.Configuration.Client;
-using Kernel.Domain.DTO.Configuration.ExamCatalog;
-using Kernel.Domain.DTO.Configuration.Patient;
 using System.Web;
 using System.Net.Mail;
-using Kernel.Domain.DTO.Configuration.ReportDesign;
-using Kernel.Domain.DTO.DataModel.Templates;
-using Kernel.Domain.DTO.Configuration.LaboratoryBilling;
-using Kernel.Domain.DTO.Configuration.Role;
 using Microsoft.Extensions.Configuration;
-using Kernel.Domain.DTO.Configuration.AccessionNumbering;
 
 namespace Kernel.Domain.Services
 {

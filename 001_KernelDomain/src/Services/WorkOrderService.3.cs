@@ -1,7 +1,6 @@
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Validators.Configuration.WorkOrder;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
 using Kernel.Data;

@@ -2,7 +2,6 @@ using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Utils.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Internal;
 using System;

@@ -1,30 +1,10 @@
 using Kernel.Data;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Core;
-using Kernel.Domain.Interface;
-using Kernel.Domain.HandlerExceptions;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.Functions.Configuration.WorkOrder;
-using Kernel.Domain.Services.Integration.MAquila;
 using Kernel.Domain.Interfaces;
 using Microsoft.EntityFrameworkCore;
-using Kernel.Domain.DTO.Configuration.WorkOrderProfile.Obligation;
-using Kernel.Domain.Functions.WorkOrderFunction;
-using Kernel.Domain.Interfaces.Integration.MAquila;
-using Kernel.Domain.Interfaces.Configuration;
 using ClosedXML.Excel;
-using Kernel.Domain.DTO.Configuration.WorkOrder.DataResumeOrder;
-using Kernel.Domain.DTO.Configuration.Parameters;
-using Kernel.Entities.Module;
-using Kernel.Domain.DTO.Configuration.WorkOrder.Package;
-using Kernel.Domain.DTO.Module;
-using Kernel.Domain.DTO.Configuration.Branchs.MedicalDiscount;
-using Kernel.Domain.Functions.Configuration.Branchs.MedicalDiscount;
-using Kernel.Entities.Configuration.Cortex;
-using Kernel.Entities.POS;
-using Kernel.Domain.Functions.Configuration.WorkOrder.Article;
-using Kernel.Domain.Services.Integration.Cortex;
 
 namespace Kernel.Domain.Services
 {

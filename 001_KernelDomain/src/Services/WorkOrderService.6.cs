@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Data;
 using Kernel.Entities.Configuration;
-using Kernel.Domain.DTO.Configuration.commonModel;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Microsoft.Extensions.Configuration;
 using Kernel.Domain.Interfaces;

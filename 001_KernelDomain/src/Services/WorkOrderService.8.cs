@@ -1,9 +1,6 @@
 using Kernel.Data;
-using Kernel.Domain.DTO.Config;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Options;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Util;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Mail;

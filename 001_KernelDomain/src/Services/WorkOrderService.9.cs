@@ -1,16 +1,10 @@
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
-using Kernel.Data.Context;
 using Kernel.Domain.DTO.Configuration;
-using Kernel.Domain.DTO.Configuration.Patient;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Repositories;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.User;
-using Kernel.Utilities;
-using Kernel.Utilities.DTO.Type;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Kernel.Utilities.Handlers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +9,6 @@ using Newtonsoft.Json;
 using Kernel.Domain.DTO.Configuration.ExamsLogs;
 using Kernel.Domain.DTO.Configuration.Sticker;
 using Kernel.Domain.DTO.Configuration.TabPrice;
-using Kernel.Domain.DTO.Configuration.UserDTO;
 using System.Net.Http;
 using Microsoft.EntityFrameworkCore;
 

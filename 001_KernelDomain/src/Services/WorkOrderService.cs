@@ -1,5 +1,4 @@
 using Kernel.Data;
-using Kernel.Domain.Dtos;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Entities;

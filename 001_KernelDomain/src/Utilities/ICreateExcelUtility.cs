@@ -2,8 +2,6 @@ using ClosedXML.Excel;
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.DtoSecurity.Session;
-using Kernel.Domain.DTO.Utilities.FromUtility;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
 using System.IO;

@@ -13,8 +13,6 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Utilities;
-using Globals;
-using Kernel.Domain.DTO.Catalogs;
 using HtmlAgilityPack;
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Micro.Quoter;
@@ -25,7 +23,6 @@ using Microsoft.EntityFrameworkCore;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
 using System.Drawing.Imaging;
-using BarcodeStandard;
 
 namespace Kernel.Domain.Utilities
 {

@@ -4,7 +4,6 @@ using HtmlAgilityPack;
 using Microsoft.EntityFrameworkCore;
 
 using Kernel.Data;
-using Kernel.Domain.Repositories;
 using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Entities.Configuration;
 

@@ -1,26 +1,17 @@
 using System;
 using System.Collections.Generic;
 using HtmlAgilityPack;
-using Kernel.Domain.DTO.Configuration.Branch;
 using Kernel.Domain.DTO.Configuration.CashFlow;
-using Kernel.Domain.DTO.Configuration.Inventory;
-using Kernel.Domain.DTO.Configuration.PatientModule;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.FilterClass;
-using Kernel.Entities.PatientModule;
-using Kernel.Entities.Results;
 using Kernel.Entities.Security;
 using Microsoft.Extensions.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Kernel.Entities.Files;
 using Microsoft.AspNetCore.Http;
-using Kernel.Entities.Others;
 using System.IO.Compression;
 using System.Net;
-using Kernel.Domain.DTO.Common;
 
 namespace Kernel.Domain.Utilities
 {

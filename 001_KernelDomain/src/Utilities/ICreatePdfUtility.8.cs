@@ -4,8 +4,6 @@ using iTextSharp.text.pdf;
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Sample;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Entities.Entities.Configuration;
-using Kernel.Entities.Entities.Operations;
 using Microsoft.Extensions.Configuration;
 using System.IO.Compression;
 

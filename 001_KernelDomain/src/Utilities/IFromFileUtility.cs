@@ -1,5 +1,3 @@
-using Kernel.Domain.DTO.Pdf;
-using Kernel.Domain.Entities;
 using Kernel.Domain.Exceptions;
 using Microsoft.AspNetCore.Http;
 using System;

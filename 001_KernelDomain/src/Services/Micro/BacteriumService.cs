@@ -3,7 +3,6 @@ using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Micro.Bacteriums;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Helpers.Generic;
 using Kernel.Domain.Interfaces.Micro;
 using Kernel.Entities.Configuration.Micro;
 using Microsoft.EntityFrameworkCore;

@@ -1,5 +1,3 @@
-using Kernel.Domain.DTO.Dalvetix;
-using Kernel.Domain.Models;
 using System.ComponentModel.DataAnnotations;
 
 namespace Kernel.Domain.DTO.Apis.CommercialLineApi

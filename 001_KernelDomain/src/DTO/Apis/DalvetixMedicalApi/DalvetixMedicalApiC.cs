@@ -1,9 +1,5 @@
 using Kernel.Domain.DTO.Apis.Machine;
-using Kernel.Domain.DTO.Configuration.DalvetixMedical;
-using Kernel.Domain.DTO.Configuration.ProcessCenter;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Dalvetix;
-using Kernel.Domain.DTO.Global;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

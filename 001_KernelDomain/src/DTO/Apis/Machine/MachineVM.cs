@@ -1,4 +1,3 @@
-using Kernel.Domain.DTO.Global;
 using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
 

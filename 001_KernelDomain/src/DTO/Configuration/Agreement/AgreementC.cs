@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using Kernel.Data.Entities.Configuration;
 using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Domain.DTO.Configuration.CommercialLine;
 

@@ -1,4 +1,3 @@
-using Kernel.Entities.Models.Micro;
 
 #nullable disable
 namespace Kernel.Domain.DTO.Configuration.PatientSample

@@ -1,4 +1,3 @@
-using Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderCreate;
 using System.Collections.Generic;
 
 namespace Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderUpdate
