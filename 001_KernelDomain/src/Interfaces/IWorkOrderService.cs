@@ -18,7 +18,7 @@ namespace Kernel.Domain.Interfaces
         /// <summary>
         /// The creating user is passed apart from the model, not read from it.
         /// </summary>
-        Task<ResultViewModel> Create(CreateViewModel model, int id_user);
+        Task<ResultViewModel> Create(Kernel.Domain.DTO.Configuration.WorkOrder.CreateViewModel model, int id_user);
         Task<string> CreteMicro(CreateMicroModel model,int id_user);
         Task<List<WorkOrderViewModel>> List();
         Task Delete(int id_work_order);

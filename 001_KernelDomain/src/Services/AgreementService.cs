@@ -9,17 +9,33 @@ using Kernel.Entities.Configuration;
 using Kernel.Data;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
+using Microsoft.Extensions.Configuration;
 
 namespace Kernel.Domain.Services
 {
     public partial class AgreementService : IAgreementService
     {
+        private readonly DbContextKernel _context;
+        private readonly IConfiguration _config;
+        private readonly IExamService _examService;
+        private readonly IProfileService _profileService;
+        private readonly IProfilePriceService _profilePriceService;
+
+        public AgreementService(DbContextKernel context, IConfiguration config, IExamService examService, IProfileService profileService, IProfilePriceService profilePriceService)
+        {
+            _context = context;
+            _config = config;
+            _examService = examService;
+            _profileService = profileService;
+            _profilePriceService = profilePriceService;
+        }
+
         /// <summary>
         /// Applies an edit to an existing agreement in stages: header fields, then tests with their
         /// ranges, then branch membership. Each stage saves on its own, so a failure part way
         /// leaves the earlier stages stored.
         /// </summary>
-        public async Task Update(UpdateViewModel model)
+        public async Task Update(Kernel.Domain.DTO.Configuration.Agreement.UpdateViewModel model)
         {
             var company = await _context.Company.Where(x => x.id_company == model.id_company).FirstOrDefaultAsync();
             var agreement = await _context.Agreements.Where(a => a.id_agreement == model.id_agreement).FirstOrDefaultAsync();

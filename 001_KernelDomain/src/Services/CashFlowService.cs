@@ -23,7 +23,7 @@ public class CashFlowService : Interfaces.ICashFlowService
         _config = config;
     }
 
-    public async Task<int> Create(CreateViewModel model, int id_user)
+    public async Task<int> Create(Kernel.Domain.DTO.Configuration.CashFlow.CreateViewModel model, int id_user)
     {
         // Work order bounds are optional. Zero or negative is stored as null, and a positive id
         // must exist or the closing is rejected before anything is saved.

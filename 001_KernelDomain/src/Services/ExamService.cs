@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace Kernel.Domain.Services
 {
-    public class ExamService : IExamService
+    public partial class ExamService : IExamService
     {
         private readonly DbContextKernel _context;
         private readonly IConfiguration _config;
@@ -93,7 +93,7 @@ namespace Kernel.Domain.Services
             return response;
         }
 
-        public async Task<DetailViewModel> Create(CreateViewModel model)
+        public async Task<DetailViewModel> Create(Kernel.Domain.DTO.Configuration.Exams.CreateViewModel model)
         {
             // Names are compared in upper case, so names differing only in case count as
             // duplicates.
@@ -388,7 +388,7 @@ namespace Kernel.Domain.Services
                 }).ToListAsync();
         }
 
-        public async Task Update(UpdateViewModel model)
+        public async Task Update(Kernel.Domain.DTO.Configuration.Exams.UpdateViewModel model)
         {
             var entity = await _context.Exams.Where(e => e.id_exam == model.id_exam).FirstOrDefaultAsync();
             if (entity == null)

@@ -16,10 +16,16 @@ using Kernel.Domain.Interfaces;
 
 namespace Kernel.Domain.Services
 {
-    public class InvoiceService : IInvoicesService
+    public partial class InvoiceService : IInvoicesService
     {
         private readonly DbContextKernel _context;
         private readonly IConfiguration _config;
+
+        public InvoiceService(DbContextKernel context, IConfiguration config)
+        {
+            _context = context;
+            _config = config;
+        }
 
         /// <summary>
         /// Builds the invoice request and returns it as JSON. Lines are totaled one of three ways,

@@ -13,7 +13,6 @@ using Kernel.Domain.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Image = iTextSharp.text.Image;
 using Rectangle = iTextSharp.text.Rectangle;
-using Kernel.Entities.Configuration.Invoices.Relations;
 using Kernel.Entities.Commons.Relations;
 using Kernel.Domain.DTO.Configuration.Invoices;
 

@@ -18,7 +18,7 @@ namespace Kernel.Domain.Services
     /// holds one ProfileExamCommercialLines row per commercial line with its percentages. Prices
     /// are stored through IProfilePriceService after each create or update.
     /// </summary>
-    public class ProfileService : IProfileService
+    public partial class ProfileService : IProfileService
     {
         private readonly DbContextKernel _context;
         private readonly IProfilePriceService _profilePriceService;

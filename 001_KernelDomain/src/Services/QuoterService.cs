@@ -32,7 +32,7 @@ namespace Kernel.Domain.Services
             _profileService = profileService;
         }
 
-        public async Task<QuoterReturnId> Create(CreateViewModel model, int id_user)
+        public async Task<QuoterReturnId> Create(Kernel.Domain.DTO.Configuration.Quoter.CreateViewModel model, int id_user)
         {
             string code = "";
             // The quote with the highest id decides the next code. This lookup runs before the
@@ -471,7 +471,7 @@ namespace Kernel.Domain.Services
             return model;
         }
 
-        public async Task Update(UpdateViewModel model)
+        public async Task Update(Kernel.Domain.DTO.Configuration.Quoter.UpdateViewModel model)
         {
             var quoter = await _context.Quoter.Where(x => x.id_quoter == model.id_quoter).FirstOrDefaultAsync();
             if (quoter == null)

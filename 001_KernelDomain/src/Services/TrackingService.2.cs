@@ -21,7 +21,6 @@ namespace Kernel.Domain.Services
 {
     public partial class TrackingService : ITrackingService
     {
-        private readonly DbContextKernel _context;
 
         public async Task<List<TrackingGroupByNim>> GetTrackings(int id_user, int id_section, int id_process)
         {

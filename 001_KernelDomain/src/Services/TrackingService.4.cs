@@ -14,7 +14,7 @@ using Microsoft.VisualBasic;
 
 namespace Kernel.Domain.Services
 {
-    public class TrackingService : ITrackingService
+    public partial class TrackingService : ITrackingService
     {
         /// <summary>
         /// The context is created per service instance, so every query here and the transaction in

@@ -317,13 +317,13 @@ namespace Kernel.Domain.Services
 
             return list_exams;
         }
-        public async Task<ResponseViewModel> InitTracking(TrackingModel model, int? id_rack_available)
+        public async Task<Kernel.Domain.DTO.Configuration.Trackings.ResponseViewModel> InitTracking(TrackingModel model, int? id_rack_available)
         {
 
             bool enable_tracking_toma = Convert.ToBoolean(_config["UseToma:enable_tracking_toma"]);
             bool type_sass = true;
 
-            ResponseViewModel response = new ResponseViewModel
+            Kernel.Domain.DTO.Configuration.Trackings.ResponseViewModel response = new Kernel.Domain.DTO.Configuration.Trackings.ResponseViewModel
             {
                 status = true,
                 code = 200,

@@ -11,7 +11,7 @@ namespace Kernel.Domain.Services
     public partial class WorkOrderService :IWorkOrderService
     {
     
-        public async Task<List<ExamSpecimenCheck>> GetWorkOrdersFromRangeNim2(WorkOrderDay.DataFromRangeNim model)
+        public async Task<List<ExamSpecimenCheck>> GetWorkOrdersFromRangeNim2(Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderDay.DataFromRangeNim model)
         {
             List<ExamSpecimenCheck> lista_examenes = new List<ExamSpecimenCheck>();
             int inicio = model.init_range_nim;

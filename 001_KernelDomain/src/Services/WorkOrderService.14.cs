@@ -21,10 +21,9 @@ using HtmlAgilityPack;
 
 namespace Kernel.Domain.Services
 {
-    public class WorkOrderService : IWorkOrderService
+    public partial class WorkOrderService : IWorkOrderService
     {
 
-        private readonly DbContextKernel _context;
 
         /// <summary>
         /// Returns one entry per work order and effective branch in the date range. Profile exams

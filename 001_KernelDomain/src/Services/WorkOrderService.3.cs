@@ -10,7 +10,7 @@ using Kernel.Entities.Administration;
 
 namespace Kernel.Domain.Services
 {
-    public class WorkOrderService : IWorkOrderService
+    public partial class WorkOrderService : IWorkOrderService
     {
         private readonly DbContextKernel _context;
         private static IFromFileUtility fromFileUtility;

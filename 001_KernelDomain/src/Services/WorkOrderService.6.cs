@@ -18,7 +18,7 @@ namespace Kernel.Domain.Services
         /// Servicio para obtener examenes y perfiles de las órdenes dentro de un rango de números NIM
         /// </summary>
         /// <param name="model">Fecha, sucursal y rango de NIM a buscar.</param>
-        public async Task<List<ListFilterWorkOrder>> GetWorkOrdersFromRangeNim(WorkOrderDay.DataFromRangeNim model)
+        public async Task<List<ListFilterWorkOrder>> GetWorkOrdersFromRangeNim(Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderDay.DataFromRangeNim model)
         {
             List<ListFilterWorkOrder> listWorkOrderDay = new List<ListFilterWorkOrder>();
 

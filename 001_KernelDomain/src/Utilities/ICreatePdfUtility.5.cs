@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace Kernel.Domain.Utilities
 {
-    public class ICreatePdfUtility
+    public partial class ICreatePdfUtility
     {
         private static IFromFileUtility fromFileUtility;
 

@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace Kernel.Domain.Services.Micro
 {
-    public class QuoterDeterminationsService : IQuoterDeterminationsService
+    public partial class QuoterDeterminationsService : IQuoterDeterminationsService
     {
         private readonly DbContextKernel _context;
         private readonly IConfiguration _config;
