@@ -23,6 +23,7 @@ using Microsoft.EntityFrameworkCore;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
 using System.Drawing.Imaging;
+using Process = System.Diagnostics.Process;
 
 namespace Kernel.Domain.Utilities
 {

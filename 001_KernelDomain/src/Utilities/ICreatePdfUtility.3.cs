@@ -26,7 +26,6 @@ namespace Kernel.Domain.Utilities
 {
     public partial class ICreatePdfUtility
     {
-        private static IFromFileUtility fromFileUtility;
 
         public async Task<string> CreateHeaderStatusAccount(int id_company, DbContextKernel _context, IConfiguration _config)
         {

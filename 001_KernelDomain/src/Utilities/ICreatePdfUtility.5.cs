@@ -12,7 +12,6 @@ namespace Kernel.Domain.Utilities
 {
     public partial class ICreatePdfUtility
     {
-        private static IFromFileUtility fromFileUtility;
 
 
         public async Task<string> MakeHeaderQuoter(int id_quoter, DbContextKernel _context, IConfiguration _config)

@@ -66,7 +66,7 @@ namespace Kernel.Domain.Utilities
       return fileName;
     }
 
-    public byte[] getImage(string[] route)
+    public byte[] getImage(params string[] route)
     {
       byte[] bytes;
       string filename = Path.Combine(route);
