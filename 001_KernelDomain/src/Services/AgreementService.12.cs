@@ -9,7 +9,6 @@ using static System.Collections.Specialized.BitVector32;
 using static System.Net.Mime.MediaTypeNames;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Entities;
-using static Kernel.Domain.DTO.Configuration.Agreement.GridAgreement;
 using System.IO.Pipes;
 
 namespace Kernel.Domain.Services

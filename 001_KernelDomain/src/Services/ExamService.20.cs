@@ -20,8 +20,6 @@ using Model = Kernel.Entities.Configuration;
 using Microsoft.AspNetCore.Http;
 using Kernel.Domain.DTO.Configuration.Agreement;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
-using static Kernel.Domain.DTO.Configuration.Reports.ExecutionActResultParams;
-using static Kernel.Domain.DTO.Configuration.OrderWP;
 using Newtonsoft.Json;
 
 namespace Kernel.Domain.Services

@@ -6,7 +6,6 @@ using Kernel.Domain.DTO.Configuration.Price;
 using Kernel.Domain.DTO.Configuration.Profiles;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
-using Kernel.Entities.Common;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -14,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Kernel.Domain.Services.Common.BarCodeService;
 
 namespace Kernel.Domain.Services
 {

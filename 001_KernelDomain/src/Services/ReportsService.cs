@@ -790,7 +790,7 @@ namespace Kernel.Domain.Services
             procStartInfo.WorkingDirectory = Path.GetFullPath(Path.Combine("Storage", "Temp"));
             procStartInfo.Arguments = name + ".html " + name + ".pdf";
 
-            using (Process process = Process.Start(procStartInfo))
+            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(procStartInfo))
             {
                 // The wait gives up after about 100 seconds. ExitCode is then read on a process
                 // that may still be running, and that read throws.

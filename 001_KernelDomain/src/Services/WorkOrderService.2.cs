@@ -37,7 +37,7 @@ namespace Kernel.Domain.Services
 
             // Only the first sampling for the quote is used, and all of its detail samples are
             // loaded.
-            Sampling sampling = await _context.MicSamplings.Where(x => x.id_quoter == quoter.id_quoter).FirstOrDefaultAsync();
+            Kernel.Entities.Configuration.Micro.Sampling sampling = await _context.MicSamplings.Where(x => x.id_quoter == quoter.id_quoter).FirstOrDefaultAsync();
             if (sampling == null) throw new KernelNotFoundException($"No se encontro el muestreo.");
             List<DetailSample> detail_samples = await _context.DetailSamples.Where(x => x.id_mic_sampling == sampling.id_mic_sampling).ToListAsync();
 

@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore.Internal;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using System;
-using static Kernel.Domain.Utilities.CommonTypes;
 
 namespace Kernel.Domain.Services
 {
