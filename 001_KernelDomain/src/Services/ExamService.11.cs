@@ -1,9 +1,5 @@
-using Kernel.Common.Result;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.DTO.Configuration.PrecodedTexts;
-using Kernel.Domain.DTO.Configuration.Results.BatteryExams;
-using Kernel.Domain.DTO.Configuration.Results.RangoEdadSexo;
-using Kernel.Domain.DTO.Configuration.Results.Resultados;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
@@ -14,7 +10,7 @@ using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;
-using Exceptions = System.Exception;
+using SysException = System.Exception;
 
 namespace Kernel.Domain.Services
 {
@@ -85,7 +81,7 @@ namespace Kernel.Domain.Services
 
                                         id_indication = newExamIndication.id_exam_indication;
                                     }
-                                    catch (Exceptions e)
+                                    catch (SysException e)
                                     {
                                         throw new KernelConflictException(e.Message);
                                     }
@@ -117,7 +113,7 @@ namespace Kernel.Domain.Services
                                                 _context.ExamsIndications.Add(examsIndications);
                                                 await _context.SaveChangesAsync();
                                             }
-                                            catch (Exceptions e)
+                                            catch (SysException e)
                                             {
                                                 throw new KernelConflictException(e.Message);
                                             }
@@ -126,7 +122,7 @@ namespace Kernel.Domain.Services
                                 }
                             }
                         }
-                        catch(Exceptions e)
+                        catch(SysException e)
                         {
                             // The row's first column is appended to the message so the failing
                             // exam code can be found in the console output.
@@ -215,7 +211,7 @@ namespace Kernel.Domain.Services
                     work_order_exam_analyte = await _context.WorkOrderExamAnalyte.FindAsync(id_work_order_exam_analyte);
                     result = work_order_exam_analyte != null;
                 }
-                catch (Exceptions)
+                catch (SysException)
                 {
                     result = false;
                 }

@@ -1,28 +1,12 @@
 using Newtonsoft.Json;
 using Kernel.Data;
-using Kernel.Domain.DTO.Catalogs.Companies;
-using Kernel.Domain.DTO.Catalogs.ExamAndProfiles;
-using Kernel.Domain.DTO.Catalogs.LocationsSubsidiaries;
-using Kernel.Entities.Catalogs.Companies;
-using Kernel.Entities.Catalogs.ExamAndProfiles;
-using Kernel.Entities.Catalogs.ItemsApplication;
-using Kernel.Entities.Catalogs.LocationsSubsidiaries;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.CfdiCatalogs;
 using Kernel.Entities.Security;
-using Kernel.Entities.Services.Billing;
-using Kernel.Entities.Services.Stages;
 using QRCoder;
 using System.Drawing.Imaging;
 using Microsoft.EntityFrameworkCore;
-using Kernel.Entities.Catalogs.Patients;
-using Kernel.Entities.Services.Orders;
-using Kernel.Entities.Services.Reporting;
 using ClosedXML.Excel;
-using BarcodeStandard;
-using Kernel.Domain.DTO.Catalogs.ClientApplications;
-using Kernel.Entities.HistoricalMoves;
-using Kernel.Entities.Services.Prior;
 using System.Data;
 using Kernel.Domain.DTO.Configuration.Invoices;
 using Microsoft.AspNetCore.Http;
@@ -32,10 +16,16 @@ using Kernel.Domain.Interfaces;
 
 namespace Kernel.Domain.Services
 {
-    public class InvoiceService : IInvoicesService
+    public partial class InvoiceService : IInvoicesService
     {
         private readonly DbContextKernel _context;
         private readonly IConfiguration _config;
+
+        public InvoiceService(DbContextKernel context, IConfiguration config)
+        {
+            _context = context;
+            _config = config;
+        }
 
         /// <summary>
         /// Builds the invoice request and returns it as JSON. Lines are totaled one of three ways,

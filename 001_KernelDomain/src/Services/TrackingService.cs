@@ -2,18 +2,12 @@ using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Results;
 using Kernel.Domain.DTO.Configuration.Sass;
 using Kernel.Domain.DTO.Configuration.Trackings;
-using Kernel.Domain.DTO.Configuration.Users;
-using Kernel.Domain.DTO.Configuration.WorkOrders;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Repository;
-using Kernel.Domain.Request;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
-using Kernel.Resources.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using RestSharp;
 
 namespace Kernel.Domain.Services
 {
@@ -323,13 +317,13 @@ namespace Kernel.Domain.Services
 
             return list_exams;
         }
-        public async Task<ResponseViewModel> InitTracking(TrackingModel model, int? id_rack_available)
+        public async Task<Kernel.Domain.DTO.Configuration.Trackings.ResponseViewModel> InitTracking(TrackingModel model, int? id_rack_available)
         {
 
             bool enable_tracking_toma = Convert.ToBoolean(_config["UseToma:enable_tracking_toma"]);
             bool type_sass = true;
 
-            ResponseViewModel response = new ResponseViewModel
+            Kernel.Domain.DTO.Configuration.Trackings.ResponseViewModel response = new Kernel.Domain.DTO.Configuration.Trackings.ResponseViewModel
             {
                 status = true,
                 code = 200,

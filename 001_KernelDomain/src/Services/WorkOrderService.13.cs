@@ -1,17 +1,8 @@
-using Kernel.Domain.Commons;
 using Kernel.Domain.Constants;
 using Kernel.Domain.DTO;
-using Kernel.Domain.DTO.Configuration.PDFViewerObject;
-using Kernel.Domain.DTO.Configuration.SectionReports;
-using Kernel.Domain.DTO.Configuration.Tray;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
-using Kernel.Domain.DTO.Models.ModelIndexCanvasObject;
-using Kernel.Domain.DTO.Read.Email;
-using Kernel.Domain.DTO.Response;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Logger;
-using Kernel.Entities.Results;
 using Microsoft.EntityFrameworkCore;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory;
 using static System.Net.Mime.MediaTypeNames;
@@ -20,7 +11,7 @@ namespace Kernel.Domain.Services
     public partial class WorkOrderService :IWorkOrderService
     {
     
-        public async Task<List<ExamSpecimenCheck>> GetWorkOrdersFromRangeNim2(WorkOrderDay.DataFromRangeNim model)
+        public async Task<List<ExamSpecimenCheck>> GetWorkOrdersFromRangeNim2(Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderDay.DataFromRangeNim model)
         {
             List<ExamSpecimenCheck> lista_examenes = new List<ExamSpecimenCheck>();
             int inicio = model.init_range_nim;

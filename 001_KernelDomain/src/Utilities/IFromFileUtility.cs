@@ -1,5 +1,3 @@
-using Kernel.Domain.DTO.Pdf;
-using Kernel.Domain.Entities;
 using Kernel.Domain.Exceptions;
 using Microsoft.AspNetCore.Http;
 using System;
@@ -68,7 +66,7 @@ namespace Kernel.Domain.Utilities
       return fileName;
     }
 
-    public byte[] getImage(string[] route)
+    public byte[] getImage(params string[] route)
     {
       byte[] bytes;
       string filename = Path.Combine(route);
