@@ -20,6 +20,11 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 // Services, one group per part of the program; each joins as its files build.
 
 // -- access and users (issue 20)
+builder.Services.AddScoped<IAccessService, AccessService>();
+builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
+builder.Services.AddScoped<ILogService, LogService>();
+builder.Services.AddScoped<IRolesService, RolesService>();
+builder.Services.AddScoped<IUserService, UserService>();
 
 
 // -- simple catalogs (issue 6)

@@ -1,6 +1,7 @@
 using Kernel.Data;
 using Kernel.Domain.DTO.Security.Roles;
 using Kernel.Domain.DTO.Security.Users;
+using LoginResultModel = Kernel.Domain.DTO.Configuration.Companies.LoginResultModel;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
@@ -246,22 +247,17 @@ namespace Kernel.Domain.Services
 
         /// <summary>
         /// Asks the employee sign-in service for the employee `user` (a local user's id_external) with the
-        /// password: null when it refuses. The service answers a token whose payload carries the employee
-        /// (BaseRespuesta.user). With validation_strict the employee must already be a user here; otherwise
-        /// a user is made for the employee on the way.
+        /// password: null when it refuses, else the employee (BaseRespuesta.user). With validation_strict the
+        /// employee must already be a user here; otherwise a user is made for the employee on the way.
         /// </summary>
         public async Task<Tuple<User, UserJWT>> ConectHtds(string user, string password, bool validation_strict)
         {
             if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password))
                 return null;
-            var response = await _http.PostAsJsonAsync(_config["HTDS:SignInUrl"].TrimEnd('/') + "/api/login",
-                new { user, password });
+            var response = await _http.PostAsJsonAsync(_config["HTDS:SignInUrl"].TrimEnd('/') + "/login", new { user, password });
             if (!response.IsSuccessStatusCode)
                 return null;
-            var answer = JsonConvert.DeserializeObject<Respuesta>(await response.Content.ReadAsStringAsync());
-            var payload = answer.token.Split('.')[1].Replace('-', '+').Replace('_', '/');
-            payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
-            var employee = JsonConvert.DeserializeObject<BaseRespuesta>(Encoding.UTF8.GetString(Convert.FromBase64String(payload))).user;
+            var employee = JsonConvert.DeserializeObject<BaseRespuesta>(await response.Content.ReadAsStringAsync()).user;
 
             var local = await ActiveUsers().FirstOrDefaultAsync(u => u.id_external == user);
             if (local == null)

@@ -496,6 +496,12 @@ namespace Kernel.Data
             modelBuilder.Entity<WorkOrderSticker>().HasKey(x => x.id_work_order_sticker);
             modelBuilder.Entity<WorkOrderStickerExam>().HasKey(x => new { x.id_work_order_sticker, x.id_work_order_exam });
             modelBuilder.Entity<WorkOrderTemplateBaseConfiguration>().HasKey(x => new { x.id_based_configuration_work_order_prototype, x.id_work_order_template });
+
+            // Soft-deleted roles, role views and user roles grant nothing: RolesService reads them back only through
+            // IgnoreQueryFilters, AccessService counts the live ones.
+            modelBuilder.Entity<Role>().HasQueryFilter(x => x.deleted_at == null);
+            modelBuilder.Entity<RoleView>().HasQueryFilter(x => x.deleted_at == null);
+            modelBuilder.Entity<UserRole>().HasQueryFilter(x => x.deleted_at == null);
         }
     }
 }

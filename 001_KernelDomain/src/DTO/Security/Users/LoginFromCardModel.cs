@@ -2,5 +2,6 @@ namespace Kernel.Domain.DTO.Security.Users
 {
     public class LoginFromCardModel
     {
+        public string card { get; set; }
     }
 }

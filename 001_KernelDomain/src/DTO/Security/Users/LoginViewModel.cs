@@ -5,6 +5,7 @@ namespace Kernel.Domain.DTO.Security.Users
     /// </summary>
     public class LoginViewModel
     {
+        public string username { get; set; }
         public string password { get; set; }
     }
 }
