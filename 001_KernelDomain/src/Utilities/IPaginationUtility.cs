@@ -92,7 +92,7 @@ namespace Kernel.Domain.Utilities
             {
                 return 0;
             }
-            return (RecordsCount / Size) + 1;
+            return (RecordsCount + Size - 1) / Size;
         }
         /// <summary>
         /// Número del primer registro de la página (base 1)
