@@ -10,9 +10,8 @@ using System.Threading.Tasks;
 
 namespace Kernel.Domain.Utilities
 {
-    public class ICreatePdfUtility
+    public partial class ICreatePdfUtility
     {
-        private static IFromFileUtility fromFileUtility;
 
 
         public async Task<string> MakeHeaderQuoter(int id_quoter, DbContextKernel _context, IConfiguration _config)
