@@ -47,5 +47,13 @@ namespace Kernel.Entities.Configuration
         [ForeignKey("id_exam")] public Exam? Exam { get; set; }
         [ForeignKey("id_info_analyte")] public InfoAnalyte? InfoAnalyte { get; set; }
         [ForeignKey("id_type_analyte")] public TypeAnalyte? TypeAnalyte { get; set; }
+        [ForeignKey("loinc_num_alt")] public Loinc? Loinc { get; set; }
+        public int? id_analyte_section { get; set; }
+        [ForeignKey("id_analyte_section")] public AnalyteSection? AnalyteSection { get; set; }
+        public int? id_profile { get; set; }
+        public int? id_profile_analyte { get; set; }
+        [ForeignKey("id_profile_analyte")] public ProfileAnalyte? ProfielAnalyte { get; set; }
+        public int? id_profile_analyte_reference { get; set; }
+        [ForeignKey("id_profile_analyte_reference")] public ProfileAnalyte? ProfielAnalyteReference { get; set; }
     }
 }

@@ -29,5 +29,7 @@ namespace Kernel.Entities.Configuration
         public AnalyteNumber AnalyteNumber { get; set; }
         [ForeignKey("id_type_precoded_text")]
         public TypePrecodedText? TypePrecodedText { get; set; }
+        public int? id_print_interpretative_data { get; set; }
+        public List<AnalyteRangeAlertText>? AnalyteRangeAlertText { get; set; }
     }
 }

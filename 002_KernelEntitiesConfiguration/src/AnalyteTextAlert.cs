@@ -18,5 +18,8 @@ namespace Kernel.Entities.Configuration
 
         [ForeignKey("id_analyte_age_gender_range")]
         public AnalyteAgeGenderRange AnalyteAgeGenderRange { get; set; }
+        public int? id_analyte_option { get; set; }
+        [ForeignKey("id_analyte_option")]
+        public AnalyteOption? AnalyteOption { get; set; }
     }
 }

@@ -31,5 +31,6 @@ namespace Kernel.Entities.Configuration
         public MachineModel MachineModel { get; set; }
         [ForeignKey("id_info_analyte")]
         public InfoAnalyte InfoAnalyte { get; set; }
+        public int? id_app_code_method { get; set; }
     }
 }

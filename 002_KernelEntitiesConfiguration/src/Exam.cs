@@ -75,4 +75,24 @@ public class Exam : ICreate, IUpdate, ISoftDelete
     public IList<ProfileExam> ProfileExams { get; set; } = null!;
     public IList<ExternalLaboratoryTests>? ExternalLaboratoryTests { get; set; }
 
+    public int id_laboratory { get; set; }
+    public bool? study_type { get; set; }
+    public int? id_exam_class { get; set; }
+    public bool? view_image_jpg { get; set; }
+    public bool? enable_to_sial { get; set; }
+    public int? id_modality { get; set; }
+    [ForeignKey("id_modality")] public Modality? Modality { get; set; }
+    public int? id_profile { get; set; }
+    [ForeignKey("id_profile")] public Profile? Profile { get; set; }
+    public string? loinc { get; set; }
+    public bool? requires_membership { get; set; }
+    public int? id_analysis_type { get; set; }
+    public bool enable_to_result_report_sign { get; set; }
+    public bool enable_to_checksignature { get; set; }
+    public bool visible_in_camera_capture { get; set; }
+    public bool exemptsurveillance { get; set; }
+    public int? id_exam_section { get; set; }
+    [ForeignKey("id_exam_section")] public ExamSection? ExamSection { get; set; }
+    public int? id_finding { get; set; }
+    [ForeignKey("id_finding")] public Finding? Finding { get; set; }
 }

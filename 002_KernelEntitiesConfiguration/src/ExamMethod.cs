@@ -35,4 +35,5 @@ public class ExamMethod : ICreate, IUpdate, ISoftDelete
     public AppCodeMethod? AppCodeMethod { get; set; }
     public IList<ExamMethodMachineModel> ExamMethodMachineModels { get; set; } = null!;
 
+    public int? id_price { get; set; }
 }

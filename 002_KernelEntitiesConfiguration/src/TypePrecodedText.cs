@@ -4,5 +4,6 @@ namespace Kernel.Entities.Configuration
     {
         public int id_type_precoded_text { get; set; }
         public string? name { get; set; }
+        public TypePrecodedTextPositive? TypePrecodedTextPositive { get; set; }
     }
 }

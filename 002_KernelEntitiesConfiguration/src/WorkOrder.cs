@@ -67,5 +67,8 @@ namespace Kernel.Entities.Configuration
         /// </summary>
         public virtual IList<WorkOrderAdditional> WorkOrderAdditionals { get; set; }
         public virtual IList<WorkOrderPayments>? WorkOrderPayments { get; set; }
+        public int? id_price { get; set; }
+        public string? client_signature { get; set; }
+        public int? id_exam_group { get; set; }
     }
 }

@@ -61,5 +61,12 @@ namespace Kernel.Entities.Configuration
         /// </summary>
         [ForeignKey("id_mic_detail_sample")] public DetailSample? detail_sample { get; set; }
 
+        public string? id_exam_status { get; set; }
+        public DateTime? collection_date { get; set; }
+        public decimal? price { get; set; }
+        public bool? buenaCalidad { get; set; }
+        public DateTime? validated_at { get; set; }
+        public string? sample { get; set; }
+        public string? draw_code { get; set; }
     }
 }

@@ -54,5 +54,8 @@ namespace Kernel.Entities.Configuration
         [ForeignKey("id_user_validation")] public User UserValidation { get; set; }
         [ForeignKey("id_mic_bacterium")] public Bacterium Bacterium { get; set; }
         [ForeignKey("id_mic_identification_test")] public IdentificationTest IdentificationTest { get; set; }
+        public int? id_app_code { get; set; }
+        public int? id_device { get; set; }
+        [ForeignKey("id_analyte")] public Analyte? Analyte { get; set; }
     }
 }

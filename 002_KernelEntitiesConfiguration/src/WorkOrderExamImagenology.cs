@@ -35,6 +35,10 @@ namespace Kernel.Entities.Configuration
         [ForeignKey("id_user_validation")]
         public User UserValidation { get; set; }
 
+        public int? id_study_status { get; set; }
+        public string? observation { get; set; }
+        public int? id_yourself_results { get; set; }
+        public bool? id_signed { get; set; }
     }
 
 }

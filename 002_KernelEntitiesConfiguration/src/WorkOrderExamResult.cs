@@ -31,5 +31,8 @@ namespace Kernel.Entities.Configuration
         [ForeignKey("id_user")] public User? User { get; set; }
         [ForeignKey("id_work_order_exam")] public WorkOrderExam WorkOrderExam { get; set; }
         [ForeignKey("id_exam")] public Exam Exam { get; set; }
+        public int? id_status { get; set; }
+        public bool? validated { get; set; }
+        public int? id_analyte { get; set; }
     }
 }

@@ -17,5 +17,6 @@ namespace Kernel.Entities.Configuration
         public DateTime? deleted_at { get; set; }
 
         [ForeignKey("id_work_order")] public WorkOrder WorkOrder { get; set; }
+        public string? branch { get; set; }
     }
 }

@@ -5,5 +5,8 @@ namespace Kernel.Domain.DTO
     /// </summary>
     public class DataCollectionOperationResult<T>
     {
+        /// <summary>True when the call created the row, false when it updated it.</summary>
+        public bool created { get; set; }
+        public T data { get; set; }
     }
 }

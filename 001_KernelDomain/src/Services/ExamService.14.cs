@@ -3,7 +3,6 @@ using Kernel.Domain.DTO;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Configuration.Worklist;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
@@ -17,7 +16,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Mail;
 using System.Threading.Tasks;
-using Worklist = Kernel.Entities.Configuration.Worklist.Worklist;
 
 namespace Kernel.Domain.Services
 {
@@ -338,7 +336,7 @@ namespace Kernel.Domain.Services
 
                         exam_method = all_exams_methods
                         .Where(x => x.id_exam == exam.id_exam &&
-                               x.id_app_code == app_code.id_app_code)
+                               x.id_app_code_method == app_code.id_app_code_method)
                         .FirstOrDefault();
                     }
                     else

@@ -60,10 +60,10 @@ namespace Kernel.Domain.Services
                     {
                         id_analyte = a.id_analyte,
                         id_analyte_group = a.id_analyte_group ?? 0,
-                        id_type_analyte_alt = a.id_type_analyte_alt,
-                        id_info_analyte_alt = a.id_info_analyte_alt,
-                        app_code_alt = a.app_code_alt,
-                        code_alt = a.code_alt,
+                        id_type_analyte = a.id_type_analyte_alt,
+                        id_info_analyte = a.id_info_analyte_alt,
+                        app_code = a.app_code_alt,
+                        code = a.code_alt,
                         id_type_precoded_text = (a.AnalyteReference ?? a).AnalytePrecodedText == null && a.id_type_analyte_alt != AnalyteType.Number && a.id_type_analyte_alt != AnalyteType.Reactive && a.id_type_analyte_alt != AnalyteType.Freetext ? null
                         : (a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive || a.id_type_analyte_alt == AnalyteType.Freetext) == true ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange != null && (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText != null ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText.id_type_precoded_text
                            : null
@@ -73,29 +73,29 @@ namespace Kernel.Domain.Services
                         print = a.print,
                         position = a.position,
                         position_print = a.position_print,
-                        required_alt = a.required_alt,
+                        required = a.required_alt,
                         id_unit = (a.AnalyteReference ?? a).AnalyteNumber == null ? ((a.AnalyteReference ?? a).AnalyteFreeText == null ? ((a.AnalyteReference ?? a).ComplexAnalyteCompute != null ? (a.AnalyteReference ?? a).ComplexAnalyteCompute.id_unit : null
                         ) : (a.AnalyteReference ?? a).AnalyteFreeText.id_unit
                         ) : (a.AnalyteReference ?? a).AnalyteNumber.id_unit,
                         id_unit_to = (a.AnalyteReference ?? a).AnalyteNumber != null ? (a.AnalyteReference ?? a).AnalyteNumber.id_unit_to : null,
-                        type_analyte = (a.AnalyteReference ?? a).TypeAnalyte.name,
-                        precoded_text_name = a.AnalyteGroup != null ? a.AnalyteGroup.name : null,
-                        type_precoded_result_name = (a.AnalyteReference ?? a).AnalytePrecodedText == null && a.id_type_analyte_alt != AnalyteType.Number && a.id_type_analyte_alt != AnalyteType.Reactive ? null
+                        name_type_analyte = (a.AnalyteReference ?? a).TypeAnalyte.name,
+                        name_analyte_group = a.AnalyteGroup != null ? a.AnalyteGroup.name : null,
+                        name_type_precoded_text = (a.AnalyteReference ?? a).AnalytePrecodedText == null && a.id_type_analyte_alt != AnalyteType.Number && a.id_type_analyte_alt != AnalyteType.Reactive ? null
                         : a.id_type_analyte_alt != AnalyteType.Number && a.id_type_analyte_alt != AnalyteType.Reactive ? (a.AnalyteReference ?? a).AnalytePrecodedText.TypePrecodedText.name
                            : (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText != null ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText.name
                            : null,
                         integers = a.id_type_analyte_alt == AnalyteType.Compute || a.id_type_analyte_alt == AnalyteType.Result || a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive || a.id_type_analyte_alt == AnalyteType.Freetext ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.integers : null,
                         decimals = a.id_type_analyte_alt == AnalyteType.Result || a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive || a.id_type_analyte_alt == AnalyteType.Freetext ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.decimals : null,
-                        unit_print = (a.AnalyteReference ?? a).AnalyteNumber != null && (a.AnalyteReference ?? a).AnalyteNumber.id_unit != null ? $"{(a.AnalyteReference ?? a).AnalyteNumber.Unit.unit} ({(a.AnalyteReference ?? a).AnalyteNumber.Unit.abbreviation})" : null,
-                        to_unit_print = (a.AnalyteReference ?? a).AnalyteNumber != null && (a.AnalyteReference ?? a).AnalyteNumber.id_unit_to != null ? $"{(a.AnalyteReference ?? a).AnalyteNumber.UnitTo.unit} ({(a.AnalyteReference ?? a).AnalyteNumber.UnitTo.abbreviation})" : null,
+                        name_unit = (a.AnalyteReference ?? a).AnalyteNumber != null && (a.AnalyteReference ?? a).AnalyteNumber.id_unit != null ? $"{(a.AnalyteReference ?? a).AnalyteNumber.Unit.unit} ({(a.AnalyteReference ?? a).AnalyteNumber.Unit.abbreviation})" : null,
+                        name_unit_to = (a.AnalyteReference ?? a).AnalyteNumber != null && (a.AnalyteReference ?? a).AnalyteNumber.id_unit_to != null ? $"{(a.AnalyteReference ?? a).AnalyteNumber.UnitTo.unit} ({(a.AnalyteReference ?? a).AnalyteNumber.UnitTo.abbreviation})" : null,
                         compute = (a.AnalyteReference ?? a).AnalyteNumber != null
                                                                 ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteCompute != null ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteCompute.compute : (a.AnalyteReference ?? a).ComplexAnalyteCompute != null ? (a.AnalyteReference ?? a).ComplexAnalyteCompute.compute : null
                                                                 : null,
 
-                        replace_text = a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.replace : null,
+                        replace = a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.replace : null,
                         auto_select = a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.auto_select : null,
                         loinc_num = a.loinc_num_alt,
-                        loinc_component = (a.AnalyteReference ?? a).Loinc != null ? (a.AnalyteReference ?? a).Loinc.component : null,
+                        component = (a.AnalyteReference ?? a).Loinc != null ? (a.AnalyteReference ?? a).Loinc.component : null,
                         is_analyte = (a.AnalyteReference ?? a).InfoAnalyte != null ? (a.AnalyteReference ?? a).InfoAnalyte.is_analyte : null,
                         print_bold_font = a.print_bold_font,
                         print_italics_font = a.print_italics_font,
@@ -163,7 +163,7 @@ namespace Kernel.Domain.Services
 
             // Deleted exams are left out here. The status checks in both loops below repeat this
             // rule, so they stay consistent if this filter changes.
-            List<WorkOrderExam> workOrderExams = await _context.WorkOrderExams
+            List<WorkOrderExam> workOrderExams = await _context.WorkOrderExam
                 .Where(a => a.id_work_order == model.id_work_order && a.id_exam_status != ExamsStatus.Delete)
                 .ToListAsync();
 
@@ -171,7 +171,7 @@ namespace Kernel.Domain.Services
             // The laboratory is taken from the first exam only.
             int id_laboratory = _context.Exams.Where(a => a.id_exam == workOrderExams.First().id_exam).First().id_laboratory;
 
-            WorkOrder workOrder = await _context.WorkOrders.Where(a => a.id_work_order == model.id_work_order).Select(a => a).FirstOrDefaultAsync();
+            WorkOrder workOrder = await _context.WorkOrder.Where(a => a.id_work_order == model.id_work_order).Select(a => a).FirstOrDefaultAsync();
 
             // hemolized, id_branch_mobile, recaptura and interpretation are never reassigned in
             // this method. Every analyte capture carries these starting values.
@@ -185,9 +185,9 @@ namespace Kernel.Domain.Services
 
             // Only the first log row of the order is read. Its branch name is then used to look up
             // the branch by name.
-            WorkOrderLogs workOrderLogs = await _context.WorkOrderLogs.Where(a => a.id_work_order == model.id_work_order).FirstOrDefaultAsync();
+            WorkOrderLogs workOrderLogs = await _context.Work_Order_Logs.Where(a => a.id_work_order == model.id_work_order).FirstOrDefaultAsync();
 
-            Branch branch = await _context.Branches.Where(a => a.name == workOrderLogs.branch).FirstOrDefaultAsync();
+            Branch branch = await _context.Branch.Where(a => a.name == workOrderLogs.branch).FirstOrDefaultAsync();
 
             // ------ Area que obtiene todos los analitos, que solamente obtengan su "result".
             List<Analyte> analytes = await _context.Analytes
@@ -195,16 +195,16 @@ namespace Kernel.Domain.Services
                 .ToListAsync();
 
             // ------ Area que obtiene todos los resultados.
-            List<WorkOrderExamAnalyte> workOrderExamAnalytes = await _context.WorkOrderExamAnalytes.Where(a => workOrderExams.Select(a => a.id_work_order_exam).Contains(a.id_work_order_exam)).ToListAsync();
+            List<WorkOrderExamAnalyte> workOrderExamAnalytes = await _context.WorkOrderExamAnalyte.Include(a => a.WorkOrderExamResult).Where(a => workOrderExams.Select(a => a.id_work_order_exam).Contains(a.WorkOrderExamResult.id_work_order_exam)).ToListAsync();
 
             // ------ Area que obtiene todos los estudios de imagenologia.
-            List<WorkOrderExamImagenology> workOrderExamsImagenology = await _context.WorkOrderExamImagenologies.Where(x => workOrderExams.Select(a => a.id_work_order_exam).Contains(x.id_work_order_exam)).ToListAsync();
+            List<WorkOrderExamImagenology> workOrderExamsImagenology = await _context.WorkOrderExamImagenology.Include(x => x.WorkOrderExamResult).Where(x => workOrderExams.Select(a => a.id_work_order_exam).Contains(x.WorkOrderExamResult.id_work_order_exam)).ToListAsync();
 
             // This list is the set of result rows already taken. It starts with the deleted,
             // unvalidated results, and every result handed to a capture is added to it. That way
             // each WorkOrderExamResult is returned at most once, even when one analyte has several
             // captured rows.
-            List<WorkOrderExamResult> workOrderExamResults = await _context.WorkOrderExamResults.Where(x => workOrderExams.Select(a => a.id_work_order_exam).Contains(x.id_work_order_exam) && x.id_status == ExamStatus.Delete && x.validated != true).ToListAsync();
+            List<WorkOrderExamResult> workOrderExamResults = await _context.WorkOrderExamResult.Where(x => workOrderExams.Select(a => a.id_work_order_exam).Contains(x.id_work_order_exam) && x.id_status == ExamStatus.Delete && x.validated != true).ToListAsync();
 
             // Only the app codes used by this order's captured values are loaded. They are used to
             // find the method reported by the capture device for each analyte.
@@ -227,7 +227,7 @@ namespace Kernel.Domain.Services
                 if (workOrderExam.id_exam_status == ExamsStatus.Delete)
                     continue;
 
-                Exam exam = workOrderExam.Exam;
+                Exam exam = workOrderExam.exam;
 
                 // ------ Obtener todos los analitos del examen que solamente se tiene que mostrar el resultado del analito.
                 List<Analyte> analytesFromExam = analytes.Where(a => a.id_exam == workOrderExam.id_exam).ToList();
@@ -252,7 +252,7 @@ namespace Kernel.Domain.Services
                         Console.WriteLine("word order exam");
                     }
                     // ------ Obtener todos los resultados que estan relacionados con el examen actual o el examen evaluado en el ciclo.
-                    List<WorkOrderExamAnalyte> workOrderExamAnalytesFromExam = workOrderExamAnalytes.Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam).ToList();
+                    List<WorkOrderExamAnalyte> workOrderExamAnalytesFromExam = workOrderExamAnalytes.Where(a => a.WorkOrderExamResult.id_work_order_exam == workOrderExam.id_work_order_exam).ToList();
                     // Analytes are walked in the order of the analytes list, not by position.
                     foreach (Analyte analyte in analytesFromExam)
                     {
@@ -376,7 +376,7 @@ namespace Kernel.Domain.Services
                                 if (analyte.id_type_analyte == AnalyteType.Smear || analyte.id_type_analyte == AnalyteType.Cultures)
                                 {
 
-                                    workOrderExamResult = await _context.WorkOrderExamResults
+                                    workOrderExamResult = await _context.WorkOrderExamResult
                                         .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte && !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                         .FirstOrDefaultAsync();
 
@@ -407,15 +407,15 @@ namespace Kernel.Domain.Services
                                                                                                      && y.id_work_order_exam_result == workOrderExamResult.id_work_order_exam_result
                                                                                            && (y.id_germ == aux.First().id_germ && y.id_analyte == aux.First().id_analyte && !aux.Select(a => a.id_antibiotic).Contains(y.id_antibiotic) ? false : true)
                                                                                              join z in _context.Antibiotics
-                                                                                             on y.id_antibiotic equals z.id_antibiotic
+                                                                                             on y.id_antibiotic equals z.id_mic_antibiotic
                                                                                              join germ in _context.Germs
                                                                                              on y.id_germ equals germ.id_germ
                                                                                              join x in _context.Analytes
                                                                                              on y.id_analyte equals x.id_analyte
                                                                                              select new BacteriumCapture()
                                                                                              {
-                                                                                                 id_antibiotic = z.id_antibiotic,
-                                                                                                 antibiotic = z.name,
+                                                                                                 id_antibiotic = z.id_mic_antibiotic,
+                                                                                                 antibiotic = z.antibiotic,
                                                                                                  id_germ = germ.id_germ,
                                                                                                  germ = germ.name,
                                                                                                  sensitivity = x.name,
@@ -445,7 +445,7 @@ namespace Kernel.Domain.Services
 
                                     // Ordering by id makes repeated passes take results in
                                     // ascending id order.
-                                    workOrderExamResult = await _context.WorkOrderExamResults
+                                    workOrderExamResult = await _context.WorkOrderExamResult
                                        .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte)
                                        .Where(a => !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                        .OrderBy(a => a.id_work_order_exam_result)
@@ -471,7 +471,7 @@ namespace Kernel.Domain.Services
                                 // The work order is looked up again on every pass to read its
                                 // price list. Find can answer from tracked entities without a new
                                 // query.
-                                int? id_price = _context.WorkOrders.Find(model.id_work_order).id_price;
+                                int? id_price = _context.WorkOrder.Find(model.id_work_order).id_price;
 
                                 MethodExam methodExamforExam;
                                 // The exam's method is reused once found. An exam with no method
@@ -492,7 +492,7 @@ namespace Kernel.Domain.Services
                                         {
                                             id_method = a.AppCodeMethod.id_method,
                                             id_exam = a.id_exam,
-                                            name = a.AppCodeMethod.Method.method_name
+                                            name = a.AppCodeMethod.Method.name
                                         }).FirstOrDefaultAsync();
 
 
@@ -518,12 +518,12 @@ namespace Kernel.Domain.Services
                                         .FirstOrDefault();
                                     // ------- Si se encontro un metodo, buscar el nombre del metodo. Sino, se buscar el metodo que tiene el examen.
                                     if (id_app_code_method != null)
-                                        methodExamForAnalyte = await _context.AppCodeMethods.Include(a => a.Method).Where(a => a.id_app_code_method == id_app_code_method && a.deleted != true)
+                                        methodExamForAnalyte = await _context.AppCodeMethods.Include(a => a.Method).Where(a => a.id_app_code_method == id_app_code_method && a.deleted_at == null)
                                             .Select(a => new MethodExam()
                                             {
                                                 id_method = a.id_method,
-                                                id_exam = workOrderExamAnalyteFromAnalyte.idWorkOrderExamAnalyte,
-                                                name = a.Method.method_name
+                                                id_exam = workOrderExamAnalyteFromAnalyte.id_work_order_exam_analyte,
+                                                name = a.Method.name
                                             }).FirstOrDefaultAsync();
                                     else
                                         methodExamForAnalyte = null;
@@ -543,9 +543,9 @@ namespace Kernel.Domain.Services
                                     {
                                         id_work_order_exam = workOrderExam.id_work_order_exam,
                                         id_analyte = analyte.id_analyte,
-                                        result = workOrderExamAnalyteFromAnalyte.result == null ? "-------" : workOrderExamAnalyteFromAnalyte.result,
+                                        result = workOrderExamAnalyteFromAnalyte.text == null ? "-------" : workOrderExamAnalyteFromAnalyte.text,
                                         visible = analyte.visible,
-                                        observation = workOrderExamAnalyteFromAnalyte.observation,
+                                        observation = workOrderExamAnalyteFromAnalyte.comments,
                                         hemolized = hemolized,
                                         interpretative_data = exam.Profile == null ? interpretative_data : null,
                                         id_device = workOrderExamAnalyteFromAnalyte.id_device,
@@ -553,7 +553,7 @@ namespace Kernel.Domain.Services
                                         price = workOrderExam.price,
                                         visible_with_zero_price = null,
                                         id_scan_state = existsCollectionDate == true ? ExamsStatus.Completed : workOrderExam.id_exam_status,
-                                        idExam = workOrderExamAnalyteFromAnalyte.idWorkOrderExamAnalyte,
+                                        idExam = workOrderExamAnalyteFromAnalyte.id_work_order_exam_analyte,
                                         EnableToSial = EnableToSIAL,
                                         loinc = exam.loinc,
                                         requires_membership = exam.requires_membership == null ? false : (bool)exam.requires_membership,
@@ -682,7 +682,7 @@ namespace Kernel.Domain.Services
                             if (analyte.id_type_analyte == AnalyteType.Smear || analyte.id_type_analyte == AnalyteType.Cultures)
                             {
 
-                                workOrderExamResult = await _context.WorkOrderExamResults
+                                workOrderExamResult = await _context.WorkOrderExamResult
                                     .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte && !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                     .FirstOrDefaultAsync();
 
@@ -708,15 +708,15 @@ namespace Kernel.Domain.Services
                                                                                                  && y.id_work_order_exam_result == workOrderExamResult.id_work_order_exam_result
                                                                                        && (y.id_germ == aux.First().id_germ && y.id_analyte == aux.First().id_analyte && !aux.Select(a => a.id_antibiotic).Contains(y.id_antibiotic) ? false : true)
                                                                                          join z in _context.Antibiotics
-                                                                                         on y.id_antibiotic equals z.id_antibiotic
+                                                                                         on y.id_antibiotic equals z.id_mic_antibiotic
                                                                                          join germ in _context.Germs
                                                                                          on y.id_germ equals germ.id_germ
                                                                                          join x in _context.Analytes
                                                                                          on y.id_analyte equals x.id_analyte
                                                                                          select new BacteriumCapture()
                                                                                          {
-                                                                                             id_antibiotic = z.id_antibiotic,
-                                                                                             antibiotic = z.name,
+                                                                                             id_antibiotic = z.id_mic_antibiotic,
+                                                                                             antibiotic = z.antibiotic,
                                                                                              id_germ = germ.id_germ,
                                                                                              germ = germ.name,
                                                                                              sensitivity = x.name,
@@ -742,7 +742,7 @@ namespace Kernel.Domain.Services
 
                                 // Non-microbiology analytes take the lowest-id untaken result.
                                 // Without one, the analyte gets no capture.
-                                workOrderExamResult = await _context.WorkOrderExamResults
+                                workOrderExamResult = await _context.WorkOrderExamResult
                                    .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte)
                                    .Where(a => !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                    .OrderBy(a => a.id_work_order_exam_result)
@@ -760,7 +760,7 @@ namespace Kernel.Domain.Services
                                     });
                             }
                             // ------- Obtener el precio de la orden de trabajo de los estudios que se necesitan que se respeten los precios para el NIM.
-                            int? id_price = _context.WorkOrders.Find(model.id_work_order).id_price;
+                            int? id_price = _context.WorkOrder.Find(model.id_work_order).id_price;
 
                             MethodExam methodExamforExam;
                             // Uses the per-exam method cache shared with the multi-row branch.
@@ -779,7 +779,7 @@ namespace Kernel.Domain.Services
                                     {
                                         id_method = a.AppCodeMethod.id_method,
                                         id_exam = a.id_exam,
-                                        name = a.AppCodeMethod.Method.method_name
+                                        name = a.AppCodeMethod.Method.name
                                     }).FirstOrDefaultAsync();
 
 
@@ -806,12 +806,12 @@ namespace Kernel.Domain.Services
 
                                 // ------- Si se encontro un metodo, buscar el nombre del metodo. Sino, se buscar el metodo que tiene el examen.
                                 if (id_app_code_method != null)
-                                    methodExamForAnalyte = await _context.AppCodeMethods.Include(a => a.Method).Where(a => a.id_app_code_method == id_app_code_method && a.deleted != true)
+                                    methodExamForAnalyte = await _context.AppCodeMethods.Include(a => a.Method).Where(a => a.id_app_code_method == id_app_code_method && a.deleted_at == null)
                                         .Select(a => new MethodExam()
                                         {
                                             id_method = a.id_method,
-                                            id_exam = workOrderExamAnalyteFromAnalyte.idWorkOrderExamAnalyte,
-                                            name = a.Method.method_name
+                                            id_exam = workOrderExamAnalyteFromAnalyte.id_work_order_exam_analyte,
+                                            name = a.Method.name
                                         }).FirstOrDefaultAsync();
                                 else
                                     methodExamForAnalyte = null;
@@ -831,9 +831,9 @@ namespace Kernel.Domain.Services
                                 {
                                     id_analyte = analyte.id_analyte,
                                     id_work_order_exam = workOrderExam.id_work_order_exam,
-                                    result = workOrderExamAnalyteFromAnalyte.result == null ? "-------" : workOrderExamAnalyteFromAnalyte.result,
+                                    result = workOrderExamAnalyteFromAnalyte.text == null ? "-------" : workOrderExamAnalyteFromAnalyte.text,
                                     visible = analyte.visible,
-                                    observation = workOrderExamAnalyteFromAnalyte.observation,
+                                    observation = workOrderExamAnalyteFromAnalyte.comments,
                                     hemolized = hemolized,
                                     interpretative_data = exam.Profile == null ? interpretative_data : null,
                                     id_device = workOrderExamAnalyteFromAnalyte.id_device,
@@ -841,7 +841,7 @@ namespace Kernel.Domain.Services
                                     price = workOrderExam.price,
                                     visible_with_zero_price = null,
                                     id_scan_state = existsCollectionDate == true ? ExamsStatus.Completed : workOrderExam.id_exam_status,
-                                    idExam = workOrderExamAnalyteFromAnalyte.idWorkOrderExamAnalyte,
+                                    idExam = workOrderExamAnalyteFromAnalyte.id_work_order_exam_analyte,
                                     EnableToSial = EnableToSIAL,
                                     loinc = exam.loinc,
                                     requires_membership = exam.requires_membership == null ? false : (bool)exam.requires_membership,
@@ -882,9 +882,9 @@ namespace Kernel.Domain.Services
                     // every ordered exam. An exam without a section gets section id 0.
                     examCaptures.Add(new ExamCapture()
                     {
-                        id_exam_section = workOrderExam.Exam.ExamSection == null ? 0 : workOrderExam.Exam.ExamSection.id_exam_section,
-                        exam_section = workOrderExam.Exam.ExamSection == null ? null : workOrderExam.Exam.ExamSection.name,
-                        order = workOrderExam.Exam.Finding == null ? int.MaxValue : workOrderExam.Exam.Finding.order,
+                        id_exam_section = workOrderExam.exam.ExamSection == null ? 0 : workOrderExam.exam.ExamSection.id_exam_section,
+                        exam_section = workOrderExam.exam.ExamSection == null ? null : workOrderExam.exam.ExamSection.name,
+                        order = workOrderExam.exam.Finding == null ? int.MaxValue : workOrderExam.exam.Finding.order,
                         id_exam = exam.id_exam,
                         analytes = myAnalyteCaptures,
                         bacteria = myBacteriumCaptures
@@ -893,13 +893,13 @@ namespace Kernel.Domain.Services
 
                 // Imaging studies with status 13 are ignored. Any other study linked to the exam
                 // adds one imaging capture.
-                existsAnalytes = workOrderExamsImagenology.Where(a => a.id_study_status != 13 && a.id_work_order_exam == workOrderExam.id_work_order_exam).Count() > 0;
+                existsAnalytes = workOrderExamsImagenology.Where(a => a.id_study_status != 13 && a.WorkOrderExamResult.id_work_order_exam == workOrderExam.id_work_order_exam).Count() > 0;
 
                 if (existsAnalytes == true)
                 {
 
                     // Only the first such study is sent, even when the exam has several.
-                    WorkOrderExamImagenology ei = workOrderExamsImagenology.Where(a => a.id_study_status != 13 && a.id_work_order_exam == workOrderExam.id_work_order_exam).First();
+                    WorkOrderExamImagenology ei = workOrderExamsImagenology.Where(a => a.id_study_status != 13 && a.WorkOrderExamResult.id_work_order_exam == workOrderExam.id_work_order_exam).First();
 
                     // ------- Guardar en la lista ScanState para que el NIM terminara de capturar el examen actual o el examen evaluado en el ciclo, completado.
                     examCaptures.Add(new ExamCapture()

@@ -53,7 +53,7 @@ namespace Kernel.Domain.Services
             var doubleValidation = false;
             var url_host = _config["Server:UrlHost"];
             var type_file = "";
-            System.Drawing.Image medical_order = null;
+            byte[] medical_order = null;
             int? id_branch = null;
             string name_branch = null;
 
@@ -279,7 +279,7 @@ namespace Kernel.Domain.Services
                         var bacteriumsCapture = new List<BacteriumCapture>();
                         // Cultures and antibiograms are read only for microbiology exams that
                         // already have a result row.
-                        bacteriumsCapture = await GetExamBacteriumsCapture(work_order_exam_result.id_work_order_exam_result, work_order_exam_result.antibiogram);
+                        bacteriumsCapture = await GetWorkOrderExamResultAsync(work_order_exam_result.id_work_order_exam_result, work_order_exam_result.antibiogram);
                         exam_capture.bacteriums = bacteriumsCapture;
                     }
                     /***Obtenemos el catalogo de sucursales a las que se puede maquilar */
@@ -634,7 +634,7 @@ namespace Kernel.Domain.Services
                 patient = work_order.id_patient == null ? null : new PatientViewModel()
                 {
                     id_patient = (int)work_order.id_patient,
-                    id_gender = work_order.patient.id_gender,
+                    id_gender = work_order.patient.id_gender ?? 0,
                     paternal_surname = work_order.patient.paternal_surname,
                     maternal_surname = work_order.patient.maternal_surname,
                     name = work_order.patient.name,

@@ -128,7 +128,7 @@ namespace Kernel.Domain.Services
             // never both evaluated.
             if (id_company != 0 || id_doctor != 0)
             {
-                var integration = await GetInformationAgreementFromCompany(id_company, id_doctor, id_exam);
+                var integration = await GetEpsConvenioHealthParams(id_company, id_doctor, id_exam);
                 if (integration != null)
                 {
                     agreement = integration;

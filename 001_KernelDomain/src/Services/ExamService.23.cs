@@ -137,7 +137,7 @@ namespace Kernel.Domain.Services
                 // agreement is found.
                 if (id_company != 0 || id_doctor != 0)
                 {
-                    var ValidateAgreement = await GetInformationAgreementFromCompany(id_company, id_doctor, id_exam);
+                    var ValidateAgreement = await GetEpsConvenioHealthParams(id_company, id_doctor, id_exam);
                     if (ValidateAgreement != null)
                     {
                         agreement = ValidateAgreement;

@@ -278,12 +278,12 @@ namespace Kernel.Domain.Services
             var lista = new List<AnalyteTextAlertViewModel>();
 
             var objs = await _context.AnalyteTextAlerts.AsNoTracking()
-                .Where(x => x.Analyte.id_analyte == id_busqueda)
+                .Where(x => x.AnalyteAgeGenderRange.id_analyte == id_busqueda)
                 .Select(x => new AnalyteTextAlertViewModel
                 {
                     id_analyte_text_alert = x.id_analyte_text_alert,
                     id_analyte_option = x.AnalyteOption.id_analyte_option,
-                    message = x.message
+                    text = x.text
                 })
                 .ToListAsync();
 
@@ -411,7 +411,7 @@ namespace Kernel.Domain.Services
                         days_from = x.days_from,
                         days_to = x.days_to,
                         id_app_code_method = x.id_app_code_method,
-                        id_exam_method = x.id_exam_method
+                        id_exam_method = x.id_exam_method ?? 0
                     })
                     .ToListAsync();
 

@@ -127,7 +127,7 @@ namespace Kernel.Domain.Services
                                         (x.WorkOrderExamResult.Exam.is_simple == true ? x.WorkOrderExamResult.id_app_code_method : x.WorkOrderExamResult.id_exam_method)),
                         is_interface = x.is_interface,
                         comments = (x.comments == null ? "" : x.comments),
-                        is_file = _analyte.id_type_analyte_alt == 14 ? (bool?)true : false,
+                        is_file = _analyte.id_type_analyte_alt == 14 ? true : false,
                         print_chart = x.print_chart,
                     }).FirstOrDefault();
 
@@ -164,7 +164,7 @@ namespace Kernel.Domain.Services
                             // results pass through unchanged.
                             if (_exam_analyte_capture.number != null)
                             {
-                                string number_results_formatted = this.format_result_analyte_number(_analyte_capture.integers == null ? 0 : (int)_analyte_capture.integers,
+                                string number_results_formatted = ExamService.format_result_analyte_number(_analyte_capture.integers == null ? 0 : (int)_analyte_capture.integers,
                                                                         _analyte_capture.decimals == null ? 0 : (int)_analyte_capture.decimals, Convert.ToString(_exam_analyte_capture.number));
                                 // The number is replaced by its formatted form parsed back into a
                                 // float, so the returned value carries the analyte's configured

@@ -508,15 +508,15 @@ namespace Kernel.Domain.Services
                 .Select(a => new AnalyesFromExamViewModel
                 {
                     id_analyte = a.id_analyte,
-                    calculated_analyte_formula = a.CalculatedAnalyte!.operators,
+                    compute = a.AnalyteNumber!.AnalyteCompute!.compute,
                     rule = a.rule,
                     name = a.name,
                     abbreviation = a.abbreviation,
                     unit = a.unit,
-                    dictionary_name = a.Dictionary!.name,
+                    name_type_precoded_text = a.AnalytePrecodedText!.TypePrecodedText!.name,
                     method = a.method,
                     code_loinc = a.code_loinc,
-                    capture_type = a.AnalyteType.name,
+                    name_type_analyte = a.TypeAnalyte!.name,
                     cie10 = a.cie10,
                     snomed = a.snomed,
                     conditional = new List<AnalyteConditionalsViewModel>()

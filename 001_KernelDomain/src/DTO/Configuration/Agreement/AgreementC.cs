@@ -88,6 +88,8 @@ namespace Kernel.Domain.DTO.Configuration.Agreement
         public bool auto_reedem { get; set; }
         public bool is_pay_for_company { get; set; }
         public bool required_invoice_company { get; set; }
+        public bool is_agreement { get; set; }
+        public int id_agreement_exam { get; set; }
     }
 
     public class ListAgreements

@@ -55,4 +55,12 @@ public class AnalyesFromExamViewModel
     /// </summary>
     public bool? is_analyte { get; set; }
     public bool? is_bacterium { get; set; }
+    public string? rule { get; set; }
+    public string? abbreviation { get; set; }
+    public string? unit { get; set; }
+    public string? method { get; set; }
+    public string? code_loinc { get; set; }
+    public string? cie10 { get; set; }
+    public string? snomed { get; set; }
+    public List<Kernel.Domain.DTO.Configuration.Results.AnalyteConditionalsViewModel> conditional { get; set; }
 }

@@ -18,4 +18,6 @@ public class AnalyteAgeGenderRangeViewModel
     public bool precoded_text { get; set; }
     public bool text_reference_values { get; set; }
     public string? machine_model { get; set; }
+    public bool status { get; set; }
+    public string? format_age_gender_range { get; set; }
 }

@@ -13,4 +13,11 @@ public class AnalyteTextAlertViewModel
     public string? age_gender_range_format { get; set; }
     public int? days_from { get; set; }
     public int? days_to { get; set; }
+    public int? id_analyte_option { get; set; }
+    public string? value { get; set; }
+    public List<string>? alert_text { get; set; }
+    public int? id_print_interpretative_data { get; set; }
+    public int? id_profile { get; set; }
+    public int id_analyte { get; set; }
+    public List<string>? alert_profile { get; set; }
 }

@@ -34,4 +34,5 @@ public class CaptureResultViewModel
     /// </summary>
     public bool paid { get; set; } = false;
     public List<Doctor>? listDoctors { get; set; }
+    public Kernel.Domain.DTO.Sinc.Out.ExternalLaboratory.WorkOrder.WorkOrderCaptureModel? result { get; set; }
 }

@@ -57,5 +57,10 @@ namespace Kernel.Domain.DTO.Configuration.Exams
         public int? number_projections { get; set; }
         public bool? use_antibiogram { get; set; }
         public bool print_new_page { get; set; }
+        public bool is_simple { get; set; }
+        public bool enable_analyte_configuration { get; set; }
+        public bool no_has_price { get; set; }
+        public int id_profile { get; set; }
+        public List<Kernel.Domain.DTO.Configuration.Transports.TransportView> select_transports { get; set; }
     }
 }

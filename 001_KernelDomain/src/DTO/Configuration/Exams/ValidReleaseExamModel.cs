@@ -18,5 +18,6 @@ namespace Kernel.Domain.DTO.Configuration.Exams
         public bool is_imagenology { get; set; }
         public bool enable_analyte_configuration { get; set; }
         public bool valid_number_projections { get; set; }
+        public List<Kernel.Entities.Configuration.ReferenceAnalytic> numberAnalit { get; set; }
     }
 }

@@ -30,5 +30,18 @@ namespace Kernel.Domain.DTO.Configuration.ResultCapture
         /// Single validating user, set only when isValidate is true.
         /// </summary>
         public UserCapture userValidate { get; set; }
+        public int? id_analyte { get; set; }
+        public int id_antibiotic { get; set; }
+        public int id_germ { get; set; }
+        public string? antibiotic { get; set; }
+        public string? germ { get; set; }
+        public string? sensitivity { get; set; }
+        public string? degreesMicrogr { get; set; }
+        public string? result { get; set; }
+        public string? observation { get; set; }
+        public string? morphology { get; set; }
+        public int ageGroup { get; set; }
+        public string? m_n { get; set; }
+        public string? a_n { get; set; }
     }
 }

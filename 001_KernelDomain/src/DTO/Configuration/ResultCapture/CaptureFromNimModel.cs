@@ -12,5 +12,6 @@ namespace Kernel.Domain.DTO.Configuration.ResultCapture
         public string comments { get; set; }
         public int id_branch { get; set; }
         public List<int> sections_array { get; set; }
+        public int id_work_order { get; set; }
     }
 }

@@ -48,5 +48,9 @@ namespace Kernel.Domain.DTO.Configuration.ResultCapture
         public bool? is_send3 { get; set; }
         public bool? refused_check_specimen { get; set; }
         public int? position_print { get; set; }
+        public int id_exam_section { get; set; }
+        public string? exam_section { get; set; }
+        public int order { get; set; }
+        public List<BacteriumCapture> bacteria { get; set; }
     }
 }

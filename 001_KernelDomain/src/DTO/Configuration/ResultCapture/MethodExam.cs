@@ -14,5 +14,6 @@ namespace Kernel.Domain.DTO.Configuration.ResultCapture
         public bool is_active { get; set; }
         public int? id_app_code { get; set; }
         public int? id_exam { get; set; }
+        public int? id_analyte { get; set; }
     }
 }

@@ -13,5 +13,6 @@ namespace Kernel.Domain.DTO.Configuration.ResultCapture
         public bool is_curve { get; set; }
         public List<ExamCapture> exams { get; set; }
         public List<Kernel.Domain.DTO.Configuration.Price.CurveViewModel> curves { get; set; }
+        public int id_exam { get; set; }
     }
 }

@@ -1,0 +1,9 @@
+namespace Kernel.Entities.Configuration
+{
+    /// <summary>Section an exam is captured under on the mobile capture tree (ExamService.17).</summary>
+    public class ExamSection
+    {
+        public int id_exam_section { get; set; }
+        public string? name { get; set; }
+    }
+}

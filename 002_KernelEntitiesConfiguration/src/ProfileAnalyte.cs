@@ -1,0 +1,17 @@
+namespace Kernel.Entities.Configuration
+{
+    /// <summary>An analyte's link to a profile, with its alert texts by price (ExamService.17 GetAlertByAnalytes).</summary>
+    public class ProfileAnalyte
+    {
+        public int id_profile_analyte { get; set; }
+        public List<ProfileAnalyteAlertText>? ProfileAnalyteAlertText { get; set; }
+    }
+
+    public class ProfileAnalyteAlertText
+    {
+        public int id_profile_analyte_alert_text { get; set; }
+        public int id_profile_analyte { get; set; }
+        public int? id_price { get; set; }
+        public string? alert_text { get; set; }
+    }
+}
