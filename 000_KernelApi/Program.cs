@@ -32,9 +32,22 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 
 
 // -- exam catalog (issue 9)
+builder.Services.AddScoped<IExamService, ExamService>();
+builder.Services.AddScoped<IExamIndicationService, ExamIndicationService>();
+builder.Services.AddScoped<IExamMethodService, ExamMethodService>();
+builder.Services.AddScoped<IInfoAnalyteCharacteristicService, InfoAnalyteCharacteristicService>();
+builder.Services.AddScoped<IAppCodeService, AppCodeService>();
+builder.Services.AddScoped<IAppCodeMethodService, AppCodeMethodService>();
+builder.Services.AddScoped<IExamPriceCostService, ExamPriceCostService>();
+builder.Services.AddScoped<IExamBranchesMaquilaService, ExamBranchesMaquilaService>();
+builder.Services.AddScoped<IExternalLaboratoriesService, ExternalLaboratoriesService>();
+builder.Services.AddScoped<IExternalLaboratoryTestsService, ExternalLaboratoryTestsService>();
+builder.Services.AddScoped<ILoincService, LoincService>();
+builder.Services.AddScoped<ITabPriceExamService, TabPriceExamService>();
 
 
 // -- analytes, precoded texts (issue 10)
+builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
 
 // -- profiles, quotes, samplings (issue 11)
