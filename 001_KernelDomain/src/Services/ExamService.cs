@@ -7,7 +7,6 @@ using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Requests;
 using Kernel.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -19,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace Kernel.Domain.Services
 {
-    public class ExamService : IExamService
+    public partial class ExamService : IExamService
     {
         private readonly DbContextKernel _context;
         private readonly IConfiguration _config;
@@ -94,7 +93,7 @@ namespace Kernel.Domain.Services
             return response;
         }
 
-        public async Task<DetailViewModel> Create(CreateViewModel model)
+        public async Task<DetailViewModel> Create(Kernel.Domain.DTO.Configuration.Exams.CreateViewModel model)
         {
             // Names are compared in upper case, so names differing only in case count as
             // duplicates.
@@ -389,7 +388,7 @@ namespace Kernel.Domain.Services
                 }).ToListAsync();
         }
 
-        public async Task Update(UpdateViewModel model)
+        public async Task Update(Kernel.Domain.DTO.Configuration.Exams.UpdateViewModel model)
         {
             var entity = await _context.Exams.Where(e => e.id_exam == model.id_exam).FirstOrDefaultAsync();
             if (entity == null)

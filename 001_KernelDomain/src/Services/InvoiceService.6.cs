@@ -1,9 +1,7 @@
-using Kernel.Data.Configuration;
 using Kernel.Domain.DTO.Configuration.Invoices;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.Configuration.Responses;
 using Kernel.Entities.Configuration.Responses.Invoices;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -11,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Kernel.Domain.Services.ESatFacturapi;
 
 namespace Kernel.Domain.Services
 {

@@ -1,28 +1,18 @@
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using Kernel.Domain.DTO.Catalog;
-using Kernel.Domain.DTO.Catalog.Region;
 using Kernel.Domain.DTO.Configuration;
-using Kernel.Domain.DTO.Configuration.AddressPatient;
 using Kernel.Domain.DTO.Configuration.Company;
-using Kernel.Domain.DTO.Configuration.Doctor;
 using Kernel.Domain.DTO.Configuration.Price;
 using Kernel.Domain.DTO.Configuration.Profiles;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Services.Common;
-using Kernel.Domain.Services.Helpers;
-using Kernel.Entities.Catalog;
-using Kernel.Entities.Common;
 using Kernel.Entities.Configuration;
-using Kernel.Entities.User;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Kernel.Domain.Services.Common.BarCodeService;
 
 namespace Kernel.Domain.Services
 {

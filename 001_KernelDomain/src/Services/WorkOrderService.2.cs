@@ -3,16 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Kernel.Data.Interfaces;
-using Kernel.Domain.DTO.Configuration.AnalyteReferenceValues;
-using Kernel.Domain.DTO.Configuration.ExamReferenceValues;
 using Kernel.Domain.DTO.Configuration.ExamsLogs;
-using Kernel.Domain.DTO.Configuration.ResultValues;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Extensions;
-using Kernel.Domain.Factories;
-using Kernel.Domain.Helpers;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
@@ -44,7 +37,7 @@ namespace Kernel.Domain.Services
 
             // Only the first sampling for the quote is used, and all of its detail samples are
             // loaded.
-            Sampling sampling = await _context.MicSamplings.Where(x => x.id_quoter == quoter.id_quoter).FirstOrDefaultAsync();
+            Kernel.Entities.Configuration.Micro.Sampling sampling = await _context.MicSamplings.Where(x => x.id_quoter == quoter.id_quoter).FirstOrDefaultAsync();
             if (sampling == null) throw new KernelNotFoundException($"No se encontro el muestreo.");
             List<DetailSample> detail_samples = await _context.DetailSamples.Where(x => x.id_mic_sampling == sampling.id_mic_sampling).ToListAsync();
 

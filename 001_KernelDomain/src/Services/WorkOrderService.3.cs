@@ -1,7 +1,6 @@
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Validators.Configuration.WorkOrder;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
 using Kernel.Data;
@@ -11,7 +10,7 @@ using Kernel.Entities.Administration;
 
 namespace Kernel.Domain.Services
 {
-    public class WorkOrderService : IWorkOrderService
+    public partial class WorkOrderService : IWorkOrderService
     {
         private readonly DbContextKernel _context;
         private static IFromFileUtility fromFileUtility;

@@ -1,5 +1,4 @@
 using Kernel.Data;
-using Kernel.Domain.Dtos;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Entities;
@@ -9,7 +8,6 @@ using Microsoft.EntityFrameworkCore.Internal;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using System;
-using static Kernel.Domain.Utilities.CommonTypes;
 
 namespace Kernel.Domain.Services
 {
