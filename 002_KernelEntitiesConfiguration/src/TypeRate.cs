@@ -4,5 +4,6 @@ namespace Kernel.Entities.Configuration
     {
         public int id_type_rate { get; set; }
         public string? name { get; set; }
+        public string? abbreviation { get; set; }
     }
 }

@@ -195,6 +195,7 @@ namespace Kernel.Data
         public DbSet<TypeAnalyte> TypeAnalytes { get; set; }
         public DbSet<TypeDocument> TypeDocument { get; set; }
         public DbSet<TypePrecodedText> TypePrecodedTexts { get; set; }
+        public DbSet<TypeRate> TypeRates { get; set; }
         public DbSet<TypeRelationship> TypeRelationship { get; set; }
         public DbSet<TypeSamples> TypeSamples { get; set; }
         public DbSet<TypeTransport> TypeTransports { get; set; }
