@@ -26,10 +26,28 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 
 
 // -- machines, racks, prices, read-only lists, CFDI catalogs (issue 7)
-
+builder.Services.AddScoped<IMachineService, MachineService>();
+builder.Services.AddScoped<IMachineModelService, MachineModelService>();
+builder.Services.AddScoped<IRackService, RackService>();
+builder.Services.AddScoped<IPriceService, PriceService>();
+builder.Services.AddScoped<IUnitConversionService, UnitConversionService>();
+builder.Services.AddScoped<IAgreementPaymentService, AgreementPaymentService>();
+builder.Services.AddScoped<IExamProductionCostService, ExamProductionCostService>();
+builder.Services.AddScoped<ISocialGenderService, SocialGenderService>();
+builder.Services.AddScoped<IBloodTypeService, BloodTypeService>();
+builder.Services.AddScoped<ICompanyTurnService, CompanyTurnService>();
+builder.Services.AddScoped<IFinancingMethodsService, FinancingMethodsService>();
+builder.Services.AddScoped<IUseCfdiService, UseCfdiService>();
+builder.Services.AddScoped<IAdditionalService, AdditionalService>();
+builder.Services.AddScoped<IWorkOrderPriorityService, WorkOrderPriorityService>();
+builder.Services.AddScoped<ITypeRateService, TypeRateService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Cfdi.ICfdiCatalogsService, Kernel.Domain.Services.Cfdi.CfdiCatalogsService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Cfdi.ISettingsSeriesFoliosService, Kernel.Domain.Services.Cfdi.SettingsSeriesFoliosService>();
 
 // -- patients, doctors, branches (issue 8)
-
+builder.Services.AddScoped<IPatientService, PatientService>();
+builder.Services.AddScoped<IDoctorService, DoctorService>();
+builder.Services.AddScoped<IBranchService, BranchService>();
 
 // -- exam catalog (issue 9)
 

@@ -887,10 +887,10 @@ namespace Kernel.Domain.Services
                     id_tax_regime = (int)x.id_tax_regime,
                     id_use_cfdi = x.id_use_cfdi,
                     business_name = x.business_name,
-                    full_name = string.Concat(
+                    full_name = string.Concat(new[] {
                         x.name, " ",
                         x.paternal_surname, " ",
-                        x.maternal_surname),
+                        x.maternal_surname }),
                     type_person = x.type_person,
                     postal_code = x.cp.ToString(),
                     name_tax_regime = (x.TaxRegime != null) ? x.TaxRegime.name : "",

@@ -20,7 +20,7 @@ namespace Kernel.Domain.Services
         /// </summary>
         public async Task<List<WorkOrderPriorityViewModel>> ListPriority()
         {
-            return await _context.WorkOrderPriorities.OrderByDescending(wp => wp.priority).Select(wp => new WorkOrderPriorityViewModel() { value = wp.id_work_order_priority, label=wp.name }).ToListAsync();
+            return await _context.WorkOrderPriority.OrderByDescending(wp => wp.priority).Select(wp => new WorkOrderPriorityViewModel() { value = wp.id_work_order_priority, label=wp.name }).ToListAsync();
         }
 
     }
