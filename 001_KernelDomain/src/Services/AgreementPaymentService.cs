@@ -245,12 +245,10 @@ namespace Kernel.Domain.Services
         public async Task<List<ListAgreementPayment>> List(int id_agreement, int number_period)
         {
 
-            // Take is applied before OrderBy, so the periods picked follow the database's default
-            // order, not id order.
             var list = await _context.AgreementPeriod
                 .Where(x => x.id_agreement == id_agreement)
-                .Take(number_period)
                 .OrderBy(x => x.id_agreement_period)
+                .Take(number_period)
                 .ToListAsync();
 
             // Last throws when the agreement has no periods or number_period is zero or less.
