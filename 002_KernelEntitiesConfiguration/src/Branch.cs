@@ -21,7 +21,7 @@ namespace Kernel.Entities.Configuration
         public int? id_external { get; set; }
         [Required]
         public string name { get; set; }
-        public string code { get; set; }
+        public string? code { get; set; }
         [Required]
         public string number_phone { get; set; }
         [Required]
@@ -34,13 +34,13 @@ namespace Kernel.Entities.Configuration
         /// Postal code stored as an int, so any leading zero is lost.
         /// </summary>
         public int? cp { get; set; }
-        public string url { get; set; }
+        public string? url { get; set; }
         /// <summary>
         /// logo, certificate, image_firm and background_image are optional and hold string
         /// references per branch.
         /// </summary>
         public string? logo { get; set; }
-        public string name_responsible { get; set; }
+        public string? name_responsible { get; set; }
         public string? certificate { get; set; }
         public string? image_firm { get; set; }
         /// <summary>

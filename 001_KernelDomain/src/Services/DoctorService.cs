@@ -163,7 +163,7 @@ namespace Kernel.Domain.Services
 
             // Verify if exists doctor with that name
             var nameLower = model.name.ToLower();
-            var doctor_verify = await _context.Doctor.FirstOrDefaultAsync(x => x.name == nameLower);
+            var doctor_verify = await _context.Doctor.FirstOrDefaultAsync(x => x.name.ToLower() == nameLower);
             // The doctor's own current record is excluded, so saving a doctor under an unchanged
             // name does not conflict.
             if (doctor_verify != null && doctor_verify.id_doctor != doctor.id_doctor)

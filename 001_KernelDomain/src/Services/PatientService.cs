@@ -96,7 +96,7 @@ namespace Kernel.Domain.Services
             // message names the holder when the row can be loaded.
             if (model.cardnumber != null)
             {
-                var uuidExist = await _context.Patients.AnyAsync(p => p.unique_uuid.ToUpper() == model.cardnumber.Trim(trims));
+                var uuidExist = await _context.Patients.AnyAsync(p => p.unique_uuid.ToUpper() == model.cardnumber.Trim(trims).ToUpper());
                 if (uuidExist)
                 {
                     var patient = await _context.Patients.Where(b => b.unique_uuid == model.cardnumber.Trim(trims)).FirstOrDefaultAsync();
