@@ -20,6 +20,8 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 // Services, one group per part of the program; each joins as its files build.
 
 // -- access and users (issue 20)
+// AccessService reads the API description through ISwaggerProvider, whose generator needs the API explorer.
+builder.Services.AddEndpointsApiExplorer();
 builder.Services.AddScoped<IAccessService, AccessService>();
 builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
 builder.Services.AddScoped<ILogService, LogService>();

@@ -149,7 +149,7 @@ namespace Kernel.Domain.Services
 
                     var JWToken = JsonConvert.DeserializeObject<JTWInfo>(
                     Encoding.UTF8.GetString(
-                        Convert.FromBase64String(
+                        Microsoft.IdentityModel.Tokens.Base64UrlEncoder.DecodeBytes(
                             jwt.Split(".")[1])));
 
                     //take user id

@@ -12,7 +12,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using System.IdentityModel.Tokens.Jwt;
-using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
@@ -254,7 +253,8 @@ namespace Kernel.Domain.Services
         {
             if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password))
                 return null;
-            var response = await _http.PostAsJsonAsync(_config["HTDS:SignInUrl"].TrimEnd('/') + "/login", new { user, password });
+            var response = await _http.PostAsync(_config["HTDS:SignInUrl"].TrimEnd('/') + "/login",
+                new StringContent(JsonConvert.SerializeObject(new { user, password }), Encoding.UTF8, "application/json"));
             if (!response.IsSuccessStatusCode)
                 return null;
             var employee = JsonConvert.DeserializeObject<BaseRespuesta>(await response.Content.ReadAsStringAsync()).user;
