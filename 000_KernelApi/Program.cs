@@ -30,6 +30,26 @@ builder.Services.AddScoped<IUserService, UserService>();
 
 
 // -- simple catalogs (issue 6)
+builder.Services.AddScoped<IAreaService, AreaService>();
+builder.Services.AddScoped<IDepartamentService, DepartamentService>();
+builder.Services.AddScoped<IMaterialService, MaterialService>();
+builder.Services.AddScoped<IPayMethodService, PayMethodService>();
+builder.Services.AddScoped<IPreparationTypeTransportService, PreparationTypeTransportService>();
+builder.Services.AddScoped<IPrinterPointService, PrinterPointService>();
+builder.Services.AddScoped<IProcessService, ProcessService>();
+builder.Services.AddScoped<IReturnReasonService, ReturnReasonService>();
+builder.Services.AddScoped<IRoomService, RoomService>();
+builder.Services.AddScoped<ISellerService, SellerService>();
+builder.Services.AddScoped<ISpecialtyService, SpecialtyService>();
+builder.Services.AddScoped<ISpecimenOriginService, SpecimenOriginService>();
+builder.Services.AddScoped<ISpecimenProvenanceService, SpecimenProvenancesService>();
+builder.Services.AddScoped<ISpecimenService, SpecimenService>();
+builder.Services.AddScoped<ISubSectionService, SubSectionService>();
+builder.Services.AddScoped<ITimeService, TimeService>();
+builder.Services.AddScoped<ITransportService, TransportService>();
+builder.Services.AddScoped<ITypePrecodedTextService, TypePrecodedTextService>();
+builder.Services.AddScoped<ITypeTransportService, TypeTransportService>();
+builder.Services.AddScoped<IUnitService, UnitService>();
 
 
 // -- machines, racks, prices, read-only lists, CFDI catalogs (issue 7)

@@ -8,7 +8,7 @@ namespace Kernel.Entities.Configuration
         public DateTime automatic_validate { get; set; }
         public DateTime automatic_validate_all { get; set; }
         public string? code { get; set; }
-        public int id_section { get; set; }
+        public int? id_section { get; set; }
         public bool is_operative { get; set; }
         public string? name { get; set; }
         public bool without_treatment { get; set; }
