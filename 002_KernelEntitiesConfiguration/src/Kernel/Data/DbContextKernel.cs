@@ -502,6 +502,16 @@ namespace Kernel.Data
             modelBuilder.Entity<Role>().HasQueryFilter(x => x.deleted_at == null);
             modelBuilder.Entity<RoleView>().HasQueryFilter(x => x.deleted_at == null);
             modelBuilder.Entity<UserRole>().HasQueryFilter(x => x.deleted_at == null);
+
+            // Tables the exam pieces read (issues 9, 10, 16): mobile capture sections and order, alert texts by price.
+            modelBuilder.Entity<AnalyteRangeAlertText>().HasKey(x => x.id_analyte_range_alert_text);
+            modelBuilder.Entity<AnalyteSection>().HasKey(x => x.id_analyte_section);
+            modelBuilder.Entity<ExamSection>().HasKey(x => x.id_exam_section);
+            modelBuilder.Entity<Finding>().HasKey(x => x.id_finding);
+            modelBuilder.Entity<ProfileAnalyte>().HasKey(x => x.id_profile_analyte);
+            modelBuilder.Entity<ProfileAnalyteAlertText>().HasKey(x => x.id_profile_analyte_alert_text);
+            modelBuilder.Entity<TypePrecodedTextPositive>().HasKey(x => x.id_type_precoded_text_positive);
+            modelBuilder.Entity<TypePrecodedTextPositiveAlertText>().HasKey(x => x.id_type_precoded_text_positive_alert_text);
         }
     }
 }
