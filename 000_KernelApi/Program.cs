@@ -50,6 +50,9 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 
 
 // -- tickets, stickers, results, e-mail (issue 15)
+builder.Services.AddScoped<IEmailService, EmailService>();
+builder.Services.AddScoped<IStickerService, StickerService>();
+builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
 
 // -- result capture and validation (issue 16)
@@ -65,6 +68,9 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 
 
 // -- reports, partner API, lock test (issue 21)
+builder.Services.AddScoped<IReportsService, ReportsService>();
+builder.Services.AddScoped<IDalvetixMedicalService, DalvetixMedicalService>();
+builder.Services.AddScoped<TestService>();
 
 
 var app = builder.Build();

@@ -49,9 +49,9 @@ namespace Kernel.Domain.Services
         }
         private async Task<string> LoadDataPrintChart(int id_patient, int id_exam, int id_analyte)
         {
-            List<ChartLineViewModel> array_analjson = new List<ChartLineViewModel>();
+            List<ChartPointViewModel> array_analjson = new List<ChartPointViewModel>();
             List<ChartDataDataSetsViewModel> datasets = new List<ChartDataDataSetsViewModel>();
-            ChartOptions options = new ChartOptions();
+            ChartOptions options = new ChartOptions { scales = new ChartScales() };
             List<string> labels = new List<string>();
             List<float> data = new List<float>();
             // Counts the points added so far. It also indexes the series colour table and suffixes
@@ -59,24 +59,24 @@ namespace Kernel.Domain.Services
             int indexcolor = 0;
             // Work orders are ordered by creation time, so the labels and points run in
             // chronological order. Each work order adds at most one point.
-            List<WorkOrder> result_work_order = await _context.WorkOrder.Where(x => x.id_patient == id_patient).Where(x => x.is_deleted == 0).OrderBy(x => x.created_at).ToListAsync();
+            List<WorkOrder> result_work_order = await _context.WorkOrder.Where(x => x.id_patient == id_patient).Where(x => x.deleted_at == null).OrderBy(x => x.created_at).ToListAsync();
             foreach (WorkOrder workOrder in result_work_order)
             {
                 // Only the exam row with the highest id in each work order is used.
-                WorkOrderExam result_work_order_exam = await _context.WorkOrderExam.Where(x => x.id_work_order == workOrder.id).Where(x => x.id_exam == id_exam).OrderBy(x => x.id).LastOrDefaultAsync();
+                WorkOrderExam result_work_order_exam = await _context.WorkOrderExam.Where(x => x.id_work_order == workOrder.id_work_order).Where(x => x.id_exam == id_exam).OrderBy(x => x.id_work_order_exam).LastOrDefaultAsync();
                 if (result_work_order_exam != null)
                 {
                     // Likewise, only the latest result of that exam is considered.
-                    WorkOrderExamResult result_work_order_exam_result = await _context.WorkOrderExamResult.Where(x => x.id_work_order_exam == result_work_order_exam.id).OrderBy(x => x.id).LastOrDefaultAsync();
+                    WorkOrderExamResult result_work_order_exam_result = await _context.WorkOrderExamResult.Where(x => x.id_work_order_exam == result_work_order_exam.id_work_order_exam).OrderBy(x => x.id_work_order_exam_result).LastOrDefaultAsync();
                     if (result_work_order_exam_result != null)
                     {
-                        WorkOrderExamAnalyte result_work_order_exam_analyte = await _context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == result_work_order_exam_result.id).Where(x => x.id_analyte == id_analyte).Where(x => x.id_user_validation != null).OrderByDescending(x => x.id).LastOrDefaultAsync();
+                        WorkOrderExamAnalyte result_work_order_exam_analyte = await _context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == result_work_order_exam_result.id_work_order_exam_result).Where(x => x.id_analyte == id_analyte).Where(x => x.id_user_validation != null).OrderByDescending(x => x.id_work_order_exam_analyte).LastOrDefaultAsync();
                         if (result_work_order_exam_analyte != null)
                         {
-                            Analyte result_analyte = await _context.Analyte.Where(x => x.id == id_analyte).Where(x => x.is_deleted == 0).SingleOrDefaultAsync();
-                            array_analjson.Add(new ChartLineViewModel
+                            Analyte result_analyte = await _context.Analytes.Where(x => x.id_analyte == id_analyte).SingleOrDefaultAsync();
+                            array_analjson.Add(new ChartPointViewModel
                             {
-                                id_analj = "analj_" + result_work_order_exam_analyte.id.ToString() + "_" + indexcolor,
+                                id_analj = "analj_" + result_work_order_exam_analyte.id_work_order_exam_analyte.ToString() + "_" + indexcolor,
                                 created_at = workOrder.created_at,
                                 color = CommonConstants.SeriesAnalytesColors[indexcolor]
                             });
@@ -84,7 +84,7 @@ namespace Kernel.Domain.Services
                             // form, so its format follows the current culture.
                             labels.Add(workOrder.created_at.Date.ToString().Split(' ')[0]);
                             // The value is narrowed to float for the chart data.
-                            data.Add((float)result_work_order_exam_analyte.value);
+                            data.Add((float)result_work_order_exam_analyte.number);
                             indexcolor++;
                         }
                     }
@@ -104,7 +104,7 @@ namespace Kernel.Domain.Services
             options.scales.y.max = 15;
             options.scales.y.grid.color = "rgba(201, 203, 207, 0.3)";
             options.scales.x.grid.color = "rgba(201, 203, 207, 0.3)";
-            ChartData chart = new ChartData();
+            ChartLineViewModel chart = new ChartLineViewModel { data = new ChartData() };
             chart.type = "line";
             chart.data.datasets = datasets;
             chart.data.labels = labels;

@@ -89,13 +89,13 @@ namespace Kernel.Domain.Services
                     if (ban == 1)
                     {
                         //generar logs
-                        await UpdateLogs((int)TransactionLogs.PrintPreview, _test.id_work_order_exam,id_work_order,
+                        await _examService.UpdateLogs((int)TransactionLogs.PrintPreview, _test.id_work_order_exam,id_work_order,
                                  (int)WorkOrderExamStatus.WORKSHEET_GENERATED, _test.id_exam,"N/A", _test.id_exam_method,0,0);
                     }
                     else if (ban == 2)
                     {
                         //generar logs
-                        await UpdateLogs((int)TransactionLogs.RegreseToWorkSheet, _test.id_work_order_exam, id_work_order,
+                        await _examService.UpdateLogs((int)TransactionLogs.RegreseToWorkSheet, _test.id_work_order_exam, id_work_order,
                                  (int)WorkOrderExamStatus.WORKSHEET_GENERATED, _test.id_exam, "N/A", _test.id_exam_method, 0, 0);
                     }
                 }
@@ -187,8 +187,7 @@ namespace Kernel.Domain.Services
                                 else 
                                 {
                                     var listAnalytes = new List<AnalytePrint>();
-                                    listAnalytes = await CreateListAnalytePrint(id_patient,_test.id_exam, 
-                                        _workOrderExamResult.id_work_order_exam_result, patient_birthday, id_gender, _test.curves == null ? false : true, false);
+                                    listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                                     if (listAnalytes.Count > 0)
                                     {
                                         // Within profiles, the first method among printable
@@ -232,7 +231,7 @@ namespace Kernel.Domain.Services
                                     ListMicAntibiogram = null;
                                 }
                                 var ListIsolatedMicroorganims = new List<ListIsolatedMicroorganism>();
-                                ListIsolatedMicroorganims = await CreateListMicBacterium(_test.id_exam, _workOrderExamResult.id_work_order_exam_result);
+                                ListIsolatedMicroorganims = await LoadDataPrintMicro(_workOrderExamResult.id_work_order_exam_result);
                                 // An empty microorganism list is stored as null, so the renderer
                                 // can treat null as "nothing to show".
                                 _indExam.ListIsolatedMicroorganims = ListIsolatedMicroorganims.Count == 0 ? null : ListIsolatedMicroorganims;
@@ -285,8 +284,7 @@ namespace Kernel.Domain.Services
                                 else
                                 { 
                                     var listAnalytes = new List<AnalytePrint>();
-                                    listAnalytes = await CreateListAnalytePrint(id_patient,_test.id_exam, 
-                                        _workOrderExamResult.id_work_order_exam_result, patient_birthday, id_gender, _test.curves == null ? false : true, false);
+                                    listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                                     if (listAnalytes.Count > 0)
                                     {
                                         var getGRMethod = listAnalytes.Where(x => x.id_analyte_references == null && x.print_pdf_analyte == true).GroupBy(x => x.method).FirstOrDefault();
@@ -317,7 +315,7 @@ namespace Kernel.Domain.Services
                                     ListMicAntibiogram = null;
                                 }
                                 var ListIsolatedMicroorganims = new List<ListIsolatedMicroorganism>();
-                                ListIsolatedMicroorganims = await CreateListMicBacterium(_test.id_exam, _workOrderExamResult.id_work_order_exam_result);
+                                ListIsolatedMicroorganims = await LoadDataPrintMicro(_workOrderExamResult.id_work_order_exam_result);
                                 _indExam.ListIsolatedMicroorganims = ListIsolatedMicroorganims.Count == 0 ? null : ListIsolatedMicroorganims;
                                 var referenceValues = await  GetGlobalReferenceValue(_test.id_exam);
                                 _indExam.ListGlobalReferenceValues = referenceValues;
@@ -367,8 +365,7 @@ namespace Kernel.Domain.Services
                             else
                             {
                                 var listAnalytes = new List<AnalytePrint>();
-                                listAnalytes = await CreateListAnalytePrint(id_patient,_test.id_exam, 
-                                            _workOrderExamResult.id_work_order_exam_result, patient_birthday, id_gender, _test.curves == null ? false : true, false);
+                                listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                                 if (listAnalytes.Count > 0)
                                 {
                                     var getGRMethod = listAnalytes.Where(x => x.id_analyte_references == null && x.print_pdf_analyte == true).GroupBy(x => x.method).FirstOrDefault();
@@ -397,7 +394,7 @@ namespace Kernel.Domain.Services
                                 ListMicAntibiogram = null;
                             }
                             var ListIsolatedMicroorganims = new List<ListIsolatedMicroorganism>();
-                            ListIsolatedMicroorganims = await CreateListMicBacterium(_test.id_exam, _workOrderExamResult.id_work_order_exam_result);
+                            ListIsolatedMicroorganims = await LoadDataPrintMicro(_workOrderExamResult.id_work_order_exam_result);
                             _indExam.ListIsolatedMicroorganims = ListIsolatedMicroorganims.Count == 0 ? null : ListIsolatedMicroorganims;
                             var referenceValues = await  GetGlobalReferenceValue(_test.id_exam);
                             _indExam.ListGlobalReferenceValues = referenceValues;
@@ -439,8 +436,7 @@ namespace Kernel.Domain.Services
                         else
                         {
                             var listAnalytes = new List<AnalytePrint>();
-                            listAnalytes = await CreateListAnalytePrint(id_patient,_test.id_exam, 
-                                    _workOrderExamResult.id_work_order_exam_result, patient_birthday, id_gender, _test.curves == null ? false : true, false);
+                            listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                             if (listAnalytes.Count > 0)
                             {
                                 
@@ -477,7 +473,7 @@ namespace Kernel.Domain.Services
                             ListMicAntibiogram = null;
                         }
                         var ListIsolatedMicroorganims = new List<ListIsolatedMicroorganism>();
-                        ListIsolatedMicroorganims = await CreateListMicBacterium(_test.id_exam, _workOrderExamResult.id_work_order_exam_result);
+                        ListIsolatedMicroorganims = await LoadDataPrintMicro(_workOrderExamResult.id_work_order_exam_result);
                         // Unlike in profiles, an empty microorganism list leaves the property
                         // untouched instead of setting it to null.
                         if (ListIsolatedMicroorganims != null && ListIsolatedMicroorganims.Count > 0)

@@ -98,7 +98,7 @@ namespace Kernel.Domain.Services
                                         // Obtiene los análisis del examen
                                         List<AnalytePrint> analytes_ = new List<AnalytePrint>();
                                         // Obtiene lista de análisis del examen
-                                        analytes_ = await CreateListAnalytePrint(work_order.id_patient ?? 0, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                        analytes_ = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), work_order.id_patient ?? 0);
 
                                         // Obtiene el primer método del análisis
                                         var method = analytes_.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -131,7 +131,7 @@ namespace Kernel.Domain.Services
 
                                         // Obtiene bacterias aisladas del examen
                                         List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                                        ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                                        ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
                                         newIndividual.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;
 
                                         individualExam.Add(newIndividual);
@@ -162,7 +162,7 @@ namespace Kernel.Domain.Services
                                         // Obtiene los análisis del examen
                                         List<AnalytePrint> analytes_ = new List<AnalytePrint>();
                                         // Obtiene lista de análisis del examen
-                                        analytes_ = await CreateListAnalytePrint(work_order.id_patient ?? 0, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                        analytes_ = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), work_order.id_patient ?? 0);
 
                                         // Obtiene el primer método del análisis
                                         var method = analytes_.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -194,7 +194,7 @@ namespace Kernel.Domain.Services
 
                                         // Obtiene bacterias aisladas del examen
                                         List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                                        ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                                        ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
                                         newIndividual.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;
 
                                         // Agrega registro al diccionario y lista final
@@ -229,7 +229,7 @@ namespace Kernel.Domain.Services
                                     // Obtiene los análisis del examen
                                     List<AnalytePrint> analytes_ = new List<AnalytePrint>();
                                     // Obtiene lista de análisis del examen
-                                    analytes_ = await CreateListAnalytePrint((int)work_order.id_patient, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                    analytes_ = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), (int)work_order.id_patient);
 
                                     // Obtiene el primer método del análisis
                                     var method = analytes_.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -259,7 +259,7 @@ namespace Kernel.Domain.Services
                                     List<ListGlobalReferenceValue> ListGlobalReferenceValue = await GetGlobalReferenceValue((int)item_examen.id_exam);
                                     newIndividual.ListGlobalReferenceValues = ListGlobalReferenceValue;
                                     List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                                    ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                                    ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
                                     newIndividual.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;
 
                                     // Agrega registro al diccionario y lista final
@@ -297,7 +297,7 @@ namespace Kernel.Domain.Services
                                     List<AnalytePrint> listAnalytePrints = new List<AnalytePrint>();
 
                                     // Obtiene lista de análisis del examen
-                                    listAnalytePrints = await CreateListAnalytePrint(work_order.id_patient ?? 0, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                    listAnalytePrints = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), work_order.id_patient ?? 0);
 
                                     // Obtiene el primer método del análisis
                                     var method = listAnalytePrints.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -326,7 +326,7 @@ namespace Kernel.Domain.Services
 
                                 // Obtiene valores globales de referencia y asigna los microorganismos aislados
                                 List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                                ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                                ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
                                 list_histories.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;
                                 List<ListGlobalReferenceValue> ListGlobalReferenceValue = await GetGlobalReferenceValue((int)item_examen.id_exam);
                                 ListGlobalReferenceValues.AddRange(ListGlobalReferenceValue);
@@ -439,7 +439,7 @@ namespace Kernel.Domain.Services
                                     List<AnalytePrint> analytes_ = new List<AnalytePrint>();
 
                                     // Crea lista de analisis para examen con metodo simple
-                                    analytes_ = await CreateListAnalytePrint((int)work_order.id_patient, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                    analytes_ = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), (int)work_order.id_patient);
 
                                     //Obtener primer metodo del analisis
                                     var method = analytes_.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -475,7 +475,7 @@ namespace Kernel.Domain.Services
 
                                     // Obtiene lista de bacterias aisladas
                                     List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                                    ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                                    ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
 
                                     // Verifica si el examen tiene datos de bacterias aisladas
                                     newIndividual.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;
@@ -513,7 +513,7 @@ namespace Kernel.Domain.Services
                                     List<AnalytePrint> analytes_ = new List<AnalytePrint>();
 
                                     // Crea lista de analisis para examen con metodo simple
-                                    analytes_ = await CreateListAnalytePrint((int)work_order.id_patient, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                    analytes_ = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), (int)work_order.id_patient);
 
                                     // Obtiene el metodo del analisis del examen
                                     var method = analytes_.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -549,7 +549,7 @@ namespace Kernel.Domain.Services
 
                                     // Obtiene lista de bacterias aisladas
                                     List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                                    ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                                    ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
 
                                     // Verifica si el examen tiene datos de bacterias aisladas
                                     newIndividual.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;
@@ -589,7 +589,7 @@ namespace Kernel.Domain.Services
                                 List<AnalytePrint> analytes_ = new List<AnalytePrint>();
 
                                 // Crea lista de analisis para examen con metodo simple
-                                analytes_ = await CreateListAnalytePrint((int)work_order.id_patient, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                analytes_ = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), (int)work_order.id_patient);
 
                                 // Obtiene el metodo del analisis del examen
                                 var method = analytes_.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -625,7 +625,7 @@ namespace Kernel.Domain.Services
 
                                 // Obtiene lista de bacterias aisladas
                                 List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                                ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                                ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
 
                                 // Verifica si el examen tiene datos de bacterias aisladas
                                 newIndividual.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;
@@ -667,7 +667,7 @@ namespace Kernel.Domain.Services
                                 List<AnalytePrint> listAnalytePrints = new List<AnalytePrint>();
 
                                 // Crea lista de analisis para examen con metodo simple
-                                listAnalytePrints = await CreateListAnalytePrint((int)work_order.id_patient, item_examen.id_exam, work_order_exam_result.id_work_order_exam_result, work_order.patient.birthday, work_order.patient.id_gender, item_examen.curves != null ? true : false, false);
+                                listAnalytePrints = await GetAnalytePrint(work_order_exam_result.id_work_order_exam_result, item_examen.id_exam, item_examen.curves != null ? true : false, false, work_order.patient.birthday, work_order.patient.id_gender.GetValueOrDefault(), (int)work_order.id_patient);
 
                                 // Obtiene el metodo del analisis del examen
                                 var method = listAnalytePrints.Where(x => x.id_analyte_references == null && x.print_pdf_analyte).GroupBy(x => x.method).FirstOrDefault();
@@ -699,7 +699,7 @@ namespace Kernel.Domain.Services
 
                             // Obtiene la lista de bacterias aisladas del resultado del examen
                             List<ListIsolatedMicroorganism> ListMicBacte = new List<ListIsolatedMicroorganism>();
-                            ListMicBacte = await CreateListMicBacterium(item_examen.id_exam, work_order_exam_result.id_work_order_exam_result);
+                            ListMicBacte = await LoadDataPrintMicro(work_order_exam_result.id_work_order_exam_result);
 
                             // Verifica si el examen tiene microorganismos aislados y agrega a la lista del examen para imprimir su resultado
                             list_histories2.ListIsolatedMicroorganims = ListMicBacte.Count == 0 ? null : ListMicBacte;

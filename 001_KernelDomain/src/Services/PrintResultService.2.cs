@@ -95,13 +95,13 @@ namespace Kernel.Domain.Services
             List<InformationSample> informationSamples = new List<InformationSample> { };
             // A work order without a patient has no birthday or gender, so the current date and
             // gender 0 are passed in their place.
-            ListTestPrintResults _testResults = await GetProfilesByPrintResults(
+            ListTestPrintResults _testResults = await GetListCapturesPrintNew(
                              _WorkOrder.id_work_order,
                              _WorkOrder.id_patient.GetValueOrDefault(),
                             _WorkOrder.id_patient == null ? DateTime.Now : _WorkOrder.patient.birthday,
-                            _WorkOrder.id_patient == null ? 0 : _WorkOrder.patient.id_gender,
-                            0,
+                            _WorkOrder.id_patient == null ? 0 : _WorkOrder.patient.id_gender.GetValueOrDefault(),
                             is_printed,
+                            0,
                             null);
 
             FirstImpresion = _testResults.FirstImpresion;

@@ -39,7 +39,7 @@ namespace Kernel.Domain.Services
         /// documents or file-type analyte results exist, they are merged into a second PDF, and
         /// that file's name is returned instead. is_printed turns the background on; letter == true
         /// turns it off again for printed copies. ban and is_printed are also passed through to
-        /// GetProfilesByPrintResults.
+        /// GetListCapturesPrintNew.
         /// </summary>
         public async Task<string> MakeResult2(string nim, int ban, bool is_printed, bool? letter = false)
         {
@@ -83,7 +83,7 @@ namespace Kernel.Domain.Services
             var _imgLogo = Path.GetFullPath(Path.Combine(new string[] { "Storage", "Images", "Branches", "Logos", _logo }));
 
             //** Datos para el reporte */
-            var _testResults = await GetProfilesByPrintResults(_work_order.id_work_order, _work_order.id_patient == null ? 0 : (int)_work_order.id_patient, _work_order.patient != null ? _work_order.patient.birthday : DateTime.Now, _work_order.patient == null ? 0 : _work_order.patient.id_gender, ban, is_printed);
+            var _testResults = await GetListCapturesPrintNew(_work_order.id_work_order, _work_order.id_patient == null ? 0 : (int)_work_order.id_patient, _work_order.patient != null ? _work_order.patient.birthday : DateTime.Now, _work_order.patient == null ? 0 : _work_order.patient.id_gender.GetValueOrDefault(), is_printed, ban, null);
             firstImpresion = _testResults.FirstImpresion;
             //*** configuraciones para el encabezado principal*/
             var view_data_branch = false;

@@ -99,7 +99,7 @@ namespace Kernel.Domain.Services
             List<InformationSample> informationSamples = new List<InformationSample>();
 
             // Fill exams
-            ListTestPrintResults _testResults = await GetProfilesByPrintResults(_WorkOrder.id_work_order, (int)(_WorkOrder.id_patient != null ? _WorkOrder.id_patient : 0), _WorkOrder.id_patient == null ? DateTime.Now : _WorkOrder.patient.birthday, _WorkOrder.id_patient == null ? 0 : _WorkOrder.patient.id_gender, 0, is_printed);
+            ListTestPrintResults _testResults = await GetListCapturesPrintNew(_WorkOrder.id_work_order, (int)(_WorkOrder.id_patient != null ? _WorkOrder.id_patient : 0), _WorkOrder.id_patient == null ? DateTime.Now : _WorkOrder.patient.birthday, _WorkOrder.id_patient == null ? 0 : _WorkOrder.patient.id_gender.GetValueOrDefault(), is_printed, 0, null);
 
             // Check with samples
             if (_testResults.ListExams.Count > 0)

@@ -25,9 +25,11 @@ namespace Kernel.Domain.Services
         readonly IConfiguration _config;
         readonly DbContextKernel _context;
         readonly IEmailService _emailService;
+        readonly IExamService _examService;
 
-        public PrintResultService(DbContextKernel context, IConfiguration config, IEmailService emailService)
+        public PrintResultService(DbContextKernel context, IConfiguration config, IEmailService emailService, IExamService examService)
         {
+            this._examService = examService;
             this._context = context;
             this._config = config;
             this._emailService = emailService;
@@ -85,7 +87,7 @@ namespace Kernel.Domain.Services
             var _imgLogo = System.IO.Path.GetFullPath(System.IO.Path.Combine("Storage", "Images", "Branches", "Logos", logo));
             // Without a patient, today's date serves as birthday and gender 0 is passed, which
             // affects age- and sex-dependent reference ranges.
-            var profilesAndGroups = await GetProfilesByPrintResults(_work_order.id_work_order, _work_order.id_patient.GetValueOrDefault(), _work_order.patient != null ? _work_order.patient.birthday : DateTime.Now, _work_order.patient == null ? 0 : (int)_work_order.patient.id_gender, ban, is_printed, ListExams);
+            var profilesAndGroups = await GetListCapturesPrintNew(_work_order.id_work_order, _work_order.id_patient.GetValueOrDefault(), _work_order.patient != null ? _work_order.patient.birthday : DateTime.Now, _work_order.patient == null ? 0 : (int)_work_order.patient.id_gender, is_printed, ban, ListExams);
             _first_impression_content = profilesAndGroups.FirstImpresion;
 
             bool showFooter = false;

@@ -50,7 +50,7 @@ namespace Kernel.Domain.DTO.Apis.DalvetixMedicalApi
         [Required]
         public int id_work_order { get; set; }
         //datos del paciente  
-        public int id_gender { get; set; }
+        public int? id_gender { get; set; }
         //datos paciente
         [Required]
         public int id_patient { get; set; }
@@ -100,7 +100,7 @@ namespace Kernel.Domain.DTO.Apis.DalvetixMedicalApi
     public class ListPatientTemp
     {
         public int? id_patient { get; set; }
-        public int id_gender { get; set; }
+        public int? id_gender { get; set; }
         public int? id_state { get; set; }
         public int? id_municipality { get; set; }
         public string paternal_surname { get; set; }

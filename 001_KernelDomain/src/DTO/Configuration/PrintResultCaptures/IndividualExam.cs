@@ -21,7 +21,7 @@ namespace Kernel.Domain.DTO.Configuration.PrintResultCaptures
         /// <summary>
         /// Print order within the profile.
         /// </summary>
-        public int position_print { get; set; }
+        public int? position_print { get; set; }
         public string release_user { get; set; }
         /// <summary>
         /// Starts the exam on a new page.

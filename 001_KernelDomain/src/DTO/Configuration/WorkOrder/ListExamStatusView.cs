@@ -10,6 +10,7 @@ namespace Kernel.Domain.DTO.Configuration.WorkOrder
         public string name { get; set; }
         public int? id_estatus { get; set; }
         public int? id_work_order_exam { get; set; }
+        public int? id_work_order_profile { get; set; }
         public bool check_box { get; set; }
     }
 }

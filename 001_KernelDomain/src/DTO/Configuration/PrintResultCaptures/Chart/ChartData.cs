@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart
 {
@@ -25,5 +26,7 @@ namespace Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart
         /// </summary>
         public List<float> data { get; set; }
         public bool fill { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public int? pointRadius { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public string pointBackgroundColor { get; set; }
     }
 }

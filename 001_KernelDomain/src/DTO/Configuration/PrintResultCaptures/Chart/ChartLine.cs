@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart
 {
 
@@ -21,6 +23,36 @@ namespace Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart
         /// plugin is loaded on the page.
         /// </summary>
         public OptionsPlugins plugins { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public ChartScales scales { get; set; }
+    }
+
+    /// <summary>
+    /// One point of an analyte's history: the analyte row it comes from, the order's date and the
+    /// point's colour.
+    /// </summary>
+    public class ChartPointViewModel
+    {
+        public string id_analj { get; set; }
+        public DateTime created_at { get; set; }
+        public string color { get; set; }
+    }
+
+    public class ChartScales
+    {
+        public ChartAxis x { get; set; } = new ChartAxis();
+        public ChartAxis y { get; set; } = new ChartAxis();
+    }
+
+    public class ChartAxis
+    {
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public int? min { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public int? max { get; set; }
+        public ChartGrid grid { get; set; } = new ChartGrid();
+    }
+
+    public class ChartGrid
+    {
+        public string color { get; set; }
     }
 
     public class OptionsLegendModel
