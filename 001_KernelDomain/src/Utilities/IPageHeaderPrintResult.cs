@@ -141,7 +141,8 @@ namespace Kernel.Domain.Utilities
             // The QR cell spans five rows in the third column, so the remaining cells fill the
             // first two columns in pairs: code/reception, patient/print, doctor/reprint,
             // client/sex.
-            tableheaderdata.AddCell(new PdfPCell(imgPDF) { Border = 0, Rowspan = 5, PaddingBottom = 15f, HorizontalAlignment = 1 });
+            // Fitted into its cell: the LGPL port of iTextSharp draws no unfitted image that spans rows.
+            tableheaderdata.AddCell(new PdfPCell(imgPDF, true) { Border = 0, Rowspan = 5, PaddingBottom = 15f, HorizontalAlignment = 1 });
             tableheaderdata.AddCell(new PdfPCell(new Phrase("Paciente: " + _configHeaderPrint._name_patient, font5)) { Border = 0, PaddingTop = 1.5f, HorizontalAlignment = PdfPCell.ALIGN_LEFT });
             tableheaderdata.AddCell(new PdfPCell(new Phrase("Impresión: " + first_impresion, font7)) { Border = 0, PaddingTop = 1.5f, HorizontalAlignment = PdfPCell.ALIGN_LEFT });
             tableheaderdata.AddCell(new PdfPCell(new Phrase("Médico: " + _configHeaderPrint._name_doctor, font8)) { Border = 0, PaddingTop = 1.5f, HorizontalAlignment = PdfPCell.ALIGN_LEFT });
