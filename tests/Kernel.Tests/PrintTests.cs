@@ -2,7 +2,9 @@ using System.Drawing;
 using HtmlAgilityPack;
 using Kernel.Data;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Exceptions;
 using Kernel.Entities.Configuration;
+using Kernel.Entities.Configuration.Micro;
 using Kernel.Entities.Security;
 using UglyToad.PdfPig;
 using Xunit;
@@ -73,5 +75,51 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var text = PdfText(file);
         foreach (var expected in new[] { "Lucia Perez Gomez", "Dr. Ramon Soto", "QUIMICA SANGUINEA", "Glucosa", "120.5", "mg/dL", "70 - 100", "Hiperglucemia", "NOTA: en ayunas", "Referencia global de quimica" })
             Assert.Contains(expected, text);
+    }
+
+    [Fact]
+    public async Task MakeResult2_paints_the_same_results_and_an_unknown_nim_is_not_found()
+    {
+        await ReleasedOrder(factory, "R1002");
+        var text = PdfText(Path.Combine("Storage", "Temp", await factory.Call<IPrintResultService, string>(s => s.MakeResult2("R1002", 0, false))));
+        foreach (var expected in new[] { "Lucia Perez Gomez", "QUIMICA SANGUINEA", "Glucosa", "120.5", "mg/dL", "70 - 100", "Hiperglucemia" })
+            Assert.Contains(expected, text);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrintResultService, string>(s => s.MakeResult("NOPE", 0)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrintResultService, string>(s => s.MakeResult2("NOPE", 0, false)));
+    }
+
+    [Fact]
+    public async Task MakeResultMicrobiology_prints_the_sample_and_its_isolated_bacterium()
+    {
+        var order = await ReleasedOrder(factory, "M2001");
+        await factory.Data(db =>
+        {
+            var o = db.WorkOrder.Single(x => x.id_work_order == order.id_work_order);
+            o.is_micro = true;
+            var woe = db.WorkOrderExam.Single(x => x.id_work_order == o.id_work_order);
+            woe.detail_sample = db.Row(new DetailSample { observations = "Muestra refrigerada",
+                QuoterTypeSample = new QuoterTypeSamples { folio = "F-77", Quoter = new Quoter { code = "COT-77" } } });
+            var result = db.WorkOrderExamResult.Single(x => x.id_work_order_exam == woe.id_work_order_exam);
+            db.Row(new WorkOrderExamAnalyte { id_work_order_exam_result = result.id_work_order_exam_result, text = "Abundante", id_user_validation = result.id_user,
+                Bacterium = new Bacterium { bacterium = "Escherichia coli", gram = "neg", Morphology = new Morphology { morphology = "bacilo" } } });
+            return db.SaveChangesAsync();
+        });
+        foreach (var make in new Func<IPrintResultService, Task<string>>[] { s => s.MakeResultMicrobiology("M2001"), s => s.MakeResultMicrobiologySanitary("M2001") })
+        {
+            var text = PdfText(Path.Combine("Storage", "Temp", await factory.Call(make)));
+            foreach (var expected in new[] { "COT-77", "Escherichia coli", "Abundante", "Glucosa", "120.5" })
+                Assert.Contains(expected, text);
+        }
+    }
+
+    [Fact]
+    public async Task Medical_results_need_the_orders_password()
+    {
+        await ReleasedOrder(factory, "R1003");
+        var view = await factory.Call<IPrintResultService, Kernel.Domain.DTO.Configuration.PrintResultCaptures.MedicalResultsView>(s => s.get_MedicalResults("R1003", "PR1003"));
+        var analyte = Assert.Single(Assert.Single(view.lista_examenes).listAnalytes);
+        Assert.Equal(("Lucia Perez Gomez", "120.5", "danger", "70 - 100"), (view.WorkOrderPrintResultCaptureView.name_patient, analyte.result, analyte.alert, analyte.range));
+        Assert.Equal(new[] { "Hiperglucemia" }, analyte.text_alerts);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrintResultService, Kernel.Domain.DTO.Configuration.PrintResultCaptures.MedicalResultsView>(s => s.get_MedicalResults("R1003", "wrong")));
     }
 }

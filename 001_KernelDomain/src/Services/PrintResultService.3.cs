@@ -44,9 +44,9 @@ namespace Kernel.Domain.Services
         public async Task<string> MakeResult2(string nim, int ban, bool is_printed, bool? letter = false)
         {
             var is_alertResult = false;
-            // Both the layout checks and the chart image service use the same configured host.
+            // The configured host picks the layout; charts come from the chart server, as in PaintResultsInPdf.
             string serverUlr = _config["Server:UrlHost"].ToString();
-            string urlChartServer = _config["Server:UrlHost"].ToString();
+            string urlChartServer = _config["Server:ChartServer"].ToString();
             string firstImpresion = "";
             List<string> documentsAnalytesFiles = new List<string>();
 
