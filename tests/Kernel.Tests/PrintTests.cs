@@ -2,7 +2,10 @@ using System.Drawing;
 using HtmlAgilityPack;
 using Kernel.Data;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
+using Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart;
 using Kernel.Domain.Exceptions;
+using Newtonsoft.Json;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
 using Kernel.Entities.Security;
@@ -116,10 +119,67 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
     public async Task Medical_results_need_the_orders_password()
     {
         await ReleasedOrder(factory, "R1003");
-        var view = await factory.Call<IPrintResultService, Kernel.Domain.DTO.Configuration.PrintResultCaptures.MedicalResultsView>(s => s.get_MedicalResults("R1003", "PR1003"));
+        var view = await factory.Call<IPrintResultService, MedicalResultsView>(s => s.get_MedicalResults("R1003", "PR1003"));
         var analyte = Assert.Single(Assert.Single(view.lista_examenes).listAnalytes);
         Assert.Equal(("Lucia Perez Gomez", "120.5", "danger", "70 - 100"), (view.WorkOrderPrintResultCaptureView.name_patient, analyte.result, analyte.alert, analyte.range));
         Assert.Equal(new[] { "Hiperglucemia" }, analyte.text_alerts);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrintResultService, Kernel.Domain.DTO.Configuration.PrintResultCaptures.MedicalResultsView>(s => s.get_MedicalResults("R1003", "wrong")));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrintResultService, MedicalResultsView>(s => s.get_MedicalResults("R1003", "wrong")));
+    }
+
+    [Fact]
+    public async Task Analyte_lines_take_their_range_alerts_and_observations_from_the_validated_captures()
+    {
+        var order = await ReleasedOrder(factory, "R1004");
+        var (result, gender) = await factory.Data(db =>
+        {
+            var r = db.WorkOrderExamResult.Single(x => x.WorkOrderExam.id_work_order == order.id_work_order);
+            var g = db.Patients.Single(x => x.id_patient == order.id_patient).id_gender!.Value;
+            var urea = db.Row(new Analyte { id_exam = r.id_exam, name = "Urea", unit = "mg/dL", print = true, position = 2 });
+            var range = db.Row(new AnalyteAgeGenderRange { id_analyte = urea.id_analyte, id_gender = g, days_from = 0, days_to = 60000, is_active = true });
+            db.Row(new AnalyteNumberAlert { id_analyte_age_gender_range = range.id_analyte_age_gender_range, normal_min = 15, normal_max = 40, is_active = true });
+            foreach (var (name, number, text, validated) in new[] { ("Urea", (float?)10, (string?)null, true), ("Nota", null, "Muestra lipemica", true), ("Colesterol", 300f, null, false) })
+                db.Row(new WorkOrderExamAnalyte { id_work_order_exam_result = r.id_work_order_exam_result, number = number, text = text, id_user_validation = validated ? r.id_user : null,
+                    id_analyte = name == "Urea" ? urea.id_analyte : db.Row(new Analyte { id_exam = r.id_exam, name = name, print = true, position = 3 }).id_analyte });
+            return Task.FromResult((r, g));
+        });
+        var lines = await factory.Call<IPrintResultService, List<AnalytePrint>>(s => s.GetAnalytePrint(result.id_work_order_exam_result, result.id_exam, false, false, new DateTime(1990, 5, 1), gender, order.id_patient!.Value));
+
+        Assert.Equal(new[] { "Glucosa", "Urea", "Nota" }, lines.Select(x => x.name));
+        Assert.Equal(("10", "15 - 40", "warning", null, null), (lines[1].result, lines[1].range, lines[1].alert, lines[1].text_alerts, lines[1].url_chart));
+        Assert.Equal(("Muestra lipemica", true, ""), (lines[2].result, lines[2].is_observation, lines[2].range));
+    }
+
+    [Fact]
+    public async Task Print_lists_take_released_exams_stamp_their_first_print_and_follow_the_selection()
+    {
+        var order = await ReleasedOrder(factory, "R1005");
+        Task<ListTestPrintResults> List(bool is_printed, List<ListExamPrintView>? exams = null) =>
+            factory.Call<IPrintResultService, ListTestPrintResults>(s => s.GetListCapturesPrintNew(order.id_work_order, order.id_patient!.Value, new DateTime(1990, 5, 1), 1, is_printed, 0, exams!));
+
+        var preview = await List(false);
+        Assert.Equal("QUIMICA SANGUINEA", Assert.Single(preview.ListExams).name);
+        Assert.NotNull(await factory.Data(db => Task.FromResult(db.WorkOrderExamResult.Single(x => x.WorkOrderExam.id_work_order == order.id_work_order).first_impresion)));
+        Assert.Empty((await List(false, new() { new ListExamPrintView { id_exam = -1 } })).ListExams);
+
+        // Status 6 prints on a preview only.
+        await factory.Data(db =>
+        {
+            db.Row(new Status { id_estatus = 6, name = "Validado" });
+            db.WorkOrderExam.Single(x => x.id_work_order == order.id_work_order).id_estatus_exam = 6;
+            return db.SaveChangesAsync();
+        });
+        Assert.Single((await List(false)).ListExams);
+        Assert.Empty((await List(true)).ListExams);
+    }
+
+    [Fact]
+    public async Task History_chart_plots_the_patients_validated_values()
+    {
+        var order = await ReleasedOrder(factory, "R1006");
+        var analyte = await factory.Data(db => Task.FromResult(db.Analytes.Single(x => x.Exam!.id_exam == db.WorkOrderExam.Single(w => w.id_work_order == order.id_work_order).id_exam)));
+        var chart = JsonConvert.DeserializeObject<ChartLineViewModel>(System.Web.HttpUtility.UrlDecode(
+            await factory.Call<IPrintResultService, string>(s => s.HistoryResultChart(order.id_patient!.Value, analyte.id_exam, analyte.id_analyte))))!;
+        var series = Assert.Single(chart.data.datasets);
+        Assert.Equal(("line", "Glucosa", 120.5f), (chart.type, series.label, Assert.Single(series.data)));
     }
 }
