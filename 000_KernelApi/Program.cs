@@ -106,6 +106,9 @@ builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
 
 // -- tickets, stickers, results, e-mail (issue 15)
+builder.Services.AddScoped<IEmailService, EmailService>();
+builder.Services.AddScoped<IStickerService, StickerService>();
+builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
 
 // -- result capture and validation (issue 16)
@@ -121,6 +124,9 @@ builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
 
 // -- reports, partner API, lock test (issue 21)
+builder.Services.AddScoped<IReportsService, ReportsService>();
+builder.Services.AddScoped<IDalvetixMedicalService, DalvetixMedicalService>();
+builder.Services.AddScoped<TestService>();
 
 
 var app = builder.Build();
