@@ -94,9 +94,16 @@ builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
 
 // -- profiles, quotes, samplings (issue 11)
+builder.Services.AddScoped<IProfileService, ProfileService>();
+builder.Services.AddScoped<IProfilePriceService, ProfilePricesService>();
+builder.Services.AddScoped<IQuoterService, QuoterService>();
+builder.Services.AddScoped<ISamplingService, SamplingService>();
 
 
 // -- agreements, special discounts (issue 12)
+builder.Services.AddScoped<IAgreementService, AgreementService>();
+builder.Services.AddScoped<ICommercialLineService, CommercialLineService>();
+builder.Services.AddScoped<ISpecialDiscountService, SpecialDiscountService>();
 
 
 // -- work orders (issue 13)

@@ -26,7 +26,7 @@ namespace Kernel.Entities.Configuration
         public string? observations { get; set; }
         public string? payment_email { get; set; }
         public string? payment_name { get; set; }
-        public string? payment_periodicity { get; set; }
+        public int? payment_periodicity { get; set; }
         public string? payment_phone { get; set; }
         public float? percentage_credit_limit { get; set; }
         public bool required_invoice_company { get; set; }

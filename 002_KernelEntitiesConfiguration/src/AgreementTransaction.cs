@@ -6,7 +6,7 @@ namespace Kernel.Entities.Configuration
     {
         public int id_agreement_transaction { get; set; }
         public decimal amount { get; set; }
-        public int? id_agreement { get; set; }
+        public int id_agreement { get; set; }
         public int id_agreement_period { get; set; }
         public int? id_return_reason { get; set; }
         public int id_type_agreement_transaction { get; set; }

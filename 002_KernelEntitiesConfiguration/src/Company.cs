@@ -24,6 +24,7 @@ public class Company : ICreate, IUpdate, ISoftDelete
     public bool send_results_pacient {get; set;}
     public string? results_email { get; set; }
     public string? logo { get; set; }
+    public string? phone_number { get; set; }
     public bool microsite {get; set;}
     public string? username {get; set;}
     /// <summary>

@@ -6,9 +6,9 @@ namespace Kernel.Entities.Configuration
     {
         public int id_quoter_exam { get; set; }
         public bool check_specimen { get; set; }
-        public bool check_specimen_date { get; set; }
+        public DateTime? check_specimen_date { get; set; }
         public string? curves { get; set; }
-        public int? id_exam { get; set; }
+        public int id_exam { get; set; }
         public int? id_price { get; set; }
         public int id_quoter { get; set; }
         public int? id_quoter_profile { get; set; }

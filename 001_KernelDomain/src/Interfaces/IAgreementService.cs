@@ -28,7 +28,6 @@ namespace Kernel.Domain.Interfaces
         Task<GetAllAgreementsCompany> GetAllAgreementsByCompany(int id_company);
         Task<List<ReportAgreementStatus>> GetReportAgreementStatus(int id_company);
         Task<PageResult<ListAgreementTest>> ListAgreementTest(int id_agreement, string search, PaginationFilter pagination, int id_branch, int id_commercial_line);
-        Task<PageResult<ListAgreementTest>> GetGridDataTestAgreement();
         Task<GetAllAgreementsCompany> GetAllAgreementsCompany(int id_company);
         Task<ChartExpiredWalletViewModel> GetChartExpiredWallet(int IdAgreement);
         Task<List<AgreementPendingPay>> GetPagosPendientes();

@@ -14,7 +14,6 @@ namespace Kernel.Domain.Interfaces
         Task<List<SearchProfileExam>> ListProfileExam(string query, bool isWorkOrder = false);
         Task<List<SearchProfileSupplies>> ListProfileSupplies(string query, bool isWorkOrder = false);
         Task<ProfileExamViewModel> FindProfileExamFromIdType(int id_profile_exam, string type);
-        Task<FindProfileViewModel> FindProfileId(int id_profile, int id_branch, int id_commercial_line, int id_patient = 0, int id_company = 0, int id_doctor = 0, bool is_membership = false, bool validation_strict = false, bool available_common_discount = true);
         Task DeleteExamProfile(int id_profile, int id_profile_exam);
         Task<List<SearchProfile>> ListProfile(string query);
         Task<string> ProfileValidation(int id_profile, int id_commercial_line);
@@ -22,7 +21,7 @@ namespace Kernel.Domain.Interfaces
         Task<List<ListPricesByRates>> getPriceFromRates(int id_profile);
         Task<string> RecorteCadena(string numero, int id_analyte);
         Task<List<SearchProfileExamCode>> ListProfileExamCode(string query);
-        Task<FindProfileViewModel> FindClient(int id_profile, int id_commercial_line, int id_branch, int id_company, int id_doctor, int id_patient, bool validation_strict);
+        Task<FindProfileViewModel> FindClient(int id_profile, int id_commercial_line, int id_branch, int id_company, int id_doctor, int id_patient, bool validation_strict, bool available_common_discount = true);
         Task<List<ProfileViewModel>> ListProfilesWithExams();
     }
 }

@@ -14,7 +14,7 @@ public partial class AgreementService : IAgreementService
     public async Task<ExamAgreementPriceViewModel> GetInformationExam(int id_exam, int id_branch, int id_commercial_line, int? id_company = null,
         int? id_doctor = null)
     {
-        var infoExam = await _examService.GetPriceFromExam(id_exam, id_branch, id_commercial_line, 0, 0, 0, false, true);
+        var infoExam = await _examService.GetExamByQuote(id_exam, id_branch, id_commercial_line, 0, id_company: 0, id_doctor: 0, is_membership: false, available_common_discount: true);
 
         var listAgreements = await _context.Agreements.Where(x => (id_company != null ? x.id_company == id_company : x.id_doctor == id_doctor) && x.is_global == null).ToListAsync();
         foreach (var item in listAgreements)
@@ -85,7 +85,7 @@ public partial class AgreementService : IAgreementService
         decimal percentage = 0;
         decimal profit_production_price = 0;
 
-        var infoProfile = await _profileService.FindProfileId(id_profile, id_branch, id_commercial_line, 0, 0, 0, false, false, true);
+        var infoProfile = await _profileService.FindClient(id_profile, id_commercial_line, id_branch, 0, 0, 0, false, true);
 
         var listAgreements = await _context.Agreements.Where(x => (id_company != null ? x.id_company == id_company : x.id_doctor == id_doctor) && x.is_global == null).ToListAsync();
         foreach (var item in listAgreements)
@@ -108,7 +108,7 @@ public partial class AgreementService : IAgreementService
         {
             foreach (var _exam in infoProfile.listExams)
             {
-                var infPrice = await _examService.GetPriceFromExam(_exam.id_exam, id_branch, id_commercial_line, 0, 0, 0, false, true);
+                var infPrice = await _examService.GetExamByQuote(_exam.id_exam, id_branch, id_commercial_line, 0, id_company: 0, id_doctor: 0, is_membership: false, available_common_discount: true);
 
                 if (infPrice == null)
                 {

@@ -128,14 +128,14 @@ namespace Kernel.Domain.Services
                     {
                         // The profile must exist and have exams. Either missing one throws, which
                         // aborts the whole listing, including any pending cleanup of later tests.
-                        var profile = await _profileService.FindProfileId((int)newTest.id_profile, id_branch, id_commercial_line, 0, 0, 0, false, false, true);
+                        var profile = await _profileService.FindClient((int)newTest.id_profile, id_commercial_line, id_branch, 0, 0, 0, false, true);
                         if (profile == null)
                             throw new KernelNotFoundException("El perfil seleccionado no se encuentra");
                         if (profile.listExams.Count > 0)
                         {
                             foreach (var exam in profile.listExams)
                             {
-                                var examFound = await _examService.GetPriceFromExam(exam.id_exam, id_branch, id_commercial_line, 0, 0, 0, false, true);
+                                var examFound = await _examService.GetExamByQuote(exam.id_exam, id_branch, id_commercial_line, 0, id_company: 0, id_doctor: 0, is_membership: false, available_common_discount: true);
                                 if (examFound == null)
                                     throw new KernelNotFoundException("Uno de los exámenes del perfil no se encuentra");
                                 // A profile's cost is the sum over its exams of each exam's

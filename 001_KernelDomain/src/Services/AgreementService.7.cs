@@ -30,6 +30,7 @@ namespace Kernel.Domain.Services
 {
     public partial class AgreementService : IAgreementService
     {
+#if AGREEMENT_TEST_DESIGN // Left out of the build: test agreements by state (_agreementTestService, contract_name, beneficiary_count, initial_date, total, State), found nowhere in this program.
         public async Task<PageResult<ListAgreementTest>> GetGridDataTestAgreement()
         {
             // Only test agreements in state 1 are listed, projected to the fields the grid shows
@@ -67,6 +68,7 @@ namespace Kernel.Domain.Services
                 Page = 1
             };
         }
+#endif
         public async Task<GetAllAgreementsCompany> GetAllAgreementsCompany(int id_company)
         {
             var series = new List<decimal>();

@@ -20,14 +20,16 @@ namespace Kernel.Domain.Services
         private readonly IExamService _examService;
         private readonly IProfileService _profileService;
         private readonly IProfilePriceService _profilePriceService;
+        private readonly ICommercialLineService _commercialLineService;
 
-        public AgreementService(DbContextKernel context, IConfiguration config, IExamService examService, IProfileService profileService, IProfilePriceService profilePriceService)
+        public AgreementService(DbContextKernel context, IConfiguration config, IExamService examService, IProfileService profileService, IProfilePriceService profilePriceService, ICommercialLineService commercialLineService)
         {
             _context = context;
             _config = config;
             _examService = examService;
             _profileService = profileService;
             _profilePriceService = profilePriceService;
+            _commercialLineService = commercialLineService;
         }
 
         /// <summary>

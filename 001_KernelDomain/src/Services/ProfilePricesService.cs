@@ -131,7 +131,7 @@ namespace Kernel.Domain.Services
                     .Select(x => x.id_profile)
                     .ToListAsync();
 
-                tempIdProfile.AddRange(temp);
+                tempIdProfile.AddRange(temp.Select(x => (int)x));
             }
 
 

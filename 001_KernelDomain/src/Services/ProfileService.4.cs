@@ -25,7 +25,7 @@ namespace Kernel.Domain.Services
         /// are never evaluated. Missing profile, missing price or missing curve times throw instead
         /// of returning a partial result.
         /// </summary>
-        public async Task<FindProfileViewModel> FindClient(int id_profile, int id_commercial_line, int id_branch, int id_company, int id_doctor, int id_patient, bool validation_strict)
+        public async Task<FindProfileViewModel> FindClient(int id_profile, int id_commercial_line, int id_branch, int id_company, int id_doctor, int id_patient, bool validation_strict, bool available_common_discount = true)
         {
             bool config_iva = Convert.ToBoolean(_config["ConfigPrices:iva"]);
             double value_iva = Convert.ToDouble(_config["ConfigPrices:value"]);

@@ -494,6 +494,7 @@ namespace Kernel.Domain.Services
             return busqueda;            
         }
         
+#if PRICE_LIST_DESIGN // Left out of the build: prices from ExamPrices/Conditions/ExamSeats through IExamService.SearchPrices and ValidityStatus, found nowhere in this program; FindClient does this job.
         //Busca profile por id
         public async Task<FindProfileViewModel> FindProfileId(int id_profile, int id_branch, int id_commercial_line, int id_patient = 0, int id_company = 0, int id_doctor = 0, bool is_membership = false, bool validation_strict = false, bool available_common_discount = true)
         {
@@ -1030,6 +1031,7 @@ namespace Kernel.Domain.Services
                 return result == null;
             }
         }
+#endif
         
         //Método para eliminar un examen de un paquete por id
         public async Task DeleteExamProfile(int id_profile, int id_profile_exam)

@@ -766,7 +766,7 @@ namespace Kernel.Domain.Services
                     // Current prices come from the exam service for the given branch, commercial
                     // line, patient and company. They are returned next to the prices stored in
                     // the quote.
-                    var examFind = await _examService.GetPriceFromExam(exam.id_exam, id_branch, id_commercial_line, id_patient, id_company);
+                    var examFind = await _examService.GetExamByQuote(exam.id_exam, id_branch, id_commercial_line, id_patient, id_company: id_company);
                     var listIndications = await _context.ExamsIndications.Include(x => x.ExamIndication).Where(x => x.id_exam == exam.id_exam).Select(x => new ListExamIndications
                     {
                         id_exam_indication = x.id_exam_indication,
@@ -810,7 +810,7 @@ namespace Kernel.Domain.Services
 
                     // The profile service supplies the current bundle data. The stored curve list
                     // is attached only when it returns a value.
-                    var examFind = await _profileService.FindProfileId(profile.id_profile, id_branch, id_commercial_line, id_patient, id_company);
+                    var examFind = await _profileService.FindClient(profile.id_profile, id_commercial_line, id_branch, id_company, 0, id_patient, false);
                     if (examFind != null)
                     {
                         examFind.listCurvesQuoter = listCurvesQuoter;
@@ -932,7 +932,7 @@ namespace Kernel.Domain.Services
                         {
                             // Patient and company are passed as 0 here, so no patient- or
                             // company-specific prices apply.
-                            var examFind = await _examService.GetPriceFromExam(exam.id_exam, id_branch, id_commercial_line, 0, 0);
+                            var examFind = await _examService.GetExamByQuote(exam.id_exam, id_branch, id_commercial_line, 0, id_company: 0);
                             var listIndications = await _context.ExamsIndications.Include(x => x.ExamIndication).Where(x => x.id_exam == exam.id_exam).Select(x => new ListExamIndications
                             {
                                 id_exam_indication = x.id_exam_indication,
@@ -968,7 +968,7 @@ namespace Kernel.Domain.Services
                                 var price = profile.ProfilePrice.price;
                             }
 
-                            var examFind = await _profileService.FindProfileId(profile.id_profile, id_branch, id_commercial_line, 0, 0);
+                            var examFind = await _profileService.FindClient(profile.id_profile, id_commercial_line, id_branch, 0, 0, 0, false);
                             if (examFind != null)
                             {
                                 examFind.listCurvesQuoter = listCurvesQuoter;

@@ -4,7 +4,7 @@ using Kernel.Domain.DTO.Configuration.Samplings;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
-using Sampling = Kernel.Entities.Configuration.Micro.Sampling;
+using Sampling = Kernel.Entities.Configuration.Sampling;
 using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;
 using System.Data;

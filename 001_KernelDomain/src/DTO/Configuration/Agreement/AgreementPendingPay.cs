@@ -15,5 +15,12 @@ namespace Kernel.Domain.DTO.Configuration.Agreement
         public string payment_email { get;set; }
         public decimal amount { get; set; }
         public string expiration_date { get; set; }
+        public string corporate_reason { get; set; }
+        public decimal amount_with_tax { get; set; }
+        public string group_career { get; set; }
+        public string name_group { get; set; }
+        public string telephone { get; set; }
+        public string limit_date { get; set; }
+        public string email_pay { get; set; }
     }
 }

@@ -17,5 +17,8 @@ namespace Kernel.Domain.DTO.Configuration.Agreement
 
         [Required]
         public List<ChartSeriesViewModel<decimal>> Series { get; set; }
+        public List<WalletViewModel> Expired { get; set; }
+        public List<WalletViewModel> ExpiredToday { get; set; }
+        public List<WalletViewModel> Reminder { get; set; }
     }
 }

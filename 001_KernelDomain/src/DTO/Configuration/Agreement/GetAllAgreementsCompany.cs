@@ -9,5 +9,8 @@ namespace Kernel.Domain.DTO.Configuration.Agreement
     {
         public List<decimal> series { get; set; }
         public List<string> labels { get; set; }
+        public List<Kernel.Entities.Configuration.Agreement> agreements { get; set; }
+        public int total { get; set; }
+        public int totalFiltered { get; set; }
     }
 }

@@ -9,5 +9,7 @@ namespace Kernel.Domain.DTO.Configuration.Agreement
     {
         public string name { get; set; }
         public List<decimal> data { get; set; }
+        public string type_transaction { get; set; }
+        public decimal total { get; set; }
     }
 }

@@ -12,6 +12,7 @@ namespace Kernel.Domain.DTO.Configuration.Profiles
         public string code { get; set; }
         public bool is_critic { get; set; }
         public bool is_curve { get; set; }
+        public int exam_counter { get; set; }
         public IList<ProfileExamViewModel> ProfileExams { get; set; }
         /// <summary>
         /// Holds one entry per commercial line price.

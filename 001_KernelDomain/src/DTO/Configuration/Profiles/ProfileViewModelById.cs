@@ -18,5 +18,6 @@ namespace Kernel.Domain.DTO.Configuration.Profiles
         /// Null when no sampling cost is set.
         /// </summary>
         public decimal? sampling_cost { get; set; }
+        public List<ListProfileExamViewModel> listProfileExams { get; set; }
     }
 }
