@@ -42,7 +42,7 @@ namespace Kernel.Domain.Services
                     decimal saldo = ((cargosk - debe) - (decimal)(100));
                     Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay a = new Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay()
                     {
-                        id_agreement = periodo.id_agreement,
+                        id_agreement = (int)periodo.id_agreement,
                         contract_number = periodo.Agreement.contract_number,
                         name_client = periodo.Agreement.Company.name,
                         financing_method = periodo.Agreement.FinancingMethods.name,
@@ -74,7 +74,7 @@ namespace Kernel.Domain.Services
                         debe = (pagado * (decimal)(-1));
                         Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay b = new Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay()
                         {
-                            id_agreement = periodo.id_agreement,
+                            id_agreement = (int)periodo.id_agreement,
                             contract_number = periodo.Agreement.contract_number,
                             name_client = periodo.Agreement.Company.name,
                             financing_method = periodo.Agreement.FinancingMethods.name,
