@@ -4,11 +4,13 @@ using Kernel.Data;
 using Kernel.Domain.Interfaces;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart;
+using Kernel.Domain.DTO.Configuration.Sticker;
 using Kernel.Domain.Exceptions;
 using Newtonsoft.Json;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
 using Kernel.Entities.Security;
+using MimeKit;
 using UglyToad.PdfPig;
 using Xunit;
 
@@ -47,20 +49,20 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         return string.Join("\n", pdf.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))));
     }
 
-    /// <summary>Every QR code drawn in the PDF, decoded.</summary>
-    public static List<string> PdfQrCodes(string path)
+    /// <summary>Every QR code or bar code drawn in the PDF, decoded.</summary>
+    public static List<string> PdfCodes(string path)
     {
         using var pdf = PdfDocument.Open(path);
         var found = new List<string>();
         foreach (var image in pdf.GetPages().SelectMany(p => p.GetImages()))
         {
-            if (!image.TryGetPng(out var png)) continue;
-            using var bitmap = new Bitmap(new MemoryStream(png));
+            // PNG where PdfPig can make one, else the stream as stored (the JPEGs wkhtmltopdf writes).
+            using var bitmap = new Bitmap(new MemoryStream(image.TryGetPng(out var png) ? png : image.RawBytes.ToArray()));
             var gray = new byte[bitmap.Width * bitmap.Height];
             for (int y = 0; y < bitmap.Height; y++)
                 for (int x = 0; x < bitmap.Width; x++)
                     gray[y * bitmap.Width + x] = (byte)(bitmap.GetPixel(x, y).GetBrightness() * 255);
-            var qr = new ZXing.QrCode.QRCodeReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(
+            var qr = new ZXing.MultiFormatReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(
                 new ZXing.RGBLuminanceSource(gray, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8))));
             if (qr != null) found.Add(qr.Text);
         }
@@ -74,7 +76,7 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var name = await factory.Call<IPrintResultService, string>(s => s.MakeResult("R1001", 0));
 
         var file = Path.Combine("Storage", "Temp", name);
-        Assert.Contains("http://127.0.0.1:5080/consultar-resultados/R1001/PR1001", PdfQrCodes(file));
+        Assert.Contains("http://127.0.0.1:5080/consultar-resultados/R1001/PR1001", PdfCodes(file));
         var text = PdfText(file);
         foreach (var expected in new[] { "Lucia Perez Gomez", "Dr. Ramon Soto", "QUIMICA SANGUINEA", "Glucosa", "120.5", "mg/dL", "70 - 100", "Hiperglucemia", "NOTA: en ayunas", "Referencia global de quimica" })
             Assert.Contains(expected, text);
@@ -181,5 +183,52 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
             await factory.Call<IPrintResultService, string>(s => s.HistoryResultChart(order.id_patient!.Value, analyte.id_exam, analyte.id_analyte))))!;
         var series = Assert.Single(chart.data.datasets);
         Assert.Equal(("line", "Glucosa", 120.5f), (chart.type, series.label, Assert.Single(series.data)));
+    }
+
+    /// <summary>The mail the SMTP sink received with this subject (stubs/mailbox/new).</summary>
+    public static MimeMessage Mail(string subject) =>
+        Directory.GetFiles(Path.Combine(KernelFactory.HostFolder, "..", "stubs", "mailbox", "new"))
+            .Select(f => MimeMessage.Load(f)).Single(m => m.Subject == subject);
+
+    [Fact]
+    public async Task Emails_carry_the_template_the_content_and_their_attachments()
+    {
+        var content = new HtmlDocument();
+        content.LoadHtml("<p>Sus resultados estan listos</p>");
+        var stamp = Guid.NewGuid().ToString("N")[..8];
+        File.WriteAllText(Path.Combine("Storage", "Temp", stamp + ".pdf"), "%PDF-1.4 report");
+        File.WriteAllText(Path.Combine("Storage", "Invoices", stamp + ".pdf"), "%PDF-1.4 invoice");
+        File.WriteAllText(Path.Combine("Storage", "Invoices", stamp + ".xml"), "<cfdi/>");
+
+        await factory.Call<IEmailService>(async s =>
+        {
+            await s.SendEmail(null!, "paciente@localhost", "aviso " + stamp, content.DocumentNode.ChildNodes);
+            await s.SendEmailReport("", "paciente@localhost", "reporte " + stamp, content.DocumentNode.ChildNodes, stamp + ".pdf");
+            await s.SendEmailReportInvoce("", "cliente@localhost", "factura " + stamp, content.DocumentNode.ChildNodes, stamp + ".pdf", stamp + ".xml");
+        });
+
+        var notice = Mail("aviso " + stamp);
+        Assert.Equal(("laboratorio@localhost", "paciente@localhost"), (notice.From.Mailboxes.Single().Address, notice.To.Mailboxes.Single().Address));
+        Assert.Contains("<div class=\"email-body\"><p>Sus resultados estan listos</p></div>", notice.HtmlBody);
+        Assert.Equal(new[] { stamp + ".pdf" }, Mail("reporte " + stamp).Attachments.Select(a => ((MimePart)a).FileName));
+        Assert.Equal(new[] { stamp + ".pdf", stamp + ".xml" }, Mail("factura " + stamp).Attachments.Select(a => ((MimePart)a).FileName));
+        await Assert.ThrowsAsync<FileNotFoundException>(() => factory.Call<IEmailService>(s => s.SendEmail("", "x@localhost", "x", content.DocumentNode.ChildNodes, "missing.html")));
+    }
+
+    [Fact]
+    public async Task Stickers_get_a_page_each_with_the_shortened_name_and_the_bar_code()
+    {
+        var sticker = (string nim, string exam) => new Sticker25X55InfoViewModel { name = "Ana Maria Lopez Garcia Ruiz", nim = nim, codebar = nim + "01", exam_name = exam, branch_name = "MATRIZ", date = "13/12/2026" };
+        var name = await factory.Call<IStickerService, string>(s => Task.FromResult(s.makeSticker25mmX55mm(new() { sticker("S3001", "BIOMETRIA"), sticker("S3001", "ORINA") })));
+
+        var file = Path.Combine("Storage", "Stickers", name);
+        using (var pdf = PdfDocument.Open(file))
+            Assert.Equal(new[] { "BIOMETRIA", "ORINA" }, pdf.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).Select(t =>
+            {
+                Assert.Contains("Ana Maria Lopez G. R.", t);
+                Assert.Contains("S3001", t);
+                return t.Contains("BIOMETRIA") ? "BIOMETRIA" : "ORINA";
+            }));
+        Assert.Equal(new[] { "S300101", "S300101" }, PdfCodes(file));
     }
 }
