@@ -6,8 +6,8 @@ namespace Kernel.Tests;
 
 /// <summary>
 /// Saves a row for a test with the least the schema asks of it: every required text not given is
-/// filled with the column's name, and every required reference not given points at a new row made
-/// the same way.
+/// filled with the column's name, and every required reference not given points at a row of that
+/// table already there, else at a new row made the same way.
 /// </summary>
 public static class LabRows
 {
@@ -31,7 +31,9 @@ public static class LabRows
                 Make(db, fk.PrincipalEntityType, given, depth + 1);
             if (!fk.IsRequired || given != null || prop.GetValue(row) is not (null or 0) || fk.PrincipalEntityType == type)
                 continue;
-            var principal = Make(db, fk.PrincipalEntityType, null, depth + 1);
+            var principal = ((IQueryable<object>)typeof(DbContext).GetMethod(nameof(DbContext.Set), Type.EmptyTypes)!
+                .MakeGenericMethod(fk.PrincipalEntityType.ClrType).Invoke(db, null)!).FirstOrDefault()
+                ?? Make(db, fk.PrincipalEntityType, null, depth + 1);
             prop.SetValue(row, fk.PrincipalKey.Properties[0].PropertyInfo!.GetValue(principal));
         }
         db.Add(row);

@@ -280,7 +280,7 @@ namespace Kernel.Domain.Services
             var nameCompany = await _context.CompanyBusinessNames.Where(x => x.is_default == true).Where(x => x.id_company == model.id_company).Select(x => x.business_name.ToUpper()).FirstOrDefaultAsync();
 
             if (model.send_email)
-                SendEmailStatement(name, model.id_company, nameCompany);
+                SendEmailStatement(name + ".pdf", model.id_company, nameCompany);
 
             return name + ".pdf";
         }
