@@ -87,5 +87,10 @@ namespace Kernel.Domain.Interfaces
         Task<List<PrecodedTextCapture>> GetPrecodedTexts(int id_analyte);
         Task<List<PrecodedTextCapture>> GetAvailablesPrecodedText(int id_analyte);
         Task CreateOrUpdateAvailables(CreateOrUpdateAvailable model);
+
+        // agreement lookups from exams (issue 12)
+        Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetAgreementFromCompany(int id_company, int examProfile, string type);
+        Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetExistAgreement(int id_company, int id_doctor, int id_exam);
+        Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetEpsConvenioHealthParams(int id_company, int id_doctor, int id_exam);
     }
 }

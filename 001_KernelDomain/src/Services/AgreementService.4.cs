@@ -656,7 +656,7 @@ namespace Kernel.Domain.Services
         public async Task<List<AgreementPendingPay>> ListAgreementsPendingPay()
         {
             List<AgreementPendingPay> lstAgreement = new List<AgreementPendingPay>();
-            var lstOfAgreements = await _context.Agreements.Where(x => x.status == true).ToListAsync();
+            var lstOfAgreements = await _context.Agreements.Include(x => x.Company).Where(x => x.status == true).ToListAsync();
             var originalDayOfMonth = 0;
 
             foreach (var agreement in lstOfAgreements)

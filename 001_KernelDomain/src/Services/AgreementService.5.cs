@@ -276,7 +276,7 @@ namespace Kernel.Domain.Services
         /// present.
         /// </summary>
         private async Task<List<ReportSeriesAgreementStatus>> getCurrentBalance(int id_agreement){
-            var series = _context.AgreementTransaction.Where(a => a.id_agreement == id_agreement)
+            var series = _context.AgreementTransaction.Include(a => a.TypeAgreementTransactions).Where(a => a.id_agreement == id_agreement).AsEnumerable()
                 .GroupBy(a => a.id_type_agreement_transaction)
                 .SelectMany(t => new List<ReportSeriesAgreementStatus>{ new ReportSeriesAgreementStatus{
                     // The group is keyed by type id, so the name of its first row stands for the

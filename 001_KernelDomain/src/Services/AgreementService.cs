@@ -45,7 +45,7 @@ namespace Kernel.Domain.Services
             // Looks up any agreement that already uses the requested contract number. A match
             // counts only when it belongs to a different agreement than the one being edited.
             var agreementContract = await _context.Agreements.Where(a => a.contract_number == model.contract_number).FirstOrDefaultAsync();
-            if (agreementContract != null && agreementContract.id_agreement != agreementContract.id_agreement)
+            if (agreementContract != null && agreementContract.id_agreement != model.id_agreement)
             {
                 throw new KernelNotFoundException();
             }
