@@ -485,7 +485,7 @@ namespace Kernel.Domain.Services
             foreach (var item in model.ListQuoterTests)
             {
                 //Si es un perfil
-                if (item.id_quoter_profile == null || item.id_quoter_profile == 0)
+                if (item.id_profile != null && (item.id_quoter_profile == null || item.id_quoter_profile == 0))
                 {
                     //Consulto si es un perfil
                     var profile = await _context.Profiles.Where(x => x.id_profile == item.id_profile).FirstOrDefaultAsync();
@@ -574,7 +574,7 @@ namespace Kernel.Domain.Services
                 }
 
                 //Hacer la actualización de la cotización
-                else
+                else if (item.id_profile != null)
                 {
                     //Busco la cotización del perfil
                     var quoterProfile = await _context.QuoterProfile.Where(x => x.id_quoter_profile == item.id_quoter_profile).FirstOrDefaultAsync();
@@ -632,7 +632,7 @@ namespace Kernel.Domain.Services
                 }
 
                 //Si es un examen
-                if (item.id_quoter_exam == null || item.id_quoter_exam == 0)
+                if (item.id_exam != null && (item.id_quoter_exam == null || item.id_quoter_exam == 0))
                 {
                     var is_imagenology = false;
                     //Busco el examen en la base de datos
@@ -669,7 +669,7 @@ namespace Kernel.Domain.Services
                     }
 
                 }
-                else
+                else if (item.id_exam != null)
                 {
                     var quoterExam = await _context.QuoterExam.Where(x => x.id_quoter_exam == item.id_quoter_exam).FirstOrDefaultAsync();
                     if (quoterExam != null)
