@@ -14,7 +14,7 @@ namespace Kernel.Entities.Configuration
         public int? id_analyte_group { get; set; }
         public int? id_analyte_references { get; set; }
         public int id_exam { get; set; }
-        public int id_info_analyte { get; set; }
+        public int? id_info_analyte { get; set; }
         public int? id_info_analyte_alt { get; set; }
         public int? id_mic_bacterium { get; set; }
         public int? id_type_analyte { get; set; }

@@ -21,7 +21,7 @@ public class ExamMethod : ICreate, IUpdate, ISoftDelete
     /// <summary>
     /// Not nullable, unlike id_method, so every exam method needs an app code method.
     /// </summary>
-    public int id_app_code_method {get; set;}
+    public int? id_app_code_method {get; set;}
     public int? id_method {get; set;}
     public bool is_active {get; set;}
 

@@ -9,7 +9,7 @@ namespace Kernel.Entities.Configuration
 		public int id_info_analyte { get; set; }
 		public string name { get; set; }
 		public string code { get; set; }
-		public string app_code { get; set; }
+		public string? app_code { get; set; }
 		public bool is_interfaced { get; set; }
 		public bool is_analyte { get; set; }
         public DateTime created_at { set; get; }

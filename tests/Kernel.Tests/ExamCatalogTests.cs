@@ -1,5 +1,7 @@
 using System.Text;
+using Kernel.Domain.DTO.Configuration.AppCodes;
 using Kernel.Domain.DTO.Configuration.Exams;
+using Kernel.Domain.DTO.Configuration.InfoAnalytes;
 using Kernel.Domain.DTO.Configuration.Selects;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
@@ -7,6 +9,11 @@ using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
 using Microsoft.AspNetCore.Http;
 using Xunit;
+using Ind = Kernel.Domain.DTO.Configuration.ExamIndications;
+using Lab = Kernel.Domain.DTO.Configuration.ExternalLaboratories;
+using LabTest = Kernel.Domain.DTO.Configuration.ExternalLaboratoryTests;
+using Maq = Kernel.Domain.DTO.Configuration.ExamBranchesMaquila;
+using Met = Kernel.Domain.DTO.Configuration.ExamMethods;
 
 namespace Kernel.Tests;
 
@@ -46,7 +53,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(0, (await Exam(s => s.GetExam(-1))).id_exam);
         Assert.Equal("No se ha concluido el proceso de configuración del examen seleccionado: GLUCOSA GLU", (await Exam(s => s.Get(exam.id_exam))).validation);
 
-        var page = await Exam(s => s.List(new IPaginationUtility { EnablePagination = true }, search: "GLU"));
+        var page = await Exam(s => s.List(new IPaginationUtility { EnablePagination = true }, search: "quimica glu"));
         Assert.Equal(exam.id_exam, Assert.Single(page.results).id_exam);
         Assert.Contains(await Exam(s => s.ListDetail()), x => x.id_exam == exam.id_exam);
         Assert.Contains(await Exam(s => s.ListReferenceExams()), x => x.id_exam == exam.id_exam);
@@ -128,7 +135,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         while ((await Add(new Specimen { name = "S" })).id_specimen < 3) { }
         // exams by CSV: code, abbreviation, name, LOCAL/other, price, section, days, complejo/other; sections found or made by name
         await factory.Call<IExamService>(s => s.UploadFile(new UploadCsv { csvFile = Csv("exams.csv", "code,abb,name,local,price,section,days,type\nCREA,CR,Creatinina,LOCAL,,Quimica urea,1,complejo\nALB,AL,Albumina,EXTERNO,,Inmunologia,2,simple\n") }));
-        var exams = await factory.Data(db => Task.FromResult(db.Exams.Where(e => e.code == "CREA" || e.code == "ALB").OrderBy(e => e.code).Select(e => new { e.code, e.is_simple, e.is_referenced, e.Section!.name }).ToList()));
+        var exams = await factory.Data(db => Task.FromResult(db.Exams.Where(e => e.code == "CREA" || e.code == "ALB").OrderBy(e => e.code).Select(e => new { e.code, e.is_simple, e.is_referenced, name = e.Section!.name! }).ToList()));
         Assert.Equal(new[] { ("ALB", true, true, "INMUNOLOGIA"), ("CREA", false, false, "QUIMICA urea") }, exams.Select(e => (e.code, e.is_simple, e.is_referenced, e.name)));
 
         // indications by CSV (code, indication), then set by list, listed and removed one by one
@@ -141,5 +148,139 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         await factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication));
         Assert.Empty(await Exam(s => s.ListIndicationsByExam(exam.id_exam)));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication)));
+    }
+
+    [Fact]
+    public async Task ExamIndications()
+    {
+        await factory.Call<IExamIndicationService>(s => s.Create(new Ind.CreateViewModel { indication = "sin maquillaje" }));
+        var row = Assert.Single(await factory.Call<IExamIndicationService, List<Ind.SearchIndicationsViewModel>>(s => s.ListIndications("maquillaje")));
+        var id = int.Parse(row.id_component);
+        Assert.Equal("SIN MAQUILLAJE", (await factory.Call<IExamIndicationService, Ind.FindById>(s => s.FindIndication(id))).indication);
+        await factory.Call<IExamIndicationService>(s => s.Create(new Ind.CreateViewModel { indication = "orina" }));
+        // the stored text is compared upper case, against the new text as sent
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "ORINA" })));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = -1, indication = "x" })));
+        await factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "Sin crema" }));
+        Assert.Contains(await factory.Call<IExamIndicationService, List<Ind.ExamIndicationViewModel>>(s => s.ListExamIndications()), x => x.id_exam_indication == id && x.indication == "SIN CREMA");
+
+        // CSV CodigoExamen,Indicacion replaces each listed exam's indications
+        var exam = await NewExam("vdrl");
+        await factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(Csv("masivo.csv", "CodigoExamen,Indicacion\nVDRL,ayuno\nVDRL,Orina\n")));
+        Assert.Equal(new[] { "AYUNO", "ORINA" }, (await Exam(s => s.ListIndicationsByExam(exam.id_exam))).Select(x => x.indication).OrderBy(x => x));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(Csv("masivo.txt", "x"))));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(null!)));
+
+        await factory.Call<IExamIndicationService>(s => s.Delete(id));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamIndicationService>(s => s.FindIndication(id)));
+    }
+
+    /// <summary>A method, an app code on a machine model, and the link between them.</summary>
+    private async Task<(Method method, MachineModel model, AppCode code, AppCodeMethod link, InfoAnalyte info)> NewAppCodeMethod(string code)
+    {
+        var method = await Add(new Method { name = "ENZIMATICO " + code, code = "ENZ" + code });
+        var brand = await Add(new Brand { name = "ROCHE", status = true });
+        var model = await Add(new MachineModel { brand = "ROCHE", model = "COBAS " + code, status = true, id_brand = brand.id_brand });
+        var info = await Add(new InfoAnalyte { name = "GLUCOSA " + code, code = "GLU" + code, app_code = "G" + code, is_analyte = true });
+        var appCode = await Add(new AppCode { code = "A" + code, convertion_factor = "1", id_brand = brand.id_brand, id_machine_model = model.id_machine_model, id_info_analyte = info.id_info_analyte });
+        var link = await Add(new AppCodeMethod { id_app_code = appCode.id_app_code, id_method = method.id_method, is_active = true });
+        return (method, model, appCode, link, info);
+    }
+
+    [Fact]
+    public async Task ExamMethods()
+    {
+        var exam = await NewExam("ldh");
+        var (method, model, _, link, _) = await NewAppCodeMethod("ldh");
+        Task<T> Methods<T>(Func<IExamMethodService, Task<T>> call) => factory.Call(call);
+        // the first method of an exam is its default
+        var first = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
+        var second = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
+        var methods = await Methods(s => s.MethodsFromExam(exam.id_exam));
+        Assert.Equal(new[] { true, false }, methods.OrderBy(m => m.id_exam_method).Select(m => m.firstOption));
+        await factory.Call<IExamMethodService>(s => s.ChangeDefaultMethod(second.id_exam_method));
+        Assert.True((await Methods(s => s.MethodsFromExam(exam.id_exam))).Single(m => m.firstOption).id_exam_method == second.id_exam_method);
+        await factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = second.id_exam_method, id_exam = exam.id_exam, name = "COLORIMETRICO", code = "COL", id_machine_models = new() { new() { value = model.id_machine_model } } }));
+        var updated = (await Methods(s => s.MethodsFromExam(exam.id_exam))).Single(m => m.id_exam_method == second.id_exam_method);
+        Assert.Equal(("COLORIMETRICO", "ROCHE → COBAS ldh"), (updated.name, Assert.Single(updated.id_machine_models).name));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = -1 })));
+
+        // a method from an analyser's app code becomes the exam's default method
+        var added = await Methods(s => s.AddExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
+        Assert.Equal("ENZIMATICO ldh[ENZldh]", added.name_method);
+        Assert.Equal(link.id_app_code_method, (await factory.Data(db => db.Exams.FindAsync(exam.id_exam).AsTask()))!.id_app_code_method_default);
+        var again = await Methods(s => s.UpdateExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
+        Assert.Equal("ENZIMATICO ldh", again.name_method);
+
+        // deleting retires the method
+        await factory.Call<IExamMethodService>(s => s.Delete(first.id_exam_method));
+        Assert.DoesNotContain(await Methods(s => s.List()), m => m.id_exam_method == first.id_exam_method);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamMethodService>(s => s.Delete(-1)));
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Kernel.Domain.DTO.Configuration.AppCodeMethods.AppCodeMethodView>>(s => s.ListFromExam(exam.id_exam)), m => m.id_method == second.id_exam_method);
+    }
+
+    [Fact]
+    public async Task InfoAnalytes()
+    {
+        Task<T> Info<T>(Func<IInfoAnalyteCharacteristicService, Task<T>> call) => factory.Call(call);
+        await factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateAnalyte(new CreateUpdateAnalyteViewModel { name = "Sodio", code = "NA", is_interfaced = true }));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateCharacteristic(new CreateUpdateCharacteristicViewModel { name = "x", code = "na" })));
+        await factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateCharacteristic(new CreateUpdateCharacteristicViewModel { name = "Color", code = "COLOR" }));
+        var sodium = Assert.Single(await Info(s => s.ListAnalytes()), x => x.code == "NA");
+        var color = Assert.Single(await Info(s => s.ListCharacteristics()), x => x.code == "COLOR");
+
+        // an update in use asks first; valid_updated applies it
+        var exam = await NewExam("elec");
+        await Add(new Analyte { id_exam = exam.id_exam, name = "Sodio", id_info_analyte = sodium.id_info_analyte });
+        var model = new CreateUpdateAnalyteViewModel { id_info_analyte = sodium.id_info_analyte, name = "Sodio serico", code = "NA+" };
+        Assert.Equal((true, "El analito ya se encuentra asignado a un examen"), ((await Info(s => s.UpdateAnalyte(model))) is var r ? (r.valid_action, r.message) : default));
+        await Info(s => s.UpdateAnalyte(model, true));
+        Assert.Equal("Sodio serico", Assert.Single(await factory.Data(db => Task.FromResult(db.Analytes.Where(a => a.id_exam == exam.id_exam).ToList()))).name);
+        await Assert.ThrowsAsync<KernelConflictException>(() => Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, code = "na+" })));
+        Assert.Equal("", (await Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, name = "Color", code = "COL" }))).message);
+
+        // analytes an exam's methods and machines can report
+        var (method, _, _, _, info) = await NewAppCodeMethod("elec");
+        await factory.Call<IExamMethodService, Met.ResultCreateExamMethodViewModel>(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
+        Assert.Contains(await Info(s => s.ListFromExamMethods(exam.id_exam)), x => x.id_info_analyte == info.id_info_analyte);
+
+        await factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte)));
+    }
+
+    [Fact]
+    public async Task AppCodes()
+    {
+        var (method, model, code, _, info) = await NewAppCodeMethod("k");
+        var other = await Add(new Method { name = "ISE", code = "ISE" });
+        Task<T> Codes<T>(Func<IAppCodeService, Task<T>> call) => factory.Call(call);
+        var view = new AppCodeView { id_brand = code.id_brand, id_machine_model = model.id_machine_model, id_info_analyte = info.id_info_analyte, code = "K1", convertion_factor = "1", methods = new() { new() { id_method = method.id_method } } };
+        await factory.Call<IAppCodeService>(s => s.Create(view));
+        Assert.Equal("El app code no se puede repetir con este equipo", (await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IAppCodeService>(s => s.Create(view)))).Message);
+        var row = Assert.Single(await Codes(s => s.ListAnalytes()), x => x.code == "K1");
+        Assert.Equal(method.id_method, Assert.Single(row.methods).id_method);
+
+        // methods left out of an update are deactivated
+        view.id_app_code = row.id_app_code; view.methods = new() { new() { id_method = other.id_method } };
+        await factory.Call<IAppCodeService>(s => s.Update(view));
+        Assert.Equal(other.id_method, Assert.Single(Assert.Single(await Codes(s => s.ListAnalytes()), x => x.code == "K1").methods).id_method);
+        await factory.Call<IAppCodeService>(s => s.UpdateCodeApp(new UpdateAppCodeView { id_app_code = row.id_app_code, id_machine_model = model.id_machine_model, app_code = "K2" }));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IAppCodeService>(s => s.UpdateCodeApp(new UpdateAppCodeView { id_app_code = row.id_app_code, id_machine_model = model.id_machine_model, app_code = "ak" })));
+
+        // the exams whose analytes an analyser code reports
+        var exam = await NewExam("pot");
+        await Add(new Analyte { id_exam = exam.id_exam, name = "Potasio", code = "K", id_info_analyte = info.id_info_analyte, TypeAnalyte = new TypeAnalyte { name = "NUMERICO" } });
+        Assert.Equal("[ POT ] GLUCOSA POT", (await Codes(s => s.ListInterfaceAppCodes(model.id_machine_model))).First().name_exam);
+        Assert.Equal("POT", Assert.Single(Assert.Single(await Codes(s => s.ListAppCodesExam(new() { new() { machine_model = "cobas K", app_code = "k2" } }))).exams).code);
+        var byCode = await Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "COBAS k", app_codes = new() { new() { app_code = "K2" } } }));
+        Assert.Equal("POT", Assert.Single(Assert.Single(byCode.listexambyappcode).list_exams).code);
+        await Assert.ThrowsAsync<KernelConflictException>(() => Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "none", app_codes = new() })));
+        // no work order for the nim: an empty answer, never an error
+        Assert.Empty((await Codes(s => s.ListAppCodeByPatient(new ModelAppCodeByNim { nim = "000", machine_model = "COBAS k" }))).listaAppCode);
+
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Method>>(s => s.ListMethodsAvailables()), m => m.id_method == other.id_method);
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Kernel.Domain.DTO.Configuration.AppCodeMethods.AppCodeMethodView>>(s => s.ListFromInfoAnalyte(info.id_info_analyte)), m => m.code == "K2");
+        await factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code)));
     }
 }

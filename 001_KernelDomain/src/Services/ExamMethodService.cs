@@ -250,7 +250,7 @@ namespace Kernel.Domain.Services
                     // name alone, without the "[code]" suffix the other branch adds.
                     var result = new AppCodeMethodView
                     {
-                        id_app_code_method = validacion.id_app_code_method,
+                        id_app_code_method = validacion.id_app_code_method ?? 0,
                         id_exam = validacion.id_exam,
                         name_method = validacion.name
                     };

@@ -309,7 +309,7 @@ namespace Kernel.Domain.Services
                     }
 
 
-                    id_method_select = method_exam.id_app_code_method;
+                    id_method_select = method_exam.id_app_code_method ?? 0;
                 }
             }
 
