@@ -57,7 +57,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(exam.id_exam, Assert.Single(page.results).id_exam);
         Assert.Contains(await Exam(s => s.ListDetail()), x => x.id_exam == exam.id_exam);
         Assert.Contains(await Exam(s => s.ListReferenceExams()), x => x.id_exam == exam.id_exam);
-        Assert.Equal("GLU GLUCOSA GLU", Assert.Single(await Exam(s => s.GetReferencedTest("glu"))).component);
+        Assert.Equal("GLU GLUCOSA GLU", Assert.Single(await Exam(s => s.GetReferencedTest("glucosa glu"))).component);
         Assert.Single(await Exam(s => s.GetExamSections(read.id_section)));
 
         var simple = await NewExam("hb");
@@ -282,5 +282,111 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Contains(await factory.Call<IAppCodeMethodService, List<Kernel.Domain.DTO.Configuration.AppCodeMethods.AppCodeMethodView>>(s => s.ListFromInfoAnalyte(info.id_info_analyte)), m => m.code == "K2");
         await factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code));
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code)));
+    }
+
+    private async Task<Branch> NewBranch(string name)
+    {
+        var line = await Add(new CommercialLine { short_name = "LAB", long_name = "LABORATORIO " + name, rfc = "XAXX010101000", theme_color = "#fff" });
+        var state = await Add(new State { name = "JALISCO" });
+        return await Add(new Branch { name = name, code = name, id_commercial_line = line.id_commercial_line, id_state = state.id_state, number_phone = "1", email = "b@x", address = "a", colony = "c", url = "u", name_responsible = "r", status = "A" });
+    }
+
+    [Fact]
+    public async Task Maquila()
+    {
+        var (origin, destination) = (await NewBranch("CENTRO"), await NewBranch("NORTE"));
+        var exam = await NewExam("pcr");
+        var other = await NewExam("vih");
+        Task Save(params int[] exams) => factory.Call<IExamBranchesMaquilaService>(s => s.CreateOrUpdate(new Maq.CreateViewModel { id_branch_origin = origin.id_branch, ListExamBranches = exams.Select(e => new Maq.ExamBranches { id_exam = e, id_branch_destination = destination.id_branch }).ToList() }));
+        await Save(exam.id_exam, other.id_exam);
+        await Save(exam.id_exam);
+        // a pair left out is marked deleted, not removed
+        Assert.Equal(new[] { "PCR", "VIH" }, (await factory.Call<IExamBranchesMaquilaService, List<Maq.ListExamsBranches>>(s => s.ListExamsBranch(origin.id_branch))).Select(x => x.code).OrderBy(x => x));
+        Assert.NotNull((await factory.Data(db => Task.FromResult(db.ExamBranchesMaquila.Single(x => x.id_exam == other.id_exam)))).deleted_at);
+        await factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam)));
+    }
+
+    [Fact]
+    public async Task ExternalLaboratories()
+    {
+        var state = await Add(new State { name = "NUEVO LEON" });
+        var town = await Add(new Municipality { name = "MONTERREY", id_state = state.id_state });
+        Lab.CreateViewModel New(string name) => new() { id_state = state.id_state, id_municipality = town.id_municipality, code = "ref", name = name, business_name = "ref sa", rfc = "rfc", phone = "", address = "calle", colony = "centro", cp = 64000, email = "", web_site = "" };
+        await factory.Call<IExternalLaboratoriesService>(s => s.Create(New("Referencia")));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExternalLaboratoriesService>(s => s.Create(New("REFERENCIA"))));
+        var lab = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ExternalLaboratoriesViewModel>>(s => s.List()), x => x.name == "REFERENCIA");
+        Assert.Equal(("MONTERREY", ""), (lab.name_municipality, lab.phone));
+        await factory.Call<IExternalLaboratoriesService>(s => s.Create(New("Otro")));
+        var update = new Lab.UpdateViewModel { id_external_laboratory = lab.id_external_laboratory, id_state = state.id_state, id_municipality = town.id_municipality, code = "ref", name = "otro", business_name = "b", rfc = "r", address = "a", colony = "c", phone = "81" };
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExternalLaboratoriesService>(s => s.Update(update)));
+        update.name = "Referencia Norte";
+        await factory.Call<IExternalLaboratoriesService>(s => s.Update(update));
+        Assert.Equal(("REF", "81"), (await factory.Call<IExternalLaboratoriesService, Lab.ExternalLaboratoriesViewModel>(s => s.GetInformationLaboratory(lab.id_external_laboratory))) is var l ? (l.code, l.phone) : default);
+
+        // its exams are the prices it charges; reception hours are kept per exam
+        var exam = await NewExam("cult");
+        var price = await Add(new Price { id_exam = exam.id_exam, id_external_laboratory = lab.id_external_laboratory, price = 300, from = DateTime.Now.AddDays(-1) });
+        await factory.Call<IExternalLaboratoriesService>(s => s.CreateOrUpdateRanges(new() { new() { id_exam = exam.id_exam, id_external_laboratory = lab.id_external_laboratory, listRanges = new() { new() { days_of_week = "1,2", from = "08:00", to = "14:00" } } } }));
+        var test = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ListExamsModel>>(s => s.GetTestExternalLaboratory(lab.id_external_laboratory)));
+        Assert.Equal((300d, new TimeSpan(14, 0, 0)), (test.price, Assert.Single(test.ListRanges).to));
+        await factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price));
+        Assert.Empty(await factory.Call<IExternalLaboratoriesService, List<Lab.ListExamsModel>>(s => s.GetTestExternalLaboratory(lab.id_external_laboratory)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price)));
+
+        // the exams it runs, with a price history: a changed price closes the current one
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.CreateExternalLaboratoryTest(new() { new() { id_external_laboratory = lab.id_external_laboratory, id_exam = exam.id_exam, price = 250, listExternalLaboratoryTestReceptions = new() } }));
+        var row = Assert.Single(await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory)));
+        Assert.Equal(("CULT", 250m), (row.code_profile_exam, row.price));
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory = lab.id_external_laboratory, id_external_laboratory_test_price = row.id_external_laboratory_test_price, price = 280, listExternalLaboratoryTestReceptions = new() } }));
+        Assert.Equal(280m, Assert.Single(await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory))).price);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory_test_price = -1 } })));
+        await factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, lab.id_external_laboratory));
+        Assert.True(Assert.Single((await Exam(s => s.GetExam(exam.id_exam))).ListExternalLaboratories).is_default);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoryTestsService>(s => s.DeleteReceptions(-1)));
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.Delete(row.id_external_laboratory_test));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoryTestsService>(s => s.Delete(row.id_external_laboratory_test)));
+        var spare = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ExternalLaboratoriesViewModel>>(s => s.List()), x => x.name == "OTRO");
+        await factory.Call<IExternalLaboratoriesService>(s => s.Delete(spare.id_external_laboratory));
+        Assert.Null(await factory.Call<IExternalLaboratoriesService, Lab.ExternalLaboratoriesViewModel>(s => s.GetInformationLaboratory(spare.id_external_laboratory)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoriesService>(s => s.Delete(spare.id_external_laboratory)));
+    }
+
+    /// <summary>Prices for sale: a branch rate first, else a rate of the commercial line; a referenced exam takes its cheapest laboratory.</summary>
+    [Fact]
+    public async Task SalePrices()
+    {
+        var exam = await NewExam("bh");
+        var branch = await NewBranch("SUR");
+        var line = branch.id_commercial_line;
+        var lineRate = await Add(new Rate { name = "PUBLICO", id_commercial_line = line, default_rate = true });
+        await Add(new Price { id_exam = exam.id_exam, id_rate = lineRate.id_rate, price = 200, from = DateTime.Now.AddDays(-1) });
+        await Assert.ThrowsAsync<KernelConflictException>(() => Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line)));
+        var priced = await Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line, stric_validation: false));
+        Assert.Equal(("PUBLICO", 200m, 0.16), (priced.name_rate, priced.price, priced.value_iva));
+        var branchRate = await Add(new Rate { name = "SUCURSAL", id_branch = branch.id_branch, id_commercial_line = line });
+        await Add(new Price { id_exam = exam.id_exam, id_rate = branchRate.id_rate, price = 150, from = DateTime.Now.AddDays(-1) });
+        Assert.Equal(150m, (await Exam(s => s.GetExamByQuote(exam.id_exam, branch.id_branch, line))).price);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExamWithPrice(-1, exam.id_exam, -1, stric_validation: false)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExamByQuote(-1)));
+
+        var referenced = await NewExam("cov", referenced: true);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExamByQuote(referenced.id_exam)));
+        var state = await Add(new State { name = "SONORA" });
+        var town = await Add(new Municipality { name = "HERMOSILLO", id_state = state.id_state });
+        foreach (var (name, cost) in new[] { ("CARO", 500m), ("BARATO", 400m) })
+        {
+            var lab = await Add(new ExternalLaboratories { name = name, code = name, business_name = name, rfc = "r", address = "a", colony = "c", id_state = state.id_state, id_municipality = town.id_municipality });
+            await Add(new Price { id_exam = referenced.id_exam, id_external_laboratory = lab.id_external_laboratory, price = cost, from = DateTime.Now.AddDays(-1) });
+        }
+        var quote = await Exam(s => s.GetExamByQuote(referenced.id_exam));
+        Assert.Equal(("BARATO", 400m, 2), (quote.name_external_laboratory, quote.price, quote.listExternalLaboratories.Count));
+
+        // price list: the default-rate prices with the production price, cost plus the exam's profit percentage
+        await Add(new ProfitTestPercentage { id_exam = exam.id_exam, percentage = 20 });
+        var list = Assert.Single(await factory.Call<ITabPriceExamService, List<Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>>(s => s.GetPriceExam(exam.id_exam)));
+        Assert.Equal((200m, 15m), (list.price, list.production_price));
+        Assert.Equal(15m, (await factory.Call<ITabPriceExamService, Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, line))).production_price);
+        Assert.Null(await factory.Call<ITabPriceExamService, Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, -1)));
     }
 }
