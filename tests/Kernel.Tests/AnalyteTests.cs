@@ -13,20 +13,20 @@ namespace Kernel.Tests;
 /// <summary>Issue 10: analytes of an exam, their reference values and alerts, formulas, precoded texts.</summary>
 public class AnalyteTests : IClassFixture<KernelFactory>
 {
-    protected readonly KernelFactory factory;
+    private readonly KernelFactory factory;
     private static int methodIds = 7000;
 
     public AnalyteTests(KernelFactory factory) => this.factory = factory;
 
-    protected Task<T> Add<T>(T entity) where T : class => factory.Data(async db => { db.Add(entity); await db.SaveChangesAsync(); return entity; });
-    protected Task<T> Exam<T>(Func<IExamService, Task<T>> call) => factory.Call(call);
-    protected Task Exam(Func<IExamService, Task> call) => factory.Call(call);
+    private Task<T> Add<T>(T entity) where T : class => factory.Data(async db => { db.Add(entity); await db.SaveChangesAsync(); return entity; });
+    private Task<T> Exam<T>(Func<IExamService, Task<T>> call) => factory.Call(call);
+    private Task Exam(Func<IExamService, Task> call) => factory.Call(call);
 
     /// <summary>
     /// A non-simple exam and one method id: ranges store it both as exam method and as app code method (CreateOrUpdateAnalytes
     /// writes id_exam_method into both), so an exam method and an app code method share it.
     /// </summary>
-    protected async Task<(int exam, int method)> NewExam(string code)
+    internal async Task<(int exam, int method)> NewExam(string code)
     {
         var section = await Add(new Section { name = "QUIMICA " + code, abbreviation = "QC" });
         var specimen = await Add(new Specimen { name = "SUERO" });
@@ -46,7 +46,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
     }
 
     /// <summary>Saves a numeric, a text, a qualitative and a precoded analyte, each with its own ranges and alerts.</summary>
-    protected async Task<Dictionary<string, Analyte>> NewAnalytes(int exam, int method, int typePrecoded, int precoded)
+    internal async Task<Dictionary<string, Analyte>> NewAnalytes(int exam, int method, int typePrecoded, int precoded)
     {
         List<AnalyteAgeGenderRangeViewModel> Range() => new() { new() { id_analyte_age_gender_range = -1, id_exam_method = method, days_from = 0, days_to = 36500 } };
         await Exam(s => s.CreateOrUpdateAnalytes(new()
@@ -62,7 +62,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         return await factory.Data(db => Task.FromResult(db.Analytes.Where(a => a.id_exam == exam).ToDictionary(a => a.name!)));
     }
 
-    private async Task<(int type, int precoded)> NewPrecoded(string name)
+    internal async Task<(int type, int precoded)> NewPrecoded(string name)
     {
         var type = await Add(new TypePrecodedText { name = name });
         var text = await factory.Call<IPrecodedTextService, PrecodedTextViewModel>(s => s.Create(new PText.CreateViewModel { id_type_precoded_text = type.id_type_precoded_text, text = "claro" }));
@@ -106,5 +106,167 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         await Add(new TypeAnalyte { name = "BACTERIA", is_micro = true });
         Assert.Contains(await Exam(s => s.GetTypeAnalytes(true)), t => t.name == "BACTERIA");
         Assert.DoesNotContain(await Exam(s => s.GetTypeAnalytes()), t => t.name == "BACTERIA");
+    }
+
+    [Fact]
+    public async Task ReferenceValues()
+    {
+        var (exam, method) = await NewExam("rv");
+        var (type, precoded) = await NewPrecoded("RV");
+        var a = await NewAnalytes(exam, method, type, precoded);
+        var glu = a["Glucosa"].id_analyte;
+        // numeric alerts of the active ranges, labelled with the exam method and the sex
+        var alert = Assert.Single(await Exam(s => s.GetAnalyteNumberAlerts(glu)));
+        Assert.Equal((70d, 110d, "ENZIMATICO // Indistinto"), (alert.normal_min, alert.normal_max, alert.age_gender_range_format));
+        var range = Assert.Single(await Exam(s => s.ListAnalyteAgeGenderRangeFromAnalyte(glu)));
+        Assert.Equal((true, false, 36500), (range.reference_values, range.precoded_text, range.days_to));
+        Assert.Equal("ENZIMATICO", Assert.Single(await Exam(s => s.GetAnalyteAgeGenderRangesFromAnalyte(glu))).format_age_gender_range);
+        await Exam(s => s.DeleteAnalyteNumberAlert((int)alert.id_analyte_number_alert!));
+        Assert.Empty(await Exam(s => s.GetAnalyteNumberAlerts(glu)));
+        Assert.Empty(await Exam(s => s.GetAnalyteNumberAlerts(-1)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteNumberAlert(-1)));
+
+        // values by range of a qualitative analyte
+        var custom = Assert.Single(await Exam(s => s.GetAnalyteNumberCustomValues(a["Antigeno"].id_analyte)));
+        Assert.Equal(("NEGATIVO", 0.9, "ENZIMATICO // Indistinto"), (custom.text, custom.to, custom.age_gender_range_format));
+        await Exam(s => s.DeleteAnalyteNumberCustomValues(custom.id_analyte_number_custom_value!.Value));
+        Assert.Empty(await Exam(s => s.GetAnalyteNumberCustomValues(a["Antigeno"].id_analyte)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteNumberCustomValues(custom.id_analyte_number_custom_value!.Value)));
+
+        // a deleted range is only deactivated, with its alerts
+        await Exam(s => s.DeleteAnalyteAgeGenderRange(range.id_analyte_age_gender_range!.Value));
+        Assert.Empty(await Exam(s => s.ListAnalyteAgeGenderRangeFromAnalyte(glu)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteAgeGenderRange(-1)));
+
+        // one global reference text per exam
+        Assert.Null((await Exam(s => s.GlobalReferenceValue(exam))).reference_value);
+        await Exam(s => s.SaveGlobalReferenceValue(new GlobalReferenceValeExam { id_exam = exam, reference_value = "Ver tabla" }));
+        await Exam(s => s.SaveGlobalReferenceValue(new GlobalReferenceValeExam { id_exam = exam, reference_value = "Ver tabla anexa" }));
+        Assert.Equal("Ver tabla anexa", (await Exam(s => s.GlobalReferenceValue(exam))).reference_value);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.SaveGlobalReferenceValue(new GlobalReferenceValeExam { id_exam = -1 })));
+    }
+
+    [Fact]
+    public async Task TextAlerts()
+    {
+        var (exam, method) = await NewExam("ta");
+        var (type, precoded) = await NewPrecoded("TA");
+        var a = await NewAnalytes(exam, method, type, precoded);
+        var text = a["Observaciones"].id_analyte;
+        var alert = Assert.Single(await Exam(s => s.GetAnalyteTextAlertsByIdAnalyte(text)));
+        Assert.Equal(("Revisar muestra", "ENZIMATICO // Indistinto"), (alert.text, alert.age_gender_range_format));
+        Assert.Equal("Revisar muestra", Assert.Single(await Exam(s => s.GetAnalytesTextAlertsByAgeGender(alert.id_analyte_age_gender_range))).text_alert);
+        Assert.Empty(await Exam(s => s.GetAnalyteTextAlertsByIdAnalyte(-1)));
+
+        // alerts of an analyte's text options carry the option's value
+        var option = await Add(new AnalyteOption { id_analyte = text, value = "TURBIO" });
+        await Add(new AnalyteTextAlert { id_analyte_age_gender_range = alert.id_analyte_age_gender_range, id_analyte_option = option.id_analyte_option, text = "Repetir", is_active = true });
+        var byOption = Assert.Single(await Exam(s => s.GetAnalyteTextAlerts(text)));
+        Assert.Equal(("Repetir", "TURBIO"), (byOption.text, byOption.value));
+
+        await Exam(s => s.DeleteAnalyteTextAlert((int)alert.id_analyte_text_alert!));
+        Assert.Equal("Repetir", Assert.Single(await Exam(s => s.GetAnalytesTextAlertsByAgeGender(alert.id_analyte_age_gender_range))).text_alert);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteTextAlert(-1)));
+    }
+
+    /// <summary>Complex analytes, formulas (a formula that fails validation among them) and the number format of captured results.</summary>
+    [Fact]
+    public async Task Formulas()
+    {
+        var (exam, method) = await NewExam("fx");
+        var (type, precoded) = await NewPrecoded("FX");
+        var a = await NewAnalytes(exam, method, type, precoded);
+        await Exam(s => s.CreateOrUpdateAnalytes(new() { new() { id_analyte = -1, id_analyte_group = 0, id_exam = exam, name = "Indice", id_type_analyte = 7, integers = 2, decimals = 2, replace = false, compute = "a/b",
+            complex_value_analytes = new() { new() { id_analyte = a["Glucosa"].id_analyte, variable = "a" }, new() { id_analyte = a["Antigeno"].id_analyte, variable = "b" } } } }));
+        var index = (await factory.Data(db => Task.FromResult(db.Analytes.Single(x => x.name == "Indice" && x.id_exam == exam)))).id_analyte;
+        var data = await Exam(s => s.GetDataAnalyteComplex(index));
+        Assert.Equal(("a/b", "a", "b"), (data.formula, data.list_analytes[a["Glucosa"].id_analyte], data.list_analytes[a["Antigeno"].id_analyte]));
+        var compute = await Exam(s => s.GetAnalyteComplex(index));
+        Assert.Equal(new[] { "Antigeno", "Glucosa" }, compute.complexValueAnalytes!.Select(x => x.name).OrderBy(x => x));
+        compute.complexValueAnalytes!.ForEach(v => v.valor = v.variable == "a" ? 9 : 3);
+        Assert.Equal((true, 3d), factory.Call<IExamService, ResultValidateCompute>(s => Task.FromResult(s.ValidarFormulaComplex(compute))).Result is var c ? (c.validacion, c.result) : default);
+
+        ResultValidateCompute Validate(string formula) => factory.Call<IExamService, ResultValidateCompute>(s => Task.FromResult(s.ValidarFormula(new ComputeViewModel { formula = formula }))).Result;
+        Assert.True(Validate("Pow(x, 2) + 1").validacion);
+        Assert.False(Validate("x * (").validacion);
+        // only arithmetic: other types and namespaces are out of reach
+        Assert.False(Validate("System.IO.File.Exists(\"appsettings.json\")").validacion);
+        Assert.False(factory.Call<IExamService, ResultValidateCompute>(s => Task.FromResult(s.ValidarFormulaComplex(new ComputeViewModel { formula = "a + c", complexValueAnalytes = new() { new() { variable = "a", valor = 1 } } }))).Result.validacion);
+        Assert.Equal(5d, await Exam(s => Task.FromResult(s.EjecutarFormula("Sqrt(x) + 1", 16))));
+        Assert.Equal(new[] { 2d, 4d, 6d }, (await Exam(s => Task.FromResult(s.TestearFormula(new TestComputeViewModel { formula = "x * 2", init_range = 1, end_range = 3, increment = 1 })))).Select(r => r.result));
+        Assert.Equal(10d, Assert.Single(await Exam(s => Task.FromResult(s.TestearFormula(new TestComputeViewModel { formula = "x * 2", value = 5 })))).result);
+        Assert.Contains("Sqrt", await Exam(s => Task.FromResult(s.GetFuncionesFormula())));
+
+        // a captured number takes the analyte's integer and decimal digits (here 3 and 0)
+        var analytes = await factory.Data(db => Task.FromResult(db.Analytes.Where(x => x.id_analyte == a["Glucosa"].id_analyte).Select(x => new { x, x.AnalyteNumber }).ToList().Select(x => x.x).ToList()));
+        analytes[0].TypeAnalyte = new TypeAnalyte { name = "NUMERICO" };
+        var captured = new WorkOrderExamAnalyte { id_analyte = analytes[0].id_analyte, number = 1234.56f, WorkOrderExamResult = new() { id_work_order_exam = 1, id_app_code_method = method, Exam = new() { is_simple = true } } };
+        var capture = Assert.Single(await Exam(s => s.GetExamsAnalytes(exam, 1, true, new(), analytes, new() { captured }, new(), new(), new(), new())));
+        Assert.Equal((true, 123f), (capture.isCaptured, capture.capture.number));
+    }
+
+    [Fact]
+    public async Task PrecodedTexts()
+    {
+        var (type, first) = await NewPrecoded("COLOR");
+        Task<T> Texts<T>(Func<IPrecodedTextService, Task<T>> call) => factory.Call(call);
+        var second = await Texts(s => s.Create(new PText.CreateViewModel { id_type_precoded_text = type, text = "turbio" }));
+        Assert.Equal(new[] { ("claro", 1), ("turbio", 2) }, (await Texts(s => s.ListOrderPrecodedText(type))).Select(x => (x.title, x.id)));
+        await factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(type, new() { new() { id_precoded_text = second.id_precoded_text }, new() { id_precoded_text = first } }));
+        Assert.Equal(new[] { "turbio", "claro" }, (await Texts(s => s.GetFromTypePrecodedText(type))).Select(x => x.text));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(0, new())));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(type, new())));
+        // texts are compared in lower case
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IPrecodedTextService>(s => s.Update(new PText.UpdateViewModel { id_precoded_text = second.id_precoded_text, id_type_precoded_text = type, text = "CLARO" })));
+        await factory.Call<IPrecodedTextService>(s => s.Update(new PText.UpdateViewModel { id_precoded_text = second.id_precoded_text, id_type_precoded_text = type, text = "Turbio" }));
+        Assert.Contains(await Texts(s => s.List()), x => x.text == "Turbio" && x.type_name == "COLOR");
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.Update(new PText.UpdateViewModel { id_precoded_text = -1, text = "x" })));
+
+        // the texts a precoded analyte offers: its type's texts, and the ones made available to it
+        var (exam, method) = await NewExam("pt");
+        var a = await NewAnalytes(exam, method, type, first);
+        var aspect = a["Aspecto"].id_analyte;
+        Assert.Equal(new[] { "Turbio", "claro" }, (await Exam(s => s.GetPrecodedTexts(aspect))).Select(x => x.text));
+        Assert.Equal("claro", Assert.Single(await Exam(s => s.GetAvailablesPrecodedText(aspect))).text);
+        var link = await factory.Data(db => Task.FromResult(db.AnalytePrecodedTexts.Single(x => x.id_analyte == aspect)));
+        await Exam(s => s.CreateOrUpdateAvailables(new CreateOrUpdateAvailable { id_analyte_precoded_text = link.id_analyte_precoded_text, list_availables = new() { new() { id_precoded_text = second.id_precoded_text } } }));
+        Assert.Equal("Turbio", Assert.Single(await Texts(s => s.ListPrecodedTextFromAnalyte(aspect))).text);
+        await factory.Call<IPrecodedTextService>(s => s.CreateOrUpdateAvailables(new CreateOrUpdateAvailable { id_analyte_precoded_text = link.id_analyte_precoded_text, list_availables = new() { new() { id_precoded_text = first } } }));
+        Assert.Equal("claro", Assert.Single(await Exam(s => s.GetAvailablesPrecodedText(aspect))).text);
+        Assert.Empty(await Texts(s => s.ListPrecodedTextFromAnalyte(a["Glucosa"].id_analyte)));
+
+        await factory.Call<IPrecodedTextService>(s => s.Delete(second.id_precoded_text));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.Delete(second.id_precoded_text)));
+    }
+}
+
+/// <summary>Issue 10: the age and gender ranges of an analyte served from Redis (ConnectionStrings:RedisCache).</summary>
+public class AnalyteRedisTests : IClassFixture<KernelFactory>
+{
+    private readonly KernelFactory factory;
+
+    public AnalyteRedisTests(KernelFactory factory)
+    {
+        factory.Settings["ConnectionStrings:RedisCache"] = "127.0.0.1:6379";
+        this.factory = factory;
+    }
+
+    [Fact]
+    public async Task RangesFromCache()
+    {
+        var helper = new AnalyteTests(factory);
+        var (exam, method) = await helper.NewExam("rd");
+        var (type, precoded) = await helper.NewPrecoded("RD");
+        var glu = (await helper.NewAnalytes(exam, method, type, precoded))["Glucosa"].id_analyte;
+        var cache = factory.Services.GetRequiredService<IConnectionMultiplexer>().GetDatabase();
+        var key = "AnalyteAgeGenderRangesFromAnalyte-" + glu;
+        cache.KeyDelete(key);
+        Task<IEnumerable<AnalyteAgeGenderRangeViewModel>> List() => factory.Call<IExamService, IEnumerable<AnalyteAgeGenderRangeViewModel>>(s => s.ListAnalyteAgeGenderRangeFromAnalyte(glu));
+        var range = Assert.Single(await List());
+        await factory.Call<IExamService>(s => s.DeleteAnalyteAgeGenderRange(range.id_analyte_age_gender_range!.Value));
+        // for five minutes the list comes from the cache, deleted range included
+        Assert.Equal(range.id_analyte_age_gender_range, Assert.Single(await List()).id_analyte_age_gender_range);
+        cache.KeyDelete(key);
+        Assert.Empty(await List());
     }
 }
