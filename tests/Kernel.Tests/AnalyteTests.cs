@@ -238,6 +238,43 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         await factory.Call<IPrecodedTextService>(s => s.Delete(second.id_precoded_text));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.Delete(second.id_precoded_text)));
     }
+
+    /// <summary>A work order with the exam, its result row and one captured value of the analyte.</summary>
+    private async Task<(WorkOrderExam woe, WorkOrderExamAnalyte value)> Capture(int exam, int analyte, int sampling)
+    {
+        var line = await Add(new CommercialLine { short_name = "L", long_name = "LAB", rfc = "R", theme_color = "#000" });
+        var branch = await Add(new Branch { name = "MATRIZ", code = "M", id_commercial_line = line.id_commercial_line, State = new State { name = "S" }, number_phone = "1", email = "e", address = "a", colony = "c", url = "u", name_responsible = "r", status = "A" });
+        var order = await Add(new WorkOrder { nim = "N" + analyte, id_branch = branch.id_branch, IncomeType = new IncomeType { name = "MOSTRADOR" }, User = new Kernel.Entities.Security.User { username = "u" + analyte }, status = new Status { name = "NUEVA" } });
+        var woe = await Add(new WorkOrderExam { id_work_order = order.id_work_order, id_exam = exam });
+        var result = await Add(new WorkOrderExamResult { id_exam = exam, id_work_order_exam = woe.id_work_order_exam });
+        var value = await Add(new WorkOrderExamAnalyte { id_work_order_exam_result = result.id_work_order_exam_result, id_analyte = analyte, number = 95, number_sampling = sampling });
+        return (woe, value);
+    }
+
+    [Fact]
+    public async Task CommentsAndCurves()
+    {
+        var (exam, method) = await NewExam("cm");
+        var (type, precoded) = await NewPrecoded("CM");
+        var glu = (await NewAnalytes(exam, method, type, precoded))["Glucosa"].id_analyte;
+        var comment = new AnalytesCaptureComments { id_exam = exam, id_analyte = glu, comment = "Muestra lipemica" };
+        Assert.Equal("Aun no hay un resultado", (await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.SaveCommentByAnalyte(comment)))).Message);
+        var (woe, value) = await Capture(exam, glu, 30);
+        comment.id_work_order_exam = woe.id_work_order_exam;
+        var chart = new AnalyteSavePrintChart { id_exam = exam, id_work_order_exam = woe.id_work_order_exam, id_analyte = glu, print_chart = true };
+        // only a released (validated) value takes a comment or a chart
+        Assert.Equal("Aun no se ha liberado el resultado", (await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.SaveAnalytePrinChart(chart)))).Message);
+        await factory.Data(async db => { var v = await db.WorkOrderExamAnalyte.FindAsync(value.id_work_order_exam_analyte); v!.date_validation = DateTime.Now; v.id_user_validation = (await db.WorkOrder.FindAsync(woe.id_work_order))!.id_user; return await db.SaveChangesAsync(); });
+        await Exam(s => s.SaveCommentByAnalyte(comment));
+        await Exam(s => s.SaveAnalytePrinChart(chart));
+        var saved = await factory.Data(db => db.WorkOrderExamAnalyte.FindAsync(value.id_work_order_exam_analyte).AsTask());
+        Assert.Equal(("Muestra lipemica", true), (saved!.comments, saved.print_chart));
+
+        // a curve: one capture per analyte and sampling time
+        var curve = await Exam(s => s.GetAnalytesFromCurve(exam, woe.id_work_order_exam, true, new() { new() { time = new() { value = "30" } }, new() { time = new() { value = "60" } } }, new(), new() { new() { id_analyte = glu, name = "Glucosa" } }));
+        Assert.Equal(new[] { ("30", true), ("60", false) }, curve.Select(c => (c.sub_id!, c.isCaptured)));
+        Assert.Equal(95f, curve[0].capture.number);
+    }
 }
 
 /// <summary>Issue 10: the age and gender ranges of an analyte served from Redis (ConnectionStrings:RedisCache).</summary>
