@@ -33,6 +33,7 @@ builder.Services.AddScoped<IPriceService, PriceService>();
 builder.Services.AddScoped<IUnitConversionService, UnitConversionService>();
 builder.Services.AddScoped<IAgreementPaymentService, AgreementPaymentService>();
 builder.Services.AddScoped<IExamProductionCostService, ExamProductionCostService>();
+builder.Services.AddScoped<IProfitPercentageService, ProfitPercentageService>();
 builder.Services.AddScoped<ISocialGenderService, SocialGenderService>();
 builder.Services.AddScoped<IBloodTypeService, BloodTypeService>();
 builder.Services.AddScoped<ICompanyTurnService, CompanyTurnService>();

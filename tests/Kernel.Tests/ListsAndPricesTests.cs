@@ -17,6 +17,7 @@ using MachineDto = Kernel.Domain.DTO.Configuration.Machine;
 using ModelDto = Kernel.Domain.DTO.Configuration.MachineModel;
 using ModelApi = Kernel.Domain.DTO.Apis.MachineModel;
 using PriceDto = Kernel.Domain.DTO.Configuration.Price;
+using ProfitDto = Kernel.Domain.DTO.Configuration.ProfitPercentage;
 using UnitDto = Kernel.Domain.DTO.Configuration.UnitConversions;
 
 namespace Kernel.Tests;
@@ -291,6 +292,18 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         Assert.Equal(15m, (await factory.Call<IExamProductionCostService, List<CostDto.ExamProductionCostViewModel>>(s => s.List(exam.id_exam)))[0].cost);
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamProductionCostService, CostDto.DetailViewModel>(s => s.Delete(-1)));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamProductionCostService, CostDto.DetailViewModel>(s => s.Update(new CostDto.UpdateViewModel { id_exam_production_cost = -1 })));
+    }
+
+    [Fact]
+    public async Task ProfitPercentages_NewRowOnlyWhenThePercentageChanges()
+    {
+        Task<ProfitDto.DetailViewModel> create(decimal percentage) => factory.Call<IProfitPercentageService, ProfitDto.DetailViewModel>(s => s.Create(new ProfitDto.CreateViewModel { percentage = percentage }));
+        Assert.Equal(1, (await create(30)).estatus);
+        var same = await create(30);
+        Assert.Equal((0, ""), (same.estatus, same.mensaje));
+        Assert.Equal(1, (await create(35)).estatus);
+        Assert.Equal(35m, (await factory.Call<IProfitPercentageService, ProfitDto.ProfitPercentageViewModel>(s => s.List())).percentage);
+        Assert.Equal(2, await factory.Data(db => db.ProfitPercentage.CountAsync()));
     }
 
     [Fact]
