@@ -84,9 +84,11 @@ builder.Services.AddScoped<IExamMethodService, ExamMethodService>();
 builder.Services.AddScoped<IInfoAnalyteCharacteristicService, InfoAnalyteCharacteristicService>();
 builder.Services.AddScoped<IAppCodeService, AppCodeService>();
 builder.Services.AddScoped<IAppCodeMethodService, AppCodeMethodService>();
+builder.Services.AddScoped<IExamPriceCostService, ExamPriceCostService>();
 builder.Services.AddScoped<IExamBranchesMaquilaService, ExamBranchesMaquilaService>();
 builder.Services.AddScoped<IExternalLaboratoriesService, ExternalLaboratoriesService>();
 builder.Services.AddScoped<IExternalLaboratoryTestsService, ExternalLaboratoryTestsService>();
+builder.Services.AddScoped<ILoincService, LoincService>();
 builder.Services.AddScoped<ITabPriceExamService, TabPriceExamService>();
 
 

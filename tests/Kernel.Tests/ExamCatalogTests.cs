@@ -389,4 +389,28 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(15m, (await factory.Call<ITabPriceExamService, Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, line))).production_price);
         Assert.Null(await factory.Call<ITabPriceExamService, Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, -1)));
     }
+
+    [Fact]
+    public async Task PriceAndCost()
+    {
+        var exam = await NewExam("ggt");
+        var rate = await Add(new Rate { name = "GENERAL" });
+        await factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new Kernel.Domain.DTO.Configuration.ExamPriceCost.CreateUpdateExamPriceCostViewModel { id_exam = exam.id_exam, id_rate = rate.id_rate, cost = 40, price = 50 }));
+        // a new cost closes the one Create opened; the margin is over the cost
+        var page = await factory.Call<IExamPriceCostService, Kernel.Domain.DTO.PageResult<Kernel.Domain.DTO.Configuration.ExamPriceCost.ExamPriceCostViewModel>>(s => s.List(new IPaginationUtility(), rate.id_rate, "ggt"));
+        Assert.Equal((40m, 50m, 25m), Assert.Single(page.results) is var r ? (r.production_cost, r.sell_price, r.margin_gain) : default);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new() { id_exam = -1 })));
+    }
+
+    [Fact]
+    public async Task Loinc()
+    {
+        await Add(new Kernel.Entities.Configuration.Loinc { loinc_num = "2345-7", component = "Glucose", status_reason = "", ExternalCopyrightLink = "", PanelType = "", AskAtOrderEntry = "", AssociatedObservations = "", VersionFirstReleased = "", ValidHL7AttachmentRequest = "", DisplayName = "" });
+        await Add(new Kernel.Entities.Configuration.Loinc { loinc_num = "2339-0", component = "Glucose [Mass]", status_reason = "", ExternalCopyrightLink = "", PanelType = "", AskAtOrderEntry = "", AssociatedObservations = "", VersionFirstReleased = "", ValidHL7AttachmentRequest = "", DisplayName = "" });
+        // codes already mapped are left out
+        await Add(new Mapto { loinc = "2339-0", map_to = "2345-7" });
+        Assert.Equal("Glucose[2345-7]", Assert.Single(await factory.Call<ILoincService, List<Kernel.Domain.DTO.Configuration.Loincs.LoincViewModel>>(s => s.Search("Gluc"))).component);
+        var label = await factory.Call<ILoincService, string>(s => Task.FromResult(s.CodigoBarras()));
+        Assert.True(File.Exists(Path.Combine("Storage", "Stickers", label)));
+    }
 }
