@@ -18,6 +18,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
 
     public AnalyteTests(KernelFactory factory) => this.factory = factory;
 
+    private static Task<KernelNotFoundException> NotFound(Func<Task> call) => Assert.ThrowsAsync<KernelNotFoundException>(call);
     private Task<T> Add<T>(T entity) where T : class => factory.Data(async db => { db.Add(entity); await db.SaveChangesAsync(); return entity; });
     private Task<T> Exam<T>(Func<IExamService, Task<T>> call) => factory.Call(call);
     private Task Exam(Func<IExamService, Task> call) => factory.Call(call);
@@ -99,10 +100,10 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         await Assert.ThrowsAsync<FormatException>(() => Exam(s => s.OrderAnalytes(new() { new() { id = "g-1", subItems = new() } })));
 
         await Exam(s => s.DeleteAnalyte(a["Observaciones"].id_analyte));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyte(a["Observaciones"].id_analyte)));
+        await NotFound(() => Exam(s => s.DeleteAnalyte(a["Observaciones"].id_analyte)));
         // a precoded analyte must name an existing type
         await Assert.ThrowsAsync<KernelConflictException>(() => Exam(s => s.CreateOrUpdateAnalytes(new() { new() { id_analyte = -1, id_analyte_group = 0, id_exam = exam, name = "x", id_type_analyte = 1 } })));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.CreateOrUpdateAnalytes(new() { new() { id_analyte = -1, id_analyte_group = 0, id_exam = exam, name = "y", id_type_analyte = 1, id_type_precoded_text = -5 } })));
+        await NotFound(() => Exam(s => s.CreateOrUpdateAnalytes(new() { new() { id_analyte = -1, id_analyte_group = 0, id_exam = exam, name = "y", id_type_analyte = 1, id_type_precoded_text = -5 } })));
         await Add(new TypeAnalyte { name = "BACTERIA", is_micro = true });
         Assert.Contains(await Exam(s => s.GetTypeAnalytes(true)), t => t.name == "BACTERIA");
         Assert.DoesNotContain(await Exam(s => s.GetTypeAnalytes()), t => t.name == "BACTERIA");
@@ -124,26 +125,26 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         await Exam(s => s.DeleteAnalyteNumberAlert((int)alert.id_analyte_number_alert!));
         Assert.Empty(await Exam(s => s.GetAnalyteNumberAlerts(glu)));
         Assert.Empty(await Exam(s => s.GetAnalyteNumberAlerts(-1)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteNumberAlert(-1)));
+        await NotFound(() => Exam(s => s.DeleteAnalyteNumberAlert(-1)));
 
         // values by range of a qualitative analyte
         var custom = Assert.Single(await Exam(s => s.GetAnalyteNumberCustomValues(a["Antigeno"].id_analyte)));
         Assert.Equal(("NEGATIVO", 0.9, "ENZIMATICO // Indistinto"), (custom.text, custom.to, custom.age_gender_range_format));
         await Exam(s => s.DeleteAnalyteNumberCustomValues(custom.id_analyte_number_custom_value!.Value));
         Assert.Empty(await Exam(s => s.GetAnalyteNumberCustomValues(a["Antigeno"].id_analyte)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteNumberCustomValues(custom.id_analyte_number_custom_value!.Value)));
+        await NotFound(() => Exam(s => s.DeleteAnalyteNumberCustomValues(custom.id_analyte_number_custom_value!.Value)));
 
         // a deleted range is only deactivated, with its alerts
         await Exam(s => s.DeleteAnalyteAgeGenderRange(range.id_analyte_age_gender_range!.Value));
         Assert.Empty(await Exam(s => s.ListAnalyteAgeGenderRangeFromAnalyte(glu)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteAgeGenderRange(-1)));
+        await NotFound(() => Exam(s => s.DeleteAnalyteAgeGenderRange(-1)));
 
         // one global reference text per exam
         Assert.Null((await Exam(s => s.GlobalReferenceValue(exam))).reference_value);
         await Exam(s => s.SaveGlobalReferenceValue(new GlobalReferenceValeExam { id_exam = exam, reference_value = "Ver tabla" }));
         await Exam(s => s.SaveGlobalReferenceValue(new GlobalReferenceValeExam { id_exam = exam, reference_value = "Ver tabla anexa" }));
         Assert.Equal("Ver tabla anexa", (await Exam(s => s.GlobalReferenceValue(exam))).reference_value);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.SaveGlobalReferenceValue(new GlobalReferenceValeExam { id_exam = -1 })));
+        await NotFound(() => Exam(s => s.SaveGlobalReferenceValue(new GlobalReferenceValeExam { id_exam = -1 })));
     }
 
     [Fact]
@@ -166,7 +167,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
 
         await Exam(s => s.DeleteAnalyteTextAlert((int)alert.id_analyte_text_alert!));
         Assert.Equal("Repetir", Assert.Single(await Exam(s => s.GetAnalytesTextAlertsByAgeGender(alert.id_analyte_age_gender_range))).text_alert);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.DeleteAnalyteTextAlert(-1)));
+        await NotFound(() => Exam(s => s.DeleteAnalyteTextAlert(-1)));
     }
 
     /// <summary>Complex analytes, formulas (a formula that fails validation among them) and the number format of captured results.</summary>
@@ -214,13 +215,13 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         Assert.Equal(new[] { ("claro", 1), ("turbio", 2) }, (await Texts(s => s.ListOrderPrecodedText(type))).Select(x => (x.title, x.id)));
         await factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(type, new() { new() { id_precoded_text = second.id_precoded_text }, new() { id_precoded_text = first } }));
         Assert.Equal(new[] { "turbio", "claro" }, (await Texts(s => s.GetFromTypePrecodedText(type))).Select(x => x.text));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(0, new())));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(type, new())));
+        await NotFound(() => factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(0, new())));
+        await NotFound(() => factory.Call<IPrecodedTextService>(s => s.UpdateListOrderPrecodedText(type, new())));
         // texts are compared in lower case
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IPrecodedTextService>(s => s.Update(new PText.UpdateViewModel { id_precoded_text = second.id_precoded_text, id_type_precoded_text = type, text = "CLARO" })));
         await factory.Call<IPrecodedTextService>(s => s.Update(new PText.UpdateViewModel { id_precoded_text = second.id_precoded_text, id_type_precoded_text = type, text = "Turbio" }));
         Assert.Contains(await Texts(s => s.List()), x => x.text == "Turbio" && x.type_name == "COLOR");
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.Update(new PText.UpdateViewModel { id_precoded_text = -1, text = "x" })));
+        await NotFound(() => factory.Call<IPrecodedTextService>(s => s.Update(new PText.UpdateViewModel { id_precoded_text = -1, text = "x" })));
 
         // the texts a precoded analyte offers: its type's texts, and the ones made available to it
         var (exam, method) = await NewExam("pt");
@@ -236,7 +237,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         Assert.Empty(await Texts(s => s.ListPrecodedTextFromAnalyte(a["Glucosa"].id_analyte)));
 
         await factory.Call<IPrecodedTextService>(s => s.Delete(second.id_precoded_text));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrecodedTextService>(s => s.Delete(second.id_precoded_text)));
+        await NotFound(() => factory.Call<IPrecodedTextService>(s => s.Delete(second.id_precoded_text)));
     }
 
     /// <summary>A work order with the exam, its result row and one captured value of the analyte.</summary>
@@ -258,12 +259,12 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         var (type, precoded) = await NewPrecoded("CM");
         var glu = (await NewAnalytes(exam, method, type, precoded))["Glucosa"].id_analyte;
         var comment = new AnalytesCaptureComments { id_exam = exam, id_analyte = glu, comment = "Muestra lipemica" };
-        Assert.Equal("Aun no hay un resultado", (await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.SaveCommentByAnalyte(comment)))).Message);
+        Assert.Equal("Aun no hay un resultado", (await NotFound(() => Exam(s => s.SaveCommentByAnalyte(comment)))).Message);
         var (woe, value) = await Capture(exam, glu, 30);
         comment.id_work_order_exam = woe.id_work_order_exam;
         var chart = new AnalyteSavePrintChart { id_exam = exam, id_work_order_exam = woe.id_work_order_exam, id_analyte = glu, print_chart = true };
         // only a released (validated) value takes a comment or a chart
-        Assert.Equal("Aun no se ha liberado el resultado", (await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.SaveAnalytePrinChart(chart)))).Message);
+        Assert.Equal("Aun no se ha liberado el resultado", (await NotFound(() => Exam(s => s.SaveAnalytePrinChart(chart)))).Message);
         await factory.Data(async db => { var v = await db.WorkOrderExamAnalyte.FindAsync(value.id_work_order_exam_analyte); v!.date_validation = DateTime.Now; v.id_user_validation = (await db.WorkOrder.FindAsync(woe.id_work_order))!.id_user; return await db.SaveChangesAsync(); });
         await Exam(s => s.SaveCommentByAnalyte(comment));
         await Exam(s => s.SaveAnalytePrinChart(chart));

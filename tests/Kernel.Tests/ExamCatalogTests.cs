@@ -1,4 +1,5 @@
 using System.Text;
+using Kernel.Domain.DTO;
 using Kernel.Domain.DTO.Configuration.AppCodes;
 using Kernel.Domain.DTO.Configuration.Exams;
 using Kernel.Domain.DTO.Configuration.InfoAnalytes;
@@ -14,6 +15,9 @@ using Lab = Kernel.Domain.DTO.Configuration.ExternalLaboratories;
 using LabTest = Kernel.Domain.DTO.Configuration.ExternalLaboratoryTests;
 using Maq = Kernel.Domain.DTO.Configuration.ExamBranchesMaquila;
 using Met = Kernel.Domain.DTO.Configuration.ExamMethods;
+using Cost = Kernel.Domain.DTO.Configuration.ExamPriceCost;
+using Tab = Kernel.Domain.DTO.Configuration.TabPrice;
+using Acm = Kernel.Domain.DTO.Configuration.AppCodeMethods;
 
 namespace Kernel.Tests;
 
@@ -26,6 +30,8 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
 
     private Task<T> Add<T>(T entity) where T : class => factory.Data(async db => { db.Add(entity); await db.SaveChangesAsync(); return entity; });
     private Task<T> Exam<T>(Func<IExamService, Task<T>> call) => factory.Call(call);
+    private static Task<KernelNotFoundException> NotFound(Func<Task> call) => Assert.ThrowsAsync<KernelNotFoundException>(call);
+    private static Task<KernelConflictException> Conflict(Func<Task> call) => Assert.ThrowsAsync<KernelConflictException>(call);
     private static IFormFile Csv(string name, string text) => new FormFile(new MemoryStream(Encoding.UTF8.GetBytes(text)), 0, Encoding.UTF8.GetByteCount(text), "csvFile", name);
 
     /// <summary>An exam on a fresh section, specimen and provenance, made through ExamService.Create.</summary>
@@ -89,7 +95,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal((false, "Colesterol total"), (updated.created, updated.data.name));
 
         await factory.Call<IExamService>(s => s.Delete(made.data.id_exam));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.Delete(made.data.id_exam)));
+        await NotFound(() => factory.Call<IExamService>(s => s.Delete(made.data.id_exam)));
     }
 
     /// <summary>Create's and Update's name and code checks; GetExam/Get strict; ExamValidation's steps.</summary>
@@ -97,7 +103,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
     public async Task ExamRules()
     {
         var exam = await NewExam("tsh");
-        await Assert.ThrowsAsync<KernelConflictException>(() => NewExam("tsh"));
+        await Conflict(() => NewExam("tsh"));
         var other = await NewExam("t4");
         var read = await Exam(s => s.GetExam(other.id_exam));
         Task Update(string code, string name) => factory.Call<IExamService>(s => s.Update(new UpdateViewModel
@@ -105,13 +111,13 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
             id_exam = other.id_exam, id_section = read.id_section, id_specimen = read.id_specimen, id_specimen_provenance = read.id_specimen_provenance,
             code = code, name = name, alias = "a", abbreviation = "a", select_transports = new()
         }));
-        Assert.Equal("Ya existe un examen con el mismo nombre", (await Assert.ThrowsAsync<KernelConflictException>(() => Update("T4", "Glucosa TSH"))).Message);
-        Assert.Equal("El código ya existe en otro examen", (await Assert.ThrowsAsync<KernelConflictException>(() => Update("TSH", "otro"))).Message);
+        Assert.Equal("Ya existe un examen con el mismo nombre", (await Conflict(() => Update("T4", "Glucosa TSH"))).Message);
+        Assert.Equal("El código ya existe en otro examen", (await Conflict(() => Update("TSH", "otro"))).Message);
         await Add(new Profile { code = "PERF", name = "PERFIL" });
-        Assert.Equal("El código ya existe en otro perfil", (await Assert.ThrowsAsync<KernelConflictException>(() => Update("perf", "otro"))).Message);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.Update(new UpdateViewModel { id_exam = -1 })));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExam(-1, true)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.Get(exam.id_exam, true)));
+        Assert.Equal("El código ya existe en otro perfil", (await Conflict(() => Update("perf", "otro"))).Message);
+        await NotFound(() => factory.Call<IExamService>(s => s.Update(new UpdateViewModel { id_exam = -1 })));
+        await NotFound(() => Exam(s => s.GetExam(-1, true)));
+        await NotFound(() => Exam(s => s.Get(exam.id_exam, true)));
 
         Assert.Equal("El Examen Solicitado no Existe", await Exam(s => s.ExamValidation(-1)));
         await factory.Call<IExamService>(s => s.UpdateCompleteExam(exam.id_exam));
@@ -124,7 +130,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Null(await Exam(s => s.ExamValidation(exam.id_exam, line.id_commercial_line)));
 
         // the default external laboratory must be one that runs the exam
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, -1)));
+        await NotFound(() => factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, -1)));
     }
 
     [Fact]
@@ -147,7 +153,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal("BEBER AGUA", Assert.Single(await Exam(s => s.ListIndicationsByExam(exam.id_exam))).indication);
         await factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication));
         Assert.Empty(await Exam(s => s.ListIndicationsByExam(exam.id_exam)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication)));
+        await NotFound(() => factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication)));
     }
 
     [Fact]
@@ -159,8 +165,8 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal("SIN MAQUILLAJE", (await factory.Call<IExamIndicationService, Ind.FindById>(s => s.FindIndication(id))).indication);
         await factory.Call<IExamIndicationService>(s => s.Create(new Ind.CreateViewModel { indication = "orina" }));
         // the stored text is compared upper case, against the new text as sent
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "ORINA" })));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = -1, indication = "x" })));
+        await Conflict(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "ORINA" })));
+        await NotFound(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = -1, indication = "x" })));
         await factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "Sin crema" }));
         Assert.Contains(await factory.Call<IExamIndicationService, List<Ind.ExamIndicationViewModel>>(s => s.ListExamIndications()), x => x.id_exam_indication == id && x.indication == "SIN CREMA");
 
@@ -168,11 +174,11 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var exam = await NewExam("vdrl");
         await factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(Csv("masivo.csv", "CodigoExamen,Indicacion\nVDRL,ayuno\nVDRL,Orina\n")));
         Assert.Equal(new[] { "AYUNO", "ORINA" }, (await Exam(s => s.ListIndicationsByExam(exam.id_exam))).Select(x => x.indication).OrderBy(x => x));
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(Csv("masivo.txt", "x"))));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(null!)));
+        await Conflict(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(Csv("masivo.txt", "x"))));
+        await NotFound(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(null!)));
 
         await factory.Call<IExamIndicationService>(s => s.Delete(id));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamIndicationService>(s => s.FindIndication(id)));
+        await NotFound(() => factory.Call<IExamIndicationService>(s => s.FindIndication(id)));
     }
 
     /// <summary>A method, an app code on a machine model, and the link between them.</summary>
@@ -203,7 +209,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         await factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = second.id_exam_method, id_exam = exam.id_exam, name = "COLORIMETRICO", code = "COL", id_machine_models = new() { new() { value = model.id_machine_model } } }));
         var updated = (await Methods(s => s.MethodsFromExam(exam.id_exam))).Single(m => m.id_exam_method == second.id_exam_method);
         Assert.Equal(("COLORIMETRICO", "ROCHE → COBAS ldh"), (updated.name, Assert.Single(updated.id_machine_models).name));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = -1 })));
+        await NotFound(() => factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = -1 })));
 
         // a method from an analyser's app code becomes the exam's default method
         var added = await Methods(s => s.AddExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
@@ -215,8 +221,8 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         // deleting retires the method
         await factory.Call<IExamMethodService>(s => s.Delete(first.id_exam_method));
         Assert.DoesNotContain(await Methods(s => s.List()), m => m.id_exam_method == first.id_exam_method);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamMethodService>(s => s.Delete(-1)));
-        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Kernel.Domain.DTO.Configuration.AppCodeMethods.AppCodeMethodView>>(s => s.ListFromExam(exam.id_exam)), m => m.id_method == second.id_exam_method);
+        await NotFound(() => factory.Call<IExamMethodService>(s => s.Delete(-1)));
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Acm.AppCodeMethodView>>(s => s.ListFromExam(exam.id_exam)), m => m.id_method == second.id_exam_method);
     }
 
     [Fact]
@@ -224,7 +230,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
     {
         Task<T> Info<T>(Func<IInfoAnalyteCharacteristicService, Task<T>> call) => factory.Call(call);
         await factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateAnalyte(new CreateUpdateAnalyteViewModel { name = "Sodio", code = "NA", is_interfaced = true }));
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateCharacteristic(new CreateUpdateCharacteristicViewModel { name = "x", code = "na" })));
+        await Conflict(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateCharacteristic(new CreateUpdateCharacteristicViewModel { name = "x", code = "na" })));
         await factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateCharacteristic(new CreateUpdateCharacteristicViewModel { name = "Color", code = "COLOR" }));
         var sodium = Assert.Single(await Info(s => s.ListAnalytes()), x => x.code == "NA");
         var color = Assert.Single(await Info(s => s.ListCharacteristics()), x => x.code == "COLOR");
@@ -236,7 +242,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal((true, "El analito ya se encuentra asignado a un examen"), ((await Info(s => s.UpdateAnalyte(model))) is var r ? (r.valid_action, r.message) : default));
         await Info(s => s.UpdateAnalyte(model, true));
         Assert.Equal("Sodio serico", Assert.Single(await factory.Data(db => Task.FromResult(db.Analytes.Where(a => a.id_exam == exam.id_exam).ToList()))).name);
-        await Assert.ThrowsAsync<KernelConflictException>(() => Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, code = "na+" })));
+        await Conflict(() => Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, code = "na+" })));
         Assert.Equal("", (await Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, name = "Color", code = "COL" }))).message);
 
         // analytes an exam's methods and machines can report
@@ -245,7 +251,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Contains(await Info(s => s.ListFromExamMethods(exam.id_exam)), x => x.id_info_analyte == info.id_info_analyte);
 
         await factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte));
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte)));
+        await Conflict(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte)));
     }
 
     [Fact]
@@ -256,7 +262,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Task<T> Codes<T>(Func<IAppCodeService, Task<T>> call) => factory.Call(call);
         var view = new AppCodeView { id_brand = code.id_brand, id_machine_model = model.id_machine_model, id_info_analyte = info.id_info_analyte, code = "K1", convertion_factor = "1", methods = new() { new() { id_method = method.id_method } } };
         await factory.Call<IAppCodeService>(s => s.Create(view));
-        Assert.Equal("El app code no se puede repetir con este equipo", (await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IAppCodeService>(s => s.Create(view)))).Message);
+        Assert.Equal("El app code no se puede repetir con este equipo", (await Conflict(() => factory.Call<IAppCodeService>(s => s.Create(view)))).Message);
         var row = Assert.Single(await Codes(s => s.ListAnalytes()), x => x.code == "K1");
         Assert.Equal(method.id_method, Assert.Single(row.methods).id_method);
 
@@ -265,7 +271,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         await factory.Call<IAppCodeService>(s => s.Update(view));
         Assert.Equal(other.id_method, Assert.Single(Assert.Single(await Codes(s => s.ListAnalytes()), x => x.code == "K1").methods).id_method);
         await factory.Call<IAppCodeService>(s => s.UpdateCodeApp(new UpdateAppCodeView { id_app_code = row.id_app_code, id_machine_model = model.id_machine_model, app_code = "K2" }));
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IAppCodeService>(s => s.UpdateCodeApp(new UpdateAppCodeView { id_app_code = row.id_app_code, id_machine_model = model.id_machine_model, app_code = "ak" })));
+        await Conflict(() => factory.Call<IAppCodeService>(s => s.UpdateCodeApp(new UpdateAppCodeView { id_app_code = row.id_app_code, id_machine_model = model.id_machine_model, app_code = "ak" })));
 
         // the exams whose analytes an analyser code reports
         var exam = await NewExam("pot");
@@ -274,14 +280,14 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal("POT", Assert.Single(Assert.Single(await Codes(s => s.ListAppCodesExam(new() { new() { machine_model = "cobas K", app_code = "k2" } }))).exams).code);
         var byCode = await Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "COBAS k", app_codes = new() { new() { app_code = "K2" } } }));
         Assert.Equal("POT", Assert.Single(Assert.Single(byCode.listexambyappcode).list_exams).code);
-        await Assert.ThrowsAsync<KernelConflictException>(() => Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "none", app_codes = new() })));
+        await Conflict(() => Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "none", app_codes = new() })));
         // no work order for the nim: an empty answer, never an error
         Assert.Empty((await Codes(s => s.ListAppCodeByPatient(new ModelAppCodeByNim { nim = "000", machine_model = "COBAS k" }))).listaAppCode);
 
         Assert.Contains(await factory.Call<IAppCodeMethodService, List<Method>>(s => s.ListMethodsAvailables()), m => m.id_method == other.id_method);
-        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Kernel.Domain.DTO.Configuration.AppCodeMethods.AppCodeMethodView>>(s => s.ListFromInfoAnalyte(info.id_info_analyte)), m => m.code == "K2");
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Acm.AppCodeMethodView>>(s => s.ListFromInfoAnalyte(info.id_info_analyte)), m => m.code == "K2");
         await factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code));
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code)));
+        await Conflict(() => factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code)));
     }
 
     private async Task<Branch> NewBranch(string name)
@@ -304,7 +310,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(new[] { "PCR", "VIH" }, (await factory.Call<IExamBranchesMaquilaService, List<Maq.ListExamsBranches>>(s => s.ListExamsBranch(origin.id_branch))).Select(x => x.code).OrderBy(x => x));
         Assert.NotNull((await factory.Data(db => Task.FromResult(db.ExamBranchesMaquila.Single(x => x.id_exam == other.id_exam)))).deleted_at);
         await factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam)));
+        await NotFound(() => factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam)));
     }
 
     [Fact]
@@ -314,12 +320,12 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var town = await Add(new Municipality { name = "MONTERREY", id_state = state.id_state });
         Lab.CreateViewModel New(string name) => new() { id_state = state.id_state, id_municipality = town.id_municipality, code = "ref", name = name, business_name = "ref sa", rfc = "rfc", phone = "", address = "calle", colony = "centro", cp = 64000, email = "", web_site = "" };
         await factory.Call<IExternalLaboratoriesService>(s => s.Create(New("Referencia")));
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExternalLaboratoriesService>(s => s.Create(New("REFERENCIA"))));
+        await Conflict(() => factory.Call<IExternalLaboratoriesService>(s => s.Create(New("REFERENCIA"))));
         var lab = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ExternalLaboratoriesViewModel>>(s => s.List()), x => x.name == "REFERENCIA");
         Assert.Equal(("MONTERREY", ""), (lab.name_municipality, lab.phone));
         await factory.Call<IExternalLaboratoriesService>(s => s.Create(New("Otro")));
         var update = new Lab.UpdateViewModel { id_external_laboratory = lab.id_external_laboratory, id_state = state.id_state, id_municipality = town.id_municipality, code = "ref", name = "otro", business_name = "b", rfc = "r", address = "a", colony = "c", phone = "81" };
-        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IExternalLaboratoriesService>(s => s.Update(update)));
+        await Conflict(() => factory.Call<IExternalLaboratoriesService>(s => s.Update(update)));
         update.name = "Referencia Norte";
         await factory.Call<IExternalLaboratoriesService>(s => s.Update(update));
         Assert.Equal(("REF", "81"), (await factory.Call<IExternalLaboratoriesService, Lab.ExternalLaboratoriesViewModel>(s => s.GetInformationLaboratory(lab.id_external_laboratory))) is var l ? (l.code, l.phone) : default);
@@ -332,7 +338,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal((300d, new TimeSpan(14, 0, 0)), (test.price, Assert.Single(test.ListRanges).to));
         await factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price));
         Assert.Empty(await factory.Call<IExternalLaboratoriesService, List<Lab.ListExamsModel>>(s => s.GetTestExternalLaboratory(lab.id_external_laboratory)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price)));
+        await NotFound(() => factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price)));
 
         // the exams it runs, with a price history: a changed price closes the current one
         await factory.Call<IExternalLaboratoryTestsService>(s => s.CreateExternalLaboratoryTest(new() { new() { id_external_laboratory = lab.id_external_laboratory, id_exam = exam.id_exam, price = 250, listExternalLaboratoryTestReceptions = new() } }));
@@ -340,16 +346,16 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(("CULT", 250m), (row.code_profile_exam, row.price));
         await factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory = lab.id_external_laboratory, id_external_laboratory_test_price = row.id_external_laboratory_test_price, price = 280, listExternalLaboratoryTestReceptions = new() } }));
         Assert.Equal(280m, Assert.Single(await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory))).price);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory_test_price = -1 } })));
+        await NotFound(() => factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory_test_price = -1 } })));
         await factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, lab.id_external_laboratory));
         Assert.True(Assert.Single((await Exam(s => s.GetExam(exam.id_exam))).ListExternalLaboratories).is_default);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoryTestsService>(s => s.DeleteReceptions(-1)));
+        await NotFound(() => factory.Call<IExternalLaboratoryTestsService>(s => s.DeleteReceptions(-1)));
         await factory.Call<IExternalLaboratoryTestsService>(s => s.Delete(row.id_external_laboratory_test));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoryTestsService>(s => s.Delete(row.id_external_laboratory_test)));
+        await NotFound(() => factory.Call<IExternalLaboratoryTestsService>(s => s.Delete(row.id_external_laboratory_test)));
         var spare = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ExternalLaboratoriesViewModel>>(s => s.List()), x => x.name == "OTRO");
         await factory.Call<IExternalLaboratoriesService>(s => s.Delete(spare.id_external_laboratory));
         Assert.Null(await factory.Call<IExternalLaboratoriesService, Lab.ExternalLaboratoriesViewModel>(s => s.GetInformationLaboratory(spare.id_external_laboratory)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExternalLaboratoriesService>(s => s.Delete(spare.id_external_laboratory)));
+        await NotFound(() => factory.Call<IExternalLaboratoriesService>(s => s.Delete(spare.id_external_laboratory)));
     }
 
     /// <summary>Prices for sale: a branch rate first, else a rate of the commercial line; a referenced exam takes its cheapest laboratory.</summary>
@@ -361,17 +367,17 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var line = branch.id_commercial_line;
         var lineRate = await Add(new Rate { name = "PUBLICO", id_commercial_line = line, default_rate = true });
         await Add(new Price { id_exam = exam.id_exam, id_rate = lineRate.id_rate, price = 200, from = DateTime.Now.AddDays(-1) });
-        await Assert.ThrowsAsync<KernelConflictException>(() => Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line)));
+        await Conflict(() => Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line)));
         var priced = await Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line, stric_validation: false));
         Assert.Equal(("PUBLICO", 200m, 0.16), (priced.name_rate, priced.price, priced.value_iva));
         var branchRate = await Add(new Rate { name = "SUCURSAL", id_branch = branch.id_branch, id_commercial_line = line });
         await Add(new Price { id_exam = exam.id_exam, id_rate = branchRate.id_rate, price = 150, from = DateTime.Now.AddDays(-1) });
         Assert.Equal(150m, (await Exam(s => s.GetExamByQuote(exam.id_exam, branch.id_branch, line))).price);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExamWithPrice(-1, exam.id_exam, -1, stric_validation: false)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExamByQuote(-1)));
+        await NotFound(() => Exam(s => s.GetExamWithPrice(-1, exam.id_exam, -1, stric_validation: false)));
+        await NotFound(() => Exam(s => s.GetExamByQuote(-1)));
 
         var referenced = await NewExam("cov", referenced: true);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExamByQuote(referenced.id_exam)));
+        await NotFound(() => Exam(s => s.GetExamByQuote(referenced.id_exam)));
         var state = await Add(new State { name = "SONORA" });
         var town = await Add(new Municipality { name = "HERMOSILLO", id_state = state.id_state });
         foreach (var (name, cost) in new[] { ("CARO", 500m), ("BARATO", 400m) })
@@ -384,10 +390,10 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
 
         // price list: the default-rate prices with the production price, cost plus the exam's profit percentage
         await Add(new ProfitTestPercentage { id_exam = exam.id_exam, percentage = 20 });
-        var list = Assert.Single(await factory.Call<ITabPriceExamService, List<Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>>(s => s.GetPriceExam(exam.id_exam)));
+        var list = Assert.Single(await factory.Call<ITabPriceExamService, List<Tab.ListExamPrice>>(s => s.GetPriceExam(exam.id_exam)));
         Assert.Equal((200m, 15m), (list.price, list.production_price));
-        Assert.Equal(15m, (await factory.Call<ITabPriceExamService, Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, line))).production_price);
-        Assert.Null(await factory.Call<ITabPriceExamService, Kernel.Domain.DTO.Configuration.TabPrice.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, -1)));
+        Assert.Equal(15m, (await factory.Call<ITabPriceExamService, Tab.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, line))).production_price);
+        Assert.Null(await factory.Call<ITabPriceExamService, Tab.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, -1)));
     }
 
     [Fact]
@@ -395,18 +401,18 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
     {
         var exam = await NewExam("ggt");
         var rate = await Add(new Rate { name = "GENERAL" });
-        await factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new Kernel.Domain.DTO.Configuration.ExamPriceCost.CreateUpdateExamPriceCostViewModel { id_exam = exam.id_exam, id_rate = rate.id_rate, cost = 40, price = 50 }));
+        await factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new Cost.CreateUpdateExamPriceCostViewModel { id_exam = exam.id_exam, id_rate = rate.id_rate, cost = 40, price = 50 }));
         // a new cost closes the one Create opened; the margin is over the cost
-        var page = await factory.Call<IExamPriceCostService, Kernel.Domain.DTO.PageResult<Kernel.Domain.DTO.Configuration.ExamPriceCost.ExamPriceCostViewModel>>(s => s.List(new IPaginationUtility(), rate.id_rate, "ggt"));
+        var page = await factory.Call<IExamPriceCostService, PageResult<Cost.ExamPriceCostViewModel>>(s => s.List(new IPaginationUtility(), rate.id_rate, "ggt"));
         Assert.Equal((40m, 50m, 25m), Assert.Single(page.results) is var r ? (r.production_cost, r.sell_price, r.margin_gain) : default);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new() { id_exam = -1 })));
+        await NotFound(() => factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new() { id_exam = -1 })));
     }
 
     [Fact]
     public async Task Loinc()
     {
-        await Add(new Kernel.Entities.Configuration.Loinc { loinc_num = "2345-7", component = "Glucose", status_reason = "", ExternalCopyrightLink = "", PanelType = "", AskAtOrderEntry = "", AssociatedObservations = "", VersionFirstReleased = "", ValidHL7AttachmentRequest = "", DisplayName = "" });
-        await Add(new Kernel.Entities.Configuration.Loinc { loinc_num = "2339-0", component = "Glucose [Mass]", status_reason = "", ExternalCopyrightLink = "", PanelType = "", AskAtOrderEntry = "", AssociatedObservations = "", VersionFirstReleased = "", ValidHL7AttachmentRequest = "", DisplayName = "" });
+        foreach (var (num, component) in new[] { ("2345-7", "Glucose"), ("2339-0", "Glucose [Mass]") })
+            await Add(new Kernel.Entities.Configuration.Loinc { loinc_num = num, component = component, status_reason = "", ExternalCopyrightLink = "", PanelType = "", AskAtOrderEntry = "", AssociatedObservations = "", VersionFirstReleased = "", ValidHL7AttachmentRequest = "", DisplayName = "" });
         // codes already mapped are left out
         await Add(new Mapto { loinc = "2339-0", map_to = "2345-7" });
         Assert.Equal("Glucose[2345-7]", Assert.Single(await factory.Call<ILoincService, List<Kernel.Domain.DTO.Configuration.Loincs.LoincViewModel>>(s => s.Search("Gluc"))).component);
