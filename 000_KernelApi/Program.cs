@@ -60,6 +60,7 @@ builder.Services.AddScoped<IPriceService, PriceService>();
 builder.Services.AddScoped<IUnitConversionService, UnitConversionService>();
 builder.Services.AddScoped<IAgreementPaymentService, AgreementPaymentService>();
 builder.Services.AddScoped<IExamProductionCostService, ExamProductionCostService>();
+builder.Services.AddScoped<IProfitPercentageService, ProfitPercentageService>();
 builder.Services.AddScoped<ISocialGenderService, SocialGenderService>();
 builder.Services.AddScoped<IBloodTypeService, BloodTypeService>();
 builder.Services.AddScoped<ICompanyTurnService, CompanyTurnService>();
@@ -83,9 +84,11 @@ builder.Services.AddScoped<IExamMethodService, ExamMethodService>();
 builder.Services.AddScoped<IInfoAnalyteCharacteristicService, InfoAnalyteCharacteristicService>();
 builder.Services.AddScoped<IAppCodeService, AppCodeService>();
 builder.Services.AddScoped<IAppCodeMethodService, AppCodeMethodService>();
+builder.Services.AddScoped<IExamPriceCostService, ExamPriceCostService>();
 builder.Services.AddScoped<IExamBranchesMaquilaService, ExamBranchesMaquilaService>();
 builder.Services.AddScoped<IExternalLaboratoriesService, ExternalLaboratoriesService>();
 builder.Services.AddScoped<IExternalLaboratoryTestsService, ExternalLaboratoryTestsService>();
+builder.Services.AddScoped<ILoincService, LoincService>();
 builder.Services.AddScoped<ITabPriceExamService, TabPriceExamService>();
 
 

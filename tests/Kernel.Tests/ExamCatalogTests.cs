@@ -1,5 +1,8 @@
 using System.Text;
+using Kernel.Domain.DTO;
+using Kernel.Domain.DTO.Configuration.AppCodes;
 using Kernel.Domain.DTO.Configuration.Exams;
+using Kernel.Domain.DTO.Configuration.InfoAnalytes;
 using Kernel.Domain.DTO.Configuration.Selects;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
@@ -7,6 +10,14 @@ using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
 using Microsoft.AspNetCore.Http;
 using Xunit;
+using Ind = Kernel.Domain.DTO.Configuration.ExamIndications;
+using Lab = Kernel.Domain.DTO.Configuration.ExternalLaboratories;
+using LabTest = Kernel.Domain.DTO.Configuration.ExternalLaboratoryTests;
+using Maq = Kernel.Domain.DTO.Configuration.ExamBranchesMaquila;
+using Met = Kernel.Domain.DTO.Configuration.ExamMethods;
+using Cost = Kernel.Domain.DTO.Configuration.ExamPriceCost;
+using Tab = Kernel.Domain.DTO.Configuration.TabPrice;
+using Acm = Kernel.Domain.DTO.Configuration.AppCodeMethods;
 
 namespace Kernel.Tests;
 
@@ -19,6 +30,8 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
 
     private Task<T> Add<T>(T entity) where T : class => factory.Data(async db => { db.Add(entity); await db.SaveChangesAsync(); return entity; });
     private Task<T> Exam<T>(Func<IExamService, Task<T>> call) => factory.Call(call);
+    private static Task<KernelNotFoundException> NotFound(Func<Task> call) => Assert.ThrowsAsync<KernelNotFoundException>(call);
+    private static Task<KernelConflictException> Conflict(Func<Task> call) => Assert.ThrowsAsync<KernelConflictException>(call);
     private static IFormFile Csv(string name, string text) => new FormFile(new MemoryStream(Encoding.UTF8.GetBytes(text)), 0, Encoding.UTF8.GetByteCount(text), "csvFile", name);
 
     /// <summary>An exam on a fresh section, specimen and provenance, made through ExamService.Create.</summary>
@@ -46,11 +59,11 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(0, (await Exam(s => s.GetExam(-1))).id_exam);
         Assert.Equal("No se ha concluido el proceso de configuración del examen seleccionado: GLUCOSA GLU", (await Exam(s => s.Get(exam.id_exam))).validation);
 
-        var page = await Exam(s => s.List(new IPaginationUtility { EnablePagination = true }, search: "GLU"));
+        var page = await Exam(s => s.List(new IPaginationUtility { EnablePagination = true }, search: "quimica glu"));
         Assert.Equal(exam.id_exam, Assert.Single(page.results).id_exam);
         Assert.Contains(await Exam(s => s.ListDetail()), x => x.id_exam == exam.id_exam);
         Assert.Contains(await Exam(s => s.ListReferenceExams()), x => x.id_exam == exam.id_exam);
-        Assert.Equal("GLU GLUCOSA GLU", Assert.Single(await Exam(s => s.GetReferencedTest("glu"))).component);
+        Assert.Equal("GLU GLUCOSA GLU", Assert.Single(await Exam(s => s.GetReferencedTest("glucosa glu"))).component);
         Assert.Single(await Exam(s => s.GetExamSections(read.id_section)));
 
         var simple = await NewExam("hb");
@@ -82,7 +95,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal((false, "Colesterol total"), (updated.created, updated.data.name));
 
         await factory.Call<IExamService>(s => s.Delete(made.data.id_exam));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.Delete(made.data.id_exam)));
+        await NotFound(() => factory.Call<IExamService>(s => s.Delete(made.data.id_exam)));
     }
 
     /// <summary>Create's and Update's name and code checks; GetExam/Get strict; ExamValidation's steps.</summary>
@@ -90,7 +103,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
     public async Task ExamRules()
     {
         var exam = await NewExam("tsh");
-        await Assert.ThrowsAsync<KernelConflictException>(() => NewExam("tsh"));
+        await Conflict(() => NewExam("tsh"));
         var other = await NewExam("t4");
         var read = await Exam(s => s.GetExam(other.id_exam));
         Task Update(string code, string name) => factory.Call<IExamService>(s => s.Update(new UpdateViewModel
@@ -98,13 +111,13 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
             id_exam = other.id_exam, id_section = read.id_section, id_specimen = read.id_specimen, id_specimen_provenance = read.id_specimen_provenance,
             code = code, name = name, alias = "a", abbreviation = "a", select_transports = new()
         }));
-        Assert.Equal("Ya existe un examen con el mismo nombre", (await Assert.ThrowsAsync<KernelConflictException>(() => Update("T4", "Glucosa TSH"))).Message);
-        Assert.Equal("El código ya existe en otro examen", (await Assert.ThrowsAsync<KernelConflictException>(() => Update("TSH", "otro"))).Message);
+        Assert.Equal("Ya existe un examen con el mismo nombre", (await Conflict(() => Update("T4", "Glucosa TSH"))).Message);
+        Assert.Equal("El código ya existe en otro examen", (await Conflict(() => Update("TSH", "otro"))).Message);
         await Add(new Profile { code = "PERF", name = "PERFIL" });
-        Assert.Equal("El código ya existe en otro perfil", (await Assert.ThrowsAsync<KernelConflictException>(() => Update("perf", "otro"))).Message);
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.Update(new UpdateViewModel { id_exam = -1 })));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.GetExam(-1, true)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => Exam(s => s.Get(exam.id_exam, true)));
+        Assert.Equal("El código ya existe en otro perfil", (await Conflict(() => Update("perf", "otro"))).Message);
+        await NotFound(() => factory.Call<IExamService>(s => s.Update(new UpdateViewModel { id_exam = -1 })));
+        await NotFound(() => Exam(s => s.GetExam(-1, true)));
+        await NotFound(() => Exam(s => s.Get(exam.id_exam, true)));
 
         Assert.Equal("El Examen Solicitado no Existe", await Exam(s => s.ExamValidation(-1)));
         await factory.Call<IExamService>(s => s.UpdateCompleteExam(exam.id_exam));
@@ -117,7 +130,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Null(await Exam(s => s.ExamValidation(exam.id_exam, line.id_commercial_line)));
 
         // the default external laboratory must be one that runs the exam
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, -1)));
+        await NotFound(() => factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, -1)));
     }
 
     [Fact]
@@ -128,7 +141,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         while ((await Add(new Specimen { name = "S" })).id_specimen < 3) { }
         // exams by CSV: code, abbreviation, name, LOCAL/other, price, section, days, complejo/other; sections found or made by name
         await factory.Call<IExamService>(s => s.UploadFile(new UploadCsv { csvFile = Csv("exams.csv", "code,abb,name,local,price,section,days,type\nCREA,CR,Creatinina,LOCAL,,Quimica urea,1,complejo\nALB,AL,Albumina,EXTERNO,,Inmunologia,2,simple\n") }));
-        var exams = await factory.Data(db => Task.FromResult(db.Exams.Where(e => e.code == "CREA" || e.code == "ALB").OrderBy(e => e.code).Select(e => new { e.code, e.is_simple, e.is_referenced, e.Section!.name }).ToList()));
+        var exams = await factory.Data(db => Task.FromResult(db.Exams.Where(e => e.code == "CREA" || e.code == "ALB").OrderBy(e => e.code).Select(e => new { e.code, e.is_simple, e.is_referenced, name = e.Section!.name! }).ToList()));
         Assert.Equal(new[] { ("ALB", true, true, "INMUNOLOGIA"), ("CREA", false, false, "QUIMICA urea") }, exams.Select(e => (e.code, e.is_simple, e.is_referenced, e.name)));
 
         // indications by CSV (code, indication), then set by list, listed and removed one by one
@@ -140,6 +153,270 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal("BEBER AGUA", Assert.Single(await Exam(s => s.ListIndicationsByExam(exam.id_exam))).indication);
         await factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication));
         Assert.Empty(await Exam(s => s.ListIndicationsByExam(exam.id_exam)));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication)));
+        await NotFound(() => factory.Call<IExamService>(s => s.DeleteIndicationByExam(exam.id_exam, water.id_exam_indication)));
+    }
+
+    [Fact]
+    public async Task ExamIndications()
+    {
+        await factory.Call<IExamIndicationService>(s => s.Create(new Ind.CreateViewModel { indication = "sin maquillaje" }));
+        var row = Assert.Single(await factory.Call<IExamIndicationService, List<Ind.SearchIndicationsViewModel>>(s => s.ListIndications("maquillaje")));
+        var id = int.Parse(row.id_component);
+        Assert.Equal("SIN MAQUILLAJE", (await factory.Call<IExamIndicationService, Ind.FindById>(s => s.FindIndication(id))).indication);
+        await factory.Call<IExamIndicationService>(s => s.Create(new Ind.CreateViewModel { indication = "orina" }));
+        // the stored text is compared upper case, against the new text as sent
+        await Conflict(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "ORINA" })));
+        await NotFound(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = -1, indication = "x" })));
+        await factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "Sin crema" }));
+        Assert.Contains(await factory.Call<IExamIndicationService, List<Ind.ExamIndicationViewModel>>(s => s.ListExamIndications()), x => x.id_exam_indication == id && x.indication == "SIN CREMA");
+
+        // CSV CodigoExamen,Indicacion replaces each listed exam's indications
+        var exam = await NewExam("vdrl");
+        await factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(Csv("masivo.csv", "CodigoExamen,Indicacion\nVDRL,ayuno\nVDRL,Orina\n")));
+        Assert.Equal(new[] { "AYUNO", "ORINA" }, (await Exam(s => s.ListIndicationsByExam(exam.id_exam))).Select(x => x.indication).OrderBy(x => x));
+        await Conflict(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(Csv("masivo.txt", "x"))));
+        await NotFound(() => factory.Call<IExamIndicationService>(s => s.MassiveUpdtae(null!)));
+
+        await factory.Call<IExamIndicationService>(s => s.Delete(id));
+        await NotFound(() => factory.Call<IExamIndicationService>(s => s.FindIndication(id)));
+    }
+
+    /// <summary>A method, an app code on a machine model, and the link between them.</summary>
+    private async Task<(Method method, MachineModel model, AppCode code, AppCodeMethod link, InfoAnalyte info)> NewAppCodeMethod(string code)
+    {
+        var method = await Add(new Method { name = "ENZIMATICO " + code, code = "ENZ" + code });
+        var brand = await Add(new Brand { name = "ROCHE", status = true });
+        var model = await Add(new MachineModel { brand = "ROCHE", model = "COBAS " + code, status = true, id_brand = brand.id_brand });
+        var info = await Add(new InfoAnalyte { name = "GLUCOSA " + code, code = "GLU" + code, app_code = "G" + code, is_analyte = true });
+        var appCode = await Add(new AppCode { code = "A" + code, convertion_factor = "1", id_brand = brand.id_brand, id_machine_model = model.id_machine_model, id_info_analyte = info.id_info_analyte });
+        var link = await Add(new AppCodeMethod { id_app_code = appCode.id_app_code, id_method = method.id_method, is_active = true });
+        return (method, model, appCode, link, info);
+    }
+
+    [Fact]
+    public async Task ExamMethods()
+    {
+        var exam = await NewExam("ldh");
+        var (method, model, _, link, _) = await NewAppCodeMethod("ldh");
+        Task<T> Methods<T>(Func<IExamMethodService, Task<T>> call) => factory.Call(call);
+        // the first method of an exam is its default
+        var first = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
+        var second = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
+        var methods = await Methods(s => s.MethodsFromExam(exam.id_exam));
+        Assert.Equal(new[] { true, false }, methods.OrderBy(m => m.id_exam_method).Select(m => m.firstOption));
+        await factory.Call<IExamMethodService>(s => s.ChangeDefaultMethod(second.id_exam_method));
+        Assert.True((await Methods(s => s.MethodsFromExam(exam.id_exam))).Single(m => m.firstOption).id_exam_method == second.id_exam_method);
+        await factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = second.id_exam_method, id_exam = exam.id_exam, name = "COLORIMETRICO", code = "COL", id_machine_models = new() { new() { value = model.id_machine_model } } }));
+        var updated = (await Methods(s => s.MethodsFromExam(exam.id_exam))).Single(m => m.id_exam_method == second.id_exam_method);
+        Assert.Equal(("COLORIMETRICO", "ROCHE → COBAS ldh"), (updated.name, Assert.Single(updated.id_machine_models).name));
+        await NotFound(() => factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = -1 })));
+
+        // a method from an analyser's app code becomes the exam's default method
+        var added = await Methods(s => s.AddExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
+        Assert.Equal("ENZIMATICO ldh[ENZldh]", added.name_method);
+        Assert.Equal(link.id_app_code_method, (await factory.Data(db => db.Exams.FindAsync(exam.id_exam).AsTask()))!.id_app_code_method_default);
+        var again = await Methods(s => s.UpdateExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
+        Assert.Equal("ENZIMATICO ldh", again.name_method);
+
+        // deleting retires the method
+        await factory.Call<IExamMethodService>(s => s.Delete(first.id_exam_method));
+        Assert.DoesNotContain(await Methods(s => s.List()), m => m.id_exam_method == first.id_exam_method);
+        await NotFound(() => factory.Call<IExamMethodService>(s => s.Delete(-1)));
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Acm.AppCodeMethodView>>(s => s.ListFromExam(exam.id_exam)), m => m.id_method == second.id_exam_method);
+    }
+
+    [Fact]
+    public async Task InfoAnalytes()
+    {
+        Task<T> Info<T>(Func<IInfoAnalyteCharacteristicService, Task<T>> call) => factory.Call(call);
+        await factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateAnalyte(new CreateUpdateAnalyteViewModel { name = "Sodio", code = "NA", is_interfaced = true }));
+        await Conflict(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateCharacteristic(new CreateUpdateCharacteristicViewModel { name = "x", code = "na" })));
+        await factory.Call<IInfoAnalyteCharacteristicService>(s => s.CreateCharacteristic(new CreateUpdateCharacteristicViewModel { name = "Color", code = "COLOR" }));
+        var sodium = Assert.Single(await Info(s => s.ListAnalytes()), x => x.code == "NA");
+        var color = Assert.Single(await Info(s => s.ListCharacteristics()), x => x.code == "COLOR");
+
+        // an update in use asks first; valid_updated applies it
+        var exam = await NewExam("elec");
+        await Add(new Analyte { id_exam = exam.id_exam, name = "Sodio", id_info_analyte = sodium.id_info_analyte });
+        var model = new CreateUpdateAnalyteViewModel { id_info_analyte = sodium.id_info_analyte, name = "Sodio serico", code = "NA+" };
+        Assert.Equal((true, "El analito ya se encuentra asignado a un examen"), ((await Info(s => s.UpdateAnalyte(model))) is var r ? (r.valid_action, r.message) : default));
+        await Info(s => s.UpdateAnalyte(model, true));
+        Assert.Equal("Sodio serico", Assert.Single(await factory.Data(db => Task.FromResult(db.Analytes.Where(a => a.id_exam == exam.id_exam).ToList()))).name);
+        await Conflict(() => Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, code = "na+" })));
+        Assert.Equal("", (await Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, name = "Color", code = "COL" }))).message);
+
+        // analytes an exam's methods and machines can report
+        var (method, _, _, _, info) = await NewAppCodeMethod("elec");
+        await factory.Call<IExamMethodService, Met.ResultCreateExamMethodViewModel>(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
+        Assert.Contains(await Info(s => s.ListFromExamMethods(exam.id_exam)), x => x.id_info_analyte == info.id_info_analyte);
+
+        await factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte));
+        await Conflict(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte)));
+    }
+
+    [Fact]
+    public async Task AppCodes()
+    {
+        var (method, model, code, _, info) = await NewAppCodeMethod("k");
+        var other = await Add(new Method { name = "ISE", code = "ISE" });
+        Task<T> Codes<T>(Func<IAppCodeService, Task<T>> call) => factory.Call(call);
+        var view = new AppCodeView { id_brand = code.id_brand, id_machine_model = model.id_machine_model, id_info_analyte = info.id_info_analyte, code = "K1", convertion_factor = "1", methods = new() { new() { id_method = method.id_method } } };
+        await factory.Call<IAppCodeService>(s => s.Create(view));
+        Assert.Equal("El app code no se puede repetir con este equipo", (await Conflict(() => factory.Call<IAppCodeService>(s => s.Create(view)))).Message);
+        var row = Assert.Single(await Codes(s => s.ListAnalytes()), x => x.code == "K1");
+        Assert.Equal(method.id_method, Assert.Single(row.methods).id_method);
+
+        // methods left out of an update are deactivated
+        view.id_app_code = row.id_app_code; view.methods = new() { new() { id_method = other.id_method } };
+        await factory.Call<IAppCodeService>(s => s.Update(view));
+        Assert.Equal(other.id_method, Assert.Single(Assert.Single(await Codes(s => s.ListAnalytes()), x => x.code == "K1").methods).id_method);
+        await factory.Call<IAppCodeService>(s => s.UpdateCodeApp(new UpdateAppCodeView { id_app_code = row.id_app_code, id_machine_model = model.id_machine_model, app_code = "K2" }));
+        await Conflict(() => factory.Call<IAppCodeService>(s => s.UpdateCodeApp(new UpdateAppCodeView { id_app_code = row.id_app_code, id_machine_model = model.id_machine_model, app_code = "ak" })));
+
+        // the exams whose analytes an analyser code reports
+        var exam = await NewExam("pot");
+        await Add(new Analyte { id_exam = exam.id_exam, name = "Potasio", code = "K", id_info_analyte = info.id_info_analyte, TypeAnalyte = new TypeAnalyte { name = "NUMERICO" } });
+        Assert.Equal("[ POT ] GLUCOSA POT", (await Codes(s => s.ListInterfaceAppCodes(model.id_machine_model))).First().name_exam);
+        Assert.Equal("POT", Assert.Single(Assert.Single(await Codes(s => s.ListAppCodesExam(new() { new() { machine_model = "cobas K", app_code = "k2" } }))).exams).code);
+        var byCode = await Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "COBAS k", app_codes = new() { new() { app_code = "K2" } } }));
+        Assert.Equal("POT", Assert.Single(Assert.Single(byCode.listexambyappcode).list_exams).code);
+        await Conflict(() => Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "none", app_codes = new() })));
+        // no work order for the nim: an empty answer, never an error
+        Assert.Empty((await Codes(s => s.ListAppCodeByPatient(new ModelAppCodeByNim { nim = "000", machine_model = "COBAS k" }))).listaAppCode);
+
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Method>>(s => s.ListMethodsAvailables()), m => m.id_method == other.id_method);
+        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Acm.AppCodeMethodView>>(s => s.ListFromInfoAnalyte(info.id_info_analyte)), m => m.code == "K2");
+        await factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code));
+        await Conflict(() => factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code)));
+    }
+
+    private async Task<Branch> NewBranch(string name)
+    {
+        var line = await Add(new CommercialLine { short_name = "LAB", long_name = "LABORATORIO " + name, rfc = "XAXX010101000", theme_color = "#fff" });
+        var state = await Add(new State { name = "JALISCO" });
+        return await Add(new Branch { name = name, code = name, id_commercial_line = line.id_commercial_line, id_state = state.id_state, number_phone = "1", email = "b@x", address = "a", colony = "c", url = "u", name_responsible = "r", status = "A" });
+    }
+
+    [Fact]
+    public async Task Maquila()
+    {
+        var (origin, destination) = (await NewBranch("CENTRO"), await NewBranch("NORTE"));
+        var exam = await NewExam("pcr");
+        var other = await NewExam("vih");
+        Task Save(params int[] exams) => factory.Call<IExamBranchesMaquilaService>(s => s.CreateOrUpdate(new Maq.CreateViewModel { id_branch_origin = origin.id_branch, ListExamBranches = exams.Select(e => new Maq.ExamBranches { id_exam = e, id_branch_destination = destination.id_branch }).ToList() }));
+        await Save(exam.id_exam, other.id_exam);
+        await Save(exam.id_exam);
+        // a pair left out is marked deleted, not removed
+        Assert.Equal(new[] { "PCR", "VIH" }, (await factory.Call<IExamBranchesMaquilaService, List<Maq.ListExamsBranches>>(s => s.ListExamsBranch(origin.id_branch))).Select(x => x.code).OrderBy(x => x));
+        Assert.NotNull((await factory.Data(db => Task.FromResult(db.ExamBranchesMaquila.Single(x => x.id_exam == other.id_exam)))).deleted_at);
+        await factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam));
+        await NotFound(() => factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam)));
+    }
+
+    [Fact]
+    public async Task ExternalLaboratories()
+    {
+        var state = await Add(new State { name = "NUEVO LEON" });
+        var town = await Add(new Municipality { name = "MONTERREY", id_state = state.id_state });
+        Lab.CreateViewModel New(string name) => new() { id_state = state.id_state, id_municipality = town.id_municipality, code = "ref", name = name, business_name = "ref sa", rfc = "rfc", phone = "", address = "calle", colony = "centro", cp = 64000, email = "", web_site = "" };
+        await factory.Call<IExternalLaboratoriesService>(s => s.Create(New("Referencia")));
+        await Conflict(() => factory.Call<IExternalLaboratoriesService>(s => s.Create(New("REFERENCIA"))));
+        var lab = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ExternalLaboratoriesViewModel>>(s => s.List()), x => x.name == "REFERENCIA");
+        Assert.Equal(("MONTERREY", ""), (lab.name_municipality, lab.phone));
+        await factory.Call<IExternalLaboratoriesService>(s => s.Create(New("Otro")));
+        var update = new Lab.UpdateViewModel { id_external_laboratory = lab.id_external_laboratory, id_state = state.id_state, id_municipality = town.id_municipality, code = "ref", name = "otro", business_name = "b", rfc = "r", address = "a", colony = "c", phone = "81" };
+        await Conflict(() => factory.Call<IExternalLaboratoriesService>(s => s.Update(update)));
+        update.name = "Referencia Norte";
+        await factory.Call<IExternalLaboratoriesService>(s => s.Update(update));
+        Assert.Equal(("REF", "81"), (await factory.Call<IExternalLaboratoriesService, Lab.ExternalLaboratoriesViewModel>(s => s.GetInformationLaboratory(lab.id_external_laboratory))) is var l ? (l.code, l.phone) : default);
+
+        // its exams are the prices it charges; reception hours are kept per exam
+        var exam = await NewExam("cult");
+        var price = await Add(new Price { id_exam = exam.id_exam, id_external_laboratory = lab.id_external_laboratory, price = 300, from = DateTime.Now.AddDays(-1) });
+        await factory.Call<IExternalLaboratoriesService>(s => s.CreateOrUpdateRanges(new() { new() { id_exam = exam.id_exam, id_external_laboratory = lab.id_external_laboratory, listRanges = new() { new() { days_of_week = "1,2", from = "08:00", to = "14:00" } } } }));
+        var test = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ListExamsModel>>(s => s.GetTestExternalLaboratory(lab.id_external_laboratory)));
+        Assert.Equal((300d, new TimeSpan(14, 0, 0)), (test.price, Assert.Single(test.ListRanges).to));
+        await factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price));
+        Assert.Empty(await factory.Call<IExternalLaboratoriesService, List<Lab.ListExamsModel>>(s => s.GetTestExternalLaboratory(lab.id_external_laboratory)));
+        await NotFound(() => factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price)));
+
+        // the exams it runs, with a price history: a changed price closes the current one
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.CreateExternalLaboratoryTest(new() { new() { id_external_laboratory = lab.id_external_laboratory, id_exam = exam.id_exam, price = 250, listExternalLaboratoryTestReceptions = new() } }));
+        var row = Assert.Single(await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory)));
+        Assert.Equal(("CULT", 250m), (row.code_profile_exam, row.price));
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory = lab.id_external_laboratory, id_external_laboratory_test_price = row.id_external_laboratory_test_price, price = 280, listExternalLaboratoryTestReceptions = new() } }));
+        Assert.Equal(280m, Assert.Single(await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory))).price);
+        await NotFound(() => factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory_test_price = -1 } })));
+        await factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, lab.id_external_laboratory));
+        Assert.True(Assert.Single((await Exam(s => s.GetExam(exam.id_exam))).ListExternalLaboratories).is_default);
+        await NotFound(() => factory.Call<IExternalLaboratoryTestsService>(s => s.DeleteReceptions(-1)));
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.Delete(row.id_external_laboratory_test));
+        await NotFound(() => factory.Call<IExternalLaboratoryTestsService>(s => s.Delete(row.id_external_laboratory_test)));
+        var spare = Assert.Single(await factory.Call<IExternalLaboratoriesService, List<Lab.ExternalLaboratoriesViewModel>>(s => s.List()), x => x.name == "OTRO");
+        await factory.Call<IExternalLaboratoriesService>(s => s.Delete(spare.id_external_laboratory));
+        Assert.Null(await factory.Call<IExternalLaboratoriesService, Lab.ExternalLaboratoriesViewModel>(s => s.GetInformationLaboratory(spare.id_external_laboratory)));
+        await NotFound(() => factory.Call<IExternalLaboratoriesService>(s => s.Delete(spare.id_external_laboratory)));
+    }
+
+    /// <summary>Prices for sale: a branch rate first, else a rate of the commercial line; a referenced exam takes its cheapest laboratory.</summary>
+    [Fact]
+    public async Task SalePrices()
+    {
+        var exam = await NewExam("bh");
+        var branch = await NewBranch("SUR");
+        var line = branch.id_commercial_line;
+        var lineRate = await Add(new Rate { name = "PUBLICO", id_commercial_line = line, default_rate = true });
+        await Add(new Price { id_exam = exam.id_exam, id_rate = lineRate.id_rate, price = 200, from = DateTime.Now.AddDays(-1) });
+        await Conflict(() => Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line)));
+        var priced = await Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line, stric_validation: false));
+        Assert.Equal(("PUBLICO", 200m, 0.16), (priced.name_rate, priced.price, priced.value_iva));
+        var branchRate = await Add(new Rate { name = "SUCURSAL", id_branch = branch.id_branch, id_commercial_line = line });
+        await Add(new Price { id_exam = exam.id_exam, id_rate = branchRate.id_rate, price = 150, from = DateTime.Now.AddDays(-1) });
+        Assert.Equal(150m, (await Exam(s => s.GetExamByQuote(exam.id_exam, branch.id_branch, line))).price);
+        await NotFound(() => Exam(s => s.GetExamWithPrice(-1, exam.id_exam, -1, stric_validation: false)));
+        await NotFound(() => Exam(s => s.GetExamByQuote(-1)));
+
+        var referenced = await NewExam("cov", referenced: true);
+        await NotFound(() => Exam(s => s.GetExamByQuote(referenced.id_exam)));
+        var state = await Add(new State { name = "SONORA" });
+        var town = await Add(new Municipality { name = "HERMOSILLO", id_state = state.id_state });
+        foreach (var (name, cost) in new[] { ("CARO", 500m), ("BARATO", 400m) })
+        {
+            var lab = await Add(new ExternalLaboratories { name = name, code = name, business_name = name, rfc = "r", address = "a", colony = "c", id_state = state.id_state, id_municipality = town.id_municipality });
+            await Add(new Price { id_exam = referenced.id_exam, id_external_laboratory = lab.id_external_laboratory, price = cost, from = DateTime.Now.AddDays(-1) });
+        }
+        var quote = await Exam(s => s.GetExamByQuote(referenced.id_exam));
+        Assert.Equal(("BARATO", 400m, 2), (quote.name_external_laboratory, quote.price, quote.listExternalLaboratories.Count));
+
+        // price list: the default-rate prices with the production price, cost plus the exam's profit percentage
+        await Add(new ProfitTestPercentage { id_exam = exam.id_exam, percentage = 20 });
+        var list = Assert.Single(await factory.Call<ITabPriceExamService, List<Tab.ListExamPrice>>(s => s.GetPriceExam(exam.id_exam)));
+        Assert.Equal((200m, 15m), (list.price, list.production_price));
+        Assert.Equal(15m, (await factory.Call<ITabPriceExamService, Tab.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, line))).production_price);
+        Assert.Null(await factory.Call<ITabPriceExamService, Tab.ListExamPrice>(s => s.GetPriceExamByCommercialLine(exam.id_exam, -1)));
+    }
+
+    [Fact]
+    public async Task PriceAndCost()
+    {
+        var exam = await NewExam("ggt");
+        var rate = await Add(new Rate { name = "GENERAL" });
+        await factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new Cost.CreateUpdateExamPriceCostViewModel { id_exam = exam.id_exam, id_rate = rate.id_rate, cost = 40, price = 50 }));
+        // a new cost closes the one Create opened; the margin is over the cost
+        var page = await factory.Call<IExamPriceCostService, PageResult<Cost.ExamPriceCostViewModel>>(s => s.List(new IPaginationUtility(), rate.id_rate, "ggt"));
+        Assert.Equal((40m, 50m, 25m), Assert.Single(page.results) is var r ? (r.production_cost, r.sell_price, r.margin_gain) : default);
+        await NotFound(() => factory.Call<IExamPriceCostService>(s => s.CreateUpdate(new() { id_exam = -1 })));
+    }
+
+    [Fact]
+    public async Task Loinc()
+    {
+        foreach (var (num, component) in new[] { ("2345-7", "Glucose"), ("2339-0", "Glucose [Mass]") })
+            await Add(new Kernel.Entities.Configuration.Loinc { loinc_num = num, component = component, status_reason = "", ExternalCopyrightLink = "", PanelType = "", AskAtOrderEntry = "", AssociatedObservations = "", VersionFirstReleased = "", ValidHL7AttachmentRequest = "", DisplayName = "" });
+        // codes already mapped are left out
+        await Add(new Mapto { loinc = "2339-0", map_to = "2345-7" });
+        Assert.Equal("Glucose[2345-7]", Assert.Single(await factory.Call<ILoincService, List<Kernel.Domain.DTO.Configuration.Loincs.LoincViewModel>>(s => s.Search("Gluc"))).component);
+        var label = await factory.Call<ILoincService, string>(s => Task.FromResult(s.CodigoBarras()));
+        Assert.True(File.Exists(Path.Combine("Storage", "Stickers", label)));
     }
 }
