@@ -28,7 +28,7 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var order = db.Row(new WorkOrder { nim = nim, password = "P" + nim, id_patient = patient.id_patient, id_user = user.id_user, id_estatus_order = 4, created_at = DateTime.Now.AddDays(-1),
             branch = db.Row(new Branch { name = "Matriz Centro", address = "Av. Uno 1" }), IncomeType = new IncomeType { name = "PARTICULAR" } });
         db.Row(new WorkOrderDoctors { id_work_order = order.id_work_order, Doctor = new Doctor { name = "Dr. Ramon Soto" } });
-        var exam = db.Row(new Exam { name = "QUIMICA SANGUINEA", Section = new Section { name = "QUIMICA" }, Specimen = new Specimen { name = "SUERO" } });
+        var exam = db.Row(new Exam { name = "QUIMICA SANGUINEA", abbreviation = "QS", Section = new Section { name = "QUIMICA" }, Specimen = new Specimen { name = "SUERO" } });
         var woe = db.Row(new WorkOrderExam { id_work_order = order.id_work_order, id_exam = exam.id_exam, id_estatus_exam = 4 });
         var result = db.Row(new WorkOrderExamResult { id_exam = exam.id_exam, id_work_order_exam = woe.id_work_order_exam, release_date = DateTime.Now, id_user = user.id_user });
         var analyte = db.Row(new Analyte { id_exam = exam.id_exam, name = "Glucosa", unit = "mg/dL", print = true, required = true, id_type_analyte_alt = 2 });

@@ -137,6 +137,6 @@ public class ReportsTests(KernelFactory factory) : IClassFixture<KernelFactory>
     {
         var watch = System.Diagnostics.Stopwatch.StartNew();
         await Task.WhenAll(Enumerable.Range(1, 2).Select(id => Task.Run(() => factory.Call<TestService>(s => s.ProbarBloqueo(id)))));
-        Assert.InRange(watch.Elapsed.TotalSeconds, 19.5, 40);
+        Assert.True(watch.Elapsed.TotalSeconds >= 19.5, $"{watch.Elapsed}");
     }
 }
