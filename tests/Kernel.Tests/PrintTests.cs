@@ -231,4 +231,14 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
             }));
         Assert.Equal(new[] { "S300101", "S300101" }, PdfCodes(file));
     }
+
+    [Fact]
+    public async Task A_printed_report_logs_each_exam_through_the_exam_service()
+    {
+        var order = await ReleasedOrder(factory, "R1007");
+        await factory.Data(db => Task.FromResult(db.Row(new Status { id_estatus = (int)TransactionLogs.PrintPreview, name = "Impreso" })));
+        await factory.Call<IPrintResultService, string>(s => s.MakeResult("R1007", 1, true));
+        var log = await factory.Data(db => Task.FromResult(db.WorkOrderExamLog.Single(x => x.id_work_order == order.id_work_order)));
+        Assert.Equal((int)TransactionLogs.PrintPreview, JsonConvert.DeserializeObject<List<Kernel.Domain.DTO.Configuration.ExamsLogs.ExamLog>>(log.logs!)!.Single().id_estatus);
+    }
 }
