@@ -188,7 +188,7 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
 
         var dashboard = await factory.Call<IPriceService, Kernel.Domain.DTO.PageResult<PriceDto.PriceDashboardViewModel>>(s => s.ListPrice(rate.id_rate, new IPaginationUtility { EnablePagination = true, Size = 1 }));
         Assert.Equal((2, 2, (int?)2), (dashboard.total_records, dashboard.total_pages, dashboard.next_page));
-        Assert.Equal((true, 0.16), (dashboard.results[0].config_iva, dashboard.results[0].value_iva));
+        Assert.Equal((true, 16.0), (dashboard.results[0].config_iva, dashboard.results[0].value_iva));
 
         // A start in the past is refused; unknown ids are not found; a referenced exam needs an external laboratory.
         var id = page.results[1].id_price;
