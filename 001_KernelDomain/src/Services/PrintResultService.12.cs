@@ -187,7 +187,8 @@ namespace Kernel.Domain.Services
                                 else 
                                 {
                                     var listAnalytes = new List<AnalytePrint>();
-                                    listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
+                                    listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, 
+                                        _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                                     if (listAnalytes.Count > 0)
                                     {
                                         // Within profiles, the first method among printable
@@ -284,7 +285,8 @@ namespace Kernel.Domain.Services
                                 else
                                 { 
                                     var listAnalytes = new List<AnalytePrint>();
-                                    listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
+                                    listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, 
+                                        _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                                     if (listAnalytes.Count > 0)
                                     {
                                         var getGRMethod = listAnalytes.Where(x => x.id_analyte_references == null && x.print_pdf_analyte == true).GroupBy(x => x.method).FirstOrDefault();
@@ -365,7 +367,8 @@ namespace Kernel.Domain.Services
                             else
                             {
                                 var listAnalytes = new List<AnalytePrint>();
-                                listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
+                                listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, 
+                                    _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                                 if (listAnalytes.Count > 0)
                                 {
                                     var getGRMethod = listAnalytes.Where(x => x.id_analyte_references == null && x.print_pdf_analyte == true).GroupBy(x => x.method).FirstOrDefault();
@@ -436,7 +439,8 @@ namespace Kernel.Domain.Services
                         else
                         {
                             var listAnalytes = new List<AnalytePrint>();
-                            listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
+                            listAnalytes = await GetAnalytePrint(_workOrderExamResult.id_work_order_exam_result, _test.id_exam, 
+                                _test.curves == null ? false : true, false, patient_birthday, id_gender, id_patient);
                             if (listAnalytes.Count > 0)
                             {
                                 
