@@ -56,10 +56,23 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 
 
 // -- tracking, legacy samples (issue 17)
-
+builder.Services.AddScoped<ISassService, SassService>();
+builder.Services.AddScoped<ITrackingService, TrackingService>();
 
 // -- microbiology (issue 18)
-
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IAntibiogramService, Kernel.Domain.Services.Micro.AntibiogramService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IAntibioticService, Kernel.Domain.Services.Micro.AntibioticService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IBacteriumService, Kernel.Domain.Services.Micro.BacteriumService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ICatNomService, Kernel.Domain.Services.Micro.CatNomService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ICultureService, Kernel.Domain.Services.Micro.CultureService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IIdentificationTestService, Kernel.Domain.Services.Micro.IdentificationTestService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IMorphologyService, Kernel.Domain.Services.Micro.MorphologyService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IQuoterDeterminationsService, Kernel.Domain.Services.Micro.QuoterDeterminationsService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ISampleMicService, Kernel.Domain.Services.Micro.SampleMicService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ISiteAreasService, Kernel.Domain.Services.Micro.SitesAreasService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ISitesService, Kernel.Domain.Services.Micro.SitesService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IThermometerService, Kernel.Domain.Services.Micro.ThermometerService>();
+builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ITypeSamplesService, Kernel.Domain.Services.Micro.TypeSamplesService>();
 
 // -- invoices (issue 19)
 

@@ -50,6 +50,10 @@ public class Exam : ICreate, IUpdate, ISoftDelete
     public int? number_projections {get; set;}  
     public bool? use_antibiogram {get; set;}
     public bool print_new_page {get; set;}
+    /// <summary>
+    /// Aliquot tubes the exam takes.
+    /// </summary>
+    public int number_of_tubes {get; set;}
 
     public DateTime created_at { get; set; }
     public DateTime updated_at { get; set; }

@@ -11,6 +11,11 @@ public class ExamProcess : IUpdate, ISoftDelete, ICreate
     public int id_exam {get; set;}
     public int id_process {get; set;}  
     public int position {get; set;}
+    /// <summary>
+    /// Aliquot tubes this step makes for the exam, and the section of the exam.
+    /// </summary>
+    public int number_of_tubes {get; set;}
+    public int id_section {get; set;}
     public DateTime created_at { get; set; }
     public DateTime updated_at { get; set; }
     public DateTime? deleted_at { get; set; }  

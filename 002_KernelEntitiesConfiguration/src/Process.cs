@@ -5,8 +5,8 @@ namespace Kernel.Entities.Configuration
     public class Process
     {
         public int id_process { get; set; }
-        public DateTime automatic_validate { get; set; }
-        public DateTime automatic_validate_all { get; set; }
+        public bool automatic_validate { get; set; }
+        public bool automatic_validate_all { get; set; }
         public string? code { get; set; }
         public int id_section { get; set; }
         public bool is_operative { get; set; }

@@ -30,6 +30,10 @@ namespace Kernel.Entities.Configuration
         public bool enable_racks { get; set; }
         public bool is_imagenology { get; set; }
         public bool is_micro { get; set; }
+        /// <summary>
+        /// A section whose samples go through no process: their aliquots are made on tracking.
+        /// </summary>
+        public bool without_proccess { get; set; }
         public DateTime created_at { get; set; }
         public DateTime updated_at { get; set; }
         public DateTime? deleted_at { get; set; }

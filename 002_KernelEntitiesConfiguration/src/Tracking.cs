@@ -35,8 +35,19 @@ namespace Kernel.Entities.Configuration
         public bool is_refused { get; set; }
         public int? id_return_reason { get; set; }
         public int? id_section { get; set; }
+        /// <summary>
+        /// A shipment's entries (ListBySend): the send, its status, what was logged and by whom.
+        /// </summary>
+        public int? id_send { get; set; }
+        public int? id_status { get; set; }
+        public string? name { get; set; }
+        public string? description { get; set; }
+        public string? created_by_user { get; set; }
         public DateTime created_at { get; set; }
         public DateTime updated_at { get; set; }
         public DateTime? deleted_at { get; set; }
+
+        [ForeignKey("id_status")] public Status? Status { get; set; }
+        [ForeignKey("id_work_order_exam")] public WorkOrderExam? WorkOrderExams { get; set; }
     }
 }

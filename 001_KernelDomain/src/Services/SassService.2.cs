@@ -51,7 +51,7 @@ namespace Kernel.Domain.Services
             .Select(w => new ListFilterWorkOrder
             {
                 id_patient = w.patient.id_patient,
-                id_gender = w.patient.id_gender,
+                id_gender = (int)w.patient.id_gender,
                 nim = w.nim == "" ? null : w.nim,
                 admision_date = w.created_at.Date.ToString("dd/MM/yyyy"),
                 name_patient = w.patient.name + " " + w.patient.paternal_surname + " " + w.patient.maternal_surname,

@@ -29,7 +29,7 @@ namespace Kernel.Domain.Services
         /// <summary>
         /// Declaracion de endpoints correspondientes a la utilidad que se requiera
         /// </summary>
-        private static IFromFileUtility fromFileUtility;
+        private static IFromFileUtility fromFileUtility = new IFromFileUtility();
         //constructor de la clase
         public SassService(DbContextKernel context, IConfiguration config)
         {
@@ -45,7 +45,7 @@ namespace Kernel.Domain.Services
             // that many before anything is queried.
             string nim_complemento = nim.Substring(0, 9);
             string nim_real = nim.Substring(9);
-            string cadenaConexion = "Data Source=203.0.113.10;Initial Catalog=ael;User ID=<user>;Password=<password>";                      
+            string cadenaConexion = _config.GetConnectionString("Sass");                      
             SqlConnection conexion;
             // The legacy nim is built as id_toma_random followed by id_toma_consecutivo
             // left-padded to 4 digits, e.g. random 12345 and consecutive 7 give "123450007". A

@@ -97,7 +97,7 @@ namespace Kernel.Domain.Services
 
             // All racks are loaded with their slots, trackings and exams. This graph is read
             // before the deletions above, so it is not re-queried after them.
-            List<Rack> racks = await _context.Rack.Include(x => x.racks_available).ThenInclude(x => x.Tracking)
+            List<Rack> racks = await _context.Racks.Include(x => x.racks_available).ThenInclude(x => x.Tracking)
                 .ThenInclude(x => x.WorkOrderExams).ToListAsync();
 
             // eliminar trackings que ya no estan ocupados

@@ -22,7 +22,7 @@ namespace Kernel.Domain.Services
             {
                 return new ResponseViewModel()
                 {
-                    value = await context.Trackings.Where(t => t.id_send == idSend).Select(item => new TrackingViewList()
+                    value = await _context.Trackings.Where(t => t.id_send == idSend).Select(item => new TrackingViewList()
                     {
                         id_send = item.id_send,
                         id_status = item.id_status,

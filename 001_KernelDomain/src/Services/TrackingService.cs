@@ -486,7 +486,7 @@ namespace Kernel.Domain.Services
 
                                         exists_init.id_user = model.id_user;
                                         exists_init.end_time = DateTime.Now;
-                                        exists_init.is_refused = model.is_refused;
+                                        exists_init.is_refused = model.is_refused == true;
                                         exists_init.init_time = DateTime.Now;
 
                                         if (exams.Count > 0)
@@ -754,7 +754,7 @@ namespace Kernel.Domain.Services
                                     {
                                         exists_init.id_user = model.id_user;
                                         exists_init.end_time = DateTime.Now;
-                                        exists_init.is_refused = model.is_refused;
+                                        exists_init.is_refused = model.is_refused == true;
                                         exists_init.init_time = DateTime.Now;
 
 
@@ -917,6 +917,15 @@ namespace Kernel.Domain.Services
 
 
             return response;
+        }
+
+        /// <summary>
+        /// Whether an automatic-validation flag of the process applies to the step being tracked in
+        /// this context: the flag as the process stores it.
+        /// </summary>
+        private static bool ConditionResult(bool automatic_validate, DbContextKernel context)
+        {
+            return automatic_validate;
         }
 
     }

@@ -11,7 +11,7 @@ namespace Kernel.Domain.Services.Micro
 {
     public partial class QuoterDeterminationsService : IQuoterDeterminationsService
     {
-        public async Task<List<ItemDiary>> diaryDeterminations(string date1, string date2)
+        public async Task<List<ItemDiary>> ListQuoter(string date1, string date2)
         {
             // The start keeps whatever time date1 carries, so a date-only string starts at
             // midnight. Both dates throw FormatException when unparseable.

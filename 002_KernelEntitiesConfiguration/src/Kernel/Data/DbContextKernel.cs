@@ -190,6 +190,7 @@ namespace Kernel.Data
         public DbSet<TariffsHeader> Tariffs_Headers { get; set; }
         public DbSet<TaxRegimeUseCfdi> TaxRegimeUseCfdi { get; set; }
         public DbSet<TaxRegime> TaxRegimes { get; set; }
+        public DbSet<Thermometer> Thermometers { get; set; }
         public DbSet<Time> Times { get; set; }
         public DbSet<Tracking> Trackings { get; set; }
         public DbSet<TypeAnalyte> TypeAnalytes { get; set; }

@@ -38,6 +38,18 @@ namespace Kernel.Domain.DTO.Configuration.Trackings
         /// </summary>
         public bool? validate_exams_pending { get; set; }
         public bool? force_execute { get; set; }
+        /// <summary>
+        /// InitTracking: the exam row the step acts on, the step that follows, whether the sample
+        /// is taken as received, and the aliquot options (template, validate flag); the codes of the
+        /// aliquots it makes are gathered in mergeInformixExamTubes.
+        /// </summary>
+        public int id_work_order_exam { get; set; }
+        public int? id_process_next { get; set; }
+        public bool reception { get; set; }
+        public bool? validate { get; set; }
+        public bool? use_template { get; set; }
+        public int? id_template { get; set; }
+        public List<string> mergeInformixExamTubes { get; set; } = new List<string>();
         #endregion
     }
 }

@@ -5,8 +5,8 @@ namespace Kernel.Domain.DTO.Configuration.Trackings
     /// </summary>
     public class TrackingViewList
     {
-        public int id_send { get; set; }
-        public int id_status { get; set; }
+        public int? id_send { get; set; }
+        public int? id_status { get; set; }
         public string name_status { get; set; }
         public string name { get; set; }
         public string description { get; set; }

@@ -12,6 +12,11 @@ namespace Kernel.Domain.DTO.Configuration.Trackings
         public int id_rack { get; set; }
         public Rack rackInfo { get; set; }
         public List<TrackingModel> items { get; set; }
+        /// <summary>
+        /// GetTrackingsFromRacks: the rack's name and its trackings grouped by nim.
+        /// </summary>
+        public string rack_name { get; set; }
+        public List<TrackingGroupByNim> group_nim_model { get; set; }
         #endregion
     }
 }
