@@ -4,13 +4,13 @@ using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.LaboratoryInformation;
 using Microsoft.EntityFrameworkCore;
-using Kernel.Domain.Generics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
+using Kernel.Domain.DTO.Configuration.Methods;
 using Kernel.Utils;
 using Newtonsoft.Json;
 

@@ -15,14 +15,12 @@ using Kernel.Entities.Configuration;
 using Kernel.Domain.Interfaces;
 using Kernel.Data;
 using Kernel.Domain.Exceptions;
-using Kernel.Domain.Common;
 using Kernel.Domain.DTO.Configuration.Trackings;
 
 namespace Kernel.Domain.Services
 {
     public partial class TrackingService : ITrackingService
     {
-        private readonly DbContextKernel _context;
 
         public async Task<List<TrackingGroupByNim>> GetTrackings(int id_user, int id_section, int id_process)
         {

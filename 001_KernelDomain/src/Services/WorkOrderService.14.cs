@@ -13,22 +13,17 @@ using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Entities.Configuration;
 using System.Net.Http;
 using Newtonsoft.Json;
-using RestSharp;
 using Microsoft.Extensions.Configuration;
-using Kernel.Domain.DTO.Configuration.ExamBranch;
 using System.Data.Common;
-using Kernel.Domain.DTO.Configuration.Issued;
-using Kernel.Domain.DTO.Configuration.Print;
 
 using HtmlAgilityPack;
 
 
 namespace Kernel.Domain.Services
 {
-    public class WorkOrderService : IWorkOrderService
+    public partial class WorkOrderService : IWorkOrderService
     {
 
-        private readonly DbContextKernel _context;
 
         /// <summary>
         /// Returns one entry per work order and effective branch in the date range. Profile exams
