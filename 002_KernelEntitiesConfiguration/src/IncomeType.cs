@@ -8,6 +8,7 @@ namespace Kernel.Entities.Configuration
     {
         public int id_income_type { get; set; }
         public string name { get; set; }
+        public bool is_urgent { get; set; }
         public DateTime created_at { set; get; }
         public DateTime updated_at { set; get; }
         public DateTime? deleted_at { set; get; }

@@ -152,7 +152,7 @@ namespace Kernel.Domain.Services
         /// </summary>
         public async Task<List<WorkOrderInvoiceViewModel>> GetInfoWorkOrderByCompany(int id_company, int id_exam = 0, int id_profile = 0, string date_ini = "", string date_end = "") {
 
-            return await GetTestsByClient(id_company, id_exam, id_profile, date_ini, date_end);
+            return await GetListInvoiceAsync(id_company, id_exam, id_profile, date_ini, date_end);
         }
         public async Task<DetailUrgentCriticTest> DetailUrgentCriticTest(string date_from, string date_to, int? id_branch = null, string nim = null)
         {

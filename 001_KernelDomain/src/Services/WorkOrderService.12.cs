@@ -291,7 +291,7 @@ namespace Kernel.Domain.Services
                 DateTime dateTime_To = DateTime.ParseExact(f_str_to, format, System.Globalization.CultureInfo.InvariantCulture);
                 if(nim == null)
                 {
-                    workOrderTotalWorkOrders = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => x.id_estatus_order != 10).ToListAsync();
+                    workOrderTotalWorkOrders = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => x.id_estatus_order != 10).ToListAsync();
                     foreach (var item in workOrderTotalWorkOrders)
                     {
                         // An order adds its exam count if it has any exams, and only otherwise its
@@ -311,7 +311,7 @@ namespace Kernel.Domain.Services
                 }
                 else
                 {
-                    workOrderTotalWorkOrders = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.id_commercial_line == id_commercial_line).Where(x => x.nim == nim).Where(x => x.id_estatus_order != 10).ToListAsync();
+                    workOrderTotalWorkOrders = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.nim == nim).Where(x => x.id_estatus_order != 10).ToListAsync();
                     foreach (var item in workOrderTotalWorkOrders)
                     {
                         if (item.WorkOrderExams.Count > 0)
@@ -334,7 +334,7 @@ namespace Kernel.Domain.Services
                     // Here the status-10 filter runs after the projection. The query is still
                     // translated, because id_estatus_order is copied directly.
                     WorkOrderDetailPatient = await _context.WorkOrder.OrderByDescending(a => a.created_at).Include(a => a.patient).Include(a => a.branch).Include(a => a.IncomeType)
-                .Where(a => a.id_commercial_line == id_commercial_line)
+                .Where(a => a.branch.id_commercial_line == id_commercial_line)
                 .Where(a => a.nim == nim)
                 .Select(x => new WorkOrderDetailPatient
                 {
@@ -355,7 +355,7 @@ namespace Kernel.Domain.Services
                 // This query has no status filter. It is loaded first and then projected in
                 // memory, so the "hh:mm tt" formatting runs in .NET with the current culture.
                 var workOrderDetail = await _context.WorkOrder.OrderByDescending(a => a.created_at).Include(a => a.patient).Include(a => a.branch).Include(a => a.IncomeType)
-                .Where(a => a.id_commercial_line == id_commercial_line)
+                .Where(a => a.branch.id_commercial_line == id_commercial_line)
                 .Where(a => a.created_at >= dateTime_From)
                 .Where(a => a.created_at <= dateTime_To).ToListAsync();
 
@@ -380,7 +380,7 @@ namespace Kernel.Domain.Services
 
                 // total_MountEP always uses the date range and ignores nim. The exam and profile
                 // month counters are computed but not returned.
-                workOrderTotalMonth = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => x.id_estatus_order != 10).ToListAsync();
+                workOrderTotalMonth = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => x.id_estatus_order != 10).ToListAsync();
                 foreach (var item in workOrderTotalMonth)
                 {
                     if (item.WorkOrderExams.Count > 0)

@@ -56,7 +56,7 @@ namespace Kernel.Domain.Services {
         /// Computes the peso total of the cut. It converts every receipt group and credit group to
         /// MXN, subtracts dollar sales converted to MXN, and then adds the credits.
         /// </summary>
-        public async Task<WorkOrderCashCredit> GetCashCredit(int id_branch, string date_from, string date_to) {
+        public async Task<WorkOrderCashCredit> DetailCreditCash(int id_branch, string date_from, string date_to) {
 
             WorkOrderCashCredit result = new WorkOrderCashCredit();
 
@@ -65,7 +65,7 @@ namespace Kernel.Domain.Services {
             List<WorkOrderDetailCut> pre_cut_foreigns=await GetForeignCut(id_branch, date_from, date_to);
 
             // Recuperamos los créditos
-            WorkOrderCredit operation_credit=new WorkOrderCredit();
+            WorkOrderCredit operation_credit=new WorkOrderCredit(_context);
             List<WorkOrderDetailCredit> credits=operation_credit.GetCredit(id_branch, date_from, date_to);
 
             List<WorkOrderDetailCut> total_cut = new List<WorkOrderDetailCut>();
@@ -195,7 +195,7 @@ namespace Kernel.Domain.Services {
         /// </summary>
         private async Task<List<WorkOrderDetailCash>> GetDollarSales(int id_branch, string date_from, string date_to) {
 
-            WorkOrderCash operation_dollars=new WorkOrderCash();
+            Kernel.Entities.Operation.WorkOrderCash operation_dollars=new Kernel.Entities.Operation.WorkOrderCash(_context);
             return operation_dollars.GetCashDolars(id_branch, date_from, date_to);
 
         }

@@ -11,7 +11,7 @@ namespace Kernel.Domain.Services
 {
     public partial class WorkOrderService : IWorkOrderService
     {
-        public async Task<ViewDetailWorkOrder> ShowDetailWorkOrderAsync(int id_work_order)
+        public async Task<ViewDetailWorkOrder> DetailWorkOrder(int id_work_order)
         {
             // The existence check throws the not-found error before any include query runs. The
             // null check after the load still covers an order removed between the two queries.

@@ -22,7 +22,7 @@ public partial class WorkOrderService : IWorkOrderService
   /// is used only as a fallback when a timed panel has no current price for the order's branch;
   /// with the default 0 the fallback only matches rates whose commercial line is 0.
   /// </summary>
-  public async Task<WorkOrderUpdateModel> GetById(int id_work_order, int id_commercial_line = 0)
+  public async Task<WorkOrderUpdateModel> DetailWorkOrderById(int id_work_order, int id_commercial_line = 0)
     {
         // A single query loads the order with its exams, panels, prices, patient, company and
         // branch. The later loops read exam.exam, exam.Price, exam.exam.Specimen and

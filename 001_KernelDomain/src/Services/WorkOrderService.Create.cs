@@ -32,7 +32,7 @@ namespace Kernel.Domain.Services
             int patient = model.id_patient;
             int branch = model.id_branch;
             int? company = model.id_company == 0 ? null : model.id_company;
-            int id_work_order_priority = model.id_work_order_priority;
+            int? id_work_order_priority = model.id_work_order_priority;
             string observations = model.observations == "" ? null : model.observations;
             string observations_sample = model.observations_sample == "" ? null : model.observations_sample;
             bool print_results = model.print_results;

@@ -17,5 +17,13 @@ namespace Kernel.Domain.DTO.Configuration.WorkOrder
         /// </summary>
         public int cancell { get; set; }
         public decimal cancellAndIva { get; set; }
+        // DetailAmount's movement totals and GetCashCut's totals by currency.
+        public decimal total { get; set; }
+        public decimal income_cash { get; set; }
+        public decimal income_card_transfer { get; set; }
+        public decimal expenses { get; set; }
+        public decimal sales_amount { get; set; }
+        public decimal income_Utilities { get; set; }
+        public List<Kernel.Entities.Operation.WorkOrderDetailCut> items { get; set; }
     }
 }

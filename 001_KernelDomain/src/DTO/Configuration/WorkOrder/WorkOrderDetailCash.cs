@@ -38,6 +38,7 @@ namespace Kernel.Domain.DTO.Configuration.WorkOrder
         public string abreviationName { get; set; }
         public string abreviationPaternal { get; set; }
         public string abreviationMaternal { get; set; }
+        public decimal total { get; set; }
 
     }
 }

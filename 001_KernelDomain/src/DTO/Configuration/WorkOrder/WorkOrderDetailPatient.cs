@@ -74,5 +74,6 @@ namespace Kernel.Domain.DTO.Configuration.WorkOrder
         public bool send_doctor1 { get; set; }
         public bool send_patient1 { get; set; }
         public bool is_invoiced { get; set; }
+        public bool is_urgent { get; set; }
     }
 }
