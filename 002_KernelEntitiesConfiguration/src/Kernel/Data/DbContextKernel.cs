@@ -230,6 +230,31 @@ namespace Kernel.Data
         public DbSet<WorkOrderTemplateBaseConfiguration> WorkOrderTemplateBaseConfiguration { get; set; }
         public DbSet<WorkOrderLogs> Work_Order_Logs { get; set; }
 
+        // The services leave the ICreate/IUpdate timestamps to the context: stamped with the local time on save.
+        public override int SaveChanges(bool acceptAllChangesOnSuccess)
+        {
+            StampTimes();
+            return base.SaveChanges(acceptAllChangesOnSuccess);
+        }
+
+        public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+        {
+            StampTimes();
+            return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+        }
+
+        private void StampTimes()
+        {
+            var now = DateTime.Now;
+            foreach (var entry in ChangeTracker.Entries())
+            {
+                if (entry.State == EntityState.Added && entry.Entity is Kernel.Entities.ICreate created && created.created_at == default)
+                    created.created_at = now;
+                if (entry.State is EntityState.Added or EntityState.Modified && entry.Entity is Kernel.Entities.IUpdate updated)
+                    updated.updated_at = now;
+            }
+        }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             // Relations whose navigation has no [ForeignKey] naming the id column.
