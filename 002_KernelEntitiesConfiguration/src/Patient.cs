@@ -16,7 +16,7 @@ namespace Kernel.Entities.Configuration
         public string? curp { get; set; }
         public string? email { get; set; }
         public int? id_blood_type { get; set; }
-        public int id_gender { get; set; }
+        public int? id_gender { get; set; }
         public int? id_municipality { get; set; }
         public int? id_social_gender_patient { get; set; }
         public int? id_state { get; set; }

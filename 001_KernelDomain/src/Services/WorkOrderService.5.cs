@@ -296,7 +296,7 @@ namespace Kernel.Domain.Services
                         listSections = listSections,
                         id_status = wExams.workOrder.id_estatus_order,
                         is_micro = wExams.workOrder.is_micro,
-                        gender = wExams.workOrder.patient != null ? wExams.workOrder.patient.id_gender : 0
+                        gender = wExams.workOrder.patient != null ? wExams.workOrder.patient.id_gender.GetValueOrDefault() : 0
                     });
                 }
             }
