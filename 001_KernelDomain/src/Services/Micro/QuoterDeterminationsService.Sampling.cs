@@ -111,8 +111,7 @@ namespace Kernel.Domain.Services.Micro
                 sampling = new Kernel.Entities.Configuration.Micro.Sampling
                 {
                     id_quoter = quoter.id_quoter,
-                    date_sampling = DateTime.Now,
-                    created_at = DateTime.Now
+                    date_sampling = DateTime.Now
                 };
                 _context.MicSamplings.Add(sampling);
             }
@@ -122,7 +121,6 @@ namespace Kernel.Domain.Services.Micro
             sampling.firm_client = model.firm_client;
             sampling.firm_superv = model.firm_superv;
             sampling.sampling_plan = model.sampling_plan;
-            sampling.updated_at = DateTime.Now;
             await _context.SaveChangesAsync();
 
             foreach (var sample in model.samples ?? new List<ItemDetailSample>())
@@ -149,7 +147,7 @@ namespace Kernel.Domain.Services.Micro
                 .FirstOrDefaultAsync();
             if (detail == null)
             {
-                detail = new DetailSample { created_at = DateTime.Now };
+                detail = new DetailSample();
                 _context.DetailSamples.Add(detail);
             }
             detail.id_quoter_type_sample = model.id_quoter_type_sample;
@@ -167,7 +165,6 @@ namespace Kernel.Domain.Services.Micro
             detail.not_collected = model.not_collected;
             detail.required_temperature = model.required_temperature;
             detail.date_collected = model.date_collected ?? DateTime.Now;
-            detail.updated_at = DateTime.Now;
             await _context.SaveChangesAsync();
 
             model.id_mic_detail_sample = detail.id_mic_detail_sample;
@@ -290,14 +287,13 @@ namespace Kernel.Domain.Services.Micro
                 bool new_type = typeSamples.Count == 0;
                 for (int s = 0; new_type && s < sample.cant; s++)
                 {
-                    var last = await _context.QuoterTypeSamples.OrderByDescending(x => x.id_quoter_type_samples).FirstOrDefaultAsync();
+                    var last = await _context.QuoterTypeSamples.OrderByDescending(x => x.created_at).FirstOrDefaultAsync();
                     var typeSample = new QuoterTypeSamples
                     {
                         id_mic_type_sample = sample.id,
-                        folio = "TS-" + sample.id + quoter.id_quoter + (last?.id_quoter_type_samples ?? 0),
+                        folio = "TS-" + sample.id + quoter.id_quoter + last?.id_quoter_type_samples,
                         id_quoter = quoter.id_quoter,
-                        id_estatus = 1,
-                        created_at = DateTime.Now
+                        id_estatus = 1
                     };
                     _context.QuoterTypeSamples.Add(typeSample);
                     await _context.SaveChangesAsync();
@@ -321,7 +317,6 @@ namespace Kernel.Domain.Services.Micro
                         determination.discount_par = discount_par;
                         determination.price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / omv));
                         determination.observations_det = test.observations_det;
-                        determination.updated_at = DateTime.Now;
                         await _context.SaveChangesAsync();
                         continue;
                     }
@@ -348,8 +343,7 @@ namespace Kernel.Domain.Services.Micro
                             price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / omv)),
                             id_estatus = 1,
                             list_nom = JsonConvert.SerializeObject(test.list_nom ?? new List<ListNom>()),
-                            observations_det = test.observations_det,
-                            created_at = DateTime.Now
+                            observations_det = test.observations_det
                         };
                         _context.QuoterDeterminations.Add(determination);
                         await _context.SaveChangesAsync();
@@ -360,8 +354,7 @@ namespace Kernel.Domain.Services.Micro
                             id_quoter_type_samples = typeSample.id_quoter_type_samples,
                             name_human = sample.name_human,
                             paternal_surname_human = sample.paternal_human,
-                            maternal_surname_human = sample.maternal_human,
-                            created_at = DateTime.Now
+                            maternal_surname_human = sample.maternal_human
                         });
                         await _context.SaveChangesAsync();
                     }

@@ -84,7 +84,7 @@ namespace Kernel.Domain.Services.Micro
                                 var typeSample = new QuoterTypeSamples()
                                 {
                                     id_mic_type_sample = sample.id,
-                                    folio = "TS-" + sample.id + quoter.id_quoter + quote_sample_folio.id_quoter_type_samples,
+                                    folio = "TS-" + sample.id + quoter.id_quoter + quote_sample_folio?.id_quoter_type_samples,
                                     id_quoter = quoter.id_quoter,
                                     id_sample = null,
                                     id_estatus = 1
