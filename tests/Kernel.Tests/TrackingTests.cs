@@ -22,8 +22,8 @@ public class TrackingTests : IClassFixture<KernelFactory>
 
     public TrackingTests(KernelFactory factory) => this.factory = factory;
 
-    /// <summary>A patient's work order (nim) with one exam whose steps are P1 then P2, and the user who tracks it.</summary>
-    private sealed class Lab
+    /// <summary>A patient's work order (nim) with one exam whose steps are P1 then P2, and the user who tracks it (also used by MicroTests).</summary>
+    internal sealed class Lab
     {
         public WorkOrder Order = null!;
         public WorkOrderExam Exam = null!;
@@ -37,7 +37,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
         };
     }
 
-    private Task<Lab> Seed(string nim, bool sent = false) => factory.Data(async db =>
+    internal static Task<Lab> Seed(KernelFactory factory, string nim, bool sent = false) => factory.Data(async db =>
     {
         var lab = new Lab { User = new User { name = "TOMA", paternal_surname = "DE", maternal_surname = nim, username = nim } };
         lab.Section = new Section { name = "QUIMICA " + nim, abbreviation = "Q" + nim };
@@ -67,7 +67,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
     [Fact]
     public async Task Execute_runs_the_exam_steps_in_order()
     {
-        var lab = await Seed("EXE00001");
+        var lab = await Seed(factory, "EXE00001");
         var other = lab.Model(lab.P1.id_process);
         other.id_user = lab.User.id_user + 100;
         ExamViewModel state = null!;
@@ -104,7 +104,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
     [Fact]
     public async Task InitTracking_opens_and_ends_a_step_with_its_aliquots()
     {
-        var lab = await Seed("INI00001", sent: true);
+        var lab = await Seed(factory, "INI00001", sent: true);
         await factory.Data(db =>
         {
             db.Attach(lab.P1).Entity.automatic_validate = true;
@@ -131,7 +131,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
         response = await factory.Call<ITrackingService, ResponseViewModel>(s => s.InitTracking(taken, null));
         Assert.Equal((false, 401, "Esta muestra ya esta en proceso"), ((bool)response.status, response.code, ((List<string>)response.message)[0]));
 
-        var unsent = await Seed("INI00002");
+        var unsent = await Seed(factory, "INI00002");
         response = await factory.Call<ITrackingService, ResponseViewModel>(s => s.InitTracking(unsent.Model(unsent.P1.id_process), null));
         Assert.Equal((false, "No se ha recibido el envio del pedido"), ((bool)response.status, ((List<string>)response.message)[0]));
     }
@@ -143,7 +143,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
     [Fact]
     public async Task Racks_hold_the_samples_in_process()
     {
-        var lab = await Seed("RCK00001", sent: true);
+        var lab = await Seed(factory, "RCK00001", sent: true);
         var rack = await factory.Data(async db => { var r = db.Racks.Add(new Rack { code = "R1", name = "GRADILLA 1", slots = 10 }).Entity; await db.SaveChangesAsync(); return r; });
         var model = lab.Model(lab.P1.id_process);
         model.id_rack = rack.id_rack;
@@ -174,7 +174,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
     [Fact]
     public async Task Sent_samples_are_listed_until_received()
     {
-        var lab = await Seed("SND00001");
+        var lab = await Seed(factory, "SND00001");
         var send = lab.Model(2);
         await Assert.ThrowsAsync<KernelException>(() => factory.Call<ITrackingService, ResponseViewModel>(s => s.SendSampligs(send)));
         await factory.Data(db => { db.SamplingsTime.Add(new SamplingsTime { nim = lab.Order.nim }); return db.SaveChangesAsync(); });
@@ -208,7 +208,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
     [Fact]
     public async Task A_received_sample_is_refused_once()
     {
-        var lab = await Seed("REF00001");
+        var lab = await Seed(factory, "REF00001");
         var reception = await Execute(lab.Model(0));
         Assert.Equal(("TDM", "Muestra recibida con éxito"), ((string)reception.status, (string)reception.message));
         var state = new DataNimViewModel { nim = lab.Order.nim, id_process = 0, id_user = lab.User.id_user };
@@ -242,7 +242,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
     [Fact]
     public async Task Legacy_samples_come_from_the_local_orders()
     {
-        var lab = await Seed("SAS00001");
+        var lab = await Seed(factory, "SAS00001");
         var (serum, urine) = (new Departament { name = "TOMA", Area = new Area { name = "LAB" } }, new Departament { name = "OTRO", Area = new Area { name = "LAB" } });
         await factory.Data(async db =>
         {

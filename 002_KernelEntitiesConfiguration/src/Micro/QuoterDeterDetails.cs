@@ -36,7 +36,7 @@ namespace Kernel.Entities.Configuration.Micro
         public QuoterDeterminations? Determinaciones { get; set; }
 
         [ForeignKey("id_quoter_type_samples")]
-        public TypeSamples? sample_types { get; set; }
+        public QuoterTypeSamples? sample_types { get; set; }
 
     }
 }

@@ -310,13 +310,20 @@ namespace Kernel.Domain.Services.Micro
                         {
                             throw new KernelNotFoundException("No se encontro la determinación");
                         }
-                        determination.percentage_discount = test.discount;
-                        determination.id_discount = test.id_agreement ?? 0;
-                        determination.price = test.price;
-                        determination.price_discount = test.price_discount;
-                        determination.discount_par = discount_par;
-                        determination.price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / omv));
-                        determination.observations_det = test.observations_det;
+                        // Each sample has its own row of the determination: all of the type's samples change.
+                        var ids = typeSamples.Select(x => x.id_quoter_type_samples).ToList();
+                        var rows = await _context.QuoterDeterDetails.Where(x => ids.Contains(x.id_quoter_type_samples)).Select(x => x.Determinaciones)
+                            .Where(x => x.id_exam == determination.id_exam && x.id_profile == determination.id_profile).ToListAsync();
+                        foreach (var row in rows)
+                        {
+                            row.percentage_discount = test.discount;
+                            row.id_discount = test.id_agreement ?? 0;
+                            row.price = test.price;
+                            row.price_discount = test.price_discount;
+                            row.discount_par = discount_par;
+                            row.price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / omv));
+                            row.observations_det = test.observations_det;
+                        }
                         await _context.SaveChangesAsync();
                         continue;
                     }
