@@ -206,5 +206,7 @@ public class MicroTests : IClassFixture<KernelFactory>
         Assert.Equal(("COT-00001", "POZO 2"), (listed.code, listed.observations));
         Assert.Empty(await factory.Call<IQuoterDeterminationsService, List<ListQuoterMicViewModel>>(s => s.ListMic(DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"))));
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IQuoterDeterminationsService, string>(s => s.CreatePdfQuoter(new GetQuoterModel { id_quoter = -1 })));
+        var pdf = await factory.Call<IQuoterDeterminationsService, string>(s => s.CreatePdfQuoter(new GetQuoterModel { id_quoter = quote.id_quoter }));
+        Assert.True(new FileInfo(Path.Combine("Storage", "Temp", pdf)).Length > 0);
     }
 }
