@@ -190,6 +190,7 @@ namespace Kernel.Data
         public DbSet<TariffsHeader> Tariffs_Headers { get; set; }
         public DbSet<TaxRegimeUseCfdi> TaxRegimeUseCfdi { get; set; }
         public DbSet<TaxRegime> TaxRegimes { get; set; }
+        public DbSet<Thermometer> Thermometers { get; set; }
         public DbSet<Time> Times { get; set; }
         public DbSet<Tracking> Trackings { get; set; }
         public DbSet<TypeAnalyte> TypeAnalytes { get; set; }
@@ -230,6 +231,31 @@ namespace Kernel.Data
         public DbSet<WorkOrderProfile> WorkOrderProfile { get; set; }
         public DbSet<WorkOrderTemplateBaseConfiguration> WorkOrderTemplateBaseConfiguration { get; set; }
         public DbSet<WorkOrderLogs> Work_Order_Logs { get; set; }
+
+        // The services leave the ICreate/IUpdate timestamps to the context: stamped with the local time on save.
+        public override int SaveChanges(bool acceptAllChangesOnSuccess)
+        {
+            StampTimes();
+            return base.SaveChanges(acceptAllChangesOnSuccess);
+        }
+
+        public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+        {
+            StampTimes();
+            return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+        }
+
+        private void StampTimes()
+        {
+            var now = DateTime.Now;
+            foreach (var entry in ChangeTracker.Entries())
+            {
+                if (entry.State == EntityState.Added && entry.Entity is Kernel.Entities.ICreate created && created.created_at == default)
+                    created.created_at = now;
+                if (entry.State is EntityState.Added or EntityState.Modified && entry.Entity is Kernel.Entities.IUpdate updated)
+                    updated.updated_at = now;
+            }
+        }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -503,6 +529,16 @@ namespace Kernel.Data
             modelBuilder.Entity<Role>().HasQueryFilter(x => x.deleted_at == null);
             modelBuilder.Entity<RoleView>().HasQueryFilter(x => x.deleted_at == null);
             modelBuilder.Entity<UserRole>().HasQueryFilter(x => x.deleted_at == null);
+
+            // Tables the exam pieces read (issues 9, 10, 16): mobile capture sections and order, alert texts by price.
+            modelBuilder.Entity<AnalyteRangeAlertText>().HasKey(x => x.id_analyte_range_alert_text);
+            modelBuilder.Entity<AnalyteSection>().HasKey(x => x.id_analyte_section);
+            modelBuilder.Entity<ExamSection>().HasKey(x => x.id_exam_section);
+            modelBuilder.Entity<Finding>().HasKey(x => x.id_finding);
+            modelBuilder.Entity<ProfileAnalyte>().HasKey(x => x.id_profile_analyte);
+            modelBuilder.Entity<ProfileAnalyteAlertText>().HasKey(x => x.id_profile_analyte_alert_text);
+            modelBuilder.Entity<TypePrecodedTextPositive>().HasKey(x => x.id_type_precoded_text_positive);
+            modelBuilder.Entity<TypePrecodedTextPositiveAlertText>().HasKey(x => x.id_type_precoded_text_positive_alert_text);
         }
     }
 }
