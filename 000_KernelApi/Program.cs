@@ -62,6 +62,7 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 
 
 // -- invoices (issue 19)
+builder.Services.AddScoped<IInvoicesService, InvoiceService>();
 
 
 // -- reports, partner API, lock test (issue 21)

@@ -4,5 +4,6 @@ namespace Kernel.Entities.Configuration
     {
         public int id_type_document { get; set; }
         public string? name { get; set; }
+        public string? code { get; set; }
     }
 }

@@ -20,7 +20,6 @@ namespace Kernel.Domain.Interfaces
         Task<string> CreateInvoiceSupport(int id_invoice);
         Task<int> GenerateInvoiceAsync(CreateViewModel model, bool is_preinvoice, string doc_xml, string doc_pdf, int type_visualization_invoice, string code_uuid, bool is_global, bool is_individual, string global_description, int? id_invoice_settings, string folio, string serie);
         Task<List<ListDetailWorkOrder>> GetDetailOrdersForGlobal(int id_coin, int id_company, string dateFrom, string dateTo, int id_work_order, string type_invoice, bool type_person);
-        Task<PageResult<ListInvoicesViewModel>> ListInvoicesWithWithholdingsAsync(String dateIni, String dateEnd, int? id_branch, String serie, String folio, String rfc, String typeDocument, String typePayMethod, String search, IPaginationUtility pagination);
         Task<PageResult<ListInvoicesViewModel>> getListInvoices(string dateIni, string dateEnd, int? id_branch, string serie, string folio, string rfc, string typeDocument, string typePayMethod, string search, IPaginationUtility pagination);
     }
 }

@@ -20,6 +20,7 @@ namespace Kernel.Domain.Services
     {
         private readonly DbContextKernel _context;
         private readonly IConfiguration _config;
+        private readonly Kernel.Domain.Utilities.ICreatePdfUtility _CreatePdfUtility = new Kernel.Domain.Utilities.ICreatePdfUtility();
 
         public InvoiceService(DbContextKernel context, IConfiguration config)
         {

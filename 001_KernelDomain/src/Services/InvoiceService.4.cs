@@ -265,7 +265,7 @@ namespace Kernel.Domain.Services
                         {
                             message_return = respuesta.result.UUID;
                             // Si no es es una cancelación manda PDF
-                            name_pdf_invoice = await SaveInvoicePDF(respuesta.result.pdfBase64, respuesta.result.UUID, "");
+                            name_pdf_invoice = await replacePdf(respuesta.result.pdfBase64);
 
                             //Si no es es una cancelación manda XML
                             if (!string.IsNullOrEmpty(respuesta.result.data))
@@ -306,7 +306,7 @@ namespace Kernel.Domain.Services
 
             // Filters are combined into one expression with And, starting from non-deleted
             // invoices. Empty strings are treated as "no filter".
-            Expression<Func<Invoice, bool>> condition = i => i.is_delete == false;
+            Expression<Func<Invoices, bool>> condition = i => i.deleted_at == null;
 
             if (id_branch != null)
                 condition = condition.And(i => i.id_branch == id_branch);
@@ -320,7 +320,7 @@ namespace Kernel.Domain.Services
             if (!string.IsNullOrEmpty(rfc))
                 condition = condition.And(i => i.rfc_receptor == rfc);
             if (!string.IsNullOrEmpty(typeDocument))
-                condition = condition.And(i => i.type_document == typeDocument);
+                condition = condition.And(i => i.type_invoice == typeDocument);
 
             if (!string.IsNullOrEmpty(typePayMethod))
                 condition = condition.And(i => i.name_pay_method == typePayMethod);
@@ -338,7 +338,7 @@ namespace Kernel.Domain.Services
 
                     // created_at is stored as a string and parsed for every row inside the
                     // expression.
-                    condition = condition.And(i => DateTime.Compare(DateTime.Parse(i.created_at!), _DateIni) >= 0 && DateTime.Compare(DateTime.Parse(i.created_at!), _DateEnd) <= 0);
+                    condition = condition.And(i => DateTime.Compare(i.created_at, _DateIni) >= 0 && DateTime.Compare(i.created_at, _DateEnd) <= 0);
                 }
                 else
                 {
@@ -346,13 +346,13 @@ namespace Kernel.Domain.Services
                     {
                         var _parseDateIni = DateTime.Parse(dateIni!).ToString("yyyy-MM-dd 00:00:00");
                         DateTime _DateIni = DateTime.Parse(_parseDateIni);
-                        condition = condition.And(i => DateTime.Compare(DateTime.Parse(i.created_at!), _DateIni) >= 0);
+                        condition = condition.And(i => DateTime.Compare(i.created_at, _DateIni) >= 0);
                     }
                     else
                     {
                         var _parseDateEnd = DateTime.Parse(dateEnd!).ToString("yyyy-MM-dd 23:59:59");
                         DateTime _DateEnd = DateTime.Parse(_parseDateEnd);
-                        condition = condition.And(i => DateTime.Compare(DateTime.Parse(i.created_at!), _DateEnd) <= 0);
+                        condition = condition.And(i => DateTime.Compare(i.created_at, _DateEnd) <= 0);
                     }
                 }
             }
@@ -377,7 +377,7 @@ namespace Kernel.Domain.Services
 
             // This count is the number of matching invoices, not of pages. It returns early on
             // zero, so Payload is left unset.
-            _PageResult.TotalPages = await _context.Invoices.Include(x => x.ListInvoiceEgreesses).Where(condition).CountAsync();
+            _PageResult.TotalPages = await _context.Invoice.Where(condition).CountAsync();
 
             if (_PageResult.TotalPages == 0)
                 return _PageResult;
@@ -385,7 +385,7 @@ namespace Kernel.Domain.Services
             // Page 3 with size 25 skips 50 rows. Newest ids come first.
             int _RowsToSkip = (pagination.Page - 1) * pagination.PageSize;
 
-            _PageResult.Payload = await _context.Invoices.Where(condition)
+            _PageResult.Payload = await _context.Invoice.Where(condition)
                 .AsNoTracking()
                 .OrderByDescending(item => item.id_invoice)
                 .Skip(_RowsToSkip)
@@ -399,13 +399,13 @@ namespace Kernel.Domain.Services
                     full_name = x.name_receptor,
                     postal_code = x.postal_code_receptor,
                     type_pay_method = x.name_pay_method,
-                    total_invoice = x.total_invoice,
+                    total_invoice = x.InvoiceDetails!.Sum(d => (d.price + d.price_urgent + d.price_tax) - d.price_retentions),
                     created_at = x.created_at,
                     updated_at = x.updated_at,
-                    type_document = x.type_document,
+                    type_document = x.type_invoice,
                     id_patient = x.id_patient,
-                    file_invoice = x.file_invoice,
-                    file_xml_invoice = x.file_xml_invoice,
+                    file_invoice = x.name_pdf_invoice,
+                    file_xml_invoice = x.name_xml_invoice,
                     id_payment = null,
                     id_purchase = null,
                     uuid_related = null

@@ -264,7 +264,7 @@ namespace Kernel.Domain.Services
       // uuid_invoice. type_invoice_company must parse as an int, or int.Parse throws before
       // saving.
       if (ret_code_invoice == "1") {
-        id_invoice_response = await CreateInvoice(model,_id_invoice_settings, _folio, _serie, model.is_general_public,int.Parse(model.type_invoice_company),is_preview,uuid_invoice,filename_pdf,filename_xml, model.global_description);
+        id_invoice_response = await GenerateInvoiceAsync(model, is_preview, filename_xml, filename_pdf, int.Parse(model.type_invoice_company), uuid_invoice, model.is_general_public, !model.is_general_public, model.global_description, _id_invoice_settings, _folio, _serie);
       }
       else {
         throw new KernelConflictException(uuid_invoice);

@@ -23,4 +23,20 @@ public class ListInvoicesViewModel
     public bool IsEnvelopeOpen { get; set; }
     public string StatuaInvoice { get; set; }
     public string VersionCfdi { get; set; }
+    public string serie { get; set; }
+    public string folio { get; set; }
+    public string rfc { get; set; }
+    public string full_name { get; set; }
+    public string postal_code { get; set; }
+    public string type_pay_method { get; set; }
+    public decimal? total_invoice { get; set; }
+    public DateTime created_at { get; set; }
+    public DateTime updated_at { get; set; }
+    public string type_document { get; set; }
+    public int? id_patient { get; set; }
+    public string file_invoice { get; set; }
+    public string file_xml_invoice { get; set; }
+    public int? id_payment { get; set; }
+    public int? id_purchase { get; set; }
+    public string uuid_related { get; set; }
 }
