@@ -69,7 +69,7 @@ namespace Kernel.Entities.Configuration
         public string? name_receptor { set; get; }
         public string? rfc_receptor { set; get; }
         public string? postal_code_receptor { set; get; }
-        public string payment_conditions { set; get; }
+        public string? payment_conditions { set; get; }
         public decimal type_change_coin { set; get; }
         public bool is_general_public { set; get; }
         /// <summary>
