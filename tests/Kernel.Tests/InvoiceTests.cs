@@ -26,7 +26,7 @@ public class InvoiceTests : IClassFixture<KernelFactory>
         factory.Settings["ConfigPrices:value"] = "16"; // a percentage: the invoice code divides it by 100
     }
 
-    public record Seed(int branch, int line, int coin, int pay, int regime, int use, int user, int patient, int order, int woe, string nim);
+    public record Seed(int branch, int line, int coin, int pay, int regime, int use, int user, int patient, int order, int woe, string nim, int unit, int cls);
 
     /// <summary>A branch with its series "A" from folio 100, the CFDI catalogs, and a patient's order with one exam of 116 (tax included).</summary>
     public static Task<Seed> Order(KernelFactory factory, string nim, bool series = true) => factory.Data(db =>
@@ -41,8 +41,10 @@ public class InvoiceTests : IClassFixture<KernelFactory>
         var use = db.Row(new UseCfdi { code = "G03", description = "Gastos en general" });
         var patient = db.Row(new Patient { name = "Lucia", paternal_surname = "Perez", maternal_surname = "Gomez", email = "lucia@localhost", type_person = 1 });
         var order = db.Row(new WorkOrder { nim = nim, id_patient = patient.id_patient, id_branch = branch.id_branch, created_at = DateTime.Now });
+        var unit = db.Row(new CfdiUnits { code = "E48", name = "Unidad de servicio" });
+        var cls = db.Row(new ClasesProductServices { code = "85121800", name = "Laboratorios medicos" });
         var woe = db.Row(new WorkOrderExam { id_work_order = order.id_work_order, enable_tax = true, exam = new Exam { code = "QS", name = "QUIMICA" }, Price = new Price { price = 116, from = DateTime.Today } });
-        return Task.FromResult(new Seed(branch.id_branch, line.id_commercial_line, coin.id_coin, pay.id_pay_method, regime.id_tax_regime, use.id_use_cfdi, order.id_user, patient.id_patient, order.id_work_order, woe.id_work_order_exam, nim));
+        return Task.FromResult(new Seed(branch.id_branch, line.id_commercial_line, coin.id_coin, pay.id_pay_method, regime.id_tax_regime, use.id_use_cfdi, order.id_user, patient.id_patient, order.id_work_order, woe.id_work_order_exam, nim, unit.id_unit, cls.id_class_product_service));
     });
 
     public static CreateViewModel Model(Seed s) => new()
@@ -52,7 +54,7 @@ public class InvoiceTests : IClassFixture<KernelFactory>
         name_issuing = "Laboratorio Central", rfc_issuing = "LCE010101AAA", postal_code_issuing = "64000", name_receptor = "Lucia Perez Gomez",
         rfc_receptor = "PEGL900501AB1", postal_code_receptor = "64010", email_receptor = "lucia@localhost", payment_conditions = "", type_change_coin = 1,
         additional_comments = "", type_document = "I", type_invoice_company = "1",
-        listInvoiceDetails = [new() { id_work_order = s.order, id_work_order_exam = s.woe, product_code_service = "85121800", code_unit = "E48", name_unit = "Servicio", nim = s.nim, description = "QS QUIMICA", price = 100, price_tax = 16 }]
+        listInvoiceDetails = [new() { id_work_order = s.order, id_work_order_exam = s.woe, id_unit = s.unit, id_class_product_service = s.cls, product_code_service = "85121800", code_unit = "E48", name_unit = "Servicio", nim = s.nim, description = "QS QUIMICA", price = 100, price_tax = 16 }]
     };
 
     private Task<Invoices> Stamp(Seed s, bool preview = false) => factory.Data(async db =>
