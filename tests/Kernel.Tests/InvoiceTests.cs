@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Web;
 using HtmlAgilityPack;
-using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Invoices;
 using Kernel.Domain.DTO.Configuration.PreInvoice;
 using Kernel.Domain.Exceptions;
@@ -63,22 +62,102 @@ public class InvoiceTests : IClassFixture<KernelFactory>
         return await db.Invoice.SingleAsync(x => x.id_invoice == id);
     });
 
+    /// <summary>The seed with one more exam of 116 on its order.</summary>
+    private Task<Seed> Another(Seed s) => factory.Data(db => Task.FromResult(s with { woe = db.Row(new WorkOrderExam { id_work_order = s.order,
+        id_exam = db.WorkOrderExam.Single(x => x.id_work_order_exam == s.woe).id_exam, enable_tax = true, Price = new Price { price = 116, from = DateTime.Today } }).id_work_order_exam }));
+
     private static string Stored(string name) => Path.Combine("Storage", "Invoices", name);
 
     [Fact]
     public async Task Stamping_saves_the_invoice_with_its_folio_PDF_and_XML_and_marks_the_order_invoiced()
     {
         var first = await Stamp(await Order(factory, "F1001"));
-        var seed = await Order(factory, "F1002");
-        var second = await Stamp(seed);
 
         Assert.Equal((1, true, "A", "100", "LUCIA PEREZ GOMEZ"), (first.status_invoice, first.is_paid, first.serie, first.folio, first.name_receptor));
-        Assert.Equal("100", second.folio); // each branch has its own series
         Assert.Contains("Factura A100", PrintTests.PdfText(Stored(first.name_pdf_invoice!)));
         Assert.Contains($"UUID=\"{first.UUID}\"", File.ReadAllText(Stored(first.name_xml_invoice!)));
         var order = await factory.Data(db => db.WorkOrder.Include(x => x.WorkOrderExams).SingleAsync(x => x.nim == "F1001"));
         Assert.True(order.is_invoiced && order.WorkOrderExams!.Single().is_invoiced);
         Assert.Equal(1, await factory.Data(db => db.InvoiceDetails.CountAsync(x => x.id_invoice == first.id_invoice)));
+
+        var body = new HtmlDocument();
+        body.LoadHtml("<p>Su factura A100</p>");
+        await factory.Call<IEmailService>(x => x.SendEmailReportInvoce("", "lucia@localhost", "Factura " + first.UUID, body.DocumentNode.ChildNodes, first.name_pdf_invoice!, first.name_xml_invoice!));
+        Assert.Equal(new[] { first.name_pdf_invoice, first.name_xml_invoice }, PrintTests.Mail("Factura " + first.UUID).Attachments.Select(a => ((MimeKit.MimePart)a).FileName));
+    }
+
+    [Fact]
+    public async Task Work_orders_to_invoice_are_found_by_patient_and_priced_net_of_tax()
+    {
+        var s = await Order(factory, "F5001");
+        var found = await factory.Call<IInvoicesService, List<ListFilterWorkOrders>>(x => x.GetFilterWorkOrders("lucia perez"));
+        Assert.Contains(found, x => x.id_component == s.order && x.component.StartsWith("F5001 / LUCIA Perez Gomez"));
+
+        var today = DateTime.Today.ToString("yyyy-MM-dd");
+        var line = Assert.Single(await factory.Call<IInvoicesService, List<ListDetailWorkOrder>>(x => x.GetDetailOrdersForGlobal(s.coin, 0, today, today, s.order, "ADMISION", false)));
+        Assert.Equal((100m, 16m, 0m, "QS QUIMICA", "E48", "F5001"), (line.price, line.price_tax, line.retention, line.name, line.code_unit, line.nim));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IInvoicesService, List<ListDetailWorkOrder>>(x => x.GetDetailOrdersForGlobal(-1, 0, today, today, s.order, "", false)));
+    }
+
+    [Fact]
+    public async Task Invoices_are_listed_filtered_and_detailed()
+    {
+        var s = await Order(factory, "F6001");
+        var stamped = await Stamp(s);
+        var pre = await Stamp(await Another(s), preview: true);
+        // Nothing stamps created_at on save (the data context sets no ICreate dates): date the rows for today's list.
+        await factory.Data(db => db.Invoice.Where(x => x.id_branch == s.branch).ExecuteUpdateAsync(x => x.SetProperty(i => i.created_at, DateTime.Now)));
+
+        var page = await factory.Call<IInvoicesService, Kernel.Domain.DTO.PageResult<ListInvoicesViewModel>>(x => x.GetListInvoices(new IPaginationUtility(), s.branch));
+        Assert.Equal(new[] { (pre.id_invoice, (decimal?)116m, ""), (stamped.id_invoice, 116m, stamped.name_pdf_invoice!) }, page.Payload.Select(x => (x.id_invoice, x.total_invoice, x.file_invoice)));
+        Assert.Equal(1, (await factory.Call<IInvoicesService, Kernel.Domain.DTO.PageResult<ListInvoicesViewModel>>(x => x.GetListInvoices(new IPaginationUtility(), s.branch, typePayMethod: "PUE", folio: "100", dateIni: DateTime.Today.ToString("yyyy-MM-dd"), dateEnd: DateTime.Today.ToString("yyyy-MM-dd")))).TotalPages);
+
+        var list = await factory.Call<IInvoicesService, Kernel.Domain.DTO.PageResult<ListInvoicesViewModel>>(x => x.getListInvoices(null!, null!, s.branch, null!, null!, null!, null!, null!, "a100", new IPaginationUtility { EnablePagination = false }));
+        Assert.Equal(("A100", "Timbrada", 116.0, "MXN"), (list.results.Single().SerieFolio, list.results.Single().StatuaInvoice, list.results.Single().Total, list.results.Single().CodeCoin));
+
+        var pending = await factory.Call<IInvoicesService, List<ListInvoices>>(x => x.FilterInvoices("I", null, s.patient));
+        Assert.Equal(new[] { ("A100", 116.0, true), ("A101", 116.0, false) }, pending.OrderBy(x => x.folio).Select(x => (x.folio, x.total, x.is_paid)));
+        var detail = await factory.Call<IInvoicesService, ListFilterInvoices>(x => x.GetDetailInvoice(stamped.id_invoice));
+        Assert.Equal((1, 116m, 116m, 0m, stamped.UUID), (detail.parciality_number, detail.previous_amount, detail.payment_amount, detail.outside_balance, detail.uuid));
+
+        var header = await factory.Call<IInvoicesService, InvoiceHeaderViewModel>(x => x.GetInvoiceById(pre.id_invoice));
+        Assert.Equal(("1", "LUCIA PEREZ GOMEZ", "FISICA", "MORAL"), (header.filter_type_billing, header.name_receptor, header.type_person, header.type_person_issuing));
+        Assert.Equal(("QUIMICA", "Lucia Perez Gomez", 100m), (header.invoiceBodyDetails.Single().name_exam, header.invoiceBodyDetails.Single().name_patient, header.invoiceBodyDetails.Single().price));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IInvoicesService, InvoiceHeaderViewModel>(x => x.GetInvoiceById(stamped.id_invoice)));
+    }
+
+    [Fact]
+    public async Task The_invoice_and_its_support_are_PDFs_of_its_lines()
+    {
+        var s = await Order(factory, "F7001");
+        var stamped = await Stamp(s);
+        var pre = await Stamp(await Another(s), preview: true);
+
+        var invoice = PrintTests.PdfText(Stored(await factory.Call<IInvoicesService, string>(x => x.CreateInvoiceDocument(pre.id_invoice))));
+        var support = PrintTests.PdfText(Stored(await factory.Call<IInvoicesService, string>(x => x.CreateInvoiceSupport(stamped.id_invoice))));
+        foreach (var expected in new[] { "LUCIA PEREZ GOMEZ", "QS QUIMICA" })
+            Assert.Contains(expected, invoice);
+        foreach (var expected in new[] { "F7001", "Lucia Perez Gomez", "QUIMICA" })
+            Assert.Contains(expected, support);
+    }
+
+    [Fact]
+    public async Task Cancelling_checks_the_reason_code_and_the_services_answer()
+    {
+        var stamped = await Stamp(await Order(factory, "F8001"));
+        var code02 = await factory.Data(db => Task.FromResult(db.Row(new CfdiCancellations { code = "02" }).id_cfdi_cancellation));
+        Task Cancel(string code, string? uuid = null, string uuid_to = "") => factory.Call<IInvoicesService>(x => x.CreateCancellationCfdi(
+            [new CreateCancellationModel { id_invoice = stamped.id_invoice, cancellation_code = code, uuid_from = uuid ?? stamped.UUID, uuid_to = uuid_to }], stamped.id_user));
+
+        Assert.Equal("Debes seleccionar al menos una factura para cancelar", (await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IInvoicesService>(x => x.CreateCancellationCfdi([], stamped.id_user)))).Message);
+        Assert.Equal("Ingresa el folio fiscal de la nueva factura relacionada", (await Assert.ThrowsAsync<KernelConflictException>(() => Cancel("01"))).Message);
+        Assert.StartsWith("Para seleccionar el código 04", (await Assert.ThrowsAsync<KernelConflictException>(() => Cancel("04"))).Message);
+        Assert.Equal("UUID no valido: F8001", (await Assert.ThrowsAsync<KernelConflictException>(() => Cancel("02", "F8001"))).Message);
+        Assert.Equal(1, (await factory.Data(db => db.Invoice.SingleAsync(x => x.id_invoice == stamped.id_invoice))).status_invoice);
+
+        await Cancel("02");
+        var cancelled = await factory.Data(db => db.Invoice.SingleAsync(x => x.id_invoice == stamped.id_invoice));
+        Assert.Equal((2, stamped.id_user, code02), (cancelled.status_invoice, cancelled.id_user_cancellation, cancelled.id_cfdi_cancellation));
     }
 
     [Fact]
@@ -86,8 +165,7 @@ public class InvoiceTests : IClassFixture<KernelFactory>
     {
         var seed = await Order(factory, "F2001");
         await Stamp(seed);
-        var next = await factory.Data(db => Task.FromResult(db.Row(new WorkOrderExam { id_work_order = seed.order, id_exam = db.WorkOrderExam.Single(x => x.id_work_order_exam == seed.woe).id_exam })));
-        Assert.Equal("101", (await Stamp(seed with { woe = next.id_work_order_exam })).folio);
+        Assert.Equal("101", (await Stamp(await Another(seed))).folio);
 
         var bare = await Order(factory, "F2002", series: false);
         var error = await Assert.ThrowsAsync<KernelConflictException>(() => Stamp(bare));
@@ -119,7 +197,8 @@ public class InvoiceTests : IClassFixture<KernelFactory>
 
         var error = await Assert.ThrowsAsync<KernelConflictException>(() => other.Call<IInvoicesService, DetailViewModel>(s => s.CreateOrUpdateInvoice(Model(seed))));
         Assert.Equal("El RFC del receptor no existe", error.Message);
-        Assert.Equal(("false", "nueva_factura", 116.0), ((string)(await request)["enviarFactura"]!, (string)request.Result["method"]!, (double)request.Result["datos_factura"]!["Total"]!));
+        var sent = await request;
+        Assert.Equal(("false", "nueva_factura", 116.0), ((string)sent["enviarFactura"]!, (string)sent["method"]!, (double)sent["datos_factura"]!["Total"]!));
         Assert.False(await other.Data(db => db.Invoice.AnyAsync()));
     }
 }

@@ -315,7 +315,7 @@ namespace Kernel.Domain.Services
                 condition = condition.And(i => i.serie == serie);
 
             if (!string.IsNullOrEmpty(folio))
-                condition = condition.And(i => i.folio.ToString() == folio);
+                condition = condition.And(i => i.folio == folio);
 
             if (!string.IsNullOrEmpty(rfc))
                 condition = condition.And(i => i.rfc_receptor == rfc);
@@ -366,7 +366,7 @@ namespace Kernel.Domain.Services
 
                 condition = condition.And(i => i.rfc_receptor!.ToLower().Contains(searchValue)
                     || i.name_receptor!.ToLower().Contains(searchValue)
-                    || !string.IsNullOrEmpty(i.folio.ToString()!) && i.folio.ToString()!.Contains(searchValue)
+                    || !string.IsNullOrEmpty(i.folio!) && i.folio!.Contains(searchValue)
                     || !string.IsNullOrEmpty(i.serie!) && i.serie!.Contains(searchValue));
             }
 
