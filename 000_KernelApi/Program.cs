@@ -94,6 +94,7 @@ builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
 
 // -- result capture and validation (issue 16)
+builder.Services.AddScoped<IProcessExamService, ProcessExamService>();
 
 
 // -- tracking, legacy samples (issue 17)

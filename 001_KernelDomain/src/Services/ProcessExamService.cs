@@ -51,7 +51,7 @@ namespace Kernel.Domain.Services
 					branch = x.branch.name,
 					type_income = x.IncomeType.name == "Empresas" ? x.company.name : x.IncomeType.name,
 					check = true,
-					gender = x.patient == null ? 0 : x.patient.id_gender,
+					gender = x.patient == null ? 0 : x.patient.id_gender ?? 0,
 					id_company = x.id_company == null ? 199 : x.id_company,
 					name_company = x.company.name == null ? "PARTICULARES" : x.company.name
 				}).ToListAsync();
