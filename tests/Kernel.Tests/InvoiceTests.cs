@@ -15,16 +15,8 @@ using Xunit;
 
 namespace Kernel.Tests;
 
-public class InvoiceTests : IClassFixture<KernelFactory>
+public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
 {
-    private readonly KernelFactory factory;
-
-    public InvoiceTests(KernelFactory factory)
-    {
-        this.factory = factory;
-        factory.Settings["ConfigPrices:value"] = "16"; // a percentage: the invoice code divides it by 100
-    }
-
     public record Seed(int branch, int line, int coin, int pay, int regime, int use, int user, int patient, int order, int woe, string nim, int unit, int cls);
 
     /// <summary>A branch with its series "A" from folio 100, the CFDI catalogs, and a patient's order with one exam of 116 (tax included).</summary>

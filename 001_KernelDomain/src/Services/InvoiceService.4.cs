@@ -336,8 +336,7 @@ namespace Kernel.Domain.Services
                     DateTime _DateIni = DateTime.Parse(_parseDateIni);
                     DateTime _DateEnd = DateTime.Parse(_parseDateEnd);
 
-                    // created_at is stored as a string and parsed for every row inside the
-                    // expression.
+                    // created_at is compared with both whole-day bounds inside the expression.
                     condition = condition.And(i => DateTime.Compare(i.created_at, _DateIni) >= 0 && DateTime.Compare(i.created_at, _DateEnd) <= 0);
                 }
                 else
