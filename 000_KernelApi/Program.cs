@@ -109,9 +109,13 @@ builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
 
 // -- tickets, stickers, results, e-mail (issue 15)
+builder.Services.AddScoped<IEmailService, EmailService>();
+builder.Services.AddScoped<IStickerService, StickerService>();
+builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
 
 // -- result capture and validation (issue 16)
+builder.Services.AddScoped<IProcessExamService, ProcessExamService>();
 
 
 // -- tracking, legacy samples (issue 17)
@@ -134,9 +138,13 @@ builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IThermometerService, K
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ITypeSamplesService, Kernel.Domain.Services.Micro.TypeSamplesService>();
 
 // -- invoices (issue 19)
+builder.Services.AddScoped<IInvoicesService, InvoiceService>();
 
 
 // -- reports, partner API, lock test (issue 21)
+builder.Services.AddScoped<IReportsService, ReportsService>();
+builder.Services.AddScoped<IDalvetixMedicalService, DalvetixMedicalService>();
+builder.Services.AddScoped<TestService>();
 
 
 var app = builder.Build();
