@@ -122,6 +122,7 @@ builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
 
 // -- result capture and validation (issue 16)
+builder.Services.AddScoped<IProcessExamService, ProcessExamService>();
 
 
 // -- tracking, legacy samples (issue 17)
@@ -144,6 +145,7 @@ builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IThermometerService, K
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ITypeSamplesService, Kernel.Domain.Services.Micro.TypeSamplesService>();
 
 // -- invoices (issue 19)
+builder.Services.AddScoped<IInvoicesService, InvoiceService>();
 
 
 // -- reports, partner API, lock test (issue 21)
