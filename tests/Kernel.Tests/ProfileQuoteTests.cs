@@ -150,7 +150,7 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         Assert.Equal((100m, 150m), (listed.ListExamPrices!.Single().price, listed.ListProfilePrices!.Single().price));
         var forOrder = await Quoter(s => s.ListTestWorkOrder(made.code.ToLower(), branch, line));
         Assert.Equal((2, e1.id_exam, profile), (forOrder.ListTestQuoter.Count, forOrder.ListExamPrices!.Single().id_exam, forOrder.ListProfilePrices!.Single().id_profile));
-        Assert.Contains((await Quoter(s => s.ReportQuoter("0001-01-01", "0001-01-01"))).listQuoters, q => q.code == made.code);
+        Assert.Contains((await Quoter(s => s.ReportQuoter())).listQuoters, q => q.code == made.code);
 
         // Update adds an exam; its test row can then go, and so can the profile's
         await factory.Call<IQuoterService>(s => s.Update(new() { id_quoter = made.id_quoter, observations = "sin ayuno", ListQuoterTests = new() {
