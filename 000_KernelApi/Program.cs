@@ -111,6 +111,7 @@ builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 // -- tickets, stickers, results, e-mail (issue 15)
 builder.Services.AddScoped<IEmailService, EmailService>();
 builder.Services.AddScoped<IStickerService, StickerService>();
+builder.Services.AddScoped<IPrintTicketService, PrintTicketService>();
 builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
 

@@ -369,7 +369,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         await Add(new Price { id_exam = exam.id_exam, id_rate = lineRate.id_rate, price = 200, from = DateTime.Now.AddDays(-1) });
         await Conflict(() => Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line)));
         var priced = await Exam(s => s.GetExamWithPrice(branch.id_branch, exam.id_exam, line, stric_validation: false));
-        Assert.Equal(("PUBLICO", 200m, 0.16), (priced.name_rate, priced.price, priced.value_iva));
+        Assert.Equal(("PUBLICO", 200m, 16.0), (priced.name_rate, priced.price, priced.value_iva));
         var branchRate = await Add(new Rate { name = "SUCURSAL", id_branch = branch.id_branch, id_commercial_line = line });
         await Add(new Price { id_exam = exam.id_exam, id_rate = branchRate.id_rate, price = 150, from = DateTime.Now.AddDays(-1) });
         Assert.Equal(150m, (await Exam(s => s.GetExamByQuote(exam.id_exam, branch.id_branch, line))).price);

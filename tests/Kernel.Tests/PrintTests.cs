@@ -18,7 +18,7 @@ namespace Kernel.Tests;
 
 public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
 {
-    /// <summary>A patient's order with one exam whose glucose result (120.5, range 70-100) is released and validated.</summary>
+    /// <summary>A patient's order with one exam (116 with tax) whose glucose result (120.5, range 70-100) is released and validated.</summary>
     public static async Task<WorkOrder> ReleasedOrder(KernelFactory factory, string nim) => await factory.Data(db =>
     {
         var user = db.Row(new User { name = "Ana", paternal_surname = "Valida", maternal_surname = "Res" });
@@ -26,10 +26,10 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
             db.Row(new Status { id_estatus = 4, name = "Liberado" });
         var patient = db.Row(new Patient { name = "Lucia", paternal_surname = "Perez", maternal_surname = "Gomez", birthday = new DateTime(1990, 5, 1), Gender = new Gender { name = "FEMENINO" } });
         var order = db.Row(new WorkOrder { nim = nim, password = "P" + nim, id_patient = patient.id_patient, id_user = user.id_user, id_estatus_order = 4, created_at = DateTime.Now.AddDays(-1),
-            branch = db.Row(new Branch { name = "Matriz Centro", address = "Av. Uno 1" }), IncomeType = new IncomeType { name = "PARTICULAR" } });
+            branch = db.Row(new Branch { name = "Matriz Centro", address = "Av. Uno 1", code = nim[..2] }), IncomeType = new IncomeType { name = "PARTICULAR" } });
         db.Row(new WorkOrderDoctors { id_work_order = order.id_work_order, Doctor = new Doctor { name = "Dr. Ramon Soto" } });
         var exam = db.Row(new Exam { name = "QUIMICA SANGUINEA", abbreviation = "QS", Section = new Section { name = "QUIMICA" }, Specimen = new Specimen { name = "SUERO" } });
-        var woe = db.Row(new WorkOrderExam { id_work_order = order.id_work_order, id_exam = exam.id_exam, id_estatus_exam = 4 });
+        var woe = db.Row(new WorkOrderExam { id_work_order = order.id_work_order, id_exam = exam.id_exam, id_estatus_exam = 4, Price = new Price { price = 116 }, enable_tax = true });
         var result = db.Row(new WorkOrderExamResult { id_exam = exam.id_exam, id_work_order_exam = woe.id_work_order_exam, release_date = DateTime.Now, id_user = user.id_user });
         var analyte = db.Row(new Analyte { id_exam = exam.id_exam, name = "Glucosa", unit = "mg/dL", print = true, required = true, id_type_analyte_alt = 2 });
         db.Row(new AnalyteNumber { id_analyte = analyte.id_analyte, integers = 3, decimals = 1 });
@@ -240,5 +240,49 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         await factory.Call<IPrintResultService, string>(s => s.MakeResult("R1007", 1, true));
         var log = await factory.Data(db => Task.FromResult(db.WorkOrderExamLog.Single(x => x.id_work_order == order.id_work_order)));
         Assert.Equal((int)TransactionLogs.PrintPreview, JsonConvert.DeserializeObject<List<Kernel.Domain.DTO.Configuration.ExamsLogs.ExamLog>>(log.logs!)!.Single().id_estatus);
+    }
+
+    [Fact]
+    public async Task Tickets_and_tube_labels_of_an_order()
+    {
+        // A NIM is the branch code, six digits and a consecutive.
+        var order = await ReleasedOrder(factory, "T52612130001");
+        foreach (var make in new Func<IPrintTicketService, Task<string>>[] { s => s.makeTicket(order.id_work_order), s => s.makeTicketWOUpdate(order.id_work_order) })
+        {
+            var file = Path.Combine("Storage", "Temp", await factory.Call(make) + ".pdf");
+            Assert.Contains("http://127.0.0.1:5080/T52612130001/PT52612130001", PdfCodes(file));
+            var text = PdfText(file);
+            foreach (var expected in new[] { "T52612130001", "Lucia Perez Gomez", "QUIMICA SANGUINEA", "$100.00" })
+                Assert.Contains(expected, text);
+        }
+        foreach (var make in new Func<IPrintTicketService, Task<string>>[] { s => s.printStickers(order.id_work_order), s => s.printStickersWOUpdate(order.id_work_order) })
+        {
+            var file = Path.Combine("Storage", "Stickers", await factory.Call(make));
+            Assert.Contains("Perez Gomez Lucia", PdfText(file));
+            Assert.Contains("QS", PdfText(file));
+            Assert.StartsWith("T52612130001", Assert.Single(PdfCodes(file)));
+        }
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrintTicketService, string>(s => s.makeTicket(-1)));
+    }
+}
+
+/// <summary>The host named lab-two gets the 58 mm ticket (ICreatePdfUtility.MakeTicket58mm).</summary>
+public class Ticket58Tests : IClassFixture<KernelFactory>
+{
+    private readonly KernelFactory factory;
+
+    public Ticket58Tests(KernelFactory factory)
+    {
+        this.factory = factory;
+        factory.Settings["Server:UrlHost"] = "https://lab-two.example";
+    }
+
+    [Fact]
+    public async Task The_58mm_ticket_holds_the_order()
+    {
+        var order = await PrintTests.ReleasedOrder(factory, "T62612130001");
+        var text = PrintTests.PdfText(Path.Combine("Storage", "Temp", await factory.Call<IPrintTicketService, string>(s => s.makeTicket(order.id_work_order)) + ".pdf"));
+        foreach (var expected in new[] { "T62612130001", "Lucia", "QUIMICA SANGUINEA" })
+            Assert.Contains(expected, text);
     }
 }

@@ -135,6 +135,7 @@ public class ReportsTests(KernelFactory factory) : IClassFixture<KernelFactory>
     [Fact]
     public async Task ProbarBloqueo_holds_the_lock_so_a_second_call_waits()
     {
+        _ = factory.Services; // the host starts once, before the two calls
         var watch = System.Diagnostics.Stopwatch.StartNew();
         await Task.WhenAll(Enumerable.Range(1, 2).Select(id => Task.Run(() => factory.Call<TestService>(s => s.ProbarBloqueo(id)))));
         Assert.True(watch.Elapsed.TotalSeconds >= 19.5, $"{watch.Elapsed}");
