@@ -97,9 +97,16 @@ builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
 
 // -- profiles, quotes, samplings (issue 11)
+builder.Services.AddScoped<IProfileService, ProfileService>();
+builder.Services.AddScoped<IProfilePriceService, ProfilePricesService>();
+builder.Services.AddScoped<IQuoterService, QuoterService>();
+builder.Services.AddScoped<ISamplingService, SamplingService>();
 
 
 // -- agreements, special discounts (issue 12)
+builder.Services.AddScoped<IAgreementService, AgreementService>();
+builder.Services.AddScoped<ICommercialLineService, CommercialLineService>();
+builder.Services.AddScoped<ISpecialDiscountService, SpecialDiscountService>();
 
 
 // -- work orders (issue 13)
@@ -116,6 +123,7 @@ builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
 
 // -- result capture and validation (issue 16)
+builder.Services.AddScoped<IProcessExamService, ProcessExamService>();
 
 
 // -- tracking, legacy samples (issue 17)
@@ -138,6 +146,7 @@ builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IThermometerService, K
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ITypeSamplesService, Kernel.Domain.Services.Micro.TypeSamplesService>();
 
 // -- invoices (issue 19)
+builder.Services.AddScoped<IInvoicesService, InvoiceService>();
 
 
 // -- reports, partner API, lock test (issue 21)

@@ -485,7 +485,7 @@ namespace Kernel.Domain.Services
             foreach (var item in model.ListQuoterTests)
             {
                 //Si es un perfil
-                if (item.id_quoter_profile == null || item.id_quoter_profile == 0)
+                if (item.id_profile != null && (item.id_quoter_profile == null || item.id_quoter_profile == 0))
                 {
                     //Consulto si es un perfil
                     var profile = await _context.Profiles.Where(x => x.id_profile == item.id_profile).FirstOrDefaultAsync();
@@ -574,7 +574,7 @@ namespace Kernel.Domain.Services
                 }
 
                 //Hacer la actualización de la cotización
-                else
+                else if (item.id_profile != null)
                 {
                     //Busco la cotización del perfil
                     var quoterProfile = await _context.QuoterProfile.Where(x => x.id_quoter_profile == item.id_quoter_profile).FirstOrDefaultAsync();
@@ -632,7 +632,7 @@ namespace Kernel.Domain.Services
                 }
 
                 //Si es un examen
-                if (item.id_quoter_exam == null || item.id_quoter_exam == 0)
+                if (item.id_exam != null && (item.id_quoter_exam == null || item.id_quoter_exam == 0))
                 {
                     var is_imagenology = false;
                     //Busco el examen en la base de datos
@@ -669,7 +669,7 @@ namespace Kernel.Domain.Services
                     }
 
                 }
-                else
+                else if (item.id_exam != null)
                 {
                     var quoterExam = await _context.QuoterExam.Where(x => x.id_quoter_exam == item.id_quoter_exam).FirstOrDefaultAsync();
                     if (quoterExam != null)
@@ -766,7 +766,7 @@ namespace Kernel.Domain.Services
                     // Current prices come from the exam service for the given branch, commercial
                     // line, patient and company. They are returned next to the prices stored in
                     // the quote.
-                    var examFind = await _examService.GetPriceFromExam(exam.id_exam, id_branch, id_commercial_line, id_patient, id_company);
+                    var examFind = await _examService.GetExamByQuote(exam.id_exam, id_branch, id_commercial_line, id_patient, id_company: id_company);
                     var listIndications = await _context.ExamsIndications.Include(x => x.ExamIndication).Where(x => x.id_exam == exam.id_exam).Select(x => new ListExamIndications
                     {
                         id_exam_indication = x.id_exam_indication,
@@ -810,7 +810,7 @@ namespace Kernel.Domain.Services
 
                     // The profile service supplies the current bundle data. The stored curve list
                     // is attached only when it returns a value.
-                    var examFind = await _profileService.FindProfileId(profile.id_profile, id_branch, id_commercial_line, id_patient, id_company);
+                    var examFind = await _profileService.FindClient(profile.id_profile, id_commercial_line, id_branch, id_company, 0, id_patient, false);
                     if (examFind != null)
                     {
                         examFind.listCurvesQuoter = listCurvesQuoter;
@@ -932,7 +932,7 @@ namespace Kernel.Domain.Services
                         {
                             // Patient and company are passed as 0 here, so no patient- or
                             // company-specific prices apply.
-                            var examFind = await _examService.GetPriceFromExam(exam.id_exam, id_branch, id_commercial_line, 0, 0);
+                            var examFind = await _examService.GetExamByQuote(exam.id_exam, id_branch, id_commercial_line, 0, id_company: 0);
                             var listIndications = await _context.ExamsIndications.Include(x => x.ExamIndication).Where(x => x.id_exam == exam.id_exam).Select(x => new ListExamIndications
                             {
                                 id_exam_indication = x.id_exam_indication,
@@ -968,7 +968,7 @@ namespace Kernel.Domain.Services
                                 var price = profile.ProfilePrice.price;
                             }
 
-                            var examFind = await _profileService.FindProfileId(profile.id_profile, id_branch, id_commercial_line, 0, 0);
+                            var examFind = await _profileService.FindClient(profile.id_profile, id_commercial_line, id_branch, 0, 0, 0, false);
                             if (examFind != null)
                             {
                                 examFind.listCurvesQuoter = listCurvesQuoter;
