@@ -37,16 +37,17 @@ public class Orders
                     new PayMethod { id_pay_method = Credit, name = "CREDITO" });
                 foreach (int id in new[] { 1, 10, 14, 20 })
                     db.Status.Add(new Status { id_estatus = id, name = $"S{id}", nombre = $"S{id}" });
+                db.Add(new IncomeType { id_income_type = 1, name = "NORMAL" });
             }
             var line = new CommercialLine { short_name = code, long_name = "LAB " + code, rfc = "XAXX010101000", theme_color = "blue" };
-            o.Branch = new Branch { CommercialLine = line, State = new State { name = "SONORA" }, name = "MATRIZ " + code, code = code, number_phone = "1", email = "m@l", address = "a", colony = "c" };
+            o.Branch = new Branch { CommercialLine = line, State = new State { name = "SONORA" }, name = "MATRIZ " + code, code = code, number_phone = "1", email = "m@l", address = "a", colony = "c", status = "A" };
             o.Patient = new Patient { name = "ANA", paternal_surname = "LOPEZ", maternal_surname = code, birthday = new DateTime(1990, 5, 1), Gender = new Gender { name = "FEMENINO" } };
             o.User = new User { name = "CAJERO", paternal_surname = "UNO", maternal_surname = "DOS", username = "1001", id_external = "1001", id_dalvetix_users = 1 };
             var section = new Section { name = "RAYOS X " + code, abbreviation = "RX", enable_reception = true, is_imagenology = true };
             o.Exam = new Exam { Section = section, Specimen = new Specimen { name = "NA" }, SpecimenProvenance = new SpecimenProvenance { name = "NA" },
                 code = "RX" + code, alias = "RX", name = "RADIOGRAFIA " + code, abbreviation = "RX" + code, individual_sale = true };
             o.Price = new Price { Exam = o.Exam, price = 500, from = DateTime.Today };
-            db.AddRange(o.Branch, o.Patient, o.User, o.Price, new IncomeType { id_income_type = 1, name = "NORMAL" });
+            db.AddRange(o.Branch, o.Patient, o.User, o.Price);
             return await db.SaveChangesAsync();
         });
         return o;

@@ -1,4 +1,4 @@
-using System.Net.Http.Json;
+using System.Text;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderUpdate;
 using Kernel.Domain.Exceptions;
@@ -7,6 +7,7 @@ using Kernel.Entities.Configuration;
 using Kernel.Entities.Operation;
 using Kernel.Entities.Security;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
 
 namespace Kernel.Domain.Services
 {
@@ -342,7 +343,8 @@ namespace Kernel.Domain.Services
             if (user == null) throw new KernelAuthenticationException();
 
             using var http = new HttpClient();
-            var response = await http.PostAsJsonAsync(_config["HTDS:SignInUrl"] + "/login", new { user = user.id_external, password });
+            var response = await http.PostAsync(_config["HTDS:SignInUrl"].TrimEnd('/') + "/login",
+                new StringContent(JsonConvert.SerializeObject(new { user = user.id_external, password }), Encoding.UTF8, "application/json"));
             if (!response.IsSuccessStatusCode) throw new KernelAuthenticationException();
             return user;
         }

@@ -268,7 +268,7 @@ namespace Kernel.Domain.Services
                     id_company = wo.id_company,
                     id_work_order_priority = null,
                     name_priority = wo.WorkOrderPriority.name,
-                    priority = wo.WorkOrderPriority.priority,
+                    priority = wo.WorkOrderPriority != null ? wo.WorkOrderPriority.priority : 0,
                     name_patient = wo.patient.name,
                     name_branch = wo.branch.name,
                     name_company = wo.company.name

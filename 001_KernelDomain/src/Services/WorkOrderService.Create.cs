@@ -1163,7 +1163,6 @@ namespace Kernel.Domain.Services
                         if(model.listPayMethods.Count >= 1){
 
                             if(amountAdditionals > model.listPayMethods.Sum(x => x.amount) ){
-                                transaction.Rollback();
                                 throw new KernelConflictException("El monto de pago es menor al total de la cuenta.");
                             }
                             decimal geterrorpays = 0.0m;
