@@ -73,7 +73,7 @@ public class CashTests : IClassFixture<KernelFactory>
         Assert.Equal(480m, Assert.Single((await factory.Call<IWorkOrderService, ListGlobalSearch>(s => s.DetailCashFlowGlobal(o.User.id_user))).ListHistoricGlobal).amount_deposit);
         Assert.Contains(await factory.Call<IWorkOrderService, List<UsersViewModel>>(s => s.ListUser()), x => x.id_user == o.User.id_user);
 
-        model.id_work_order_first = -1;
+        model.id_work_order_first = int.MaxValue;
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<ICashFlowService, int>(s => s.Create(model, o.User.id_user)));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<ICashFlowService, string>(s => s.PrintTicket(-1)));
     }
