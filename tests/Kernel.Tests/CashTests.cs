@@ -13,6 +13,7 @@ using Xunit;
 namespace Kernel.Tests;
 
 /// <summary>Issue 14: cash cuts, credit and cash flows over work orders paid in cash, by card and on credit.</summary>
+[Collection("Work orders")]
 public class CashTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;

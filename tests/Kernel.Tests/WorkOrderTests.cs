@@ -5,6 +5,8 @@ using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
+using Kernel.Domain.Services;
+using Kernel.Domain.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Xunit;
 
@@ -73,11 +75,32 @@ public class Orders
 }
 
 /// <summary>Issue 13: work orders made through WorkOrderService.Create, then found, detailed, changed and cancelled.</summary>
+[Collection("Work orders")] // not beside CashTests: the sticker files of two orders made in one millisecond share a name
 public class WorkOrderTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;
 
     public WorkOrderTests(KernelFactory factory) => this.factory = factory;
+
+    private Task<T> WO<T>(Func<IWorkOrderService, Task<T>> call) => factory.Call(call);
+
+    private Task WO(Func<IWorkOrderService, Task> call) => factory.Call(call);
+
+    /// <summary>A call of a WorkOrderService member the interface doesn't name.</summary>
+    private Task<T> Svc<T>(Func<WorkOrderService, Task<T>> call) => factory.Call<IWorkOrderService, T>(s => call((WorkOrderService)s));
+
+    private Task<T> Add<T>(T row) where T : class => factory.Data(async db => { db.Add(row); await db.SaveChangesAsync(); return row; });
+
+    private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
+
+    private Task<Company> NewCompany(string code) => Add(new Company { code = code, name = "EMPRESA " + code, customer_since = DateTime.Today, is_block = 1, companyTurn = new CompanyTurn { code = code, name = "T" } });
+
+    private async Task<ResultViewModel> ForCompany(Orders o, Company company)
+    {
+        var model = o.Model((Orders.Cash, 500));
+        model.id_company = company.id_company;
+        return await o.Create(model);
+    }
 
     [Fact]
     public async Task Numbers_are_consecutive_per_branch_and_day()
@@ -156,5 +179,181 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IWorkOrderService, ResultViewModel>(s =>
             s.UpdateWorkOrder(new WorkOrderUpdateViewModel { id_work_order = order.id_work_order, id_user = o.User.id_user })));
         Assert.Empty(await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.SearchWorkOrderFromNim("NO-SUCH-NIM")));
+    }
+
+    [Fact]
+    public async Task Finders_filter_by_dates_sections_status_company_and_pending()
+    {
+        var o = await Orders.Seed(factory, "L");
+        var company = await NewCompany("L");
+        int mine = (await o.Create((Orders.Cash, 500))).id_work_order, theirs = (await ForCompany(o, company)).id_work_order;
+        var sections = new List<ListSectionsWorkSheetDay> { new() { id_section = o.Exam.id_section } };
+
+        Assert.Equal(new[] { theirs, mine }, (await WO(s => s.ListFilter(Today, Today, o.Branch.id_branch, sections, 0))).Select(x => x.id_work_order));
+        await Assert.ThrowsAsync<KernelConflictException>(() => WO(s => s.ListFilter(Today, Today, o.Branch.id_branch, sections, 9)));
+        Assert.Equal(2, (await WO(s => s.ListPending(Today, Today, o.Branch.id_branch, 1, sections, true))).Count);
+        Assert.Equal(theirs, Assert.Single(await WO(s => s.ListWorkOrdersByCompany(company.id_company))).id_work_order);
+        Assert.NotNull(Assert.Single(await WO(s => s.ListDetailTests(mine))).id_work_order_exam);
+        Assert.Equal(o.Exam.name, Assert.Single(Assert.Single(await WO(s => s.GetExambyWorkOrder(mine))).listExam).name);
+        var filled = await Svc(s => s.CreateListWorkOrder(new() { new ListFilterWorkOrder { id_work_order = mine, send_results_pacient = true } }));
+        Assert.Equal(o.Exam.name, Assert.Single(Assert.Single(filled).listExam).name);
+
+        // Pending: an order of an earlier day that took status 10 today.
+        await factory.Data(async db =>
+        {
+            (await db.WorkOrder.FindAsync(mine))!.created_at = DateTime.Today.AddDays(-1);
+            db.Work_Order_Logs.Add(new WorkOrderLogs { id_work_order = mine, id_estatus = 10 });
+            return await db.SaveChangesAsync();
+        });
+        var pending = await WO(s => s.GetListPending(new IPaginationUtility(), o.Branch.id_branch));
+        Assert.Equal((1, mine), (pending.total_records, Assert.Single(pending.results).id_work_order));
+    }
+
+    [Fact]
+    public async Task Detail_doctors_comments_status_discounts_and_update()
+    {
+        var o = await Orders.Seed(factory, "U");
+        int id = (await o.Create((Orders.Cash, 500))).id_work_order;
+        var doctor = await Add(new Doctor { name = "dr house", Specialty = new Specialty { name = "medicina" } });
+
+        await WO(s => s.SaveDoctor(id, doctor.id_doctor));
+        Assert.Equal("DR HOUSE", Assert.Single((await WO(s => s.DetailWorkOrder(id))).listDoctorsWorkOrders).name);
+        int link = await factory.Data(db => db.WorkOrderDoctors.Where(x => x.id_work_order == id).Select(x => x.id_work_order_doctor).SingleAsync());
+        await WO(s => s.DeleteDoctor(link));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => WO(s => s.DeleteDoctor(link)));
+
+        await WO(s => s.SaveGlobalCommentsWorkOrder(new WorkOrderComments { id_work_order = id, comment = "REPETIR" }));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => WO(s => s.SaveGlobalCommentsWorkOrder(new WorkOrderComments { id_work_order = -1 })));
+        await WO(s => s.UpdateStatusWorkOrder(new WorkOrderUpdateStatus { id_work_order = id, id_estatus_order = 10 }, o.User.id_user));
+        var info = await WO(s => s.GetInformationWorkOrder(new GetInformationWorkOrder { id_work_order = id, username = "1001", password = "htds-1001" }));
+        Assert.Equal((id, 10), (info.id_work_order, (await o.Order(id)).id_estatus_order));
+
+        await WO(s => s.UpdateWorkOrder(new WorkOrderUpdateViewModel
+        {
+            id_work_order = id, id_user = o.User.id_user, id_patient = o.Patient.id_patient, id_branch = o.Branch.id_branch, id_printer_point = 1,
+            observations = "EN AYUNAS", print_results = true,
+            listPayMethods = new() { new WorkOrderUpdatePayMethodsViewModel { id_pay_method = Orders.Card, amount = 100 } },
+            listTest = new() { new WorkOrderUpdateTest { id_exam = o.Exam.id_exam, id_price = o.Price.id_price, specimenExam = new SpecimenExamVIewModel { check_specimen = true } } }
+        }));
+        var updated = await o.Order(id);
+        Assert.Equal(("EN AYUNAS", 2, 600m), (updated.observations, updated.WorkOrderExams!.Count, updated.WorkOrderPayments!.Sum(x => x.amount)));
+
+        var withDiscount = o.Model((Orders.Cash, 475));
+        withDiscount.listExamProfile[0].id_special_discount = (await Add(new SpecialDiscount { id_user = o.User.id_user })).id_special_discount;
+        withDiscount.listExamProfile[0].discount = 5;
+        await o.Create(withDiscount);
+        var discount = Assert.Single(await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 1, "NA")));
+        Assert.Equal((500f, 25f, 475f, "Descuento especial"), (discount.price, discount.discount, discount.price_discount, discount.type_discount));
+    }
+
+    [Fact]
+    public async Task Devolution_and_delete()
+    {
+        var o = await Orders.Seed(factory, "V");
+        var order = await o.Order((await o.Create((Orders.Cash, 500))).id_work_order);
+        int exam = order.WorkOrderExams!.Single().id_work_order_exam;
+
+        await WO(s => s.SaveDevolution(new WorkOrderSaveDevolution
+        {
+            id_user = o.User.id_user, id_branch = o.Branch.id_branch, listPayments = new(),
+            listDevolutions = new ListDevolutions { id_work_order = order.id_work_order, id_return_reason = 1, listTestDevolution = new() { new ListTestDevolution { id_work_order_exam = exam, amount = 500 } } }
+        }));
+        Assert.True((await o.Order(order.id_work_order)).WorkOrderExams!.Single().is_canceled);
+        Assert.Equal((500m, 11), await factory.Data(db => db.WorkOrderDevolution.Where(x => x.id_work_order == order.id_work_order).Select(x => ValueTuple.Create(x.amount, x.id_status_work_order ?? 0)).SingleAsync()));
+
+        await WO(s => s.Delete(order.id_work_order));
+        Assert.False(await factory.Data(db => db.WorkOrder.AnyAsync(x => x.id_work_order == order.id_work_order)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => WO(s => s.Delete(order.id_work_order)));
+    }
+
+    [Fact]
+    public async Task Specimen_check_and_the_day_work_sheet()
+    {
+        var o = await Orders.Seed(factory, "S");
+        var order = await o.Order((await o.Create((Orders.Cash, 500))).id_work_order);
+        var sheet = new WorkSheetDayViewModel { date = DateTime.Today, date2 = DateTime.Today, id_branch = o.Branch.id_branch, id_section = o.Exam.id_section, nim = order.nim,
+            checkTypePrint = "list", list_sections = new() { new() { id_section = o.Exam.id_section } } };
+
+        Assert.Equal(o.Exam.name, Assert.Single(await WO(s => s.GetExamsCheckSpecimen(sheet))).name_exam);
+        var range = new DataFromRangeNim { date_range_nim = DateTime.Today, branch_range_nim = o.Branch.id_branch, init_range_nim = 0, end_range_nim = 1, list_sections = sheet.list_sections };
+        Assert.Equal(order.nim, Assert.Single(await WO(s => s.GetWorkOrdersFromRangeNim2(range))).nim);
+        string pdf = await WO(s => s.GetDownloadSheetWorkDay(sheet));
+        Assert.True(File.Exists(Path.Combine(KernelFactory.HostFolder, "Storage", "Temp", pdf)));
+
+        Assert.Equal("exito", await WO(s => s.CheckSpecimenFromWorkOrder(new WorkOrderCheckSpecimenViewModel { id_work_order = order.id_work_order, list_specimens = new() { new() { check_specimen = false } } })));
+        Assert.Empty(await WO(s => s.GetExamsCheckSpecimen(sheet)));
+    }
+
+    [Fact]
+    public async Task Results_not_validated()
+    {
+        var o = await Orders.Seed(factory, "T");
+        await Add(new Analyte { id_exam = o.Exam.id_exam, name = "DENSIDAD", code = "DEN" });
+        var order = await o.Order((await o.Create((Orders.Cash, 500))).id_work_order);
+
+        var pending = Assert.Single(await WO(s => s.ListNimNotValidations(Today, Today)), x => x.id_work_order == order.id_work_order);
+        Assert.Equal("Analito sin resultado", Assert.Single(Assert.Single(pending.ListTestNotValidations).ListAnalitesNotValidations).status);
+        string excel = await WO(s => s.DownloadReportNimNotValidation(Today, Today, downloadExcel: true));
+        Assert.False(string.IsNullOrEmpty(excel));
+        await Assert.ThrowsAsync<KernelForbiddenException>(() => WO(s => s.DownloadReportNimNotValidation("2000-01-01", "2000-01-01", true)));
+    }
+
+    [Fact]
+    public async Task Dashboards_and_charts_count_urgent_orders()
+    {
+        var o = await Orders.Seed(factory, "D");
+        var urgent = o.Model((Orders.Cash, 500));
+        urgent.listExamProfile[0].is_urgent = true;
+        var order = await o.Order((await o.Create(urgent)).id_work_order);
+        await Add(new IncomeCashier { id_branch = o.Branch.id_branch, id_payment = 1, operation = true, cash = 100, registration_date = DateTime.Now });
+        await Add(new IncomeCashier { id_branch = o.Branch.id_branch, id_payment = 2, operation = true, cash = 50, registration_date = DateTime.Now });
+        await Add(new IncomeCashier { id_branch = o.Branch.id_branch, id_payment = 1, operation = false, cash = 30, registration_date = DateTime.Now });
+        await Add(new DateCut { id_branch = o.Branch.id_branch, initial_date = DateTime.Today });
+
+        var byLine = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, Today, DateTime.Today.AddDays(1).ToString("yyyy-MM-dd")));
+        Assert.Equal((1, 1, order.nim), (byLine.total_Work_Orders, byLine.total_ExamAndPerfil, Assert.Single(byLine.WorkOrderDetailPatient).nim));
+        Assert.Single((await WO(s => s.DetailDashboardbyNim(o.User.id_user, order.nim))).WorkOrderDetailPatient);
+        var branch = await Svc(s => s.Get_Dashboard(o.Branch.id_branch, null, null, null, null, null, null, null));
+        Assert.Equal((1, 1), (branch.total_Work_Orders, branch.total_Patient));
+        var payments = await WO(s => s.DetailCashPayments(o.Branch.id_commercial_line));
+        Assert.Equal(("EFECTIVO", 500m), (Assert.Single(payments.WorkOrderDetailPatient).nameMethod, payments.WorkOrderDetailPatient[0].amount));
+
+        var counts = await WO(s => s.DetailUrgentCriticTest(null, null, nim: order.nim));
+        Assert.Equal((1, 1), (counts.total_workOrders_urgent_critic, counts.total_test_urgent_critic));
+        Assert.Equal(order.nim, Assert.Single(await WO(s => s.ListDetailUrgentCriticTest(null, null, nim: order.nim))).nim);
+        var chart = await WO(s => s.GetChartWorkOrderUrgentCritics(Today, Today));
+        Assert.Contains(DateTime.Today.ToString("dd/MM/yyyy"), chart.Categories);
+
+        var amount = await WO(s => s.DetailAmount(o.User.id_user, o.Branch.id_branch));
+        Assert.Equal((100m, 50m, 30m, 120m), (amount.income_cash, amount.income_card_transfer, amount.expenses, amount.total));
+    }
+
+    [Fact]
+    public async Task Company_and_patient_orders_to_invoice_and_the_excel_list()
+    {
+        var o = await Orders.Seed(factory, "B");
+        var company = await NewCompany("B");
+        int mine = (await o.Create((Orders.Cash, 500))).id_work_order, theirs = (await ForCompany(o, company)).id_work_order;
+
+        var client = Assert.Single(await Svc(s => s.get_client_orders_invoice(o.Patient.id_patient)));
+        Assert.Equal((mine, 500m), (client.id_work_order, Assert.Single(client.ExamsProfiles).price));
+        Assert.Equal(theirs, Assert.Single(await WO(s => s.GetInfoWorkOrderByCompany(company.id_company))).id_work_order);
+        Assert.Equal(theirs, Assert.Single(await WO(s => s.GetInfoWorkOrderInvoiceClient(company.id_company))).id_work_order);
+        var row = Assert.Single(await Svc(s => s.List_Excel(o.Branch.id_branch)));
+        Assert.Equal((1, company.name), (row.consecutivo, row.company));
+    }
+
+    [Fact]
+    public async Task Reprint_queues_the_stickers_and_the_ticket()
+    {
+        var o = await Orders.Seed(factory, "P");
+        int id = (await o.Create((Orders.Cash, 500))).id_work_order;
+        int before = await factory.Data(db => db.PrinterTasks.CountAsync());
+
+        string stickers = await WO(s => s.RePrint(id, 7, new() { new ExamProfileViewModel { id = o.Exam.id_exam, type = "exam" } }));
+        await Svc(async s => { await s.print_ticket_update(id, 7); return 0; });
+
+        var queued = await factory.Data(db => db.PrinterTasks.OrderBy(x => x.id_printer_task).Skip(before).ToListAsync());
+        Assert.Equal(new[] { (7, stickers, false), (7, queued[1].filename, false), (7, queued[2].filename, true) }, queued.Select(x => (x.id_printer_point, x.filename, x.is_document)));
     }
 }
