@@ -259,7 +259,8 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
             listDevolutions = new ListDevolutions { id_work_order = order.id_work_order, id_return_reason = 1, listTestDevolution = new() { new ListTestDevolution { id_work_order_exam = exam, amount = 500 } } }
         }));
         Assert.True((await o.Order(order.id_work_order)).WorkOrderExams!.Single().is_canceled);
-        Assert.Equal((500m, 11), await factory.Data(db => db.WorkOrderDevolution.Where(x => x.id_work_order == order.id_work_order).Select(x => ValueTuple.Create(x.amount, x.id_status_work_order ?? 0)).SingleAsync()));
+        var devolution = await factory.Data(db => db.WorkOrderDevolution.SingleAsync(x => x.id_work_order == order.id_work_order));
+        Assert.Equal((500m, 11), (devolution.amount, devolution.id_status_work_order));
 
         await WO(s => s.Delete(order.id_work_order));
         Assert.False(await factory.Data(db => db.WorkOrder.AnyAsync(x => x.id_work_order == order.id_work_order)));
@@ -290,6 +291,7 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var o = await Orders.Seed(factory, "T");
         await Add(new Analyte { id_exam = o.Exam.id_exam, name = "DENSIDAD", code = "DEN" });
         var order = await o.Order((await o.Create((Orders.Cash, 500))).id_work_order);
+        await Add(new WorkOrderExamResult { id_exam = o.Exam.id_exam, id_work_order_exam = order.WorkOrderExams!.Single().id_work_order_exam }); // captured, no value yet
 
         var pending = Assert.Single(await WO(s => s.ListNimNotValidations(Today, Today)), x => x.id_work_order == order.id_work_order);
         Assert.Equal("Analito sin resultado", Assert.Single(Assert.Single(pending.ListTestNotValidations).ListAnalitesNotValidations).status);
