@@ -4,6 +4,7 @@ using Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderUpdate;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
+using Kernel.Entities.Configuration.Micro;
 using Kernel.Entities.Security;
 using Kernel.Domain.Services;
 using Kernel.Domain.Utilities;
@@ -139,6 +140,38 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal((order.nim, 500m), (detail.nim, Assert.Single(detail.listExam).price));
         var edit = await factory.Call<IWorkOrderService, WorkOrderUpdateModel>(s => s.DetailWorkOrderById(first.id_work_order, 0));
         Assert.Equal(new[] { 300m, 200m }, edit.listPayMethods.Select(x => x.amount));
+    }
+
+    [Fact]
+    public async Task Micro_order_from_a_sampled_quote()
+    {
+        var o = await Orders.Seed(factory, "M");
+        var quoter = await factory.Data(async db =>
+        {
+            var method = new AppCodeMethod { AppCode = new AppCode { code = "A", convertion_factor = "1", InfoAnalyte = new InfoAnalyte { name = "I", code = "I", app_code = "I" } }, Method = new Method { name = "M", code = "M" } };
+            db.Add(new ExamMethod { id_exam = o.Exam.id_exam, name = "M", code = "M", firstOption = true, is_active = true, AppCodeMethod = method });
+            var q = new Quoter { id_branch = o.Branch.id_branch, id_patient = o.Patient.id_patient, id_user = o.User.id_user, observations = "AGUA" };
+            // The sample's id is both its type (QuoterDeterDetails) and its quote sample (DetailSample).
+            db.AddRange(q, new TypeSamples { id_mic_type_sample = 900, name = "AGUA" });
+            await db.SaveChangesAsync();
+            db.Add(new QuoterTypeSamples { id_quoter_type_samples = 900, id_mic_type_sample = 900, folio = "F1", id_quoter = q.id_quoter });
+            var sampling = new Kernel.Entities.Configuration.Micro.Sampling { id_quoter = q.id_quoter, date_sampling = DateTime.Now, id_user_sampler = o.User.id_user, name_client = "CLIENTE" };
+            db.Add(sampling);
+            await db.SaveChangesAsync();
+            var determination = new QuoterDeterminations { id_exam = o.Exam.id_exam, id_price = o.Price.id_price, price = 500, price_discount = 500 };
+            db.AddRange(determination, new DetailSample { id_quoter_type_sample = 900, id_mic_sampling = sampling.id_mic_sampling, not_collected = false, date_collected = DateTime.Now });
+            await db.SaveChangesAsync();
+            db.Add(new QuoterDeterDetails { id_quoter = q.id_quoter, id_quoter_determination = determination.id_quoter_determination, id_quoter_type_samples = 900 });
+            await db.SaveChangesAsync();
+            return q;
+        });
+
+        var micro = new CreateMicroModel { id_quoter = quoter.id_quoter, id_branch = o.Branch.id_branch, listPayMethods = new() { new ListPayMethods { id_pay_method = Orders.Cash, amount = 500 } } };
+        Assert.Equal("OK", await WO(s => s.CreteMicro(micro, o.User.id_user)));
+        var order = await factory.Data(db => db.WorkOrder.Include(x => x.WorkOrderExams).Include(x => x.WorkOrderPayments).SingleAsync(x => x.id_branch == o.Branch.id_branch));
+        Assert.Equal((true, "AGUA", o.Exam.id_exam, 500m), (order.is_micro, order.observations, order.WorkOrderExams!.Single().id_exam, order.WorkOrderPayments!.Single().amount));
+        Assert.NotNull((await factory.Data(db => db.Quoter.FindAsync(quoter.id_quoter).AsTask()))!.used_at);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => WO(s => s.CreteMicro(new CreateMicroModel { id_quoter = -1 }, o.User.id_user)));
     }
 
     [Fact]
