@@ -190,11 +190,13 @@ namespace Kernel.Data
         public DbSet<TariffsHeader> Tariffs_Headers { get; set; }
         public DbSet<TaxRegimeUseCfdi> TaxRegimeUseCfdi { get; set; }
         public DbSet<TaxRegime> TaxRegimes { get; set; }
+        public DbSet<Thermometer> Thermometers { get; set; }
         public DbSet<Time> Times { get; set; }
         public DbSet<Tracking> Trackings { get; set; }
         public DbSet<TypeAnalyte> TypeAnalytes { get; set; }
         public DbSet<TypeDocument> TypeDocument { get; set; }
         public DbSet<TypePrecodedText> TypePrecodedTexts { get; set; }
+        public DbSet<TypeRate> TypeRates { get; set; }
         public DbSet<TypeRelationship> TypeRelationship { get; set; }
         public DbSet<TypeSamples> TypeSamples { get; set; }
         public DbSet<TypeTransport> TypeTransports { get; set; }
@@ -521,6 +523,22 @@ namespace Kernel.Data
             modelBuilder.Entity<WorkOrderSticker>().HasKey(x => x.id_work_order_sticker);
             modelBuilder.Entity<WorkOrderStickerExam>().HasKey(x => new { x.id_work_order_sticker, x.id_work_order_exam });
             modelBuilder.Entity<WorkOrderTemplateBaseConfiguration>().HasKey(x => new { x.id_based_configuration_work_order_prototype, x.id_work_order_template });
+
+            // Soft-deleted roles, role views and user roles grant nothing: RolesService reads them back only through
+            // IgnoreQueryFilters, AccessService counts the live ones.
+            modelBuilder.Entity<Role>().HasQueryFilter(x => x.deleted_at == null);
+            modelBuilder.Entity<RoleView>().HasQueryFilter(x => x.deleted_at == null);
+            modelBuilder.Entity<UserRole>().HasQueryFilter(x => x.deleted_at == null);
+
+            // Tables the exam pieces read (issues 9, 10, 16): mobile capture sections and order, alert texts by price.
+            modelBuilder.Entity<AnalyteRangeAlertText>().HasKey(x => x.id_analyte_range_alert_text);
+            modelBuilder.Entity<AnalyteSection>().HasKey(x => x.id_analyte_section);
+            modelBuilder.Entity<ExamSection>().HasKey(x => x.id_exam_section);
+            modelBuilder.Entity<Finding>().HasKey(x => x.id_finding);
+            modelBuilder.Entity<ProfileAnalyte>().HasKey(x => x.id_profile_analyte);
+            modelBuilder.Entity<ProfileAnalyteAlertText>().HasKey(x => x.id_profile_analyte_alert_text);
+            modelBuilder.Entity<TypePrecodedTextPositive>().HasKey(x => x.id_type_precoded_text_positive);
+            modelBuilder.Entity<TypePrecodedTextPositiveAlertText>().HasKey(x => x.id_type_precoded_text_positive_alert_text);
         }
     }
 }
