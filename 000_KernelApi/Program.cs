@@ -103,9 +103,12 @@ builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
 
 // -- work orders (issue 13)
+builder.Services.AddScoped<IWorkOrderDayService, WorkOrderDayService>();
+builder.Services.AddScoped<IWorkOrderService, WorkOrderService>();
 
 
 // -- cash (issue 14)
+builder.Services.AddScoped<ICashFlowService, CashFlowService>();
 
 
 // -- tickets, stickers, results, e-mail (issue 15)
