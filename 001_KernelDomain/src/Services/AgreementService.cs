@@ -20,14 +20,16 @@ namespace Kernel.Domain.Services
         private readonly IExamService _examService;
         private readonly IProfileService _profileService;
         private readonly IProfilePriceService _profilePriceService;
+        private readonly ICommercialLineService _commercialLineService;
 
-        public AgreementService(DbContextKernel context, IConfiguration config, IExamService examService, IProfileService profileService, IProfilePriceService profilePriceService)
+        public AgreementService(DbContextKernel context, IConfiguration config, IExamService examService, IProfileService profileService, IProfilePriceService profilePriceService, ICommercialLineService commercialLineService)
         {
             _context = context;
             _config = config;
             _examService = examService;
             _profileService = profileService;
             _profilePriceService = profilePriceService;
+            _commercialLineService = commercialLineService;
         }
 
         /// <summary>
@@ -43,7 +45,7 @@ namespace Kernel.Domain.Services
             // Looks up any agreement that already uses the requested contract number. A match
             // counts only when it belongs to a different agreement than the one being edited.
             var agreementContract = await _context.Agreements.Where(a => a.contract_number == model.contract_number).FirstOrDefaultAsync();
-            if (agreementContract != null && agreementContract.id_agreement != agreementContract.id_agreement)
+            if (agreementContract != null && agreementContract.id_agreement != model.id_agreement)
             {
                 throw new KernelNotFoundException();
             }
