@@ -110,9 +110,12 @@ builder.Services.AddScoped<ISpecialDiscountService, SpecialDiscountService>();
 
 
 // -- work orders (issue 13)
+builder.Services.AddScoped<IWorkOrderDayService, WorkOrderDayService>();
+builder.Services.AddScoped<IWorkOrderService, WorkOrderService>();
 
 
 // -- cash (issue 14)
+builder.Services.AddScoped<ICashFlowService, CashFlowService>();
 
 
 // -- tickets, stickers, results, e-mail (issue 15)
