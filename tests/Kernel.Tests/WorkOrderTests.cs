@@ -117,8 +117,12 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
     public async Task Create_stores_the_order_and_the_searches_find_it()
     {
         var o = await Orders.Seed(factory, "C");
+        var alerts = Path.Combine(KernelFactory.HostFolder, "..", "stubs", "printer-alerts.log");
+        int Alerts() => File.Exists(alerts) ? File.ReadAllLines(alerts).Count(x => x == "1") : 0;
+        int alertsBefore = Alerts();
         var first = await o.Create((Orders.Cash, 300), (Orders.Card, 200));
         var second = await o.Create((Orders.Cash, 500));
+        Assert.True(Alerts() - alertsBefore >= 2); // each order alerted its printer point through the printer API
 
         var order = await o.Order(first.id_work_order);
         Assert.Equal($"C{DateTime.Now:yyMMdd}0001", order.nim);
