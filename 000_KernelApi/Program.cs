@@ -12,12 +12,11 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddDbContext<DbContextKernel>(options =>
     options.UseNpgsql(builder.Configuration.GetConnectionString("Kernel")));
 builder.Services.AddSwaggerGen();
-builder.Services.AddHttpContextAccessor();
 if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache")))
     builder.Services.AddSingleton<IConnectionMultiplexer>(
         ConnectionMultiplexer.Connect(builder.Configuration.GetConnectionString("RedisCache")!));
 
-// Services, one group per part of the program; each joins as its files build.
+// Every service under its interface, one group per part of the program.
 
 // -- access and users (issue 20)
 // AccessService reads the API description through ISwaggerProvider, whose generator needs the API explorer.
@@ -27,7 +26,6 @@ builder.Services.AddScoped<IAuthenticationService, AuthenticationService>();
 builder.Services.AddScoped<ILogService, LogService>();
 builder.Services.AddScoped<IRolesService, RolesService>();
 builder.Services.AddScoped<IUserService, UserService>();
-
 
 // -- simple catalogs (issue 6)
 builder.Services.AddScoped<IAreaService, AreaService>();
@@ -50,7 +48,6 @@ builder.Services.AddScoped<ITransportService, TransportService>();
 builder.Services.AddScoped<ITypePrecodedTextService, TypePrecodedTextService>();
 builder.Services.AddScoped<ITypeTransportService, TypeTransportService>();
 builder.Services.AddScoped<IUnitService, UnitService>();
-
 
 // -- machines, racks, prices, read-only lists, CFDI catalogs (issue 7)
 builder.Services.AddScoped<IMachineService, MachineService>();
@@ -91,10 +88,8 @@ builder.Services.AddScoped<IExternalLaboratoryTestsService, ExternalLaboratoryTe
 builder.Services.AddScoped<ILoincService, LoincService>();
 builder.Services.AddScoped<ITabPriceExamService, TabPriceExamService>();
 
-
 // -- analytes, precoded texts (issue 10)
 builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
-
 
 // -- profiles, quotes, samplings (issue 11)
 builder.Services.AddScoped<IProfileService, ProfileService>();
@@ -102,21 +97,17 @@ builder.Services.AddScoped<IProfilePriceService, ProfilePricesService>();
 builder.Services.AddScoped<IQuoterService, QuoterService>();
 builder.Services.AddScoped<ISamplingService, SamplingService>();
 
-
 // -- agreements, special discounts (issue 12)
 builder.Services.AddScoped<IAgreementService, AgreementService>();
 builder.Services.AddScoped<ICommercialLineService, CommercialLineService>();
 builder.Services.AddScoped<ISpecialDiscountService, SpecialDiscountService>();
 
-
 // -- work orders (issue 13)
 builder.Services.AddScoped<IWorkOrderDayService, WorkOrderDayService>();
 builder.Services.AddScoped<IWorkOrderService, WorkOrderService>();
 
-
 // -- cash (issue 14)
 builder.Services.AddScoped<ICashFlowService, CashFlowService>();
-
 
 // -- tickets, stickers, results, e-mail (issue 15)
 builder.Services.AddScoped<IEmailService, EmailService>();
@@ -124,10 +115,8 @@ builder.Services.AddScoped<IStickerService, StickerService>();
 builder.Services.AddScoped<IPrintTicketService, PrintTicketService>();
 builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
-
 // -- result capture and validation (issue 16)
 builder.Services.AddScoped<IProcessExamService, ProcessExamService>();
-
 
 // -- tracking, legacy samples (issue 17)
 builder.Services.AddScoped<ISassService, SassService>();
@@ -151,12 +140,10 @@ builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ITypeSamplesService, K
 // -- invoices (issue 19)
 builder.Services.AddScoped<IInvoicesService, InvoiceService>();
 
-
 // -- reports, partner API, lock test (issue 21)
 builder.Services.AddScoped<IReportsService, ReportsService>();
 builder.Services.AddScoped<IDalvetixMedicalService, DalvetixMedicalService>();
 builder.Services.AddScoped<TestService>();
-
 
 var app = builder.Build();
 
