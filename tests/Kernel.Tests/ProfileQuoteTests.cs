@@ -219,6 +219,12 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         Assert.Equal(0, (await factory.Call<ISamplingService, SamplingExamViewModel>(s => s.GetSamplingFromExam(-1))).id_sampling);
         await factory.Call<ISamplingService>(s => s.SaveSamplingFromExam(new() { id_exam = profile.id_profile, samplings_id = new() { package.id_sampling } }));
         Assert.Equal(package.id_sampling, Assert.Single(await factory.Call<ISamplingService, List<SamplingExamViewModel>>(s => s.GetSamplingFromProfile(profile.id_profile))).id_sampling);
-        await factory.Call<ISamplingService>(s => s.ScanSample("0001"));
+
+        // Scanning a nim records its sampling time once; an unknown nim is refused
+        await factory.Data(db => Task.FromResult(db.Row(new WorkOrder { nim = "SCAN0001" })));
+        for (int i = 0; i < 2; i++)
+            await factory.Call<ISamplingService>(s => s.ScanSample("SCAN0001"));
+        Assert.Equal(1, await factory.Data(db => db.SamplingsTime.CountAsync(x => x.nim == "SCAN0001")));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<ISamplingService>(s => s.ScanSample("NO-NIM")));
     }
 }

@@ -54,11 +54,46 @@ public class ReportsTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal(new double?[] { 80.0 }, await External("", "", lab));
         Assert.Equal(new double?[] { 80.0 }, await External("2026-02-01", "2026-02-28", 0));
         Assert.Empty(await External("2026-02-01", "2026-02-28", lab + 1000));
+    }
 
-        // These two give their labels only: the first commit computes no series for them.
-        var invoiced = await factory.Call<IReportsService, ExamPercentageInvoiceViewModel>(s => s.GetTestPercentageExamInvoice(1));
-        Assert.Equal((2, 0), (invoiced.labels.Count, invoiced.series.Count));
-        Assert.Equal("Exámenes/Perfiles Total Facturados", (await factory.Call<IReportsService, ExamPercentageInvoiceViewModel>(s => s.GetTestSumPrice(1))).labels[0]);
+    /// <summary>
+    /// Loose exams and profiles of the company's orders, invoiced vs not: canceled exams and the exams inside a
+    /// profile don't count; the agreement keeps the orders with a transaction of it; the dates bound the order's day.
+    /// </summary>
+    [Fact]
+    public async Task Invoiced_share_and_sums_of_a_companys_tests()
+    {
+        var (company, agreement, x, y, p) = await factory.Data(db =>
+        {
+            var company = db.Row(new Company { code = "FAC1", name = "Facturas" });
+            var agreement = db.Row(new Agreement { id_company = company.id_company });
+            var (x, y) = (db.Row(new Exam { code = "FX" }), db.Row(new Exam { code = "FY" }));
+            var p = db.Row(new Profile { abbreviation = "FP" });
+            WorkOrder Order(DateTime day) => db.Row(new WorkOrder { id_company = company.id_company, created_at = day });
+            void Test(WorkOrder o, Exam e, decimal price, bool invoiced, bool canceled = false, int? wop = null) => db.Row(new WorkOrderExam
+                { id_work_order = o.id_work_order, id_exam = e.id_exam, Price = new Price { price = price }, is_invoiced = invoiced, is_canceled = canceled, id_work_order_profile = wop });
+            var o1 = Order(new DateTime(2026, 5, 10));
+            db.Row(new AgreementTransaction { id_agreement = agreement.id_agreement, id_work_order = o1.id_work_order });
+            Test(o1, x, 100, true); Test(o1, y, 50, false); Test(o1, x, 70, false, canceled: true);
+            var inProfile = db.Row(new WorkOrderProfile { id_work_order = o1.id_work_order, id_profile = p.id_profile, ProfilePrice = new ProfilePrices { price = 300 } });
+            Test(o1, y, 999, false, wop: inProfile.id_work_order_profile);
+            Test(Order(new DateTime(2025, 5, 10)), x, 999, true);
+            Test(Order(new DateTime(2026, 5, 12)), y, 30, true);
+            return Task.FromResult((company.id_company, agreement.id_agreement, x.id_exam, y.id_exam, p.id_profile));
+        });
+
+        Task<ExamPercentageInvoiceViewModel> Share(int? id_agreement) => factory.Call<IReportsService, ExamPercentageInvoiceViewModel>(s => s.GetTestPercentageExamInvoice(company, id_agreement, "2026-05-01", "2026-05-31"));
+        Assert.Equal(new[] { 50m, 50m }, (await Share(null)).series);
+        var share = await Share(agreement);
+        Assert.Equal(new[] { 33.33m, 66.67m }, share.series);
+        Assert.Equal("Exámenes/Perfiles Facturados", share.labels[0]);
+
+        async Task<decimal[]> Sums(int? id_agreement, string? from, string? to, int? id_exam = null, int? id_profile = null) =>
+            (await factory.Call<IReportsService, ExamPercentageInvoiceViewModel>(s => s.GetTestSumPrice(company, id_agreement, from, to, id_exam, id_profile))).series.ToArray();
+        Assert.Equal(new[] { 100m, 350m }, await Sums(agreement, "2026-05-01", "2026-05-31"));
+        Assert.Equal(new[] { 1129m, 350m }, await Sums(null, null, null));
+        Assert.Equal(new[] { 30m, 50m }, await Sums(null, "", "", id_exam: y));
+        Assert.Equal(new[] { 0m, 300m }, await Sums(null, null, null, id_profile: p));
     }
 
     private Task<Company> CompanyWithAgreement(string name) => factory.Data(db =>

@@ -827,12 +827,49 @@ namespace Kernel.Domain.Services
         }
 
         /// <summary>
-        /// Only the two labels are filled. series is returned empty, and none of the filter
-        /// arguments are read.
+        /// The billable tests of the company's orders, as InvoiceService bills them: loose exams (no
+        /// id_work_order_profile) and profiles, not canceled, of orders not in status 20; with an
+        /// agreement, only orders with a transaction of it; from/to (null or "" = not given) bound the
+        /// order's day. With id_exam or id_profile, only the tests of that exam or profile.
+        /// </summary>
+        private (IQueryable<WorkOrderExam> exams, IQueryable<WorkOrderProfile> profiles) BillableTests(int id_company, int? id_agreement, string? from, string? to, int? id_exam, int? id_profile)
+        {
+            var orders = _context.WorkOrder.Where(x => x.id_company == id_company && x.id_estatus_order != 20);
+            if (id_agreement != null)
+                orders = orders.Where(x => _context.AgreementTransaction.Any(t => t.id_agreement == id_agreement && t.id_work_order == x.id_work_order));
+            if (!string.IsNullOrEmpty(from))
+            {
+                DateTime fromDate = DateTime.Parse(from).Date;
+                orders = orders.Where(x => x.created_at.Date >= fromDate);
+            }
+            if (!string.IsNullOrEmpty(to))
+            {
+                DateTime toDate = DateTime.Parse(to).Date;
+                orders = orders.Where(x => x.created_at.Date <= toDate);
+            }
+            var ids = orders.Select(x => x.id_work_order);
+            var exams = _context.WorkOrderExam.Where(x => ids.Contains(x.id_work_order) && x.id_work_order_profile == null && !x.is_canceled);
+            var profiles = _context.WorkOrderProfile.Where(x => ids.Contains(x.id_work_order) && !x.is_canceled);
+            if (id_exam != null || id_profile != null)
+            {
+                exams = exams.Where(x => x.id_exam == id_exam);
+                profiles = profiles.Where(x => x.id_profile == id_profile);
+            }
+            return (exams, profiles);
+        }
+
+        /// <summary>
+        /// series holds the percentage (2 decimals) of the billable tests invoiced, then of those not
+        /// invoiced; both 0 when there is none.
         /// </summary>
         public async Task<ExamPercentageInvoiceViewModel> GetTestPercentageExamInvoice(int id_company, int? id_agreement = null, string? from = null, string? to = null, int? id_exam = null, int? id_profile =null)
         {
+            var (exams, profiles) = BillableTests(id_company, id_agreement, from, to, id_exam, id_profile);
+            int total = await exams.CountAsync() + await profiles.CountAsync();
+            int invoiced = await exams.CountAsync(x => x.is_invoiced) + await profiles.CountAsync(x => x.is_invoiced);
             List<decimal> series = new List<decimal>();
+            series.Add(total == 0 ? 0 : Math.Round(invoiced * 100m / total, 2));
+            series.Add(total == 0 ? 0 : Math.Round((total - invoiced) * 100m / total, 2));
 
             List<string> labels = new List<string>();
             labels.Add("Exámenes/Perfiles Facturados");
@@ -847,12 +884,16 @@ namespace Kernel.Domain.Services
         }
 
         /// <summary>
-        /// The result has the same shape as the invoice-percentage chart, with its own labels and
-        /// an empty series.
+        /// series holds the summed prices of the billable tests invoiced, then of those not invoiced:
+        /// an exam's list price (Price), a profile's (ProfilePrice), as the invoice lines take them.
         /// </summary>
         public async Task<ExamPercentageInvoiceViewModel> GetTestSumPrice(int id_company, int? id_agreement = null, string? from = null, string? to = null, int? id_exam = null, int? id_profile = null)
         {
+            var (exams, profiles) = BillableTests(id_company, id_agreement, from, to, id_exam, id_profile);
             List<decimal> series = new List<decimal>();
+            foreach (bool invoiced in new[] { true, false })
+                series.Add((await exams.Where(x => x.is_invoiced == invoiced).SumAsync(x => (decimal?)x.Price.price) ?? 0)
+                    + (await profiles.Where(x => x.is_invoiced == invoiced).SumAsync(x => (decimal?)x.ProfilePrice.price) ?? 0));
 
             List<string> labels = new List<string>();
             labels.Add("Exámenes/Perfiles Total Facturados");

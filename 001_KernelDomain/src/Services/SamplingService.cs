@@ -220,9 +220,20 @@ namespace Kernel.Domain.Services
             return respuesta;
         }
 
+        /// <summary>
+        /// Records the sampling time of the order's nim: TrackingService.SendSampligs refuses to send a sample
+        /// whose nim has none. A nim already recorded keeps its one row.
+        /// </summary>
         public async Task ScanSample(string nim)
         {
+            if (!await _context.WorkOrder.AnyAsync(x => x.nim == nim))
+                throw new KernelNotFoundException("La admisión con el siguiente NIM: " + nim + ", no existe");
 
+            if (!await _context.SamplingsTime.AnyAsync(x => x.nim == nim))
+            {
+                _context.SamplingsTime.Add(new SamplingsTime { nim = nim });
+                await _context.SaveChangesAsync();
+            }
         }
 
 
