@@ -30,6 +30,6 @@ namespace Kernel.Entities.Configuration
         [ForeignKey("id_type_precoded_text")]
         public TypePrecodedText? TypePrecodedText { get; set; }
         public int? id_print_interpretative_data { get; set; }
-        public List<AnalyteRangeAlertText>? AnalyteRangeAlertText { get; set; }
+        [ForeignKey("id_analyte_range")] public List<AnalyteRangeAlertText>? AnalyteRangeAlertText { get; set; }
     }
 }

@@ -1,10 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Kernel.Entities.Configuration
 {
     /// <summary>An analyte's link to a profile, with its alert texts by price (ExamService.17 GetAlertByAnalytes).</summary>
     public class ProfileAnalyte
     {
         public int id_profile_analyte { get; set; }
-        public List<ProfileAnalyteAlertText>? ProfileAnalyteAlertText { get; set; }
+        [ForeignKey("id_profile_analyte")] public List<ProfileAnalyteAlertText>? ProfileAnalyteAlertText { get; set; }
     }
 
     public class ProfileAnalyteAlertText

@@ -10,7 +10,7 @@ namespace Kernel.Entities.Configuration
         public int? id_print_interpretative_data { get; set; }
 
         [ForeignKey("id_type_precoded_text")] public TypePrecodedText? TypePrecodedText { get; set; }
-        public List<TypePrecodedTextPositiveAlertText>? TypePrecodedTextPositiveAlertText { get; set; }
+        [ForeignKey("id_type_precoded_text_positive")] public List<TypePrecodedTextPositiveAlertText>? TypePrecodedTextPositiveAlertText { get; set; }
     }
 
     public class TypePrecodedTextPositiveAlertText

@@ -1,8 +1,11 @@
 using Kernel.Domain.DTO.Configuration.ProcessExam;
 using Kernel.Domain.DTO.Configuration.ResultCapture;
 using Kernel.Domain.Interfaces;
-using Kernel.Domain.Services;
+using Kernel.Domain.DTO.Configuration.Exams;
+using Kernel.Domain.Exceptions;
+using Microsoft.AspNetCore.Http;
 using Kernel.Entities.Configuration;
+using Kernel.Entities.Configuration.Micro;
 using Microsoft.EntityFrameworkCore;
 using Xunit;
 
@@ -27,7 +30,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var exam = db.Row(new Exam { code = "GLU", name = "GLUCOSA" });
         var method = db.Row(new Method { name = "Enzimatico", code = "ENZ" });
         var examMethod = db.Row(new ExamMethod { id_exam = exam.id_exam, id_method = method.id_method, name = "Enzimatico", code = "ENZ", is_active = true });
-        var analyte = db.Row(new Analyte { id_exam = exam.id_exam, name = "Glucosa", AnalyteNumber = new AnalyteNumber { integers = 3, decimals = 1 } });
+        var analyte = db.Row(new Analyte { id_exam = exam.id_exam, name = "Glucosa", id_type_analyte_alt = 3, TypeAnalyte = new TypeAnalyte { name = "Numerico" }, AnalyteNumber = new AnalyteNumber { integers = 3, decimals = 1 } });
         (AnalyteAgeGenderRange range, AnalyteNumberAlert alert, AnalyteTextAlert text) Range(int from, int to, int? gender)
         {
             var range = db.Row(new AnalyteAgeGenderRange { id_analyte = analyte.id_analyte, id_exam_method = examMethod.id_exam_method, days_from = from, days_to = to, id_gender = gender, is_active = true });
@@ -41,7 +44,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
             child.range.id_analyte_age_gender_range, adult.range.id_analyte_age_gender_range, adult.alert.id_analyte_number_alert, adult.text.id_analyte_text_alert, order.id_user, order.id_branch));
     });
 
-    private Task Capture(Lab lab, string value) => factory.Call<IExamService>(s => ((ExamService)s).SaveCapture(new SaveCapture
+    private Task Capture(Lab lab, string value) => factory.Call<IExamService>(s => s.SaveCapture(new SaveCapture
     {
         id_work_order = lab.order, bacteriums_capture = [],
         analytes_capture = [new() { id = lab.analyte, capture = value, id_exam = lab.exam, id_work_order_exam = lab.woe, id_type_analyte = 3, sub_id = "",
@@ -77,14 +80,14 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         await Capture(lab, "88");
         var release = new ReleaseExam { id_work_order_exam = lab.woe, id_exam = lab.exam, id_analyte = lab.analyte, sub_id = "" };
 
-        await factory.Call<IExamService, bool>(s => ((ExamService)s).ReleaseExam(release, lab.user));
+        await factory.Call<IExamService, bool>(s => s.ReleaseExam(release, lab.user));
         Assert.Equal(3, (await Statuses(lab)).exam); // not validated: the release is refused, the exam stays captured
 
-        await factory.Call<IExamService>(s => ((ExamService)s).ValidateAnalyte(release, lab.user));
+        await factory.Call<IExamService>(s => s.ValidateAnalyte(release, lab.user));
         Assert.Equal((4, 4), await Statuses(lab));
         Assert.Equal(lab.user, (await Values(lab)).Single().id_user_validation);
 
-        Assert.True(await factory.Call<IExamService, bool>(s => ((ExamService)s).ReleaseExam(release, lab.user)));
+        Assert.True(await factory.Call<IExamService, bool>(s => s.ReleaseExam(release, lab.user)));
         Assert.Equal(6, (await Statuses(lab)).exam);
     }
 
@@ -94,8 +97,8 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var lab = await Order("C3042");
         await Capture(lab, "130");
         var release = new ReleaseExam { id_work_order_exam = lab.woe, id_exam = lab.exam, id_analyte = lab.analyte, sub_id = "" };
-        await factory.Call<IExamService>(s => ((ExamService)s).ValidateAnalyte(release, lab.user));
-        await factory.Call<IExamService, bool>(s => ((ExamService)s).ReleaseExam(release, lab.user));
+        await factory.Call<IExamService>(s => s.ValidateAnalyte(release, lab.user));
+        await factory.Call<IExamService, bool>(s => s.ReleaseExam(release, lab.user));
 
         var all = await factory.Call<IProcessExamService, List<ResultWorkOrders>>(s => s.ListNims(new GetListNim { type = "all" }));
         Assert.Equal(("Lucia Perez Gomez", "Matriz", "PARTICULAR", 199), all.Where(x => x.nim == "C3042").Select(x => (x.patient, x.branch, x.type_income, x.id_company!.Value)).Single());
@@ -120,7 +123,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var lab = await Order("C4001");
         await Capture(lab, "150");
         var release = new ReleaseExam { id_work_order_exam = lab.woe, id_exam = lab.exam, id_analyte = lab.analyte, sub_id = "" };
-        await factory.Call<IExamService>(s => ((ExamService)s).ValidateAnalyte(release, lab.user));
+        await factory.Call<IExamService>(s => s.ValidateAnalyte(release, lab.user));
         var newer = await factory.Data(async db =>
         {
             var old = await db.AnalyteNumberAlerts.SingleAsync(x => x.id_analyte_number_alert == lab.adult_alert);
@@ -135,5 +138,200 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var value = (await Values(lab)).Single();
         Assert.Equal((null, (int?)null, (int?)newer, (string?)null), (value.date_validation, value.id_user_validation, value.id_analyte_number_alert, value.ids_analyte_text_alerts));
         Assert.Equal(3, (await Statuses(lab)).exam);
+    }
+
+    private Task Validate(Lab lab) => factory.Call<IExamService>(s => s.ValidateAnalyte(new ReleaseExam { id_work_order_exam = lab.woe, id_exam = lab.exam, id_analyte = lab.analyte, sub_id = "" }, lab.user));
+
+    [Fact]
+    public async Task An_exams_analytes_and_the_alert_texts_of_the_orders_price_list_are_listed()
+    {
+        var lab = await Order("C5001");
+        await factory.Data(async db =>
+        {
+            var analyte = await db.Analytes.Include(x => x.AnalyteNumber).SingleAsync(x => x.id_analyte == lab.analyte);
+            analyte.id_type_analyte_alt = 4;
+            analyte.ProfielAnalyte = new ProfileAnalyte { ProfileAnalyteAlertText = [new() { id_price = 7, alert_text = "Perfil 7" }, new() { id_price = 8, alert_text = "Perfil 8" }] };
+            (await db.WorkOrder.FindAsync(lab.order))!.id_price = 7;
+            await db.SaveChangesAsync();
+            var range = db.Row(new AnalyteRange { id_analyte_number = analyte.AnalyteNumber!.id_analyte_number, id_print_interpretative_data = 2 });
+            db.AddRange(new AnalyteRangeAlertText { id_analyte_range = range.id_analyte_range, id_price = 7, alert_text = "Ayuno 7" }, new AnalyteRangeAlertText { id_analyte_range = range.id_analyte_range, id_price = 8, alert_text = "Ayuno 8" });
+            return await db.SaveChangesAsync();
+        });
+
+        var listed = (await factory.Call<IExamService, List<AnalyesFromExamViewModel>>(s => s.GetAnalytes(lab.exam))).Single();
+        Assert.Equal(("Glucosa", "Numerico", 3, 1, false), (listed.name, listed.name_type_analyte, listed.integers, listed.decimals, listed.replace));
+        var alert = (await factory.Call<IExamService, List<AnalyteTextAlertViewModel>>(s => s.GetAlertByAnalytes(lab.exam, lab.analyte, "120", lab.order, null))).Single();
+        Assert.Equal(("Ayuno 7", "Perfil 7", 2), (alert.alert_text!.Single(), alert.alert_profile!.Single(), alert.id_print_interpretative_data));
+        Assert.Empty(await factory.Call<IExamService, List<AnalyteTextAlertViewModel>>(s => s.GetAlertByAnalytes(lab.exam + 1, lab.analyte, "120", lab.order, null)));
+    }
+
+    [Fact]
+    public async Task A_patients_values_are_charted_and_a_values_range_and_alerts_relinked()
+    {
+        var lab = await Order("C5101");
+        await Capture(lab, "120.5");
+        var patient = await factory.Data(async db => (await db.WorkOrder.FindAsync(lab.order))!.id_patient!.Value);
+
+        var chart = await factory.Call<IExamService, CharthistoricAnalitValues>(s => s.historicAnalitValues(patient, lab.analyte));
+        Assert.Equal([DateTime.Today.ToString("dd/MM/yyyy")], chart.Categories);
+        Assert.Equal([120.5f], chart.Series!.Single().data);
+
+        // zero keeps the stored alert; the range and the text alerts are replaced
+        await factory.Call<IExamService>(s => s.UpdateHistoricInAnalyte(new UpdateHistoricInAnalyte { id_work_order_exam = lab.woe, id_analyte = lab.analyte, id_analyte_age_gender_range = lab.child, ids_analyte_text_alert = [5, 9] }));
+        var value = (await Values(lab)).Single();
+        Assert.Equal((lab.child, lab.adult_alert, "[5, 9]"), (value.id_analyte_age_gender_range, value.id_analyte_number_alert, value.ids_analyte_text_alerts));
+    }
+
+    [Fact]
+    public async Task Captured_values_are_read_back_for_the_capture_screen_and_the_mobile_capture()
+    {
+        var lab = await Order("C5201");
+        await Capture(lab, "95");
+
+        var edit = await factory.Call<IExamService, CaptureResultViewModel>(s => s.GetEditCaptura(new CaptureFromNimModel { nim = "C5201" }));
+        var exam = edit.exams!.Single();
+        Assert.Equal(("GLUCOSA", "FEMENINO", false, lab.exam_method), (exam.name, edit.patient!.name_gender, edit.is_released, exam.method_selected));
+        Assert.Equal(95f, exam.analytes.Single().capture.number);
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService, CaptureResultViewModel>(s => s.GetEditCaptura(new CaptureFromNimModel { nim = "C5299" })));
+
+        // the mobile capture: each exam of the order with the result analytes its result rows name, and the method of its app code
+        var more = await Order("C5202") with { order = lab.order };
+        await factory.Data(async db =>
+        {
+            (await db.WorkOrderExam.FindAsync(more.woe))!.id_work_order = lab.order;
+            return await db.SaveChangesAsync();
+        });
+        await Capture(more, "96");
+        await factory.Data(async db =>
+        {
+            foreach (var l in new[] { lab, more })
+            {
+                (await db.ExamMethods.FindAsync(l.exam_method))!.id_app_code_method = db.Row(new AppCodeMethod { id_method = l.method, is_active = true }).id_app_code_method;
+                (await db.Analytes.FindAsync(l.analyte))!.result = true;
+                (await db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == l.woe)).id_analyte = l.analyte;
+            }
+            return await db.SaveChangesAsync();
+        });
+        var mobile = (await factory.Call<IExamService, CaptureResultViewModel>(s => s.CaptureFromNim(new CaptureFromNimModel { id_work_order = lab.order }))).result!;
+        Assert.Equal((lab.order, 2), (mobile.id_work_order, mobile.profiles.Count));
+        Assert.Equal([(lab.woe, lab.analyte, "Enzimatico"), (more.woe, more.analyte, "Enzimatico")],
+            mobile.profiles[0].exams.Select(x => x.analytes.Single()).Select(x => (x.id_work_order_exam, x.id_analyte, x.exam_method)).OrderBy(x => x.id_work_order_exam));
+    }
+
+    [Fact]
+    public async Task An_imaging_result_is_stored_once_and_its_document_read_back()
+    {
+        var lab = await Order("C5301");
+        Task<string> Document(int exam) => factory.Call<IExamService, string>(s => s.GetResultFileImagenology(exam, lab.woe));
+        Assert.Equal("No se ha encontrado la admisión", (await Assert.ThrowsAsync<KernelNotFoundException>(() => Document(lab.exam + 1))).Message);
+        Assert.Equal("No se ha capturado un resultado", (await Assert.ThrowsAsync<KernelNotFoundException>(() => Document(lab.exam))).Message);
+
+        Task Save() => factory.Call<IExamService>(s => s.SaveCaptureResultsImagenology(new saveCaptureImagenology
+        { id_work_order = lab.order, id_exam = lab.exam, capture = new FormFile(new MemoryStream("%PDF-1.4"u8.ToArray()), 0, 8, "capture", "rx.pdf") }, lab.user));
+        await Save();
+        var name = await Document(lab.exam);
+        var path = Path.Combine("Storage", "ExternalDocuments", name);
+        try
+        {
+            Assert.StartsWith("imagenology-C5301-", name);
+            Assert.Equal("%PDF-1.4", File.ReadAllText(path));
+            await Save(); // a second upload keeps the first document
+            var stored = await factory.Data(db => db.WorkOrderExamImagenology.Where(x => x.WorkOrderExamResult.id_work_order_exam == lab.woe).ToListAsync());
+            Assert.Equal((name, lab.user), (stored.Single().document, stored.Single().id_user_validation));
+        }
+        finally
+        {
+            foreach (var file in Directory.GetFiles(Path.Combine("Storage", "ExternalDocuments"), "imagenology-C5301-*"))
+                File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public async Task An_order_is_released_by_section_and_falls_back_on_repetition()
+    {
+        var lab = await Order("C5401");
+        await Capture(lab, "95");
+        await Validate(lab);
+        var section = await factory.Data(async db => (await db.Exams.FindAsync(lab.exam))!.id_section);
+        Task<DataReleaseWorkOrder> Release(int id_section) => factory.Call<IExamService, DataReleaseWorkOrder>(s => s.ReleaseWorkOrder(new ReleaseWorkOrder { id_work_order = lab.order, nim = "C5401", sections = [id_section] }, lab.user));
+
+        var other = await Release(section + 1); // another section: nothing is released
+        Assert.Equal((false, 0), (other.release, other.list_id_work_order_exams.Count));
+        var released = await Release(section);
+        Assert.Equal((true, lab.woe), (released.release, released.list_id_work_order_exams.Single()));
+        Assert.NotNull((await factory.Data(db => db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == lab.woe))).release_date);
+        Assert.Equal((6, 5), await Statuses(lab));
+
+        // repetition: every exam repeated sends the order back to received; one released exam left keeps it in capture
+        async Task<int> Repeat(params int[] statuses) => await factory.Data(async db =>
+        {
+            foreach (var status in statuses)
+                db.Row(new WorkOrderExam { id_work_order = lab.order, id_exam = lab.exam, id_estatus_exam = status });
+            (await db.WorkOrderExam.FindAsync(lab.woe))!.id_estatus_exam = 17;
+            return await db.SaveChangesAsync();
+        });
+        await Repeat();
+        await factory.Call<IExamService>(s => s.updatelogsworkorder(17, lab.order, lab.user));
+        Assert.Equal(2, (await Statuses(lab)).order);
+        await Repeat(6);
+        await factory.Call<IExamService>(s => s.updatelogsworkorder(17, lab.order, lab.user));
+        Assert.Equal(5, (await Statuses(lab)).order);
+    }
+
+    [Fact]
+    public async Task An_exams_method_is_changed_or_reset_to_its_first_option()
+    {
+        var lab = await Order("C5501");
+        await Capture(lab, "95");
+        var (other, first, app) = await factory.Data(db =>
+        {
+            var app = db.Row(new AppCodeMethod { id_method = lab.method, is_active = true });
+            var other = db.Row(new ExamMethod { id_exam = lab.exam, id_method = lab.method, name = "Otro", code = "OT", is_active = true });
+            var first = db.Row(new ExamMethod { id_exam = lab.exam, id_method = lab.method, name = "Primero", code = "PR", is_active = true, firstOption = true, id_app_code_method = app.id_app_code_method });
+            return Task.FromResult((other.id_exam_method, first.id_exam_method, app.id_app_code_method));
+        });
+        Task<(int?, int?, int?)> Methods() => factory.Data(async db =>
+        {
+            var result = await db.WorkOrderExamResult.Include(x => x.WorkOrderExam).SingleAsync(x => x.id_work_order_exam == lab.woe);
+            return (result.WorkOrderExam.id_exam_method, result.id_exam_method, result.id_app_code_method);
+        });
+
+        await factory.Call<IExamService>(s => s.UpdateMethodExamWOWR(lab.woe, other));
+        Assert.Equal((other, other, other), await Methods());
+        await factory.Call<IExamService>(s => s.UpdateMethodExamWOWR(lab.woe, 999999)); // no such method: nothing changes
+        Assert.Equal((other, other, other), await Methods());
+
+        Assert.Equal(app, await factory.Call<IExamService, int>(s => s.UpdateMethodExam(lab.woe)));
+        Assert.Equal((first, first, app), await Methods());
+        Assert.Empty(await Values(lab)); // the value captured under the old method is dropped
+    }
+
+    [Fact]
+    public async Task An_exams_release_check_names_the_missing_setup()
+    {
+        var lab = await Order("C5601");
+        var check = await factory.Call<IExamService, ValidReleaseExamModel>(s => s.ValidReleaseExam(lab.exam));
+        // method, analyte, ranges and alerts are set up; production cost, sampling transport and indications are not
+        Assert.Equal((true, true, true, false, false, false, false), (check.production_cost, check.exams_transports, check.valid_indications,
+            check.valid_method_default, check.valid_analyte, check.valid_analyte_age_gender_range, check.valid_reference_values));
+        await Assert.ThrowsAsync<KeyNotFoundException>(() => factory.Call<IExamService, ValidReleaseExamModel>(s => s.ValidReleaseExam(0)));
+    }
+
+    [Fact]
+    public async Task A_results_bacteria_are_listed_once_with_their_latest_quantity()
+    {
+        var lab = await Order("C5701");
+        await Capture(lab, "95");
+        var (result, bacterium) = await factory.Data(async db =>
+        {
+            var result = (await db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == lab.woe)).id_work_order_exam_result;
+            var bacterium = db.Row(new Bacterium { bacterium = "E. coli", gram = "-", Morphology = new Morphology { morphology = "Bacilo" } }).id_mic_bacterium;
+            foreach (var text in new[] { "Escasa cantidad", "1000 UFC" })
+                db.Row(new WorkOrderExamAnalyte { id_work_order_exam_result = result, id_mic_bacterium = bacterium, text = text, id_user = lab.user });
+            return (result, bacterium);
+        });
+
+        var found = (await factory.Call<IExamService, List<BacteriumCapture>>(s => s.GetWorkOrderExamResultAsync(result, null!))).Single();
+        Assert.Equal((bacterium, "E. coli", "1000 UFC", "", false), (found.id_mic_bacterium, found.name_bacterium, found.cantidad_numero, found.cantidad_texto, found.isValidate));
     }
 }

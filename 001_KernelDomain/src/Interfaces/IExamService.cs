@@ -92,5 +92,23 @@ namespace Kernel.Domain.Interfaces
         Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetAgreementFromCompany(int id_company, int examProfile, string type);
         Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetExistAgreement(int id_company, int id_doctor, int id_exam);
         Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetEpsConvenioHealthParams(int id_company, int id_doctor, int id_exam);
+
+        // result capture, validation and release (issue 16)
+        Task<List<AnalyesFromExamViewModel>> GetAnalytes(int id_exam);
+        Task<List<AnalyteTextAlertViewModel>> GetAlertByAnalytes(int id_exam, int id_analyte, string result, int id_work_order, int? id_study);
+        Task<CaptureResultViewModel> CaptureFromNim(CaptureFromNimModel model);
+        Task<CaptureResultViewModel> GetEditCaptura(CaptureFromNimModel model);
+        Task<List<ItemAnalyteCapture>> SaveCapture(SaveCapture saveCapture, int id_user);
+        Task UpdateHistoricInAnalyte(UpdateHistoricInAnalyte model);
+        Task<CharthistoricAnalitValues> historicAnalitValues(int id_patient, int id_analyte);
+        Task<List<BacteriumCapture>> GetWorkOrderExamResultAsync(int id_work_order_exam_result, string antibiogram);
+        Task SaveCaptureResultsImagenology(saveCaptureImagenology saveCaptureImagenology, int id_user);
+        Task<string> GetResultFileImagenology(int id_exam, int id_work_order_exam);
+        Task ValidateAnalyte(ReleaseExam releaseExam, int id_user);
+        Task<bool> ReleaseExam(ReleaseExam releaseExam, int id_user);
+        Task<ValidReleaseExamModel> ValidReleaseExam(int id_exam);
+        Task<DataReleaseWorkOrder> ReleaseWorkOrder(ReleaseWorkOrder releaseWorkOrder, int id_user);
+        Task<int> UpdateMethodExam(int id_work_order_exam);
+        Task UpdateMethodExamWOWR(int id_work_order_exam, int id_exam_method);
     }
 }

@@ -123,6 +123,9 @@ namespace Kernel.Domain.Services
                 .Include(a => a.AnalyteReference).ThenInclude(a => a.AnalytePrecodedText).ThenInclude(a => a.TypePrecodedText).ThenInclude(a => a.TypePrecodedTextPositive).ThenInclude(a => a.TypePrecodedTextPositiveAlertText)
                 .Include(a => a.AnalyteReference).ThenInclude(a => a.ProfielAnalyteReference).ThenInclude(a => a.ProfileAnalyteAlertText)
                 .Include(a => a.ProfielAnalyte).ThenInclude(a => a.ProfileAnalyteAlertText)
+                .Include(a => a.AnalyteNumber).ThenInclude(a => a.AnalyteRange).ThenInclude(a => a.AnalyteRangeAlertText)
+                .Include(a => a.AnalytePrecodedText).ThenInclude(a => a.TypePrecodedText).ThenInclude(a => a.TypePrecodedTextPositive).ThenInclude(a => a.TypePrecodedTextPositiveAlertText)
+                .Include(a => a.ProfielAnalyteReference).ThenInclude(a => a.ProfileAnalyteAlertText)
                 .Where(a => a.id_exam == id_exam && a.id_analyte == id_analyte)
                 .ToListAsync())
                 .Select(a =>
@@ -163,7 +166,7 @@ namespace Kernel.Domain.Services
 
             // Deleted exams are left out here. The status checks in both loops below repeat this
             // rule, so they stay consistent if this filter changes.
-            List<WorkOrderExam> workOrderExams = await _context.WorkOrderExam
+            List<WorkOrderExam> workOrderExams = await _context.WorkOrderExam.Include(a => a.exam)
                 .Where(a => a.id_work_order == model.id_work_order && a.id_exam_status != ExamsStatus.Delete)
                 .ToListAsync();
 
