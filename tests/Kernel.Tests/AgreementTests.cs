@@ -98,6 +98,20 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         await factory.Call<IAgreementService>(s => s.DeleteTest(test.id_agreement_test));
         Assert.Equal((false, 7, 0), await factory.Data(async db => (await db.Agreements.FindAsync(a.id_agreement)) is var x ? (x!.status, x.authorize_user, await db.AgreementTests.CountAsync(t => t.id_agreement == a.id_agreement)) : default));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IAgreementService>(s => s.DeleteTest(test.id_agreement_test)));
+
+        // A profile of the exam: its line price, its exams' prices as production price plus its profit %; refused once in an agreement
+        var profile = await factory.Data(db =>
+        {
+            var p = db.Row(new Profile { code = "PC1", name = "PERFIL C1" });
+            db.Row(new ProfileExam { id_profile = p.id_profile, id_exam = exam.id_exam });
+            db.Row(new ProfilePrices { id_profile = p.id_profile, id_commercial_line = a.id_commercial_line, id_branch = branch.id_branch, price = 230 });
+            db.Row(new ProfitTestPercentage { id_profile = p.id_profile, percentage = 10 });
+            return Task.FromResult(p.id_profile);
+        });
+        Task<ExamAgreementPriceViewModel> Profile() => Agreement(s => s.GetInformationProfile(profile, branch.id_branch, a.id_commercial_line, a.id_company));
+        Assert.Equal(("PC1", 230m, 250m, 25m), await Profile() is var pi ? (pi.code, pi.price, pi.production_price, pi.production_profit_price) : default);
+        await factory.Data(db => Task.FromResult(db.Row(new AgreementTest { id_agreement = a.id_agreement, id_profile = profile })));
+        Assert.Equal("El perfil PERFIL C1, ya existe en el convenio: CONV-1", (await Assert.ThrowsAsync<KernelConflictException>(Profile)).Message);
     }
 
     [Fact]

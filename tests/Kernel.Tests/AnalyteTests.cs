@@ -198,12 +198,13 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         Assert.Equal(10d, Assert.Single(await Exam(s => Task.FromResult(s.TestearFormula(new TestComputeViewModel { formula = "x * 2", value = 5 })))).result);
         Assert.Contains("Sqrt", await Exam(s => Task.FromResult(s.GetFuncionesFormula())));
 
-        // a captured number takes the analyte's integer and decimal digits (here 3 and 0)
+        // a captured number keeps the analyte's first integer and decimal digits (here 3 and, as type 3, 2)
         var analytes = await factory.Data(db => Task.FromResult(db.Analytes.Where(x => x.id_analyte == a["Glucosa"].id_analyte).Select(x => new { x, x.AnalyteNumber }).ToList().Select(x => x.x).ToList()));
         analytes[0].TypeAnalyte = new TypeAnalyte { name = "NUMERICO" };
-        var captured = new WorkOrderExamAnalyte { id_analyte = analytes[0].id_analyte, number = 1234.56f, WorkOrderExamResult = new() { id_work_order_exam = 1, id_app_code_method = method, Exam = new() { is_simple = true } } };
+        (analytes[0].id_type_analyte_alt, analytes[0].AnalyteNumber!.decimals) = (3, 2);
+        var captured = new WorkOrderExamAnalyte { id_analyte = analytes[0].id_analyte, number = 1234.567f, WorkOrderExamResult = new() { id_work_order_exam = 1, id_app_code_method = method, Exam = new() { is_simple = true } } };
         var capture = Assert.Single(await Exam(s => s.GetExamsAnalytes(exam, 1, true, new(), analytes, new() { captured }, new(), new(), new(), new())));
-        Assert.Equal((true, 123f), (capture.isCaptured, capture.capture.number));
+        Assert.Equal((true, 123.56f), (capture.isCaptured, capture.capture.number));
     }
 
     [Fact]

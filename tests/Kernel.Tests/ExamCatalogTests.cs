@@ -133,6 +133,39 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         await NotFound(() => factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, -1)));
     }
 
+    /// <summary>ValidateExam stamps each analyte's newest value and marks the exam validated (4); the order is validated once ValidateProfile validates the rest.</summary>
+    [Fact]
+    public async Task Validation()
+    {
+        var exam = await NewExam("val");
+        var (user, order, loose, wop) = await factory.Data(db =>
+        {
+            foreach (var id in new[] { 1, 4 })
+                if (db.Status.Find(id) == null) db.Row(new Status { id_estatus = id, name = "S" + id });
+            var method = db.Row(new ExamMethod { id_exam = exam.id_exam, name = "M", code = "M" });
+            var analyte = db.Row(new Analyte { id_exam = exam.id_exam, name = "Valor" });
+            var order = db.Row(new WorkOrder { nim = "V0001", id_estatus_order = 1 });
+            var wop = db.Row(new WorkOrderProfile { id_work_order = order.id_work_order, profile = new Profile { code = "PV", name = "PV" } });
+            int Ordered(int? profile)
+            {
+                var woe = db.Row(new WorkOrderExam { id_work_order = order.id_work_order, id_exam = exam.id_exam, id_exam_method = method.id_exam_method, id_work_order_profile = profile });
+                var result = db.Row(new WorkOrderExamResult { id_exam = exam.id_exam, id_work_order_exam = woe.id_work_order_exam });
+                foreach (var n in new float[] { 1, 2 })
+                    db.Row(new WorkOrderExamAnalyte { id_work_order_exam_result = result.id_work_order_exam_result, id_analyte = analyte.id_analyte, number = n });
+                return woe.id_work_order_exam;
+            }
+            Ordered(wop.id_work_order_profile);
+            return Task.FromResult((order.id_user, order.id_work_order, Ordered(null), wop));
+        });
+        Task<(int?, int, string)> State(int woe) => factory.Data(db => Task.FromResult((db.WorkOrderExam.Find(woe)!.id_estatus_exam, db.WorkOrder.Find(order)!.id_estatus_order,
+            string.Concat(db.WorkOrderExamAnalyte.Where(x => x.WorkOrderExamResult!.id_work_order_exam == woe).OrderBy(x => x.id_work_order_exam_analyte).Select(x => x.date_validation != null ? "v" : "-")))));
+        await factory.Call<IExamService>(s => s.ValidateExam(new() { id_exam = exam.id_exam, id_work_order_exam = loose }, user));
+        Assert.Equal(((int?)4, 1, "-v"), await State(loose));
+        await factory.Call<IExamService>(s => s.ValidateProfile(new() { id_exam = wop.id_profile, id_work_order_exam = wop.id_work_order_profile }, user));
+        var inProfile = await factory.Data(db => Task.FromResult(db.WorkOrderExam.Single(x => x.id_work_order_profile == wop.id_work_order_profile).id_work_order_exam));
+        Assert.Equal(((int?)4, 4, "-v"), await State(inProfile));
+    }
+
     [Fact]
     public async Task ExamUploads()
     {
@@ -197,13 +230,17 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
     public async Task ExamMethods()
     {
         var exam = await NewExam("ldh");
-        var (method, model, _, link, _) = await NewAppCodeMethod("ldh");
+        var (method, model, _, link, info) = await NewAppCodeMethod("ldh");
         Task<T> Methods<T>(Func<IExamMethodService, Task<T>> call) => factory.Call(call);
         // the first method of an exam is its default
         var first = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
         var second = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
         var methods = await Methods(s => s.MethodsFromExam(exam.id_exam));
         Assert.Equal(new[] { true, false }, methods.OrderBy(m => m.id_exam_method).Select(m => m.firstOption));
+        // methods offered: a simple exam's from its analytes' app codes on active machines, another's its own
+        await Add(new Analyte { id_exam = exam.id_exam, name = "LDH", id_info_analyte = info.id_info_analyte });
+        Assert.Equal((link.id_app_code_method, "COBAS ldh"), Assert.Single(await Exam(s => s.GetExamsAnalytesMethods(exam.id_exam, true))) is var m ? (m.id_exam_method, m.name_machine) : default);
+        Assert.Equal(new[] { first.id_exam_method, second.id_exam_method }, (await Exam(s => s.GetExamsAnalytesMethods(exam.id_exam, false))).Select(m => m.id_exam_method).Order());
         await factory.Call<IExamMethodService>(s => s.ChangeDefaultMethod(second.id_exam_method));
         Assert.True((await Methods(s => s.MethodsFromExam(exam.id_exam))).Single(m => m.firstOption).id_exam_method == second.id_exam_method);
         await factory.Call<IExamMethodService>(s => s.Update(new Met.UpdateViewModel { id_exam_method = second.id_exam_method, id_exam = exam.id_exam, name = "COLORIMETRICO", code = "COL", id_machine_models = new() { new() { value = model.id_machine_model } } }));
@@ -217,6 +254,11 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(link.id_app_code_method, (await factory.Data(db => db.Exams.FindAsync(exam.id_exam).AsTask()))!.id_app_code_method_default);
         var again = await Methods(s => s.UpdateExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
         Assert.Equal("ENZIMATICO ldh", again.name_method);
+        // AddMethodExam only reads the app code method: the machine link it builds is never saved
+        Task<int> Links() => factory.Data(db => Task.FromResult(db.ExamMethodMachineModels.Count()));
+        int links = await Links();
+        await factory.Call<IExamMethodService>(s => s.AddMethodExam(link.id_app_code_method));
+        Assert.Equal(links, await Links());
 
         // deleting retires the method
         await factory.Call<IExamMethodService>(s => s.Delete(first.id_exam_method));

@@ -68,6 +68,9 @@ public class SecurityTests : IClassFixture<KernelFactory>
 
         Assert.NotNull((await Login(s => s.LoginSampling(new LoginSamplingViewModel { username = "luis", password = Password }))).token);
         await Assert.ThrowsAsync<KernelForbiddenException>(() => Login(s => s.LoginTracking(new LoginSamplingViewModel { username = "luis", password = Password })));
+        await Assert.ThrowsAsync<KernelForbiddenException>(() => Login(s => s.LoginSendSample(new LoginSamplingViewModel { username = "luis", password = Password })));
+        await MakeUser("sara", UserService.ViewSendSample);
+        Assert.NotNull((await Login(s => s.LoginSendSample(new LoginSamplingViewModel { username = "sara", password = Password }))).token);
 
         await factory.Data(async db => { (await db.Users.SingleAsync(u => u.id_user == id)).id_external = "C-77"; return await db.SaveChangesAsync(); });
         await Assert.ThrowsAsync<KernelForbiddenException>(() => Login(s => s.LoginTrackingFromCard(new LoginFromCardModel { card = "C-77" })));

@@ -264,6 +264,12 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         await WO(s => s.UpdateStatusWorkOrder(new WorkOrderUpdateStatus { id_work_order = id, id_estatus_order = 10 }, o.User.id_user));
         var info = await WO(s => s.GetInformationWorkOrder(new GetInformationWorkOrder { id_work_order = id, username = "1001", password = "htds-1001" }));
         Assert.Equal((id, 10), (info.id_work_order, (await o.Order(id)).id_estatus_order));
+        var scan = new Microsoft.AspNetCore.Http.FormFile(new MemoryStream(new byte[] { 1, 2 }), 0, 2, "medical_order", "orden.PDF");
+        await WO(s => s.UpdateFilesPatient(id, new FilesPatientViewModel { medical_order = scan }));
+        var saved = Path.Combine(KernelFactory.HostFolder, "Storage", "Work_Orders", "Medical_Orders", (await o.Order(id)).medical_order!);
+        Assert.True(File.Exists(saved) && saved.EndsWith(".pdf"));
+        File.Delete(saved);
+        await Assert.ThrowsAsync<KernelConflictException>(() => WO(s => s.UpdateFilesPatient(-1, new FilesPatientViewModel())));
 
         await WO(s => s.UpdateWorkOrder(new WorkOrderUpdateViewModel
         {
@@ -317,6 +323,10 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal(order.nim, Assert.Single(await WO(s => s.GetWorkOrdersFromRangeNim2(range))).nim);
         string pdf = await WO(s => s.GetDownloadSheetWorkDay(sheet));
         Assert.True(File.Exists(Path.Combine(KernelFactory.HostFolder, "Storage", "Temp", pdf)));
+        // by day, within a range of order numbers (the nim's last four digits), for the order's branch
+        Task<List<ExamSpecimenCheck>> InRange(int from, int to) => Svc(s => s.GetExamsCheckSpecimenList(DateTime.Today, DateTime.Today, 0, from, to, sheet.list_sections, o.Exam.id_exam, new() { new() { id_branch = o.Branch.id_branch } }));
+        Assert.Equal("ANA LOPEZ S", Assert.Single(await InRange(1, 2)).name_patient);
+        Assert.Empty(await InRange(2, 3));
 
         Assert.Equal("exito", await WO(s => s.CheckSpecimenFromWorkOrder(new WorkOrderCheckSpecimenViewModel { id_work_order = order.id_work_order, list_specimens = new() { new() { check_specimen = false } } })));
         Assert.Empty(await WO(s => s.GetExamsCheckSpecimen(sheet)));
@@ -378,6 +388,8 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal((mine, 500m), (client.id_work_order, Assert.Single(client.ExamsProfiles).price));
         Assert.Equal(theirs, Assert.Single(await WO(s => s.GetInfoWorkOrderByCompany(company.id_company))).id_work_order);
         Assert.Equal(theirs, Assert.Single(await WO(s => s.GetInfoWorkOrderInvoiceClient(company.id_company))).id_work_order);
+        Assert.Equal(500m, Assert.Single(Assert.Single(await Svc(s => s.GetListInvoiceAsync(company.id_company, o.Exam.id_exam, 0, Today, Today))).ExamsProfiles).price);
+        Assert.Empty(await Svc(s => s.GetListInvoiceAsync(company.id_company, 0, 0, "2000-01-01", "2000-01-02")));
         var row = Assert.Single(await Svc(s => s.List_Excel(o.Branch.id_branch)));
         Assert.Equal((1, company.name), (row.consecutivo, row.company));
     }
