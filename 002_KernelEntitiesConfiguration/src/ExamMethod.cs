@@ -19,7 +19,7 @@ public class ExamMethod : ICreate, IUpdate, ISoftDelete
     [Required]    
     public bool firstOption {get; set;}
     /// <summary>
-    /// Not nullable, unlike id_method, so every exam method needs an app code method.
+    /// Nullable like id_method: a method made by hand has no app code method.
     /// </summary>
     public int? id_app_code_method {get; set;}
     public int? id_method {get; set;}

@@ -15,9 +15,6 @@ namespace Kernel.Entities.Configuration
         [Required]
         public int id_pay_method { get; set; }
         public int? id_branch { get; set; }
-        /// <summary>
-        /// TypeName holds only precision and scale, with no database type name.
-        /// </summary>
         [Required][Column(TypeName = "decimal(18,4)")]
         public decimal amount { get; set; }
         public bool fully_paid { get; set; }

@@ -254,11 +254,12 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal(link.id_app_code_method, (await factory.Data(db => db.Exams.FindAsync(exam.id_exam).AsTask()))!.id_app_code_method_default);
         var again = await Methods(s => s.UpdateExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
         Assert.Equal("ENZIMATICO ldh", again.name_method);
-        // AddMethodExam only reads the app code method: the machine link it builds is never saved
-        Task<int> Links() => factory.Data(db => Task.FromResult(db.ExamMethodMachineModels.Count()));
-        int links = await Links();
+        // AddMethodExam links the exam methods of an app code method to its analyser's machine model, once
+        var unlinked = await Add(new ExamMethod { id_exam = exam.id_exam, name = "SIN EQUIPO", code = "SE", id_app_code_method = link.id_app_code_method, is_active = true });
+        Task<List<int>> Links() => factory.Data(db => Task.FromResult(db.ExamMethodMachineModels.Where(x => x.id_exam_method == unlinked.id_exam_method).Select(x => x.id_machine_model).ToList()));
         await factory.Call<IExamMethodService>(s => s.AddMethodExam(link.id_app_code_method));
-        Assert.Equal(links, await Links());
+        await factory.Call<IExamMethodService>(s => s.AddMethodExam(link.id_app_code_method));
+        Assert.Equal(model.id_machine_model, Assert.Single(await Links()));
 
         // deleting retires the method
         await factory.Call<IExamMethodService>(s => s.Delete(first.id_exam_method));

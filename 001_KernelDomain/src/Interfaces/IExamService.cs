@@ -12,8 +12,8 @@ using System.Threading.Tasks;
 namespace Kernel.Domain.Interfaces
 {
     /// <summary>
-    /// Exam configuration operations; this part covers saving an exam and reading its analytes by
-    /// group or without a group, plus the validation and log updates other services call.
+    /// Exam operations: the exam catalog, its analytes and reference values, agreement lookups, and
+    /// result capture, validation and release.
     /// </summary>
     public interface IExamService
     {

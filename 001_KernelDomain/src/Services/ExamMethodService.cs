@@ -422,15 +422,23 @@ namespace Kernel.Domain.Services
 
         public async Task AddMethodExam(int id_app_code_method)
         {
-            await _context.AppCodeMethods.Where(x => x.id_app_code_method == id_app_code_method).FirstOrDefaultAsync();
+            var app_code_method = await _context.AppCodeMethods.Include(x => x.AppCode).Where(x => x.id_app_code_method == id_app_code_method).FirstOrDefaultAsync();
 
-            var e = new ExamMethodMachineModel
+            // The exam methods taken from this app code method are linked to its analyser's machine model.
+            if (app_code_method.AppCode.id_machine_model.HasValue)
             {
-                id_machine_model = 1,
-                id_exam_method = 1
-            };
-                
-            
+                var machine_model = app_code_method.AppCode.id_machine_model.Value;
+                foreach (var exam_method in await _context.ExamMethods.Where(x => x.id_app_code_method == id_app_code_method && !x.ExamMethodMachineModels.Any(m => m.id_machine_model == machine_model)).ToListAsync())
+                {
+                    var e = new ExamMethodMachineModel
+                    {
+                        id_machine_model = machine_model,
+                        id_exam_method = exam_method.id_exam_method
+                    };
+                    _context.ExamMethodMachineModels.Add(e);
+                }
+                await _context.SaveChangesAsync();
+            }
         }
     }
 }

@@ -265,7 +265,7 @@ namespace Kernel.Domain.Services
                         {
                             message_return = respuesta.result.UUID;
                             // Si no es es una cancelación manda PDF
-                            name_pdf_invoice = await replacePdf(respuesta.result.pdfBase64);
+                            name_pdf_invoice = await SaveInvoicePDF(respuesta.result.pdfBase64, respuesta.result.UUID, "");
 
                             //Si no es es una cancelación manda XML
                             if (!string.IsNullOrEmpty(respuesta.result.data))

@@ -68,6 +68,17 @@ namespace Kernel.Domain.Services
         /// Writes the stamped XML under Storage/Invoices and returns the new file name, named like
         /// the PDFs (current tick count divided by 10000) with the .xml extension.
         /// </summary>
+        /// <summary>
+        /// Writes the stamped PDF under Storage/Invoices, named by the invoice's UUID (and the suffix, if any);
+        /// answers the file name.
+        /// </summary>
+        private async Task<string> SaveInvoicePDF(string pdfBase64, string UUID, string suffix)
+        {
+            var fileName = UUID + suffix + ".pdf";
+            await File.WriteAllBytesAsync(Path.Combine("Storage", "Invoices", fileName), Convert.FromBase64String(pdfBase64));
+            return fileName;
+        }
+
         private string SaveXmlInvoice(string result_xml)
         {
             var fileName = (DateTime.Now.Ticks / 10000).ToString() + ".xml";

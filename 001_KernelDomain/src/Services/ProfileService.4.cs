@@ -1,7 +1,6 @@
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Kernel.Domain.DTO.Configuration;
-using Kernel.Domain.DTO.Configuration.Company;
 using Kernel.Domain.DTO.Configuration.Price;
 using Kernel.Domain.DTO.Configuration.Profiles;
 using Kernel.Domain.Exceptions;

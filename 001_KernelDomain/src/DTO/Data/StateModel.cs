@@ -1,7 +1,0 @@
-namespace Kernel.Domain.DTO.Data
-{
-    public class StateModel
-    {
-        public int id_state { get; set; }
-    }
-}
