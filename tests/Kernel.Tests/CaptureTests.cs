@@ -112,6 +112,8 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
 
         await factory.Call<IProcessExamService>(s => s.RemoveValidation([new ListRemoveValidation { id_work_order_exam = lab.woe }], lab.order, lab.user));
         Assert.Equal((3, 5), await Statuses(lab));
+        var log = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kernel.Domain.DTO.Configuration.ExamsLogs.ExamLog>>((await factory.Data(db => db.WorkOrderExamLog.FirstAsync(x => x.id_work_order_exam == lab.woe))).logs!)!.Last();
+        Assert.Equal((17, lab.exam), (log.id_estatus, log.id_exam)); // the removal is logged on the exam itself
         Assert.Null((await Values(lab)).Single().date_validation);
         Assert.Null((await factory.Data(db => db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == lab.woe))).release_date);
         Assert.Empty((await factory.Call<IProcessExamService, ListProfilesAndExams>(s => s.ListProfileAndExams(lab.order))).exams);

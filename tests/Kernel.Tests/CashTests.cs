@@ -70,7 +70,8 @@ public class CashTests : IClassFixture<KernelFactory>
         var listed = Assert.Single(await factory.Call<IWorkOrderService, List<ListGlobal>>(s => s.ListGlobalCash(DateTime.Today.ToString("yyyy-MM-dd"), DateTime.Today.ToString("yyyy-MM-dd"))), x => x.id_cash_flow == id);
         Assert.Equal((500m, 480m, "EFECTIVO"), (listed.amount, listed.captureAmount, listed.pay_method));
         Assert.Equal(480m, Assert.Single(await factory.Call<IWorkOrderService, List<ListHistoricGlobal>>(s => s.DetailCash(o.User.id_user, new GetListHistoric { type = "all" }))).amount_deposit);
-        await factory.Call<ICashFlowService, int>(s => s.CreateGlobal(new CreateViewModelGlobal { total_amount = 500, amount_deposit = 480 }, o.User.id_user));
+        int global = await factory.Call<ICashFlowService, int>(s => s.CreateGlobal(new CreateViewModelGlobal { total_amount = 500, amount_deposit = 480, id_cash_flow = id }, o.User.id_user));
+        Assert.Equal(id, (await factory.Data(db => db.GlobalCashFlow.FindAsync(global).AsTask()))!.id_cash_flow);
         Assert.Equal(480m, Assert.Single((await factory.Call<IWorkOrderService, ListGlobalSearch>(s => s.DetailCashFlowGlobal(o.User.id_user))).ListHistoricGlobal).amount_deposit);
         Assert.Contains(await factory.Call<IWorkOrderService, List<UsersViewModel>>(s => s.ListUser()), x => x.id_user == o.User.id_user);
 

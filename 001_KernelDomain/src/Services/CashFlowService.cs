@@ -88,14 +88,12 @@ public class CashFlowService : Interfaces.ICashFlowService
         try
         {
             
-            // The global record is always tied to cash flow 1 and not to a closing given by the
-            // caller.
             var cashGlobal = new GlobalCashFlow()
             {
                 id_user_capture = id_user,
                 total_amount = model.total_amount,
                 amount_deposit = model.amount_deposit,
-                id_cash_flow = 1
+                id_cash_flow = model.id_cash_flow
             };
             cashGlobals.Add(cashGlobal);
             this._context.GlobalCashFlow.AddRange(cashGlobals);

@@ -326,8 +326,7 @@ namespace Kernel.Domain.Services
                     else if (id_status_exam == 8)
                         id_status_examF = 9;
 
-                    // A request for 17 logs 17 with id_exam set to 17 instead of the passed
-                    // id_exam, and sets the exam's status to 3 rather than 17.
+                    // A request for 17 logs 17, and sets the exam's status to 3 rather than 17.
                     if (id_status_exam == 17)
                     {
                         ExamLog wa = new ExamLog
@@ -335,7 +334,7 @@ namespace Kernel.Domain.Services
                             created_at = DateTime.Now.ToString("dd/MM/yyyy hh:mm tt"),
                             id_estatus = id_status_examF,
                             id_user = id_user,
-                            id_exam = 17,
+                            id_exam = id_exam,
                             capture=capture,
                             id_exam_method = id_exam_method,
                             id_type_analyte = id_type_analyte,
