@@ -44,7 +44,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
             child.range.id_analyte_age_gender_range, adult.range.id_analyte_age_gender_range, adult.alert.id_analyte_number_alert, adult.text.id_analyte_text_alert, order.id_user, order.id_branch));
     });
 
-    private Task Capture(Lab lab, string value) => factory.Call<IExamService>(s => s.SaveCapture(new SaveCapture
+    private Task<List<ItemAnalyteCapture>> Capture(Lab lab, string value) => factory.Call<IExamService, List<ItemAnalyteCapture>>(s => s.SaveCapture(new SaveCapture
     {
         id_work_order = lab.order, bacteriums_capture = [],
         analytes_capture = [new() { id = lab.analyte, capture = value, id_exam = lab.exam, id_work_order_exam = lab.woe, id_type_analyte = 3, sub_id = "",
@@ -61,8 +61,9 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
     public async Task SaveCapture_stores_the_value_with_the_patients_range_and_its_alerts()
     {
         var lab = await Order("C1001");
-        await Capture(lab, "120.5"); // above the adult range's 70-100: stored with that range's number and text alerts
-        await Capture(lab, "120.5"); // the same value again adds no row
+        var saved = Assert.Single(await Capture(lab, "120.5")); // above the adult range's 70-100: stored with that range's number and text alerts
+        Assert.Equal((lab.adult, lab.adult_alert, $"[{lab.adult_text}]"), (saved.id_analyte_age_gender_range, saved.id_analyte_number_alert, saved.ids_analyte_text_alerts));
+        Assert.Empty(await Capture(lab, "120.5")); // the same value again adds no row
         await Capture(lab, "95");
 
         var values = await Values(lab);

@@ -38,7 +38,7 @@ namespace Kernel.Domain.Services
         /// <summary>
         /// Saves one capture request for a work order. It handles analyte values first, then
         /// bacteria and antibiograms, and finally moves a status-1 order to status 2. The returned
-        /// list is created empty and never filled, so callers always get an empty list.
+        /// list holds the analyte items saved as new values, with the range and alerts they were saved with.
         /// </summary>
         public async Task<List<dtoExam.ResultCapture.ItemAnalyteCapture>> SaveCapture(dtoExam.ResultCapture.SaveCapture saveCapture, int id_user)
         {
@@ -363,6 +363,7 @@ x.id_exam == analito.Exam.id_exam
                                 text = null
                             };
                             this._context.WorkOrderExamAnalyte.Add(new_analisis_exam);
+                            result.Add(item);
                         }
                         await this._context.SaveChangesAsync();
 
@@ -491,6 +492,7 @@ x.id_exam == analito.Exam.id_exam
                                     };
                                     this._context.WorkOrderExamAnalyte.Add(new_analisis_exam);
                                     await this._context.SaveChangesAsync();
+                                    result.Add(item);
                                 }
                             }
                             else
@@ -659,6 +661,10 @@ x.id_exam == analito.Exam.id_exam
                                     };
                                     this._context.WorkOrderExamAnalyte.Add(new_analisis_exam);
                                     await this._context.SaveChangesAsync();
+                                    item.id_analyte_age_gender_range = new_analisis_exam.id_analyte_age_gender_range ?? 0;
+                                    item.id_analyte_number_alert = new_analisis_exam.id_analyte_number_alert ?? 0;
+                                    item.ids_analyte_text_alerts = new_analisis_exam.ids_analyte_text_alerts;
+                                    result.Add(item);
                                 }
 
                             }
