@@ -178,7 +178,8 @@ public class TrackingTests : IClassFixture<KernelFactory>
         var send = lab.Model(2);
         await Assert.ThrowsAsync<KernelException>(() => factory.Call<ITrackingService, ResponseViewModel>(s => s.SendSampligs(send)));
         await factory.Data(db => { db.SamplingsTime.Add(new SamplingsTime { nim = lab.Order.nim }); return db.SaveChangesAsync(); });
-        await factory.Call<ITrackingService, ResponseViewModel>(s => s.SendSampligs(send));
+        var sent = await factory.Call<ITrackingService, ResponseViewModel>(s => s.SendSampligs(send));
+        Assert.Equal((200, true, lab.Order.nim), (sent.code, sent.success, ((Tracking)sent.data).nim));
 
         Task<List<SendSample>> Sends(string type) => factory.Call<ITrackingService, List<SendSample>>(s => s.DetailSend(
             new ListSend { type = type, date_init = DateTime.Today.ToString("yyyy-MM-dd"), date_end = DateTime.Today.ToString("yyyy-MM-dd") }, lab.User.id_user));

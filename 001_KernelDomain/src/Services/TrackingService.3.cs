@@ -65,6 +65,7 @@ public partial class TrackingService: ITrackingService
             
             _context.Trackings.Add(model1);
             await _context.SaveChangesAsync();
+            respuesta.code=200; respuesta.status=true; respuesta.success=true; respuesta.data=model1;
         }catch(Exception){ // NOSONAR
             throw new KernelException();
         }
