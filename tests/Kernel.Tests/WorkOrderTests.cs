@@ -128,7 +128,9 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal($"C{DateTime.Now:yyMMdd}0001", order.nim);
         Assert.Equal(10, order.password!.Length);
         Assert.Equal(new[] { 300m, 200m }, order.WorkOrderPayments!.Select(x => x.amount));
-        Assert.Equal(o.Exam.id_exam, Assert.Single(order.WorkOrderExams!).id_exam);
+        var woe = Assert.Single(order.WorkOrderExams!);
+        Assert.Equal(o.Exam.id_exam, woe.id_exam);
+        Assert.Equal(1, await factory.Data(db => db.PrintedStickerExams.CountAsync(x => x.id_work_order_exam == woe.id_work_order_exam && db.PrinterTasks.Any(t => t.id_printer_task == x.id_print_task && !t.is_document)))); // the sticker task printed it
         Assert.Equal($"C{DateTime.Now:yyMMdd}0002", (await o.Order(second.id_work_order)).nim);
 
         var byNim = Assert.Single(await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.SearchWorkOrderFromNim(order.nim)));

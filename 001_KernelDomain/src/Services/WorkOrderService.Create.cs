@@ -1258,7 +1258,7 @@ namespace Kernel.Domain.Services
                     }
                     //preparamos la impression de stickers
                     var list_sticker = new List<Sticker25X55InfoViewModel>();
-                    var printedExams = new List<int>();
+                    var printedExams = examtoma;
                     var filename = await _printTicketService.printStickers(id_WorkOrder, null, true);
 
                     var ticketfile = await _printTicketService.makeTicket(id_WorkOrder);
