@@ -175,10 +175,12 @@ public class PatientsTests : IClassFixture<KernelFactory>
         {
             var order = await Add(new WorkOrder { id_branch = branch.id_branch, id_user = user.id_user, id_income_type = income.id_income_type, id_estatus_order = status.id_estatus, nim = "N" + day });
             await Add(new WorkOrderDoctors { id_work_order = order.id_work_order, id_doctor = doctor.id_doctor, created_at = new DateTime(2030, 1, day) });
+            foreach (var cost in new[] { 100m, 50m })
+                await factory.Data(db => Task.FromResult(db.Row(new WorkOrderExam { id_work_order = order.id_work_order, Price = new Price { price = cost, from = DateTime.Today } })));
         }
         var report = await factory.Call<IDoctorService, DoctorDto.DoctorInformation>(s => s.ReportDoctors("2030-01-01", "2030-01-15"));
         var row = Assert.Single(report.DoctorListInformation);
-        Assert.Equal(("DR CUDDY", "Endocrinology"), (row.name_doctor, row.specialty));
+        Assert.Equal(("DR CUDDY", "Endocrinology", 150d, 2, 1), (row.name_doctor, row.specialty, row.costo, row.totalOrder, row.total_w));
     }
 
     private async Task<(CommercialLine line, State state, Municipality town)> AddPlace(string name, int? dalvetix = null)

@@ -265,7 +265,10 @@ namespace Kernel.Domain.Services
                 var workorderexam = await _context.WorkOrderExam
                 .Include(a => a.Price)
                 .Where(a => a.id_work_order == item.id_work_order)
-                .FirstOrDefaultAsync();
+                .ToListAsync();
+                item.costo = (double)workorderexam.Sum(a => a.Price?.price ?? 0);
+                item.totalOrder = workorderexam.Count;
+                item.total_w = listD.Count(x => x.id_doctor == item.id_doctor);
             } 
 
             doctor_detail.DoctorListInformation = listD;
