@@ -1,13 +1,12 @@
-using System.Text;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.DTO.Configuration.WorkOrder.WorkOrderUpdate;
 using Kernel.Domain.Exceptions;
+using Kernel.Domain.Interfaces;
 using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Operation;
 using Kernel.Entities.Security;
 using Microsoft.EntityFrameworkCore;
-using Newtonsoft.Json;
 
 namespace Kernel.Domain.Services
 {
@@ -332,20 +331,17 @@ namespace Kernel.Domain.Services
 
         private sealed record ClientInvoicePeriod(DateTime? date_start, DateTime? date_end);
 
+        private readonly IUserService _userService;
+
         /// <summary>
-        /// Signs the employee in at the employee sign-in service (HTDS:SignInUrl, the service behind
-        /// IUserService.ConectHtds) with the User's id_external; an unknown user or a refused password is an
-        /// authentication error.
+        /// Signs the employee in through IUserService.ConectHtds with the User's id_external; an unknown user
+        /// or a refused password is an authentication error.
         /// </summary>
         private async Task<User> AuthorizeUser(string username, string password)
         {
             var user = await _context.Users.FirstOrDefaultAsync(x => x.username == username);
-            if (user == null) throw new KernelAuthenticationException();
-
-            using var http = new HttpClient();
-            var response = await http.PostAsync(_config["HTDS:SignInUrl"].TrimEnd('/') + "/login",
-                new StringContent(JsonConvert.SerializeObject(new { user = user.id_external, password }), Encoding.UTF8, "application/json"));
-            if (!response.IsSuccessStatusCode) throw new KernelAuthenticationException();
+            if (user == null || await _userService.ConectHtds(user.id_external, password, true) == null)
+                throw new KernelAuthenticationException();
             return user;
         }
 

@@ -37,6 +37,7 @@ namespace Kernel.Domain.Services
             IStickerService stickerService, IConfiguration config, IInvoicesService invoicesService,
             IExamService examService, IProfileService profileService,
             ITabPriceExamService tabPriceExamService, IPrintTicketService printTicketService,
+            IUserService userService,
             IWebHostEnvironment env = null)
         {
             _context = context;
@@ -48,6 +49,7 @@ namespace Kernel.Domain.Services
             _profileService = profileService;
             _tabPriceExamService = tabPriceExamService;
             _printTicketService = printTicketService;
+            _userService = userService;
             _env = env;
         }
 
