@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Kernel.Data
 {
-    public class DbContextKernel : DbContext
+    public partial class DbContextKernel : DbContext
     {
         public DbContextKernel(DbContextOptions<DbContextKernel> options) : base(options)
         {
@@ -539,6 +539,8 @@ namespace Kernel.Data
             modelBuilder.Entity<ProfileAnalyteAlertText>().HasKey(x => x.id_profile_analyte_alert_text);
             modelBuilder.Entity<TypePrecodedTextPositive>().HasKey(x => x.id_type_precoded_text_positive);
             modelBuilder.Entity<TypePrecodedTextPositiveAlertText>().HasKey(x => x.id_type_precoded_text_positive_alert_text);
+
+            ShipReferenceRows(modelBuilder);
         }
     }
 }
