@@ -71,7 +71,7 @@ public class MicroTests : IClassFixture<KernelFactory>
 
     /// <summary>
     /// Sites and their areas (deleting a site deletes its areas), samples and sample types found by part of their
-    /// name, standards stored upper-cased, identification tests listed.
+    /// name, standards stored upper-cased (deleting one leaves every site area), identification tests listed.
     /// </summary>
     [Fact]
     public async Task Sampling_catalogs()
@@ -95,6 +95,10 @@ public class MicroTests : IClassFixture<KernelFactory>
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<ICatNomService>(s => s.Create(new Nom.CreateViewModel { name = "NOM-251", description = "x" })));
         var nom = Assert.Single(await factory.Call<ICatNomService, List<Nom.ListModel>>(s => s.List()));
         Assert.Equal(("NOM-251", "HIGIENE"), (nom.name, nom.description));
+        var kept = await factory.Data(db => Task.FromResult(db.Row(new SitesAreas { id_mic_site = (db.Site.Find(nom.id_mic_nom) ?? db.Row(new Sites { id_mic_site = nom.id_mic_nom, name = "PLANTA SUR" })).id_mic_site, name = "BODEGA" })));
+        await factory.Call<ICatNomService>(s => s.Delete(nom.id_mic_nom));
+        Assert.Empty(await factory.Call<ICatNomService, List<Nom.ListModel>>(s => s.List()));
+        Assert.True(await factory.Data(db => db.SitesAreas.AnyAsync(x => x.id_mic_site_area == kept.id_mic_site_area)));
         await Add(new IdentificationTest { name = "CATALASA", description = "PRUEBA" });
         Assert.Equal("CATALASA", Assert.Single(await factory.Call<IIdentificationTestService, List<Kernel.Domain.DTO.Configuration.Micro.IdentificationTests.IdentificationTestModel>>(s => s.List())).name);
     }
@@ -207,6 +211,13 @@ public class MicroTests : IClassFixture<KernelFactory>
         Assert.Empty(await factory.Call<IQuoterDeterminationsService, List<ListQuoterMicViewModel>>(s => s.ListMic(DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"))));
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IQuoterDeterminationsService, string>(s => s.CreatePdfQuoter(new GetQuoterModel { id_quoter = -1 })));
         var pdf = await factory.Call<IQuoterDeterminationsService, string>(s => s.CreatePdfQuoter(new GetQuoterModel { id_quoter = quote.id_quoter }));
-        Assert.True(new FileInfo(Path.Combine("Storage", "Temp", pdf)).Length > 0);
+        var text = PrintTests.PdfText(Path.Combine("Storage", "Temp", pdf));
+        foreach (var sample in updated.samples)
+            Assert.Contains(sample.folio + " AGUA " + lab.Exam.exam.name + " $80.00, COLIFORMES $45.00", text);
+        Assert.Contains("ANA LOPEZ RUIZ", text);
+        Assert.Contains("$250.00", text);
+        var company = await factory.Data(db => Task.FromResult(db.Row(new Company { name = "AGUAS DEL NORTE", code = "ADN" })));
+        await factory.Call<IQuoterDeterminationsService, QuoterReturn>(s => s.Update(new UpdateQuoter { id_quoter = quote.id_quoter, id_company = company.id_company, id_branch = edit.id_branch, observations = "pozo 2", is_sampling = true }, lab.User.id_user));
+        Assert.Contains("CLIENTE: AGUAS DEL NORTE", PrintTests.PdfText(Path.Combine("Storage", "Temp", await factory.Call<IQuoterDeterminationsService, string>(s => s.CreatePdfQuoter(new GetQuoterModel { id_quoter = quote.id_quoter })))));
     }
 }

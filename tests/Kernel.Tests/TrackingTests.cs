@@ -183,8 +183,8 @@ public class TrackingTests : IClassFixture<KernelFactory>
 
         Task<List<SendSample>> Sends(string type) => factory.Call<ITrackingService, List<SendSample>>(s => s.DetailSend(
             new ListSend { type = type, date_init = DateTime.Today.ToString("yyyy-MM-dd"), date_end = DateTime.Today.ToString("yyyy-MM-dd") }, lab.User.id_user));
-        Assert.Equal(new[] { lab.Order.nim, lab.Order.nim }, (await Sends("all")).Select(x => x.nims));
-        Assert.Equal(2, (await Sends("filter")).Count);
+        Assert.Equal(new[] { lab.Order.nim }, (await Sends("all")).Select(x => x.nims));
+        Assert.Single(await Sends("filter"));
         Assert.Empty(await Sends("other"));
         await factory.Data(db => { db.Trackings.Add(new Tracking { nim = lab.Order.nim, id_process = 3, init_time = DateTime.Now }); return db.SaveChangesAsync(); });
         Assert.Empty(await Sends("all"));
@@ -262,6 +262,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
         var order = await factory.Call<ISassService, Sass.ResponseViewModel>(s => s.GetWorkOrder(byNim));
         await factory.Call<ISassService, Sass.ResponseViewModel>(s => s.GetWorkOrder(byNim));
         Assert.Equal((lab.Order.nim, lab.Exam.exam.name), (order.paciente.nim, Assert.Single(order.lista_pruebas).name_exam));
+        Assert.Equal(await factory.Data(db => db.WorkOrder.Where(x => x.nim == lab.Order.nim).Select(x => x.created_at).FirstAsync()), order.paciente.date_register);
         Assert.Equal(1, await factory.Data(db => db.PatientSampleCollections.CountAsync(x => x.nim == lab.Order.nim)));
         Assert.Equal(1, await factory.Data(db => db.PatientSampleCollectionExams.CountAsync(x => x.nim == lab.Order.nim)));
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<ISassService, ResponsePatientSample>(s => s.GetDataFromPatient(new DataModel { nim = "NOEXISTE" })));

@@ -61,7 +61,8 @@ namespace Kernel.Domain.Services
                 id_brach = w.id_branch,
                 id_work_order = w.id_work_order,
                 income_type = w.IncomeType.name,
-                id_company = w.id_company
+                id_company = w.id_company,
+                Date = w.created_at
             })
             .ToListAsync();
 

@@ -14,8 +14,8 @@ namespace Kernel.Domain.Services;
 public partial class TrackingService: ITrackingService
 {
     /// <summary>
-    /// Always adds one sampling row for the nim. When check_forwarded is false a second row is
-    /// added first, so that path records two identical rows.
+    /// Adds one sampling row for the nim. When check_forwarded is false a sampling time must
+    /// exist for the nim first.
     /// </summary>
     public async Task<ResponseViewModel> SendSampligs(TrackingModel model){
         var respuesta=new ResponseViewModel();
@@ -37,16 +37,7 @@ public partial class TrackingService: ITrackingService
                 // KernelException is thrown before any row is written.
                 var validation_sample=await _context.SamplingsTime.Where(x=>x.nim == model.nim).FirstOrDefaultAsync();
                 
-                if(validation_sample!=null){
-                    try{
-                        Tracking model1=new Tracking() { nim=model.nim, id_user=model.id_user, id_process=model.id_process, init_time=DateTime.Now, end_time=DateTime.Now, is_sampling=true, id_work_order=model.id_work_order };
-                        
-                        _context.Trackings.Add(model1);
-                        await _context.SaveChangesAsync();
-                    }catch(Exception){ // NOSONAR
-                        throw new KernelException();
-                    }
-                }else{
+                if(validation_sample==null){
                     throw new KernelException();
                 }
             }catch{

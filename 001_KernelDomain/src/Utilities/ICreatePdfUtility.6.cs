@@ -41,6 +41,9 @@ namespace Kernel.Domain.Utilities
             // Only tests with no id_quoter_profile are taken as single tests; tests that belong to
             // a package line are priced through that package, so they are not counted twice.
             var listQuoterExams = _context.QuoterExam.Include(x => x.Exam).Include(x => x.Price).Where(x => x.id_quoter == id_quoter && x.id_quoter_profile == null).ToList();
+            // A micro quote's samples (status 1), each with the determinations priced for it.
+            var listQuoterSamples = _context.QuoterDeterDetails.Include(x => x.sample_types).ThenInclude(x => x.TypeSample).Include(x => x.Determinaciones).ThenInclude(x => x.Exam).Include(x => x.Determinaciones).ThenInclude(x => x.Profile)
+                .Where(x => x.id_quoter == id_quoter && x.sample_types.id_estatus == 1).OrderBy(x => x.id_quoter_type_samples).ThenBy(x => x.id_quoter_deter_detail).ToList().GroupBy(x => x.sample_types);
             // When iva is true, stored prices are read as tax-included and the net is recovered by
             // dividing by (1 + rate/100); when false, stored prices are net. In both modes tax is
             // then added on net plus urgency, so the rate in ConfigPrices:value applies either
@@ -120,7 +123,7 @@ namespace Kernel.Domain.Utilities
                          $"</div>" +
                          $"<div class='col-sm-9 col-md-9 col-xs-9 text-xs-left'>" +
                             $"<p style='font-weight: 800; margin-bottom: 3px; font-size: 11px;'>" +
-                                $"<b>{WebUtility.HtmlEncode(quoter.name + " "+quoter.paternal_surname+" "+quoter.maternal_surname)}</b>" +
+                                $"<b>{WebUtility.HtmlEncode(quoter.Patient == null ? quoter.name + " "+quoter.paternal_surname+" "+quoter.maternal_surname : quoter.Patient.name + " " + quoter.Patient.paternal_surname + " " + quoter.Patient.maternal_surname)}</b>" +
                             $"</p>" +
                         $"</div>" +
                     $"</div>" +
@@ -129,7 +132,7 @@ namespace Kernel.Domain.Utilities
                             $"<p class='font_s11' style='font-weight: 500; margin-bottom: 3px;'>&nbsp;&nbsp;&nbsp; CLIENTE: </p>" +
                          $"</div>" +
                         $"<div class='col-sm-9 col-md-9 col-xs-9 text-xs-left'>" +
-                            $"<p class='font_s11' style='font-weight: 500; margin-bottom: 3px; margin-left: 0;'> PARTICULAR </p>" +
+                            $"<p class='font_s11' style='font-weight: 500; margin-bottom: 3px; margin-left: 0;'> {(quoter.id_company == null ? "PARTICULAR" : WebUtility.HtmlEncode(_context.Company.Where(x => x.id_company == quoter.id_company).Select(x => x.name).FirstOrDefault()))} </p>" +
                         $"</div>" +
                     $"</div>" +
                     $"<div class='row'>" +
@@ -338,6 +341,26 @@ namespace Kernel.Domain.Utilities
                         listIndications = indicationsByExam
                     });
                 }
+            }
+
+            // Each sample of a micro quote takes a row with its determinations and their prices,
+            // which add to the totals as single tests do.
+            foreach (var sample in listQuoterSamples)
+            {
+                string determinations = "";
+                foreach (var detail in sample)
+                {
+                    var priceByTestAux = Convert.ToDouble(detail.Determinaciones.price_discount) / (iva ? Convert.ToDouble(1 + (ivaValue / 100)) : 1);
+                    totalCostAux += priceByTestAux;
+                    totalByIva += priceByTestAux * ivaValue / 100;
+                    totalCost += priceByTestAux + priceByTestAux * ivaValue / 100;
+                    determinations += (determinations == "" ? "" : ", ") + WebUtility.HtmlEncode((detail.Determinaciones.Exam != null ? detail.Determinaciones.Exam.name : detail.Determinaciones.Profile?.name)?.ToUpper()) + " " + string.Format("{0:C}", detail.Determinaciones.price_discount).Replace("¤", "$");
+                }
+                nodeTestCot.Add(HtmlNode.CreateNode("<tr style='border-bottom: 1px solid #016fc8'>" +
+                        "<td class='text-xs-left' style='border-left: 1px solid #000; padding: 0.5rem;' ><p>" + WebUtility.HtmlEncode(sample.Key.folio + " " + sample.Key.TypeSample?.name) + "</p></td>" +
+                        "<td class='text-xs-left' style='border-right: 1px solid #000; padding: 0.5rem;' ><p>" + determinations + "</p></td>" +
+                    $"</tr>"
+                ));
             }
 
             // All package and test names go into one table row as a single paragraph; the names

@@ -80,16 +80,6 @@ namespace Kernel.Domain.Services.Micro
             {
                 throw new KernelNotFoundException();
             }
-            // Site-area rows whose id_mic_site equals the standard's id are removed in the same
-            // save as the standard, so both deletions commit together.
-            var siteareas = await _context.SitesAreas.Where(x => x.id_mic_site == id_mic_nom).ToListAsync();
-            if(siteareas.Count > 0)
-            {
-                foreach (var item in siteareas)
-                {
-                    _context.SitesAreas.Remove(item);
-                }
-            }
             _context.CatNoms.Remove(eliminar);
             await _context.SaveChangesAsync();
         }
