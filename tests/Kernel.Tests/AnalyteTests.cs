@@ -14,7 +14,6 @@ namespace Kernel.Tests;
 public class AnalyteTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;
-    private static int methodIds = 7000;
 
     public AnalyteTests(KernelFactory factory) => this.factory = factory;
 
@@ -23,10 +22,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
     private Task<T> Exam<T>(Func<IExamService, Task<T>> call) => factory.Call(call);
     private Task Exam(Func<IExamService, Task> call) => factory.Call(call);
 
-    /// <summary>
-    /// A non-simple exam and one method id: ranges store it both as exam method and as app code method (CreateOrUpdateAnalytes
-    /// writes id_exam_method into both), so an exam method and an app code method share it.
-    /// </summary>
+    /// <summary>A non-simple exam with one exam method and no app code method, and the analyte types 1-7.</summary>
     internal async Task<(int exam, int method)> NewExam(string code)
     {
         var section = await Add(new Section { name = "QUIMICA " + code, abbreviation = "QC" });
@@ -38,25 +34,25 @@ public class AnalyteTests : IClassFixture<KernelFactory>
             code = code, alias = code, name = "perfil " + code, abbreviation = code, list_prices = new(), list_transports = new()
         }))).id_exam;
         var method = await Add(new Method { name = "ENZIMATICO", code = "ENZ" });
-        var info = await Add(new InfoAnalyte { name = "GLU", code = "GLU" + code });
-        var appCode = await Add(new AppCode { code = "A" + code, convertion_factor = "1", id_info_analyte = info.id_info_analyte });
-        var id = Interlocked.Increment(ref methodIds);
-        await Add(new AppCodeMethod { id_app_code_method = id, id_app_code = appCode.id_app_code, id_method = method.id_method, is_active = true });
-        await Add(new ExamMethod { id_exam_method = id, id_exam = exam, name = "ENZIMATICO", code = "ENZ", id_method = method.id_method, firstOption = true, is_active = true });
-        return (exam, id);
+        await factory.Data(db => Task.FromResult(new[] { "Precodificado", "Numerico", "Calculado", "Cualitativo", "Microbiologia", "Texto", "Complejo" }
+            .Select((name, i) => db.TypeAnalytes.Find(i + 1) ?? db.Row(new TypeAnalyte { id_type_analyte = i + 1, name = name })).ToList()));
+        return (exam, (await Add(new ExamMethod { id_exam = exam, name = "ENZIMATICO", code = "ENZ", id_method = method.id_method, firstOption = true, is_active = true })).id_exam_method);
     }
 
-    /// <summary>Saves a numeric, a text, a qualitative and a precoded analyte, each with its own ranges and alerts.</summary>
+    /// <summary>
+    /// Saves a numeric (one decimal, men), a text (no group), a qualitative (all ages) and a precoded analyte, each with its own
+    /// ranges and alerts.
+    /// </summary>
     internal async Task<Dictionary<string, Analyte>> NewAnalytes(int exam, int method, int typePrecoded, int precoded)
     {
-        List<AnalyteAgeGenderRangeViewModel> Range() => new() { new() { id_analyte_age_gender_range = -1, id_exam_method = method, days_from = 0, days_to = 36500 } };
+        List<AnalyteAgeGenderRangeViewModel> Range(int? gender = null, int days = 36500) => new() { new() { id_analyte_age_gender_range = -1, id_exam_method = method, id_gender = gender, days_from = 0, days_to = days } };
         await Exam(s => s.CreateOrUpdateAnalytes(new()
         {
-            new() { id_analyte = -1, id_exam = exam, name = "Glucosa", name_analyte_group = "QUIMICA", id_type_analyte = 2, integers = 3, compute = "x*18", print = true, analyte_age_gender_ranges = Range(),
+            new() { id_analyte = -1, id_exam = exam, name = "Glucosa", name_analyte_group = "QUIMICA", id_type_analyte = 2, integers = 3, decimals = 1, compute = "x*18", print = true, analyte_age_gender_ranges = Range(2),
                 analyte_number_alerts = new() { new() { id_analyte_age_gender_range = -1, low_alert = 40, low = 70, normal_min = 70, normal_max = 110, high = 110, high_alert = 400 } } },
-            new() { id_analyte = -2, id_analyte_group = 0, id_exam = exam, name = "Observaciones", id_type_analyte = 6, analyte_age_gender_ranges = Range(),
+            new() { id_analyte = -2, id_exam = exam, name = "Observaciones", id_type_analyte = 6, analyte_age_gender_ranges = Range(),
                 analyte_text_alerts = new() { new() { id_analyte_age_gender_range = -1, text = "Revisar muestra" } } },
-            new() { id_analyte = -3, id_analyte_group = 0, id_exam = exam, name = "Antigeno", id_type_analyte = 4, integers = 1, decimals = 1, compute = "", replace = false, id_type_precoded_text = typePrecoded, analyte_age_gender_ranges = Range(),
+            new() { id_analyte = -3, id_analyte_group = 0, id_exam = exam, name = "Antigeno", id_type_analyte = 4, integers = 1, decimals = 1, compute = "", replace = false, id_type_precoded_text = typePrecoded, analyte_age_gender_ranges = Range(days: 0),
                 analyte_number_ranges = new() { new() { id_analyte_number_custom_value = 0, id_analyte_age_gender_range = -1, from = 0, to = 0.9, text = "NEGATIVO" } } },
             new() { id_analyte = -4, id_analyte_group = 0, id_exam = exam, name = "Aspecto", id_type_analyte = 1, id_type_precoded_text = typePrecoded, list_availables = new() { new() { id_precoded_text = precoded } } },
         }));
@@ -79,6 +75,10 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         var listed = await Exam(s => s.GetAnalytesFromExam(exam));
         Assert.Equal(new[] { "Antigeno", "Aspecto", "Glucosa", "Observaciones" }, listed.Select(x => x.name));
         Assert.Equal(("x*18", "ASPECTO"), (listed[2].compute, listed[1].name_type_precoded_text));
+        Assert.Equal(new[] { "Cualitativo", "Precodificado", "Numerico", "Texto" }, listed.Select(x => x.name_type_analyte));
+        var full = await Exam(s => s.GetAnalytes(exam));
+        Assert.Equal(new[] { "Numerico", "Texto", "Cualitativo", "Precodificado" }, full.Select(x => x.name_type_analyte));
+        Assert.Equal(1, full[0].decimals);
         Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { "Glucosa", "Observaciones", "Antigeno", "Aspecto" }.Select(n => a[n].position));
         // groups: made by name once per exam, found again in any case
         var group = Assert.Single(await Exam(s => s.GetGroupAnalytes(exam)));
@@ -99,12 +99,14 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         Assert.Equal(new[] { ("Glucosa", 1, (int?)null), ("Aspecto", 2, null), ("Antigeno", 3, group.id_analyte_group) }, ordered.Select(x => (x.name!, x.position, x.id_analyte_group)));
         await Assert.ThrowsAsync<FormatException>(() => Exam(s => s.OrderAnalytes(new() { new() { id = "g-1", subItems = new() } })));
 
-        await Exam(s => s.DeleteAnalyte(a["Observaciones"].id_analyte));
-        await NotFound(() => Exam(s => s.DeleteAnalyte(a["Observaciones"].id_analyte)));
+        // an analyte goes with its ranges and their alerts
+        await Exam(s => s.DeleteAnalyte(a["Glucosa"].id_analyte));
+        Assert.False(await factory.Data(db => Task.FromResult(db.AnalyteAgeGenderRanges.Any(r => r.id_analyte == a["Glucosa"].id_analyte))));
+        await NotFound(() => Exam(s => s.DeleteAnalyte(a["Glucosa"].id_analyte)));
         // a precoded analyte must name an existing type
         await Assert.ThrowsAsync<KernelConflictException>(() => Exam(s => s.CreateOrUpdateAnalytes(new() { new() { id_analyte = -1, id_analyte_group = 0, id_exam = exam, name = "x", id_type_analyte = 1 } })));
         await NotFound(() => Exam(s => s.CreateOrUpdateAnalytes(new() { new() { id_analyte = -1, id_analyte_group = 0, id_exam = exam, name = "y", id_type_analyte = 1, id_type_precoded_text = -5 } })));
-        await Add(new TypeAnalyte { name = "BACTERIA", is_micro = true });
+        await Add(new TypeAnalyte { id_type_analyte = 100, name = "BACTERIA", is_micro = true });
         Assert.Contains(await Exam(s => s.GetTypeAnalytes(true)), t => t.name == "BACTERIA");
         Assert.DoesNotContain(await Exam(s => s.GetTypeAnalytes()), t => t.name == "BACTERIA");
     }
@@ -118,10 +120,11 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         var glu = a["Glucosa"].id_analyte;
         // numeric alerts of the active ranges, labelled with the exam method and the sex
         var alert = Assert.Single(await Exam(s => s.GetAnalyteNumberAlerts(glu)));
-        Assert.Equal((70d, 110d, "ENZIMATICO // Indistinto"), (alert.normal_min, alert.normal_max, alert.age_gender_range_format));
+        Assert.Equal((70d, 110d, "ENZIMATICO // Masculino"), (alert.normal_min, alert.normal_max, alert.age_gender_range_format));
         var range = Assert.Single(await Exam(s => s.ListAnalyteAgeGenderRangeFromAnalyte(glu)));
         Assert.Equal((true, false, 36500), (range.reference_values, range.precoded_text, range.days_to));
-        Assert.Equal("ENZIMATICO", Assert.Single(await Exam(s => s.GetAnalyteAgeGenderRangesFromAnalyte(glu))).format_age_gender_range);
+        var labelled = Assert.Single(await Exam(s => s.GetAnalyteAgeGenderRangesFromAnalyte(glu)));
+        Assert.Equal(("ENZIMATICO", (int?)2, true, range.id_method), (labelled.format_age_gender_range, labelled.id_gender, labelled.reference_values, labelled.id_method));
         await Exam(s => s.DeleteAnalyteNumberAlert((int)alert.id_analyte_number_alert!));
         Assert.Empty(await Exam(s => s.GetAnalyteNumberAlerts(glu)));
         Assert.Empty(await Exam(s => s.GetAnalyteNumberAlerts(-1)));
@@ -129,7 +132,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
 
         // values by range of a qualitative analyte
         var custom = Assert.Single(await Exam(s => s.GetAnalyteNumberCustomValues(a["Antigeno"].id_analyte)));
-        Assert.Equal(("NEGATIVO", 0.9, "ENZIMATICO // Indistinto"), (custom.text, custom.to, custom.age_gender_range_format));
+        Assert.Equal(("NEGATIVO", 0.9, "ENZIMATICO // Indistinto", 0), (custom.text, custom.to, custom.age_gender_range_format, custom.days_to));
         await Exam(s => s.DeleteAnalyteNumberCustomValues(custom.id_analyte_number_custom_value!.Value));
         Assert.Empty(await Exam(s => s.GetAnalyteNumberCustomValues(a["Antigeno"].id_analyte)));
         await NotFound(() => Exam(s => s.DeleteAnalyteNumberCustomValues(custom.id_analyte_number_custom_value!.Value)));
@@ -156,6 +159,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         var text = a["Observaciones"].id_analyte;
         var alert = Assert.Single(await Exam(s => s.GetAnalyteTextAlertsByIdAnalyte(text)));
         Assert.Equal(("Revisar muestra", "ENZIMATICO // Indistinto"), (alert.text, alert.age_gender_range_format));
+        Assert.True(Assert.Single(await Exam(s => s.ListAnalyteAgeGenderRangeFromAnalyte(text))).text_reference_values);
         Assert.Equal("Revisar muestra", Assert.Single(await Exam(s => s.GetAnalytesTextAlertsByAgeGender(alert.id_analyte_age_gender_range))).text_alert);
         Assert.Empty(await Exam(s => s.GetAnalyteTextAlertsByIdAnalyte(-1)));
 
@@ -198,13 +202,11 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         Assert.Equal(10d, Assert.Single(await Exam(s => Task.FromResult(s.TestearFormula(new TestComputeViewModel { formula = "x * 2", value = 5 })))).result);
         Assert.Contains("Sqrt", await Exam(s => Task.FromResult(s.GetFuncionesFormula())));
 
-        // a captured number keeps the analyte's first integer and decimal digits (here 3 and, as type 3, 2)
-        var analytes = await factory.Data(db => Task.FromResult(db.Analytes.Where(x => x.id_analyte == a["Glucosa"].id_analyte).Select(x => new { x, x.AnalyteNumber }).ToList().Select(x => x.x).ToList()));
-        analytes[0].TypeAnalyte = new TypeAnalyte { name = "NUMERICO" };
-        (analytes[0].id_type_analyte_alt, analytes[0].AnalyteNumber!.decimals) = (3, 2);
+        // a captured number keeps the analyte's first integer and decimal digits (here 3 and 1)
+        var analytes = await factory.Data(db => Task.FromResult(db.Analytes.Where(x => x.id_analyte == a["Glucosa"].id_analyte).Select(x => new { x, x.AnalyteNumber, x.TypeAnalyte }).ToList().Select(x => x.x).ToList()));
         var captured = new WorkOrderExamAnalyte { id_analyte = analytes[0].id_analyte, number = 1234.567f, WorkOrderExamResult = new() { id_work_order_exam = 1, id_app_code_method = method, Exam = new() { is_simple = true } } };
         var capture = Assert.Single(await Exam(s => s.GetExamsAnalytes(exam, 1, true, new(), analytes, new() { captured }, new(), new(), new(), new())));
-        Assert.Equal((true, 123.56f), (capture.isCaptured, capture.capture.number));
+        Assert.Equal((true, 123.5f), (capture.isCaptured, capture.capture.number));
     }
 
     [Fact]

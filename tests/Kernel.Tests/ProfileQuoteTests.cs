@@ -125,6 +125,12 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         // A profile with no exam on any line stores nothing
         var empty = await factory.Data(db => Task.FromResult(db.Row(new Kernel.Entities.Configuration.Profile { name = "VACIO" }).id_profile));
         Assert.Equal(0, await factory.Call<IProfilePriceService, int>(s => s.StorePriceProfile(empty)));
+        // A profile over two lines gets a price on each
+        var (line2, _, e3, _) = await Catalog("PP2");
+        var c = (await Profile(s => s.Create(new CreateViewModel { name = "PAQUETE C", abbreviation = "PC", code = "PC", ProfileExam = new() {
+            new() { id_commercial_line = line, exams = new() { new() { id_exam = e1.id_exam, order = 1, percentage = 10 } } },
+            new() { id_commercial_line = line2, exams = new() { new() { id_exam = e3.id_exam, order = 2 } } } } }))).id_profile;
+        Assert.Equal(new[] { 180m, 100m }, await factory.Data(db => db.ProfilePrices.Where(p => p.id_profile == c).OrderBy(p => p.id_commercial_line).Select(p => p.price).ToListAsync()));
     }
 
     [Fact]
@@ -158,16 +164,22 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         edit = await Quoter(s => s.EditQuoter(made.id_quoter));
         Assert.Equal(3, edit.ListQuoterTestViewModel.Count);
 
-        // The PDF holds the quote; the e-mail carries it to the SMTP sink
-        var pdf = await Quoter(s => s.CreatePdfQuoter(new() { id_quoter = made.id_quoter, send_email = true }));
+        // The PDF holds the quote; the e-mail carries it to the SMTP sink, to the address given, else to the quote's own
+        var pdf = await Quoter(s => s.CreatePdfQuoter(new() { id_quoter = made.id_quoter, send_email = true, email_client = "cliente@mail.example" }));
         var text = PrintTests.PdfText(Path.Combine("Storage", "Temp", pdf));
         foreach (var expected in new[] { made.code, "MARIA " + stamp, "GLUCOSA", "COLESTEROL", "LIPIDOS Q", "SUCURSAL Q" })
             Assert.Contains(expected, text);
-        MimeMessage? mail = null;
-        for (int i = 0; i < 50 && mail == null; i++, await Task.Delay(200))
-            mail = Directory.GetFiles(Path.Combine(KernelFactory.HostFolder, "..", "stubs", "mailbox", "new")).Select(f => MimeMessage.Load(f))
-                .FirstOrDefault(m => m.Subject == "Envío de cotización" && m.HtmlBody.Contains("MARIA " + stamp));
-        Assert.Equal(pdf, ((MimePart)mail!.Attachments.Single()).FileName);
+        async Task<MimeMessage?> Mail(string to)
+        {
+            MimeMessage? mail = null;
+            for (int i = 0; i < 50 && mail == null; i++, await Task.Delay(200))
+                mail = Directory.GetFiles(Path.Combine(KernelFactory.HostFolder, "..", "stubs", "mailbox", "new")).Select(f => MimeMessage.Load(f))
+                    .FirstOrDefault(m => m.Subject == "Envío de cotización" && m.HtmlBody.Contains("MARIA " + stamp) && m.To.Mailboxes.Single().Address.ToLower() == to);
+            return mail;
+        }
+        Assert.Equal(pdf, ((MimePart)(await Mail("cliente@mail.example"))!.Attachments.Single()).FileName);
+        await Quoter(s => s.CreatePdfQuoter(new() { id_quoter = made.id_quoter, send_email = true }));
+        Assert.NotNull(await Mail("maria@mail.example"));
 
         await factory.Call<IQuoterService>(s => s.DeleteQuoterTest(edit.ListQuoterTestViewModel.First(t => t.id_quoter_exam != null).id_quoter_exam));
         await factory.Call<IQuoterService>(s => s.DeleteQuoterTest(null, edit.ListQuoterTestViewModel.Single(t => t.id_quoter_profile != null).id_quoter_profile));
@@ -208,6 +220,8 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
 
         var package = (await factory.Call<ISamplingService, List<SamplingView>>(s => s.ListSamplings())).Single(x => x.code == "TB");
         Assert.Equal(new[] { "$10", "$5" }, package.items.Select(i => i.price).OrderBy(p => p));
+        var itemIds = new[] { tube.id_sampling_item, needle.id_sampling_item }.Order();
+        Assert.Equal(itemIds, package.items.Select(i => i.id_sampling_item).Order());
         var catalog = await factory.Call<ISamplingService, List<SamplingItemView>>(s => s.ListSamplingItems());
         Assert.Contains(catalog, i => i.name == "TUBO ROJO");
         Assert.DoesNotContain(catalog, i => i.name == "AGUJA");
@@ -216,9 +230,12 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         await factory.Call<ISamplingService>(s => s.SaveSamplingFromExam(new() { id_exam = exam.id_exam, id_sampling = package.id_sampling }));
         var ofExam = await factory.Call<ISamplingService, SamplingExamViewModel>(s => s.GetSamplingFromExam(exam.id_exam));
         Assert.Equal(("Toma basica", 2), (ofExam.name_sampling, ofExam.items.Count));
+        Assert.Equal(itemIds, ofExam.items.Select(i => i.id_sampling_item).Order());
         Assert.Equal(0, (await factory.Call<ISamplingService, SamplingExamViewModel>(s => s.GetSamplingFromExam(-1))).id_sampling);
         await factory.Call<ISamplingService>(s => s.SaveSamplingFromExam(new() { id_exam = profile.id_profile, samplings_id = new() { package.id_sampling } }));
-        Assert.Equal(package.id_sampling, Assert.Single(await factory.Call<ISamplingService, List<SamplingExamViewModel>>(s => s.GetSamplingFromProfile(profile.id_profile))).id_sampling);
+        var ofProfile = Assert.Single(await factory.Call<ISamplingService, List<SamplingExamViewModel>>(s => s.GetSamplingFromProfile(profile.id_profile)));
+        Assert.Equal(package.id_sampling, ofProfile.id_sampling);
+        Assert.Equal(itemIds, ofProfile.items.Select(i => i.id_sampling_item).Order());
 
         // Scanning a nim records its sampling time once; an unknown nim is refused
         await factory.Data(db => Task.FromResult(db.Row(new WorkOrder { nim = "SCAN0001" })));

@@ -52,8 +52,8 @@ namespace Kernel.Domain.Services
                 .ToListAsync())
                 .Select(a =>
                 {
-                    // For Number, Reactive and Freetext analytes, id_type_precoded_text is the
-                    // range's precoded type, or null when there is no range or no type. Other
+                    // For Qualitative, Microbiology and Complex analytes, id_type_precoded_text is
+                    // the range's precoded type, or null when there is no range or no type. Other
                     // kinds use their AnalytePrecodedText's type, and get null when they have
                     // none.
                     return new AnalyesFromExamViewModel()
@@ -64,8 +64,8 @@ namespace Kernel.Domain.Services
                         id_info_analyte = a.id_info_analyte_alt,
                         app_code = a.app_code_alt,
                         code = a.code_alt,
-                        id_type_precoded_text = (a.AnalyteReference ?? a).AnalytePrecodedText == null && a.id_type_analyte_alt != AnalyteType.Number && a.id_type_analyte_alt != AnalyteType.Reactive && a.id_type_analyte_alt != AnalyteType.Freetext ? null
-                        : (a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive || a.id_type_analyte_alt == AnalyteType.Freetext) == true ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange != null && (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText != null ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText.id_type_precoded_text
+                        id_type_precoded_text = (a.AnalyteReference ?? a).AnalytePrecodedText == null && a.id_type_analyte_alt != AnalyteType.Qualitative && a.id_type_analyte_alt != AnalyteType.Microbiology && a.id_type_analyte_alt != AnalyteType.Complex ? null
+                        : (a.id_type_analyte_alt == AnalyteType.Qualitative || a.id_type_analyte_alt == AnalyteType.Microbiology || a.id_type_analyte_alt == AnalyteType.Complex) == true ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange != null && (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText != null ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText.id_type_precoded_text
                            : null
                         : (a.AnalyteReference ?? a).AnalytePrecodedText.id_type_precoded_text
                         ,
@@ -80,20 +80,20 @@ namespace Kernel.Domain.Services
                         id_unit_to = (a.AnalyteReference ?? a).AnalyteNumber != null ? (a.AnalyteReference ?? a).AnalyteNumber.id_unit_to : null,
                         name_type_analyte = (a.AnalyteReference ?? a).TypeAnalyte.name,
                         name_analyte_group = a.AnalyteGroup != null ? a.AnalyteGroup.name : null,
-                        name_type_precoded_text = (a.AnalyteReference ?? a).AnalytePrecodedText == null && a.id_type_analyte_alt != AnalyteType.Number && a.id_type_analyte_alt != AnalyteType.Reactive ? null
-                        : a.id_type_analyte_alt != AnalyteType.Number && a.id_type_analyte_alt != AnalyteType.Reactive ? (a.AnalyteReference ?? a).AnalytePrecodedText.TypePrecodedText.name
+                        name_type_precoded_text = (a.AnalyteReference ?? a).AnalytePrecodedText == null && a.id_type_analyte_alt != AnalyteType.Qualitative && a.id_type_analyte_alt != AnalyteType.Microbiology ? null
+                        : a.id_type_analyte_alt != AnalyteType.Qualitative && a.id_type_analyte_alt != AnalyteType.Microbiology ? (a.AnalyteReference ?? a).AnalytePrecodedText.TypePrecodedText.name
                            : (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText != null ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.TypePrecodedText.name
                            : null,
-                        integers = a.id_type_analyte_alt == AnalyteType.Compute || a.id_type_analyte_alt == AnalyteType.Result || a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive || a.id_type_analyte_alt == AnalyteType.Freetext ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.integers : null,
-                        decimals = a.id_type_analyte_alt == AnalyteType.Result || a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive || a.id_type_analyte_alt == AnalyteType.Freetext ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.decimals : null,
+                        integers = a.id_type_analyte_alt == AnalyteType.Numeric || a.id_type_analyte_alt == AnalyteType.Compute || a.id_type_analyte_alt == AnalyteType.Qualitative || a.id_type_analyte_alt == AnalyteType.Microbiology || a.id_type_analyte_alt == AnalyteType.Complex ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.integers : null,
+                        decimals = a.id_type_analyte_alt == AnalyteType.Numeric || a.id_type_analyte_alt == AnalyteType.Compute || a.id_type_analyte_alt == AnalyteType.Qualitative || a.id_type_analyte_alt == AnalyteType.Microbiology || a.id_type_analyte_alt == AnalyteType.Complex ? (int?)(a.AnalyteReference ?? a).AnalyteNumber.decimals : null,
                         name_unit = (a.AnalyteReference ?? a).AnalyteNumber != null && (a.AnalyteReference ?? a).AnalyteNumber.id_unit != null ? $"{(a.AnalyteReference ?? a).AnalyteNumber.Unit.unit} ({(a.AnalyteReference ?? a).AnalyteNumber.Unit.abbreviation})" : null,
                         name_unit_to = (a.AnalyteReference ?? a).AnalyteNumber != null && (a.AnalyteReference ?? a).AnalyteNumber.id_unit_to != null ? $"{(a.AnalyteReference ?? a).AnalyteNumber.UnitTo.unit} ({(a.AnalyteReference ?? a).AnalyteNumber.UnitTo.abbreviation})" : null,
                         compute = (a.AnalyteReference ?? a).AnalyteNumber != null
                                                                 ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteCompute != null ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteCompute.compute : (a.AnalyteReference ?? a).ComplexAnalyteCompute != null ? (a.AnalyteReference ?? a).ComplexAnalyteCompute.compute : null
                                                                 : null,
 
-                        replace = a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.replace : null,
-                        auto_select = a.id_type_analyte_alt == AnalyteType.Number || a.id_type_analyte_alt == AnalyteType.Reactive ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.auto_select : null,
+                        replace = a.id_type_analyte_alt == AnalyteType.Qualitative || a.id_type_analyte_alt == AnalyteType.Microbiology ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.replace : null,
+                        auto_select = a.id_type_analyte_alt == AnalyteType.Qualitative || a.id_type_analyte_alt == AnalyteType.Microbiology ? (a.AnalyteReference ?? a).AnalyteNumber.AnalyteRange.auto_select : null,
                         loinc_num = a.loinc_num_alt,
                         component = (a.AnalyteReference ?? a).Loinc != null ? (a.AnalyteReference ?? a).Loinc.component : null,
                         is_analyte = (a.AnalyteReference ?? a).InfoAnalyte != null ? (a.AnalyteReference ?? a).InfoAnalyte.is_analyte : null,

@@ -46,7 +46,7 @@ namespace Kernel.Domain.Services
                 bool validacion_group = false;
 
                 // No group id and an empty or null name means the analyte is saved with no group.
-                if(analyte_item.id_analyte_group <= 0 && (analyte_item.name_analyte_group == "" || analyte_item.name_analyte_group == null))
+                if(!(analyte_item.id_analyte_group > 0) && (analyte_item.name_analyte_group == "" || analyte_item.name_analyte_group == null))
                 {
                     validacion_group = true;
                 }
@@ -81,6 +81,7 @@ namespace Kernel.Domain.Services
                             analyte.id_analyte_references = null;
                             analyte.id_analyte_group = validacion_group ? null : id_analyte_group;
                             analyte.id_type_analyte_alt = analyte_item.id_type_analyte;
+                            analyte.id_type_analyte = analyte_item.id_type_analyte;
                             analyte.id_info_analyte_alt = analyte_item.id_info_analyte;
                             analyte.loinc_num_alt = analyte_item.loinc_num;
                             analyte.app_code_alt = analyte_item.app_code;
@@ -115,6 +116,7 @@ namespace Kernel.Domain.Services
                                 id_exam = analyte_item.id_exam,
                                 id_analyte_group = validacion_group ? null : id_analyte_group,
                                 id_type_analyte_alt = analyte_item.id_type_analyte,
+                                id_type_analyte = analyte_item.id_type_analyte,
                                 id_info_analyte_alt = analyte_item.id_info_analyte == 0 ? null : analyte_item.id_info_analyte,
                                 id_mic_bacterium = analyte_item.id_mic_bacterium == 0 ? null : analyte_item.id_mic_bacterium,
                                 app_code_alt = analyte_item.app_code,
@@ -255,7 +257,7 @@ namespace Kernel.Domain.Services
                                 {
                                     var analyteAgeGenderRange = await _context.AnalyteAgeGenderRanges.FindAsync(analyte_age_gender_range.id_analyte_age_gender_range);
                                     if (analyteAgeGenderRange.id_exam_method != aagr.id_exam_method ||
-                                        analyteAgeGenderRange.id_app_code_method != aagr.id_exam_method ||
+                                        analyteAgeGenderRange.id_app_code_method != aagr.id_app_code_method ||
                                         analyteAgeGenderRange.id_gender != aagr.id_gender ||
                                         analyteAgeGenderRange.days_from != days_from ||
                                         analyteAgeGenderRange.days_to != days_to)
@@ -265,7 +267,7 @@ namespace Kernel.Domain.Services
 
                                         AnalyteAgeGenderRange newAgeGenderRange = new AnalyteAgeGenderRange() { 
                                             id_exam_method = aagr.id_exam_method, 
-                                            id_app_code_method = aagr.id_exam_method, 
+                                            id_app_code_method = aagr.id_app_code_method, 
                                             id_analyte = analyte.id_analyte, 
                                             id_gender = aagr.id_gender == null ? null : aagr.id_gender,
                                             days_from = days_from == null ? null : days_from, 
@@ -281,7 +283,7 @@ namespace Kernel.Domain.Services
                                 {
                                     AnalyteAgeGenderRange analyteAgeGenderRange = new AnalyteAgeGenderRange() { 
                                         id_exam_method = aagr.id_exam_method, 
-                                        id_app_code_method = aagr.id_exam_method, 
+                                        id_app_code_method = aagr.id_app_code_method, 
                                         id_gender = aagr.id_gender == null ? null : aagr.id_gender,
                                         days_from = days_from == null ? null : days_from, 
                                         days_to = days_to == null ? null : days_to, 
@@ -465,9 +467,10 @@ namespace Kernel.Domain.Services
                         int decimals = 0;
 
 
-                        // Decimals are read only for these types and stay zero for numeric ones;
+                        // Decimals are read for these types, and for numeric ones when given;
                         // these casts require the request value to be set.
                         if (
+                        (analyte_item.id_type_analyte == (int)FileHelper.TiposAnalito.Numerico && analyte_item.decimals != null) ||
                         analyte_item.id_type_analyte == (int)FileHelper.TiposAnalito.Calculado ||
                         analyte_item.id_type_analyte == (int)FileHelper.TiposAnalito.Cualitativo ||
                         analyte_item.id_type_analyte == (int)FileHelper.TiposAnalito.Microbiologia ||
@@ -575,7 +578,7 @@ namespace Kernel.Domain.Services
                                 {
                                     var analyteAgeGenderRange = await _context.AnalyteAgeGenderRanges.FindAsync(analyte_age_gender_range.id_analyte_age_gender_range);
                                     if (analyteAgeGenderRange.id_exam_method != aagr.id_exam_method ||
-                                        analyteAgeGenderRange.id_app_code_method != aagr.id_exam_method ||
+                                        analyteAgeGenderRange.id_app_code_method != aagr.id_app_code_method ||
                                         analyteAgeGenderRange.id_gender != aagr.id_gender ||
                                         analyteAgeGenderRange.days_from != days_from ||
                                         analyteAgeGenderRange.days_to != days_to)
@@ -585,7 +588,7 @@ namespace Kernel.Domain.Services
 
                                         AnalyteAgeGenderRange newAgeGenderRange = new AnalyteAgeGenderRange();
                                         newAgeGenderRange.id_exam_method = aagr.id_exam_method;
-                                        newAgeGenderRange.id_app_code_method = aagr.id_exam_method;
+                                        newAgeGenderRange.id_app_code_method = aagr.id_app_code_method;
                                         // Only analytes with a number row link the range to it.
                                         if (analyte_item.id_type_analyte != (int)FileHelper.TiposAnalito.Precodificado)
                                         {
@@ -607,7 +610,7 @@ namespace Kernel.Domain.Services
                                 {
                                     AnalyteAgeGenderRange analyteAgeGenderRange = new AnalyteAgeGenderRange();
                                     analyteAgeGenderRange.id_exam_method = aagr.id_exam_method;
-                                    analyteAgeGenderRange.id_app_code_method = aagr.id_exam_method;
+                                    analyteAgeGenderRange.id_app_code_method = aagr.id_app_code_method;
                                     analyteAgeGenderRange.id_gender = aagr.id_gender == null ? null : aagr.id_gender;
                                     analyteAgeGenderRange.days_from = days_from == null ? null : days_from;
                                     analyteAgeGenderRange.days_to = days_to == null ? null : days_to;
@@ -948,6 +951,7 @@ namespace Kernel.Domain.Services
                                 id_exam = analyte_item.id_exam,
                                 id_analyte_group = validacion_group ? null : id_analyte_group,
                                 id_type_analyte_alt = analyte_item.id_type_analyte,
+                                id_type_analyte = analyte_item.id_type_analyte,
                                 id_info_analyte_alt = analyte_item.id_info_analyte,
                                 app_code_alt = analyte_item.app_code,
                                 code_alt = analyte_item.code,

@@ -17,6 +17,9 @@ namespace Kernel.Domain.Services
             if (entity is null)
                 throw new Exceptions.KernelNotFoundException();
             
+            // Its ranges go first; their alerts and custom values follow them in the database.
+            _context.AnalyteAgeGenderRanges.RemoveRange(await _context.AnalyteAgeGenderRanges.Where(r => r.id_analyte == id_analyte).ToListAsync());
+            await _context.SaveChangesAsync();
             _context.Analytes.Remove(entity);
             await _context.SaveChangesAsync();
         }
@@ -104,8 +107,8 @@ namespace Kernel.Domain.Services
                 text = anr.text,
                 name_precoded_text = anr.PrecodedText != null ? anr.PrecodedText.text : null,
                 age_gender_range_format = anr.AnalyteAgeGenderRange.ExamMethod.name + " // " + (anr.AnalyteAgeGenderRange.id_gender == null ? "Indistinto" : anr.AnalyteAgeGenderRange.id_gender == 1 ? "Femenino" : "Masculino"),
-                days_from = (int)anr.AnalyteAgeGenderRange.days_from,
-                days_to = (int)anr.AnalyteAgeGenderRange.days_to,
+                days_from = anr.AnalyteAgeGenderRange.days_from ?? 0,
+                days_to = anr.AnalyteAgeGenderRange.days_to ?? 0,
             }).ToListAsync();
         }
     }

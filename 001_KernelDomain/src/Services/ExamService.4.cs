@@ -374,7 +374,12 @@ namespace Kernel.Domain.Services
                         status = false,
                         days_from = x.days_from,
                         days_to = x.days_to,
-                        id_app_code_method = x.id_app_code_method
+                        id_app_code_method = x.id_app_code_method,
+                        id_method = x.AppCodeMethod.id_method,
+                        id_gender = x.id_gender,
+                        reference_values = _context.AnalyteNumberAlerts.Any(a => a.id_analyte_age_gender_range == x.id_analyte_age_gender_range),
+                        precoded_text = _context.AnalyteNumberCustomValues.Any(a => a.id_analyte_age_gender_range == x.id_analyte_age_gender_range),
+                        text_reference_values = _context.AnalyteTextAlerts.Any(a => a.id_analyte_age_gender_range == x.id_analyte_age_gender_range && (is_historic ? true : a.is_active == true))
                     })
                     .ToListAsync();
 
@@ -411,7 +416,12 @@ namespace Kernel.Domain.Services
                         days_from = x.days_from,
                         days_to = x.days_to,
                         id_app_code_method = x.id_app_code_method,
-                        id_exam_method = x.id_exam_method ?? 0
+                        id_exam_method = x.id_exam_method ?? 0,
+                        id_method = x.ExamMethod.id_method ?? 0,
+                        id_gender = x.id_gender,
+                        reference_values = _context.AnalyteNumberAlerts.Any(a => a.id_analyte_age_gender_range == x.id_analyte_age_gender_range),
+                        precoded_text = _context.AnalyteNumberCustomValues.Any(a => a.id_analyte_age_gender_range == x.id_analyte_age_gender_range),
+                        text_reference_values = _context.AnalyteTextAlerts.Any(a => a.id_analyte_age_gender_range == x.id_analyte_age_gender_range && (is_historic ? true : a.is_active == true))
                     })
                     .ToListAsync();
 

@@ -29,10 +29,10 @@ namespace Kernel.Domain.Services
             foreach (Analyte _analyte in list_analytes_by_exam)
             {
                 // Type codes 4, 5 and 7 take precoded text from the number range rather than from
-                // the analyte's own precoded text. Types 2 to 5 and 7 read integers from
-                // AnalyteNumber, and types 3 to 5 and 7 also read decimals. replace and
-                // auto_select both come from the range's auto_select flag. Unit names render as
-                // "unit (abbreviation) " with a trailing space.
+                // the analyte's own precoded text. Types 2 to 5 and 7 read integers and decimals
+                // from AnalyteNumber. replace and auto_select both come from the range's
+                // auto_select flag. Unit names render as "unit (abbreviation) " with a trailing
+                // space.
                 AnalyteCapture _analyte_capture = new AnalyteCapture()
                 {
                     id_analyte = _analyte.id_analyte,
@@ -78,7 +78,7 @@ namespace Kernel.Domain.Services
 
                     integers = (_analyte.id_type_analyte_alt == 2 || _analyte.id_type_analyte_alt == 3 || _analyte.id_type_analyte_alt == 4 || _analyte.id_type_analyte_alt == 5 || _analyte.id_type_analyte_alt == 7) ? (int?)(_analyte.AnalyteReference ?? _analyte).AnalyteNumber.integers : null,
 
-                    decimals = (_analyte.id_type_analyte_alt == 3 || _analyte.id_type_analyte_alt == 4 || _analyte.id_type_analyte_alt == 5 || _analyte.id_type_analyte_alt == 7) ? (int?)(_analyte.AnalyteReference ?? _analyte).AnalyteNumber.decimals : null,
+                    decimals = (_analyte.id_type_analyte_alt == 2 || _analyte.id_type_analyte_alt == 3 || _analyte.id_type_analyte_alt == 4 || _analyte.id_type_analyte_alt == 5 || _analyte.id_type_analyte_alt == 7) ? (int?)(_analyte.AnalyteReference ?? _analyte).AnalyteNumber.decimals : null,
 
                     name_unit = (_analyte.AnalyteReference ?? _analyte).AnalyteNumber == null ? ((_analyte.AnalyteReference ?? _analyte).AnalyteFreeText == null ? null : (_analyte.AnalyteReference ?? _analyte).AnalyteFreeText.Unit.unit + " (" + (_analyte.AnalyteReference ?? _analyte).AnalyteFreeText.Unit.abbreviation + ") ") :
                                 (_analyte.AnalyteReference ?? _analyte).AnalyteNumber.id_unit == null ? null : (_analyte.AnalyteReference ?? _analyte).AnalyteNumber.Unit.unit + " (" + (_analyte.AnalyteReference ?? _analyte).AnalyteNumber.Unit.abbreviation + ") ",

@@ -45,6 +45,7 @@ namespace Kernel.Domain.Services
             double sumTotalPrice;
 
             decimal price;
+            int id_profile_price = 0;
 
             await _samplingService.GetSamplingFromProfile(id_profile);
 
@@ -106,7 +107,7 @@ namespace Kernel.Domain.Services
 
                     _context.ProfilePrices.Add(profilePrices);
                     await _context.SaveChangesAsync();
-                    return profilePrices.id_profile_price;
+                    id_profile_price = profilePrices.id_profile_price;
                 }
                 catch (Exception)
                 {
@@ -114,9 +115,9 @@ namespace Kernel.Domain.Services
                 }
             }
 
-            // Reached when the profile has no exam assigned to any commercial line, so no row is
-            // stored.
-            return 0;
+            // The id of the last line's row; 0 when the profile has no exam assigned to any
+            // commercial line, so no row is stored.
+            return id_profile_price;
         }
 
         public async Task StorePriceProfileByExams(List<int> ids_exam)

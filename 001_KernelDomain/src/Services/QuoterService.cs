@@ -707,19 +707,19 @@ namespace Kernel.Domain.Services
                 // The recipient name uses the linked patient when there is one, otherwise the
                 // names typed on the quote.
                 string nameClient = valid_quoter.Patient == null ? valid_quoter.name + " " + valid_quoter.paternal_surname + " " + valid_quoter.maternal_surname : valid_quoter.Patient.name + " " + valid_quoter.Patient.paternal_surname + " " + valid_quoter.Patient.maternal_surname;
-                SendEmailStatement(namePdf.ToString(), nameClient);
+                SendEmailStatement(namePdf.ToString(), nameClient, string.IsNullOrEmpty(model.email_client) ? valid_quoter.email : model.email_client);
             }
 
             return namePdf.ToString();
         }
 
-        private async void SendEmailStatement(string namePdf, string nameClient)
+        private async void SendEmailStatement(string namePdf, string nameClient, string email)
         {
             HtmlNodeCollection nodeListHtml = new(null);
             // The client name is HTML-encoded before it is placed in the markup.
             nodeListHtml.Add(HtmlNode.CreateNode("<div style='width: 100%; text-align=center;'><h2>Bienvenido, le enviamos su cotización realizada por " + System.Net.WebUtility.HtmlEncode(nameClient) + "</h2></div>"));
             nodeListHtml.Add(HtmlNode.CreateNode("<div style='margin-top:10px; width:100%; '><h1>Ha solicitado el envío de su cotización</h1></div>"));
-            await _emailService.SendEmailReport(null, "quotes@mail.example", "Envío de cotización", nodeListHtml, namePdf, "Email_Template.html");
+            await _emailService.SendEmailReport(null, email, "Envío de cotización", nodeListHtml, namePdf, "Email_Template.html");
         }
 
         /// <summary>

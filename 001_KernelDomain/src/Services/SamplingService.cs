@@ -82,7 +82,7 @@ namespace Kernel.Domain.Services
             {
                 List<SamplingItemView> samplingitem=await _context.PackageSamplingItems.Where(x=>x.id_sampling==item.id_sampling).Select(x=> new SamplingItemView()
                 {
-                   id_sampling_item=x.id_sampling,
+                   id_sampling_item=x.id_sampling_items,
                    name=x.SamplingItem.name,
                    code=x.SamplingItem.code,
                    id_sampling_items_inventorys=x.SamplingItem.id_sampling_items_category,
@@ -175,7 +175,7 @@ namespace Kernel.Domain.Services
                 // Prices are preformatted as text, for example a price of 12.5 becomes "$12.5".
                 respuesta.items = await _context.PackageSamplingItems.Include(x => x.Sampling).Where(x => x.id_sampling == sampling.id_sampling).Select(x => new SamplingItemView()
                 {
-                    id_sampling_item = x.id_sampling,
+                    id_sampling_item = x.id_sampling_items,
                     name = x.SamplingItem.name,
                     code = x.SamplingItem.code,
                     id_sampling_items_inventorys = x.SamplingItem.id_sampling_items_category,
@@ -199,7 +199,7 @@ namespace Kernel.Domain.Services
                 {
                     List<SamplingItemView> samplingItems = await _context.PackageSamplingItems.Include(x => x.Sampling).Where(x => x.id_sampling == item.id_sampling).Select(x => new SamplingItemView()
                     {
-                        id_sampling_item = x.id_sampling,
+                        id_sampling_item = x.id_sampling_items,
                         name = x.SamplingItem.name,
                         code = x.SamplingItem.code,
                         id_sampling_items_inventorys = x.SamplingItem.id_sampling_items_category,
