@@ -88,8 +88,9 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal((4, 4), await Statuses(lab));
         Assert.Equal(lab.user, (await Values(lab)).Single().id_user_validation);
 
-        Assert.True(await factory.Call<IExamService, bool>(s => s.ReleaseExam(release, lab.user)));
-        Assert.Equal(6, (await Statuses(lab)).exam);
+        await factory.Data(db => Task.FromResult(db.Row(new WorkOrderExam { id_work_order = lab.order, id_exam = lab.exam, id_estatus_exam = 1 })));
+        Assert.False(await factory.Call<IExamService, bool>(s => s.ReleaseExam(release, lab.user))); // the order waits for its other exam
+        Assert.Equal(6, (await Statuses(lab)).exam); // this exam is released all the same
     }
 
     [Fact]
@@ -197,7 +198,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal(95f, exam.analytes.Single().capture.number);
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IExamService, CaptureResultViewModel>(s => s.GetEditCaptura(new CaptureFromNimModel { nim = "C5299" })));
 
-        // the mobile capture: each exam of the order with the result analytes its result rows name, and the method of its app code
+        // the mobile capture: each exam of the order with its captured analytes, and the method of its app code
         var more = await Order("C5202") with { order = lab.order };
         await factory.Data(async db =>
         {
@@ -210,8 +211,6 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
             foreach (var l in new[] { lab, more })
             {
                 (await db.ExamMethods.FindAsync(l.exam_method))!.id_app_code_method = db.Row(new AppCodeMethod { id_method = l.method, is_active = true }).id_app_code_method;
-                (await db.Analytes.FindAsync(l.analyte))!.result = true;
-                (await db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == l.woe)).id_analyte = l.analyte;
             }
             return await db.SaveChangesAsync();
         });
@@ -263,7 +262,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var released = await Release(section);
         Assert.Equal((true, lab.woe), (released.release, released.list_id_work_order_exams.Single()));
         Assert.NotNull((await factory.Data(db => db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == lab.woe))).release_date);
-        Assert.Equal((6, 5), await Statuses(lab));
+        Assert.Equal((6, 6), await Statuses(lab));
 
         // repetition: every exam repeated sends the order back to received; one released exam left keeps it in capture
         async Task<int> Repeat(params int[] statuses) => await factory.Data(async db =>

@@ -2,6 +2,10 @@ using System.Drawing;
 using HtmlAgilityPack;
 using Kernel.Data;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Interfaces.Micro;
+using Kernel.Domain.DTO.Configuration.Micro.Quoter;
+using Kernel.Domain.DTO.Configuration.ResultCapture;
+using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures;
 using Kernel.Domain.DTO.Configuration.PrintResultCaptures.Chart;
 using Kernel.Domain.DTO.Configuration.Sticker;
@@ -10,6 +14,7 @@ using Newtonsoft.Json;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Configuration.Micro;
 using Kernel.Entities.Security;
+using Microsoft.EntityFrameworkCore;
 using MimeKit;
 using UglyToad.PdfPig;
 using Xunit;
@@ -22,14 +27,14 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
     public static async Task<WorkOrder> ReleasedOrder(KernelFactory factory, string nim) => await factory.Data(db =>
     {
         var user = db.Row(new User { name = "Ana", paternal_surname = "Valida", maternal_surname = "Res" });
-        if (!db.Status.Any(x => x.id_estatus == 4))
-            db.Row(new Status { id_estatus = 4, name = "Liberado" });
+        if (!db.Status.Any(x => x.id_estatus == 6))
+            db.Row(new Status { id_estatus = 6, name = "Liberado" });
         var patient = db.Row(new Patient { name = "Lucia", paternal_surname = "Perez", maternal_surname = "Gomez", birthday = new DateTime(1990, 5, 1), Gender = new Gender { name = "FEMENINO" } });
-        var order = db.Row(new WorkOrder { nim = nim, password = "P" + nim, id_patient = patient.id_patient, id_user = user.id_user, id_estatus_order = 4, created_at = DateTime.Now.AddDays(-1),
+        var order = db.Row(new WorkOrder { nim = nim, password = "P" + nim, id_patient = patient.id_patient, id_user = user.id_user, id_estatus_order = 6, created_at = DateTime.Now.AddDays(-1),
             branch = db.Row(new Branch { name = "Matriz Centro", address = "Av. Uno 1", code = nim[..2] }), IncomeType = new IncomeType { name = "PARTICULAR" } });
         db.Row(new WorkOrderDoctors { id_work_order = order.id_work_order, Doctor = new Doctor { name = "Dr. Ramon Soto" } });
         var exam = db.Row(new Exam { name = "QUIMICA SANGUINEA", abbreviation = "QS", Section = new Section { name = "QUIMICA" }, Specimen = new Specimen { name = "SUERO" } });
-        var woe = db.Row(new WorkOrderExam { id_work_order = order.id_work_order, id_exam = exam.id_exam, id_estatus_exam = 4, Price = new Price { price = 116 }, enable_tax = true });
+        var woe = db.Row(new WorkOrderExam { id_work_order = order.id_work_order, id_exam = exam.id_exam, id_estatus_exam = 6, Price = new Price { price = 116 }, enable_tax = true });
         var result = db.Row(new WorkOrderExamResult { id_exam = exam.id_exam, id_work_order_exam = woe.id_work_order_exam, release_date = DateTime.Now, id_user = user.id_user });
         var analyte = db.Row(new Analyte { id_exam = exam.id_exam, name = "Glucosa", unit = "mg/dL", print = true, required = true, id_type_analyte_alt = 2 });
         db.Row(new AnalyteNumber { id_analyte = analyte.id_analyte, integers = 3, decimals = 1 });
@@ -96,23 +101,38 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
     [Fact]
     public async Task MakeResultMicrobiology_prints_the_sample_and_its_isolated_bacterium()
     {
-        var order = await ReleasedOrder(factory, "M2001");
-        await factory.Data(db =>
+        // A micro order made by CreteMicro from a sampled quote; its count and a bacterium captured, validated and released.
+        var lab = await TrackingTests.Seed(factory, "MIC00002");
+        var (method, examMethod, analyte, type, bacterium, cash, price) = await factory.Data(db =>
         {
-            var o = db.WorkOrder.Single(x => x.id_work_order == order.id_work_order);
-            o.is_micro = true;
-            var woe = db.WorkOrderExam.Single(x => x.id_work_order == o.id_work_order);
-            woe.detail_sample = db.Row(new DetailSample { observations = "Muestra refrigerada",
-                QuoterTypeSample = new QuoterTypeSamples { folio = "F-77", Quoter = new Quoter { code = "COT-77" } } });
-            var result = db.WorkOrderExamResult.Single(x => x.id_work_order_exam == woe.id_work_order_exam);
-            db.Row(new WorkOrderExamAnalyte { id_work_order_exam_result = result.id_work_order_exam_result, text = "Abundante", id_user_validation = result.id_user,
-                Bacterium = new Bacterium { bacterium = "Escherichia coli", gram = "neg", Morphology = new Morphology { morphology = "bacilo" } } });
-            return db.SaveChangesAsync();
+            foreach (var id in new[] { 1, 2, 3, 4, 5, 6 })
+                if (!db.Status.Any(x => x.id_estatus == id))
+                    db.Row(new Status { id_estatus = id, name = "S" + id });
+            var method = db.Row(new Method { name = "Vaciado en placa", code = "VP" });
+            var examMethod = db.Row(new ExamMethod { id_exam = lab.Exam.id_exam, id_method = method.id_method, name = "Vaciado", code = "VP", firstOption = true, is_active = true });
+            var analyte = db.Row(new Analyte { id_exam = lab.Exam.id_exam, name = "Mesofilos aerobios", print = true, id_type_analyte_alt = 3, TypeAnalyte = new TypeAnalyte { name = "Numerico" }, AnalyteNumber = new AnalyteNumber { integers = 3, decimals = 1 } });
+            return Task.FromResult((method.id_method, examMethod.id_exam_method, analyte.id_analyte, db.Row(new TypeSamples { name = "AGUA", abbreviation = "AG" }).id_mic_type_sample,
+                db.Row(new Bacterium { bacterium = "Escherichia coli", gram = "neg", Morphology = new Morphology { morphology = "bacilo" } }).id_mic_bacterium,
+                db.Row(new PayMethod { name = "EFECTIVO" }).id_pay_method, db.Row(new Price { id_exam = lab.Exam.id_exam, price = 100 }).id_price));
         });
-        foreach (var make in new Func<IPrintResultService, Task<string>>[] { s => s.MakeResultMicrobiology("M2001"), s => s.MakeResultMicrobiologySanitary("M2001") })
+        var quote = await factory.Call<IQuoterDeterminationsService, QuoterReturn>(s => s.Create(new CreateQuoterModel { id_patient = lab.Order.id_patient, id_branch = lab.Order.id_branch, is_sampling = true, date_sample = "2025-03-10", observations = "pozo",
+            list_type_samples = [new ListTypeSamples { id = type, cant = 1, name_human = "ANA", list_determinations = [new() { id_exam = lab.Exam.id_exam, id_price = price, price = 100, price_discount = 100, list_nom = [] }] }] }, lab.User.id_user));
+        var form = await factory.Call<IQuoterDeterminationsService, DataSampling>(s => s.DetailQuoter(quote.code));
+        form.samples[0].not_collected = false;
+        await factory.Call<IQuoterDeterminationsService, DataSampling>(s => s.SaveQuoter(form));
+        Assert.Equal("OK", await factory.Call<IWorkOrderService, string>(s => s.CreteMicro(new CreateMicroModel { id_quoter = quote.id_quoter, id_branch = lab.Order.id_branch, listPayMethods = [new() { id_pay_method = cash, amount = 100 }] }, lab.User.id_user)));
+        var woe = await factory.Data(db => db.WorkOrderExam.Include(x => x.workOrder).SingleAsync(x => x.workOrder.is_micro));
+        await factory.Call<IExamService, List<ItemAnalyteCapture>>(s => s.SaveCapture(new SaveCapture { id_work_order = woe.id_work_order,
+            analytes_capture = [new() { id = analyte, capture = "120", id_exam = woe.id_exam, id_work_order_exam = woe.id_work_order_exam, id_type_analyte = 3, sub_id = "", id_exam_method_main = method, id_exam_method = examMethod, id_app_code_or_method_exam = examMethod }],
+            bacteriums_capture = [new() { id_bacterium = bacterium, id_work_order_exam = woe.id_work_order_exam, cantidad_texto = "Abundante", cantidad_unidades = "" }] }, lab.User.id_user));
+        var release = new ReleaseExam { id_work_order_exam = woe.id_work_order_exam, id_exam = woe.id_exam, id_analyte = analyte, sub_id = "" };
+        await factory.Call<IExamService>(s => s.ValidateAnalyte(release, lab.User.id_user));
+        await factory.Call<IBacteriumService>(s => s.ValidateBacterium(new ReleaseExam { id_work_order_exam = woe.id_work_order_exam, id_exam = woe.id_exam, id_analyte = bacterium }, lab.User.id_user));
+        await factory.Call<IExamService, bool>(s => s.ReleaseExam(release, lab.User.id_user));
+        foreach (var make in new Func<IPrintResultService, Task<string>>[] { s => s.MakeResultMicrobiology(woe.workOrder.nim), s => s.MakeResultMicrobiologySanitary(woe.workOrder.nim) })
         {
             var text = PdfText(Path.Combine("Storage", "Temp", await factory.Call(make)));
-            foreach (var expected in new[] { "COT-77", "Escherichia coli", "Abundante", "Glucosa", "120.5" })
+            foreach (var expected in new[] { quote.code, "Escherichia coli", "Abundante", "Mesofilos aerobios", "120.0" })
                 Assert.Contains(expected, text);
         }
     }
@@ -163,15 +183,7 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.NotNull(await factory.Data(db => Task.FromResult(db.WorkOrderExamResult.Single(x => x.WorkOrderExam.id_work_order == order.id_work_order).first_impresion)));
         Assert.Empty((await List(false, new() { new ListExamPrintView { id_exam = -1 } })).ListExams);
 
-        // Status 6 prints on a preview only.
-        await factory.Data(db =>
-        {
-            db.Row(new Status { id_estatus = 6, name = "Validado" });
-            db.WorkOrderExam.Single(x => x.id_work_order == order.id_work_order).id_estatus_exam = 6;
-            return db.SaveChangesAsync();
-        });
-        Assert.Single((await List(false)).ListExams);
-        Assert.Empty((await List(true)).ListExams);
+        Assert.Single((await List(true)).ListExams); // released (6, Release_status): printed as well as previewed
     }
 
     [Fact]
@@ -252,7 +264,7 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
             var file = Path.Combine("Storage", "Temp", await factory.Call(make) + ".pdf");
             Assert.Contains("http://127.0.0.1:5080/T52612130001/PT52612130001", PdfCodes(file));
             var text = PdfText(file);
-            foreach (var expected in new[] { "T52612130001", "Lucia Perez Gomez", "QUIMICA SANGUINEA", "$100.00" })
+            foreach (var expected in new[] { "T52612130001", "Lucia Perez Gomez", "QUIMICA SANGUINEA", "$100.00", "$16.00", "$116.00" })
                 Assert.Contains(expected, text);
         }
         foreach (var make in new Func<IPrintTicketService, Task<string>>[] { s => s.printStickers(order.id_work_order), s => s.printStickersWOUpdate(order.id_work_order) })
@@ -281,8 +293,12 @@ public class Ticket58Tests : IClassFixture<KernelFactory>
     public async Task The_58mm_ticket_holds_the_order()
     {
         var order = await PrintTests.ReleasedOrder(factory, "T62612130001");
-        var text = PrintTests.PdfText(Path.Combine("Storage", "Temp", await factory.Call<IPrintTicketService, string>(s => s.makeTicket(order.id_work_order)) + ".pdf"));
-        foreach (var expected in new[] { "T62612130001", "Lucia", "QUIMICA SANGUINEA" })
-            Assert.Contains(expected, text);
+        await factory.Data(db => Task.FromResult(db.Row(new WorkOrderPayments { id_work_order = order.id_work_order, amount = 200, fully_paid = true, PayMethod = new PayMethod { name = "EFECTIVO" } })));
+        foreach (var make in new Func<IPrintTicketService, Task<string>>[] { s => s.makeTicket(order.id_work_order), s => s.makeTicketWOUpdate(order.id_work_order) })
+        {
+            var text = PrintTests.PdfText(Path.Combine("Storage", "Temp", await factory.Call(make) + ".pdf"));
+            foreach (var expected in new[] { "T62612130001", "Lucia", "QUIMICA SANGUINEA", "A pagar: $116.00 Anticipo: $116.00 Saldo: $0.00" }) // paid 200 of 116
+                Assert.Contains(expected, text);
+        }
     }
 }

@@ -192,9 +192,9 @@ namespace Kernel.Domain.Services
 
             Branch branch = await _context.Branch.Where(a => a.name == workOrderLogs.branch).FirstOrDefaultAsync();
 
-            // ------ Area que obtiene todos los analitos, que solamente obtengan su "result".
+            // ------ Area que obtiene todos los analitos de los examenes; solo los capturados se muestran.
             List<Analyte> analytes = await _context.Analytes
-                .Where(a => workOrderExams.Select(a => a.id_exam).Contains(a.id_exam) && a.result == true)
+                .Where(a => workOrderExams.Select(a => a.id_exam).Contains(a.id_exam))
                 .ToListAsync();
 
             // ------ Area que obtiene todos los resultados.
@@ -232,10 +232,10 @@ namespace Kernel.Domain.Services
 
                 Exam exam = workOrderExam.exam;
 
-                // ------ Obtener todos los analitos del examen que solamente se tiene que mostrar el resultado del analito.
+                // ------ Obtener todos los analitos del examen.
                 List<Analyte> analytesFromExam = analytes.Where(a => a.id_exam == workOrderExam.id_exam).ToList();
 
-                // An exam with no result-flagged analytes adds no result capture, but it can still
+                // An exam with no analytes adds no result capture, but it can still
                 // add an imaging capture below.
                 bool existsAnalytes = analytesFromExam.Count > 0 ? true : false;
 
@@ -380,7 +380,7 @@ namespace Kernel.Domain.Services
                                 {
 
                                     workOrderExamResult = await _context.WorkOrderExamResult
-                                        .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte && !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
+                                        .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && (a.id_analyte == null || a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte) && !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                         .FirstOrDefaultAsync();
 
                                     // Without a free result row, no capture is built for this
@@ -449,7 +449,7 @@ namespace Kernel.Domain.Services
                                     // Ordering by id makes repeated passes take results in
                                     // ascending id order.
                                     workOrderExamResult = await _context.WorkOrderExamResult
-                                       .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte)
+                                       .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && (a.id_analyte == null || a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte))
                                        .Where(a => !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                        .OrderBy(a => a.id_work_order_exam_result)
                                        .FirstOrDefaultAsync();
@@ -686,7 +686,7 @@ namespace Kernel.Domain.Services
                             {
 
                                 workOrderExamResult = await _context.WorkOrderExamResult
-                                    .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte && !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
+                                    .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && (a.id_analyte == null || a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte) && !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                     .FirstOrDefaultAsync();
 
                                 if (workOrderExamResult != null)//microorganisms
@@ -746,7 +746,7 @@ namespace Kernel.Domain.Services
                                 // Non-microbiology analytes take the lowest-id untaken result.
                                 // Without one, the analyte gets no capture.
                                 workOrderExamResult = await _context.WorkOrderExamResult
-                                   .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte)
+                                   .Where(a => a.id_work_order_exam == workOrderExam.id_work_order_exam && (a.id_analyte == null || a.id_analyte == workOrderExamAnalyteFromAnalyte.id_analyte))
                                    .Where(a => !workOrderExamResults.Select(a => a.id_work_order_exam_result).Contains(a.id_work_order_exam_result))
                                    .OrderBy(a => a.id_work_order_exam_result)
                                    .FirstOrDefaultAsync();

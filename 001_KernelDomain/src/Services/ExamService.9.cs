@@ -87,9 +87,7 @@ namespace Kernel.Domain.Services
             else
             {
                 // Without partial results, one exam with no result row or no release date makes
-                // is_released false. id_status_exam keeps only the value set for the last exam
-                // iterated, e.g. exams [released, unreleased] give 2 but [unreleased, released]
-                // give 6.
+                // is_released false; the exam released here keeps status 6 either way.
                 foreach (var item in work_order.WorkOrderExams.ToList())
                 {
                     WorkOrderExamResult work_order_exam_results = await _context.WorkOrderExamResult
@@ -99,14 +97,12 @@ namespace Kernel.Domain.Services
                     if (work_order_exam_results == null)
                     {
                         is_released = false;
-                        id_status_exam = 2;
                     }
                     else
                     {
                         if (work_order_exam_results.release_date == null)
                         {
                             is_released = false;
-                            id_status_exam = 2;
                         }
                         else
                         {

@@ -1291,6 +1291,10 @@ namespace Kernel.Domain.Services
                     }
                 }
                 workOrder.test = listTestTicket;
+                workOrder.subtotal = listTestTicket.Sum(x => x.price);
+                workOrder.urgency = listTestTicket.Sum(x => x.urgent_price);
+                workOrder.discount = listTestTicket.Sum(x => x.discount);
+                workOrder.totalTax = listTestTicket.Sum(x => x.tax);
                 // Payment methods are listed only by name. Credit owed is not computed on this
                 // ticket.
                 var payMethods = await _context.WorkOrderPayments

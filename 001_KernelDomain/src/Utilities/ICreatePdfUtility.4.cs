@@ -379,9 +379,8 @@ namespace Kernel.Domain.Utilities
             // even; urgency is shown but not added. Example: subtotal 500, discount 50, tax 72.5
             // gives 522.5, printed as 522. Tax 73.5 would give 523.5, printed as 524.
             double total = Math.Round((model.subtotal - model.discount + model.totalTax));
-            // Balance is the rounded total minus the advance, with no further rounding. Example:
-            // 522 minus an advance of 200 gives 322; an advance above the total gives a negative
-            // balance.
+            // The advance is the rounded total minus the credit owed, which is the balance, as on
+            // the full ticket. Example: 522 with 200 owed on credit gives an advance of 322.
             double totalSpend = total - model.totalCredit;
 
 
@@ -461,7 +460,7 @@ namespace Kernel.Domain.Utilities
 
             // When id_company has a value, advance and balance always print a fixed "$ 0.00"
             // instead of the computed amounts.
-            celltitle = new PdfPCell(new iTextSharp.text.Paragraph(!model.id_company.HasValue ? paramPriceTotalCredit : "$ 0.00", fontPayment));
+            celltitle = new PdfPCell(new iTextSharp.text.Paragraph(!model.id_company.HasValue ? paramTotalSpend : "$ 0.00", fontPayment));
             celltitle.Border = 0;
             celltitle.HorizontalAlignment = Element.ALIGN_LEFT;
             headerTable.AddCell(celltitle);
@@ -471,7 +470,7 @@ namespace Kernel.Domain.Utilities
             celltitle.HorizontalAlignment = Element.ALIGN_LEFT;
             headerTable.AddCell(celltitle);
 
-            celltitle = new PdfPCell(new iTextSharp.text.Paragraph(!model.id_company.HasValue ? paramTotalSpend : "$ 0.00", fontPayment));
+            celltitle = new PdfPCell(new iTextSharp.text.Paragraph(!model.id_company.HasValue ? paramPriceTotalCredit : "$ 0.00", fontPayment));
             celltitle.Border = 0;
             celltitle.HorizontalAlignment = Element.ALIGN_LEFT;
             headerTable.AddCell(celltitle);
