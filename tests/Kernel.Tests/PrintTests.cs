@@ -83,8 +83,19 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var file = Path.Combine("Storage", "Temp", name);
         Assert.Contains("http://127.0.0.1:5080/consultar-resultados/R1001/PR1001", PdfCodes(file));
         var text = PdfText(file);
-        foreach (var expected in new[] { "Lucia Perez Gomez", "Dr. Ramon Soto", "QUIMICA SANGUINEA", "Glucosa", "120.5", "mg/dL", "70 - 100", "Hiperglucemia", "NOTA: en ayunas", "Referencia global de quimica" })
+        foreach (var expected in new[] { "Lucia Perez Gomez", "Dr. Ramon Soto", "QUIMICA SANGUINEA", "Glucosa", "120.5", "mg/dL", "70 - 100", "Hiperglucemia", "NOTA: en ayunas", "Referencia global de quimica", "Página 1 de 1" })
             Assert.Contains(expected, text);
+
+        // forty more values fill a second page: each page counts two
+        await factory.Data(db =>
+        {
+            var r = db.WorkOrderExamResult.Single(x => x.WorkOrderExam.id_work_order == order.id_work_order);
+            foreach (var i in Enumerable.Range(1, 40))
+                db.Row(new WorkOrderExamAnalyte { id_work_order_exam_result = r.id_work_order_exam_result, number = i, id_user_validation = r.id_user, Analyte = new Analyte { id_exam = r.id_exam, name = "Analito " + i, print = true } });
+            return Task.FromResult(r);
+        });
+        text = PdfText(Path.Combine("Storage", "Temp", await factory.Call<IPrintResultService, string>(s => s.MakeResult("R1001", 0))));
+        Assert.Equal(new[] { "Página 1 de 2", "Página 2 de 2" }, text.Split('\n').Select(p => p[p.IndexOf("Página")..][..13]));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 // Stands in for the iText 5 (iTextSharp 5.x) spellings the PDF code uses that iTextSharp.LGPLv2.Core spells
 // otherwise: Font.FontFamily.*, BaseColor.BLACK/LIGHT_GRAY, Chunk.NEXTPAGE, PageSize.LETTER,
 // PdfContentByte.SetRGBColorFill, PdfPTable.PaddingTop, PdfPCell.CalculatedHeight. Each hands on to the port.
+// PdfPageEventHelper keeps iText 5's page number in OnCloseDocument (the last page, the "Y" of "Página X de Y").
 // The extension blocks sit in the global namespace so that they resolve in every file whatever iTextSharp
 // namespaces it imports (some files name the types fully qualified and import only iTextSharp.text.pdf).
 using System.Runtime.CompilerServices;
@@ -57,6 +58,19 @@ public static class ITextSharp5Names
         {
             set => cell.FixedHeight = value;
         }
+    }
+}
+
+/// <summary>
+/// iText 5's PdfPageEventHelper, which the page events subclass: iText 5 closes a document with writer.PageNumber on the
+/// last page, while the port has already moved it one past when it calls OnCloseDocument, so it is set back first.
+/// </summary>
+public class PdfPageEventHelper : iTextSharp.text.pdf.PdfPageEventHelper, IPdfPageEvent
+{
+    void IPdfPageEvent.OnCloseDocument(PdfWriter writer, Document document)
+    {
+        document.PageCount = writer.PageNumber - 1;
+        OnCloseDocument(writer, document);
     }
 }
 
