@@ -66,13 +66,13 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
     {
         var (a, exam, branch, period) = await NewAgreement("CONV-1");
         var update = Update(a, 3, 5000, "CONV-1");
-        update.listAgreementTest.Add(new() { id_exam = exam.id_exam, listAgreementTestRanges = new() { new() { min = 1, max = 10, percentage = 15 } } });
+        update.listAgreementTest.Add(new() { id_exam = exam.id_exam, listAgreementTestRanges = new() { new() { min = 1, max = 10, percentage = 12 }, new() { min = 11, max = null, percentage = 15 } } });
         update.commercialBranchTreeView.Add(new() { id = a.id_commercial_line, children = new() { new() { id = branch.id_branch, state = 1 } } });
         await factory.Call<IAgreementService>(s => s.Update(update));
 
         var info = await Agreement(s => s.GetInformationAgreementById(a.id_agreement));
         var line = info.commercialBranchTreeView.Single(l => l.id == a.id_commercial_line);
-        Assert.Equal((5000m, 30, "RFCCONV-1", 1, 1), (info.credit_limit!.Value, info.payment_periodicity!.Value, info.rfc_company, line.state, line.children.Single(b => b.id == branch.id_branch).state));
+        Assert.Equal((5000m, 30, "RFCCONV-1", 1, 1, false), (info.credit_limit!.Value, info.payment_periodicity!.Value, info.rfc_company, line.state, line.children.Single(b => b.id == branch.id_branch).state, info.agreement_global));
         Assert.Equal("RAZON CONV-1", (await Agreement(s => s.GetInformationAgreement(a.id_agreement))).name_company);
 
         await factory.Call<IAgreementService>(s => s.UpdateCategoryLimitCreditAgreement(new() { id_company = a.id_company!.Value, id_agreement = a.id_agreement, category = 2, credit_limit = 8000, percentage_credit_limit = 50 }));
@@ -83,23 +83,27 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         Assert.Equal((400f, 8000f), (await Agreement(s => s.UpdateFromPeriod(a.id_agreement, 0))) is var p ? (p.used, p.limit) : default);
         Assert.Equal("CONV-1", (await Agreement(s => s.AgreementFind(a.id_agreement, false, 1, true))).contract_number);
 
-        // The exam's test: its range gives the company 15 %, its list price 250 stands as production price
+        // The exam's test: for one exam its range 1-10 gives the company 12 % (the open range comes after); its cost of today
+        // (not tomorrow's) stands as production price, with its profit of 10 % on that cost
         var found = await Agreement(s => s.GetInformationAgreementFromCompany(a.id_company!.Value, exam.id_exam, "Exam"));
-        Assert.Equal((a.id_agreement, 15f, false), (found.id_agreement, found.percentage, found.is_global));
+        Assert.Equal((a.id_agreement, 12f, false), (found.id_agreement, found.percentage, found.is_global));
+        await factory.Data(db => Task.FromResult(new object[] { db.Row(new ExamProductionCost { id_exam = exam.id_exam, cost = 120, from = DateTime.Today.AddDays(1) }),
+            db.Row(new ExamProductionCost { id_exam = exam.id_exam, cost = 100, from = DateTime.Today.AddDays(-1) }), db.Row(new ProfitTestPercentage { id_exam = exam.id_exam, percentage = 10 }) }));
         var test = Assert.Single((await Agreement(s => s.ListAgreementTest(a.id_agreement, "", new PaginationFilter(), branch.id_branch, a.id_commercial_line))).results);
-        Assert.Equal(("GLUCOSA CONV-1", 250m, 250m), (test.name, test.price, test.production_price));
+        Assert.Equal(("GLUCOSA CONV-1", 250m, 100m, 10m), (test.name, test.price, test.production_price, test.production_profit_price));
+        Assert.Equal(test.listAgreementTestRanges.Single(r => r.percentage == 12).id_agreement_test_range, found.id_agreement_test_range);
         var other = await factory.Data(db => Task.FromResult(db.Row(new Exam { code = "COL1", name = "COLESTEROL", id_section = exam.id_section })));
         await factory.Data(db => Task.FromResult(db.Row(new Price { id_exam = other.id_exam, price = 180, from = DateTime.Today, id_rate = db.Price.Single(x => x.id_exam == exam.id_exam).id_rate })));
         var priced = await Agreement(s => s.GetInformationExam(other.id_exam, branch.id_branch, a.id_commercial_line, a.id_company));
         Assert.Equal(("COL1", 180m, 180m), (priced.code, priced.price, priced.production_price));
 
         await factory.Call<IAgreementService>(s => s.UpdateStatus(new() { id_agreement = a.id_agreement, status = false, id_user_authorize = 7 }));
-        await factory.Call<IAgreementService>(s => s.DeleteTestRange(test.listAgreementTestRanges.Single().id_agreement_test_range));
+        await factory.Call<IAgreementService>(s => s.DeleteTestRange(found.id_agreement_test_range));
         await factory.Call<IAgreementService>(s => s.DeleteTest(test.id_agreement_test));
         Assert.Equal((false, 7, 0), await factory.Data(async db => (await db.Agreements.FindAsync(a.id_agreement)) is var x ? (x!.status, x.authorize_user, await db.AgreementTests.CountAsync(t => t.id_agreement == a.id_agreement)) : default));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IAgreementService>(s => s.DeleteTest(test.id_agreement_test)));
 
-        // A profile of the exam: its line price, its exams' prices as production price plus its profit %; refused once in an agreement
+        // A profile of the exam: its line price, its exams' costs as production price plus its profit %; refused once in an agreement
         var profile = await factory.Data(db =>
         {
             var p = db.Row(new Profile { code = "PC1", name = "PERFIL C1" });
@@ -109,7 +113,7 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
             return Task.FromResult(p.id_profile);
         });
         Task<ExamAgreementPriceViewModel> Profile() => Agreement(s => s.GetInformationProfile(profile, branch.id_branch, a.id_commercial_line, a.id_company));
-        Assert.Equal(("PC1", 230m, 250m, 25m), await Profile() is var pi ? (pi.code, pi.price, pi.production_price, pi.production_profit_price) : default);
+        Assert.Equal(("PC1", 230m, 100m, 10m), await Profile() is var pi ? (pi.code, pi.price, pi.production_price, pi.production_profit_price) : default);
         await factory.Data(db => Task.FromResult(db.Row(new AgreementTest { id_agreement = a.id_agreement, id_profile = profile })));
         Assert.Equal("El perfil PERFIL C1, ya existe en el convenio: CONV-1", (await Assert.ThrowsAsync<KernelConflictException>(Profile)).Message);
     }
@@ -133,6 +137,7 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         // The balance agreement counts its purchases against the sum of its period movements
         var detail = Assert.Single((await Agreement(s => s.ListAgreementsFromCompany(balance.id_company!.Value))).agreementViews);
         Assert.Equal((500f, 100f), (detail.used, detail.limit));
+        Assert.Equal((500f, 100f), await Agreement(s => s.UpdateFromPeriod(balance.id_agreement, 0, true)) is var st ? (st.used, st.limit) : default);
 
         // A contract number another agreement holds, an unknown agreement, another company's agreement
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IAgreementService>(s => s.Update(Update(balance, 2, 0, "CONV-EXP"))));
@@ -149,23 +154,32 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         var (a, _, _, first) = await NewAgreement("CONV-PAY", to: DateTime.Today.AddDays(-20));
         var last = await factory.Data(db => Task.FromResult(db.Row(new AgreementPeriod { id_agreement = a.id_agreement, from = DateTime.Today.AddDays(-19), to = DateTime.Today.AddDays(-1), payment_required = true })));
         await factory.Data(db => Task.FromResult(db.Row(new AgreementTransaction { id_agreement = a.id_agreement, id_agreement_period = last.id_agreement_period, amount = -1000, created_at = DateTime.Now })));
-        // The daily job reads the last period of every active agreement: only this one is active here
+        await factory.Data(db => Task.FromResult(db.Row(new AgreementPaymentPeriod { id_agreement_period = first.id_agreement_period, amount = 150, AgreementPayments = new() { amount = 150 } })));
+        await NewAgreement("CONV-PAY2", to: DateTime.Today.AddDays(-5));
+        // The daily job reads the last period of every active agreement: only this one is due here, beside one still open and one with no period yet
         await factory.Data(db => db.Agreements.Where(x => x.id_agreement != a.id_agreement).ExecuteUpdateAsync(u => u.SetProperty(x => x.status, false)));
+        await NewAgreement("CONV-OPEN");
+        var bare = await factory.Data(db => Task.FromResult(db.Row(new Agreement { contract_number = "CONV-BARE", Company = new Company { name = "EMPRESA BARE" }, id_financing_methods = 3,
+            credit_limit = 1000, status = true, validity = DateTime.Now.AddDays(30), id_use_cfdi = 1, Seller = new Seller { name = "VENDEDOR" } })));
+        Assert.Equal((0f, 1000f, 0), Assert.Single((await Agreement(s => s.ListAgreementsFromCompany(bare.id_company!.Value))).agreementViews) is var d ? (d.used, d.limit, d.listTransactions.Count) : default);
 
         var pending = Assert.Single(await Agreement(s => s.ListAgreementsPendingPay()));
         Assert.Equal(("EMPRESA CONV-PAY", -1000m, -1160m, "5550001"), (pending.corporate_reason, pending.amount, pending.amount_with_tax, pending.telephone));
         Assert.False((await factory.Data(db => db.Agreements.FindAsync(a.id_agreement).AsTask()))!.status);
         Assert.Contains((await Agreement(s => s.GetExpiredWallet())).Expired, w => w.idExpired == a.id_agreement);
 
-        // Both closed periods are due: 400 on the first (20 days ago), 1000 on the last (yesterday)
+        // Both closed periods are due: 400 less a payment of 150 on the first (20 days ago), 1000 on the last (yesterday)
         var due = (await Agreement(s => s.GetPagosPendientes())).Where(x => x.id_agreement == a.id_agreement).Select(x => x.amount).OrderBy(x => x);
-        Assert.Equal(new[] { -1000m, -400m }, due);
+        Assert.Equal(new[] { -1000m, -250m }, due);
         var chart = await Agreement(s => s.GetChartExpiredWallet(a.id_agreement));
-        Assert.Equal((1400m, 1400m), (chart.totalGlobal, chart.Series[0].data.Single()));
+        Assert.Equal((1250m, 1250m), (chart.totalGlobal, chart.Series[0].data.Single()));
         var pie = await Agreement(s => s.GetPieExpiredClient());
-        Assert.Equal(1400m, pie.Series[pie.Labels.IndexOf("EMPRESA CONV-PAY")]);
+        Assert.Equal(1250m, pie.Series[pie.Labels.IndexOf("EMPRESA CONV-PAY")]);
         var sales = await Agreement(s => s.GetMonthlySales());
         Assert.Equal((6, sales.Series[0].data.Sum()), (sales.Categories.Count, sales.salesGlobal));
+        // Sales count purchases (50 more), not top-ups
+        await factory.Data(db => Task.FromResult(new[] { (-50m, false), (2000m, true) }.Select(t => db.Row(new AgreementTransaction { id_agreement = a.id_agreement, id_agreement_period = last.id_agreement_period, amount = t.Item1, is_period_transaction = t.Item2, created_at = DateTime.Now })).ToList()));
+        Assert.Equal(sales.salesGlobal + 50, (await Agreement(s => s.GetMonthlySales())).salesGlobal);
     }
 
     [Fact]

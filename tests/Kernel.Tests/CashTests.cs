@@ -72,7 +72,8 @@ public class CashTests : IClassFixture<KernelFactory>
         Assert.Equal(480m, Assert.Single(await factory.Call<IWorkOrderService, List<ListHistoricGlobal>>(s => s.DetailCash(o.User.id_user, new GetListHistoric { type = "all" }))).amount_deposit);
         int global = await factory.Call<ICashFlowService, int>(s => s.CreateGlobal(new CreateViewModelGlobal { total_amount = 500, amount_deposit = 480, id_cash_flow = id }, o.User.id_user));
         Assert.Equal(id, (await factory.Data(db => db.GlobalCashFlow.FindAsync(global).AsTask()))!.id_cash_flow);
-        Assert.Equal(480m, Assert.Single((await factory.Call<IWorkOrderService, ListGlobalSearch>(s => s.DetailCashFlowGlobal(o.User.id_user))).ListHistoricGlobal).amount_deposit);
+        var record = Assert.Single((await factory.Call<IWorkOrderService, ListGlobalSearch>(s => s.DetailCashFlowGlobal(o.User.id_user))).ListHistoricGlobal);
+        Assert.Equal((480m, id), (record.amount_deposit, record.id_cash_flow));
         Assert.Contains(await factory.Call<IWorkOrderService, List<UsersViewModel>>(s => s.ListUser()), x => x.id_user == o.User.id_user);
 
         model.id_work_order_first = int.MaxValue;

@@ -62,10 +62,10 @@ namespace Kernel.Domain.Services
                         // Ranges are sorted by their max bound, so the range with the lowest max
                         // sets the discount. If the matched test has no ranges, First throws and
                         // the lookup fails instead of returning an empty result.
-                        var ranges_on_agreement = agreement_test_available.AgreementTestRanges.OrderBy(x => x.max);
+                        var ranges_on_agreement = agreement_test_available.AgreementTestRanges.OrderBy(x => x.max ?? int.MaxValue);
                         agreement_available.id_agreement = agreement.id_agreement;
                         agreement_available.contract_number = agreement.contract_number;
-                        agreement_available.id_agreement_test_range = ranges_on_agreement.First().id_agreement_test;
+                        agreement_available.id_agreement_test_range = ranges_on_agreement.First().id_agreement_test_ranges;
                         agreement_available.percentage = ranges_on_agreement.First().percentage;
                         agreement_available.is_global = false;
                         tagreementencontrado = true;
@@ -94,10 +94,10 @@ namespace Kernel.Domain.Services
                         }
                         if (agreement_test_available != null)
                         {
-                            var ranges_on_agreement = agreement_test_available.AgreementTestRanges.OrderBy(x => x.max);
+                            var ranges_on_agreement = agreement_test_available.AgreementTestRanges.OrderBy(x => x.max ?? int.MaxValue);
                             agreement_available.id_agreement = list_agreementsg.id_agreement;
                             agreement_available.contract_number = list_agreementsg.contract_number;
-                            agreement_available.id_agreement_test_range = ranges_on_agreement.First().id_agreement_test;
+                            agreement_available.id_agreement_test_range = ranges_on_agreement.First().id_agreement_test_ranges;
                             agreement_available.percentage = ranges_on_agreement.First().percentage;
                             agreement_available.is_global = true;
                         }
@@ -121,10 +121,10 @@ namespace Kernel.Domain.Services
                     }
                     if (agreement_test_available != null)
                     {
-                        var ranges_on_agreement = agreement_test_available.AgreementTestRanges.OrderBy(x => x.max);
+                        var ranges_on_agreement = agreement_test_available.AgreementTestRanges.OrderBy(x => x.max ?? int.MaxValue);
                         agreement_available.id_agreement = agreementg.id_agreement;
                         agreement_available.contract_number = agreementg.contract_number;
-                        agreement_available.id_agreement_test_range = ranges_on_agreement.First().id_agreement_test;
+                        agreement_available.id_agreement_test_range = ranges_on_agreement.First().id_agreement_test_ranges;
                         agreement_available.percentage = ranges_on_agreement.First().percentage;
                         agreement_available.is_global = true;
                     }

@@ -51,6 +51,8 @@ namespace Kernel.Domain.Services
                 .Where(x => x.id_agreement == item.id_agreement)
                 .OrderByDescending(x => x.id_agreement_period)
                 .FirstOrDefault();
+                // An agreement with no period yet has no movements to show.
+                var id_period = newAgreementPeriod?.id_agreement_period;
 
                 // The list keeps database order. The label numbers assigned below follow that
                 // order, starting at 1.
@@ -90,13 +92,13 @@ namespace Kernel.Domain.Services
                 {
                     consumption = _context.AgreementTransaction
                     .Where(x => x.id_agreement == item.id_agreement)
-                    .Where(x => x.id_agreement_period == newAgreementPeriod.id_agreement_period)
+                    .Where(x => x.id_agreement_period == id_period)
                     .Where(x => x.is_period_transaction == false)
                     .Sum(x => x.amount);
 
                     abonos = _context.AgreementTransaction
                     .Where(x => x.id_agreement == item.id_agreement)
-                    .Where(x => x.id_agreement_period == newAgreementPeriod.id_agreement_period)
+                    .Where(x => x.id_agreement_period == id_period)
                     .Where(x => x.is_period_transaction == true)
                     .Sum(x => x.amount);
 
@@ -112,7 +114,7 @@ namespace Kernel.Domain.Services
                     // when it is null.
                     consumption = _context.AgreementTransaction
                     .Where(x => x.id_agreement == item.id_agreement)
-                    .Where(x => x.id_agreement_period == newAgreementPeriod.id_agreement_period)
+                    .Where(x => x.id_agreement_period == id_period)
                     .Sum(x => x.amount);
 
                     limite = item.credit_limit.Value;
@@ -124,7 +126,7 @@ namespace Kernel.Domain.Services
                 List<TransactionAgreement> listTransactions = new List<TransactionAgreement>();
                 var transacciones = await _context.AgreementTransaction
                     .Where(x => x.id_agreement == item.id_agreement)
-                    .Where(x => x.id_agreement_period == newAgreementPeriod.id_agreement_period)
+                    .Where(x => x.id_agreement_period == id_period)
                     .Select(x => new AgreementTransactionViewModel
                     {
                         id_agreement_period = x.id_agreement_period,
@@ -146,7 +148,7 @@ namespace Kernel.Domain.Services
                 var transactionsPayments = await _context.AgreementPaymentPeriod.OrderBy(x => x.created_at)
                 .Include(x => x.AgreementPayments)
                 .ThenInclude(x => x.User)
-                .Where(x => x.id_agreement_period == newAgreementPeriod.id_agreement_period)
+                .Where(x => x.id_agreement_period == id_period)
                 .Select(x => new TransactionPaymentPeriods
                 {
                     id_agreement_payment = x.id_agreement_payment,
@@ -263,7 +265,7 @@ namespace Kernel.Domain.Services
 
                 string periodActF = "En curso";
 
-                if (newAgreementPeriod.to != null)
+                if (newAgreementPeriod?.to != null)
                 {
                     periodActF = newAgreementPeriod.to.Value.Date.ToString("d");
                 }
@@ -302,7 +304,7 @@ namespace Kernel.Domain.Services
                     status = item.status,
                     validity = item.validity.Date.ToString(),
                     alertValidity = alertValidity,//Alert on screen if is True
-                    from = newAgreementPeriod.from.Date.ToString("d"),
+                    from = newAgreementPeriod?.from.Date.ToString("d"),
                     to = periodActF,
                     used = (float)saldo,
                     limit = (float)limite,
@@ -369,12 +371,14 @@ namespace Kernel.Domain.Services
 
                         periodo_actual = (from x in _context.AgreementTransaction
                         where x.id_agreement_period == newAgreementPeriod[1].id_agreement_period
+                        where x.is_period_transaction == false
                         select x.amount).Sum();
                     }
                     else
                     {
                         periodo_actual = (from x in _context.AgreementTransaction
                         where x.id_agreement_period == newAgreementPeriod[0].id_agreement_period
+                        where x.is_period_transaction == false
                         select x.amount).Sum();
                     }
 
@@ -662,7 +666,10 @@ namespace Kernel.Domain.Services
             foreach (var agreement in lstOfAgreements)
             {
                 var lst_periods = _context.AgreementPeriod.Where(x => x.id_agreement == agreement.id_agreement).ToList();
-                var actual = lst_periods.Last();
+                // An agreement with no period yet has nothing to collect.
+                var actual = lst_periods.LastOrDefault();
+                if (actual == null)
+                    continue;
 
                 // Only the first agreement's period start day is kept. The reactivation check near
                 // the end compares today against that single day for all agreements.
@@ -672,15 +679,15 @@ namespace Kernel.Domain.Services
                 }
 
                 // This is the period end minus five days. For example, a "to" of the 20th gives a
-                // payment deadline of the 15th. "to" must have a value here.
-                var limite_pago5dias = actual.to.Value.AddDays(-1).AddDays(-4);
+                // payment deadline of the 15th. It is null while the period is open.
+                var limite_pago5dias = actual.to?.AddDays(-1).AddDays(-4);
 
                 var sumtotal = await _context.AgreementTransaction.Where(x => x.id_agreement_period == actual.id_agreement_period).Where(x => x.is_period_transaction == false).SumAsync(x => x.amount);
 
                 var grupo = "Grupo" + agreement.group_career;
                 // An agreement is selected only on the day after its current period ended. A job
                 // run on any other day skips it.
-                if (actual.to.Value.Date == DateTime.Today.AddDays(-1))
+                if (actual.to?.Date == DateTime.Today.AddDays(-1))
                 {
                     if(agreement.status)
                     {
@@ -701,7 +708,7 @@ namespace Kernel.Domain.Services
                             group_career = agreement.group_career,
                             name_group = grupo,
                             telephone = agreement.Company.phone_number,
-                            limit_date = limite_pago5dias.Date.ToString(),
+                            limit_date = limite_pago5dias.Value.Date.ToString(),
                             email_pay = agreement.payment_email
                         };
 

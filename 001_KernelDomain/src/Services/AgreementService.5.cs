@@ -53,10 +53,12 @@ namespace Kernel.Domain.Services
                 // Month is 1 to 12, so subtracting 1 gives the index into MonthNames.
                 categories.Add(MonthNames[fromMonth.Month-1]);
                 // Each month is matched on both month and year, so a window that crosses a year
-                // boundary does not mix in the same month from another year.
+                // boundary does not mix in the same month from another year. Top-ups (period
+                // transactions) are left out, and purchases, stored negative, show as positive sales.
                 value = _context.AgreementTransaction
                 .Where(a => a.created_at.Month == fromMonth.Month && a.created_at.Year == fromMonth.Year)
-                .Sum(a => a.amount);
+                .Where(a => a.is_period_transaction == false)
+                .Sum(a => a.amount) * -1;
                 data.Add(value);
                 // salesGlobal is the sum of the six monthly values, so it always equals the total
                 // of the series.
@@ -161,6 +163,10 @@ namespace Kernel.Domain.Services
                     }
                     
                 }
+                // Payments made on the period lower what is owed, as in ReportAgreementStatus.
+                decimal paymentsPeriod = _context.AgreementPaymentPeriod.Where(x => x.id_agreement_period == period.id_agreement_period).Sum(x => x.amount);
+                balance -= paymentsPeriod;
+                totalCompany -= paymentsPeriod;
 
                 // The last period flushes the company still in progress, which the change check
                 // alone would never emit. An empty result list produces no slices.

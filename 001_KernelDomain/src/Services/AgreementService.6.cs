@@ -88,15 +88,15 @@ namespace Kernel.Domain.Services
                         decimal percentage = 0;
                         // Production cost falls back to the list price when no cost row matches,
                         // so with no price found either, cost is zero.
-                        var examProductions = await _context.ExamProductionCosts.Where(x => x.id_exam == newTest.id_exam && (x.from >= DateTime.Now || (x.to == null || x.to >= DateTime.Now))).FirstOrDefaultAsync();
+                        var examProductions = await _context.ExamProductionCosts.Where(x => x.id_exam == newTest.id_exam && (x.from <= DateTime.Now && (x.to == null || x.to >= DateTime.Now))).FirstOrDefaultAsync();
                         cost = examProductions?.cost ?? newTest.price;
                         var productionUtility = await _context.ProfitTestPercentages.OrderByDescending(x => x.id_profit_test_percentage).Where(x => x.id_exam == newTest.id_exam).FirstOrDefaultAsync();
                         // The exam's own newest profit percentage wins. Without one, the newest
-                        // global percentage applies, and without either it is 0. With a price of
+                        // global percentage applies, and without either it is 0. With a cost of
                         // 200 and 15%, profit_price is 30.
                         percentage = productionUtility?.percentage ?? (await _context.ProfitPercentage.OrderByDescending(x => x.id_profit_percentage).FirstOrDefaultAsync())?.percentage ?? 0;
                         if (percentage > 0)
-                            profit_price = newTest.price * percentage / 100;
+                            profit_price = cost * percentage / 100;
 
                         newTest.production_price = cost;
                         newTest.production_profit_price = profit_price;

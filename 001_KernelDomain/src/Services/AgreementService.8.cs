@@ -30,6 +30,7 @@ namespace Kernel.Domain.Services
                 .Where(a => a.to != null)
                 .Where(a => a.payment_required == true)
                 .Where(a => a.payment_at == null)
+                .Where(a => a.id_agreement == IdAgreement)
                 .ToListAsync();
 
             // Each period costs one or two extra database queries below, run synchronously inside
@@ -47,6 +48,8 @@ namespace Kernel.Domain.Services
 
                 decimal leftAmount = 0;
                 decimal rightAmount = 0;
+                // Payments made on the period lower what is owed, as in ReportAgreementStatus.
+                decimal paymentsPeriod = _context.AgreementPaymentPeriod.Where(x => x.id_agreement_period == period.id_agreement_period).Sum(x => x.amount);
 
                 // Financing method names are compared exactly, so case and spacing must match the
                 // stored value.
@@ -69,7 +72,7 @@ namespace Kernel.Domain.Services
                     // Works out to 100 - percentage - leftAmount. For example, leftAmount -500 and
                     // percentage 20 give 100 - 20 + 500 = 580.
                     decimal TotalAmounbrutLesFees = percentage - rightAmount - 100;
-                    decimal TotalAmount = TotalAmounbrutLesFees * -1;
+                    decimal TotalAmount = TotalAmounbrutLesFees * -1 - paymentsPeriod;
                     // The global total takes this amount even when it is zero or negative, while
                     // the buckets below only take positive amounts, so the total can differ from
                     // the sum of the buckets.
@@ -141,7 +144,7 @@ namespace Kernel.Domain.Services
                     // The discard still reads .Value, so a null credit_limit throws
                     // InvalidOperationException and aborts the whole chart.
                     _ = period.Agreement.credit_limit.Value;
-                    rightAmount = leftAmount * -1;
+                    rightAmount = leftAmount * -1 - paymentsPeriod;
 
                     // Unlike the SALDO branch, every amount goes into a bucket here, including
                     // zero or negative ones.

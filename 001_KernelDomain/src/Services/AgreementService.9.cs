@@ -28,6 +28,8 @@ namespace Kernel.Domain.Services
             {
                 decimal pagado = default(decimal);
                 decimal debe = default(decimal);
+                // Payments made on the period lower what is owed, as in ReportAgreementStatus.
+                decimal abonado = this._context.AgreementPaymentPeriod.Where(x => x.id_agreement_period == periodo.id_agreement_period).Sum(x => x.amount);
                 if ((periodo.Agreement.FinancingMethods.name == "SALDO"))
                 {
                     // Payments are the period's transactions not flagged as period transactions;
@@ -39,7 +41,7 @@ namespace Kernel.Domain.Services
                     debe = (pagado * (decimal)(-1));
                     // The balance is charges plus payments minus a fixed 100; e.g. charges 500,
                     // payments -450 gives 500 - 450 - 100 = -50, which is listed.
-                    decimal saldo = ((cargosk - debe) - (decimal)(100));
+                    decimal saldo = ((cargosk - debe) - (decimal)(100)) + abonado;
                     Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay a = new Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay()
                     {
                         id_agreement = (int)periodo.id_agreement,
@@ -81,7 +83,7 @@ namespace Kernel.Domain.Services
                             payment_email = periodo.Agreement.payment_email,
                             payment_name = periodo.Agreement.payment_name,
                             payment_phone = periodo.Agreement.payment_phone,
-                            amount = -debe,
+                            amount = -debe + abonado,
                         };
                         System.DateTime? hasta = periodo.to;
                         b.expiration_date = hasta.Value.ToString("dd/MM/yyyy");

@@ -275,11 +275,10 @@ namespace Kernel.Domain.Services
                 rfc_company = companyBusinessName.rfc;
             }
 
-            // Finds a global agreement of the same company. The flag below is set from the loaded
-            // agreement, not from this result.
+            // Finds a global agreement of the same company; the flag below is set from this result.
             var companyGlobal = await _context.Agreements.Where(x => x.id_company == agreement.id_company && x.is_global == true).FirstOrDefaultAsync();
             var agreement_global = false;
-            if(agreement != null)
+            if(companyGlobal != null)
             {
                 agreement_global = true;
             }

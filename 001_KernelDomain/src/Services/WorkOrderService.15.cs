@@ -73,6 +73,7 @@ namespace Kernel.Domain.Services
                     total_amount = n.total_amount,
                     amount_deposit = n.amount_deposit,
                     fech = n.created_at.ToString(),
+                    id_cash_flow = n.id_cash_flow,
                 });
 
                 detal_nim_tracking.ListHistoricGlobal = listN;
