@@ -66,7 +66,7 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
     {
         var (a, exam, branch, period) = await NewAgreement("CONV-1");
         var update = Update(a, 3, 5000, "CONV-1");
-        update.listAgreementTest.Add(new() { id_exam = exam.id_exam, listAgreementTestRanges = new() { new() { min = 1, max = 10, percentage = 12 }, new() { min = 11, max = null, percentage = 15 } } });
+        update.listAgreementTest.Add(new() { id_exam = exam.id_exam, listAgreementTestRanges = new() { new() { min = 11, max = null, percentage = 15 }, new() { min = 1, max = 10, percentage = 12 } } });
         update.commercialBranchTreeView.Add(new() { id = a.id_commercial_line, children = new() { new() { id = branch.id_branch, state = 1 } } });
         await factory.Call<IAgreementService>(s => s.Update(update));
 

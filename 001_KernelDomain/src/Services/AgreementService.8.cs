@@ -33,7 +33,7 @@ namespace Kernel.Domain.Services
                 .Where(a => a.id_agreement == IdAgreement)
                 .ToListAsync();
 
-            // Each period costs one or two extra database queries below, run synchronously inside
+            // Each period costs two or three extra database queries below, run synchronously inside
             // this async method.
             foreach (var period in Periods)
             {
