@@ -66,28 +66,38 @@ public class CatalogTests : IClassFixture<KernelFactory>
     {
         var area = await Add(new Area { name = "AREA" });
         var specimen = await Add(new Specimen { name = "SUERO", abbreviation = "SU" });
+        var stool = await Add(new Specimen { name = "HECES", abbreviation = "ST" });
+        var urine = await Add(new Specimen { name = "ORINA", abbreviation = "OR" });
         await Catalog<IDepartamentService, Dep.DepartamentViewModel>(
-            s => s.Create(new Dep.DepartamentViewModel { name = "urgencias", id_area = area.id_area, specimens = new() { new() { value = specimen.id_specimen } } }),
+            s => s.Create(new Dep.DepartamentViewModel { name = "urgencias", id_area = area.id_area, specimens = new() { new() { value = stool.id_specimen }, new() { value = specimen.id_specimen } } }),
             s => s.List(), x => x.id_departament, x => x.name, "URGENCIAS",
-            (s, id) => s.Update(new Dep.DepartamentViewModel { id_departament = id, name = "consulta", id_area = area.id_area, use_consent = true, specimens = new() }),
+            (s, id) => s.Update(new Dep.DepartamentViewModel { id_departament = id, name = "consulta", id_area = area.id_area, use_consent = true, specimens = new() { new() { value = specimen.id_specimen }, new() { value = urine.id_specimen } } }),
             "CONSULTA", (s, id) => s.Delete(id));
+        // [ST, SU] updated to [SU, OR]: the kept SU link stays live beside OR.
+        var ids = new[] { stool.id_specimen, specimen.id_specimen, urine.id_specimen };
+        Assert.Equal(new[] { specimen.id_specimen, urine.id_specimen }, await factory.Data(db => Task.FromResult(db.DepartamentSpecimens.Where(x => x.deleted_at == null && ids.Contains(x.id_specimen)).Select(x => x.id_specimen).OrderBy(x => x).ToList())));
     }
 
     [Fact]
     public Task Materials() => Catalog<IMaterialService, MaterialViewModel>(
-        s => s.Create(new CreateMaterialViewModel { name = "tubo rojo", description = "tubo", abbreviation = "tr" }), s => s.List(), x => x.id_material, x => x.name, "TUBO ROJO",
-        (s, id) => s.Update(new MaterialViewModel { id_material = id, name = "tubo lila", description = "tubo", abbreviation = "tl" }), "TUBO LILA", (s, id) => s.Delete(id));
+        s => s.Create(new CreateMaterialViewModel { name = "tubo rojo", description = "tubo", abbreviation = "tr", habilitado = true }), s => s.List(), x => x.id_material, x => $"{x.name}/{x.description}/{x.abbreviation}/{x.habilitado}", "TUBO ROJO/TUBO/TR/True",
+        (s, id) => s.Update(new MaterialViewModel { id_material = id, name = "tubo lila", description = "tubo", abbreviation = "tl" }), "TUBO LILA/TUBO/TL/False", (s, id) => s.Delete(id));
 
     [Fact]
     public async Task PayMethods()
     {
-        // Both flags on (or off) list every method; one on lists the methods visible there.
+        // Both flags on (or off) list every method; one on lists the methods visible there. A created method is
+        // visible on both; an edit that keeps its own name passes, one onto another method's abbreviation conflicts.
         await Catalog<IPayMethodService, Pay.PayMethodViewModel>(
-            s => s.Create(new Pay.CreateViewModel { name = "efectivo", abbreviation = "ef" }), s => s.List(true, true), x => x.id_pay_method, x => x.name, "EFECTIVO",
-            (s, id) => s.Update(new Pay.UpdateViewModel { id_pay_method = id, name = "tarjeta", abbreviation = "tc" }), "TARJETA", (s, id) => s.Delete(id));
+            s => s.Create(new Pay.CreateViewModel { name = "monedero", abbreviation = "mn" }), s => s.List(), x => x.id_pay_method, x => x.name, "MONEDERO",
+            (s, id) => s.Update(new Pay.UpdateViewModel { id_pay_method = id, name = "cupon", abbreviation = "cp" }), "CUPON", (s, id) => s.Delete(id));
         await Add(new Kernel.Entities.Configuration.PayMethod { name = "VALE", abbreviation = "VA", visibility_invoice = true });
-        Assert.Empty(await factory.Call<IPayMethodService, List<Pay.PayMethodViewModel>>(s => s.List()));
-        Assert.Single(await factory.Call<IPayMethodService, List<Pay.PayMethodViewModel>>(s => s.List(false, true)));
+        Assert.DoesNotContain(await factory.Call<IPayMethodService, List<Pay.PayMethodViewModel>>(s => s.List()), x => x.name == "VALE");
+        Assert.Single(await factory.Call<IPayMethodService, List<Pay.PayMethodViewModel>>(s => s.List(false, true)), x => x.name == "VALE");
+        await factory.Call<IPayMethodService>(s => s.Create(new Pay.CreateViewModel { name = "puntos", abbreviation = "pt" }));
+        var points = Assert.Single(await factory.Call<IPayMethodService, List<Pay.PayMethodViewModel>>(s => s.List(false, true)), x => x.name == "PUNTOS");
+        await factory.Call<IPayMethodService>(s => s.Update(new Pay.UpdateViewModel { id_pay_method = points.id_pay_method, name = "puntos", abbreviation = "pu" }));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IPayMethodService>(s => s.Update(new Pay.UpdateViewModel { id_pay_method = points.id_pay_method, name = "puntos", abbreviation = "va" })));
     }
 
     [Fact]
@@ -101,9 +111,17 @@ public class CatalogTests : IClassFixture<KernelFactory>
     }
 
     [Fact]
-    public Task PrinterPoints() => Catalog<IPrinterPointService, Printer.PrinterPointViewModel>(
-        s => s.Create(new Printer.CreateViewModel { name = "Recepcion", username = "impresora1", password = "clave" }), s => s.List(), x => x.id_printer_point, x => x.name, "Recepcion",
-        (s, id) => s.Update(new Printer.UpdateViewModel { id_printer_point = id, name = "Toma", username = "impresora1", password = "otra" }), "Toma", (s, id) => s.Delete(id));
+    public async Task PrinterPoints()
+    {
+        // A change of only the login passes, and so does one of only the password; another point's login conflicts.
+        await Catalog<IPrinterPointService, Printer.PrinterPointViewModel>(
+            s => s.Create(new Printer.CreateViewModel { name = "Recepcion", username = "impresora1", password = "clave" }), s => s.List(), x => x.id_printer_point, x => x.name + "/" + x.username, "Recepcion/impresora1",
+            (s, id) => s.Update(new Printer.UpdateViewModel { id_printer_point = id, name = "Recepcion", username = "impresora2", password = "clave" }), "Recepcion/impresora2", (s, id) => s.Delete(id));
+        var first = await factory.Call<IPrinterPointService, Printer.PrinterPointViewModel>(s => s.Create(new Printer.CreateViewModel { name = "Toma", username = "impresora3", password = "clave" }));
+        var second = await factory.Call<IPrinterPointService, Printer.PrinterPointViewModel>(s => s.Create(new Printer.CreateViewModel { name = "Caja", username = "impresora4", password = "clave" }));
+        await factory.Call<IPrinterPointService>(s => s.Update(new Printer.UpdateViewModel { id_printer_point = first.id_printer_point, name = "Toma", username = "impresora3", password = "otra" }));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IPrinterPointService>(s => s.Update(new Printer.UpdateViewModel { id_printer_point = second.id_printer_point, name = "Caja 2", username = "Impresora3", password = "clave" })));
+    }
 
     [Fact]
     public Task Processes() => Catalog<IProcessService, ProcessModel>(
@@ -234,9 +252,16 @@ public class CatalogTests : IClassFixture<KernelFactory>
     }
 
     [Fact]
-    public Task TypePrecodedTexts() => Catalog<ITypePrecodedTextService, TypeText.TypePrecodedTextViewModel>(
-        s => s.Create(new TypeText.CreateViewModel { name = "comentario" }), s => s.List(), x => x.id_type_precoded_text, x => x.name, "comentario",
-        (s, id) => s.Update(new TypeText.UpdateViewModel { id_type_precoded_text = id, name = "nota" }), "nota", (s, id) => s.Delete(id));
+    public async Task TypePrecodedTexts()
+    {
+        await Catalog<ITypePrecodedTextService, TypeText.TypePrecodedTextViewModel>(
+            s => s.Create(new TypeText.CreateViewModel { name = "Morfologia" }), s => s.List(), x => x.id_type_precoded_text, x => x.name, "Morfologia",
+            (s, id) => s.Update(new TypeText.UpdateViewModel { id_type_precoded_text = id, name = "Nota" }), "Nota", (s, id) => s.Delete(id));
+        // A rename onto a stored name with capitals conflicts.
+        await Add(new TypePrecodedText { name = "Morfologia" });
+        var other = await Add(new TypePrecodedText { name = "Comentario" });
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<ITypePrecodedTextService>(s => s.Update(new TypeText.UpdateViewModel { id_type_precoded_text = other.id_type_precoded_text, name = "Morfologia" })));
+    }
 
     [Fact]
     public async Task TypeTransports()
@@ -247,10 +272,13 @@ public class CatalogTests : IClassFixture<KernelFactory>
         var type = await factory.Call<ITypeTransportService, TypeTr.TypeTransportViewModel>(s => s.Create(new TypeTr.CreateViewModel { name = "Congelado" }));
         await Add(new PreparationTypeTransport { id_type_transport = type.id_type_transport, name = "Hielo seco" });
         Assert.Equal("Hielo seco", Assert.Single(await factory.Call<ITypeTransportService, List<TypeTr.PreparationsTypeTransportViewModel>>(s => s.GetPreparations(type.id_type_transport))).name);
+        // A rename onto a stored name with capitals conflicts, as in Create.
+        await Add(new TypeTransport { name = "Ambiente" });
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<ITypeTransportService>(s => s.Update(new TypeTr.UpdateViewModel { id_type_transport = type.id_type_transport, name = "Ambiente" })));
     }
 
     [Fact]
     public Task Units() => Catalog<IUnitService, Un.UnitViewModel>(
-        s => s.Create(new Un.CreateViewModel { unit = "mg/dl", abbreviation = "mg" }), s => s.List(), x => x.id_unit, x => x.unit, "mg/dl",
+        s => s.Create(new Un.CreateViewModel { unit = "Gramos", abbreviation = "g" }), s => s.List(), x => x.id_unit, x => x.unit, "Gramos",
         (s, id) => s.Update(new Un.UpdateViewModel { id_unit = id, unit = "g/l", abbreviation = "g" }), "g/l", (s, id) => s.Delete(id));
 }

@@ -51,12 +51,13 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
     {
         var branch = await AddBranch("MACH");
         var section = await Add(new Section { name = "Hematology", abbreviation = "HEM" });
-        var model = await Add(new MachineModel { brand = "ACME", model = "X1", status = true });
+        var model = await Add(new MachineModel { brand = "ACME", model = "X1" });
         MachineDto.CreateViewModel create() => new() { id_machine_model = model.id_machine_model, id_branch = branch.id_branch, id_section = section.id_section, serial_number = "sn-1" };
 
         await factory.Call<IMachineService>(s => s.Create(create()));
         var machine = Assert.Single(await factory.Call<IMachineService, List<MachineDto.MachineViewModel>>(s => s.List()), m => m.id_branch == branch.id_branch);
-        Assert.Equal(("SN-1", "ACME / X1", "MACH", "Hematology"), (machine.serial_number, machine.name_machine_model, machine.name_branch, machine.name_section));
+        // Listed with its own status, whatever its model's.
+        Assert.Equal(("SN-1", "ACME / X1", "MACH", "Hematology", true), (machine.serial_number, machine.name_machine_model, machine.name_branch, machine.name_section, machine.status));
 
         // Same serial in another case, same model and branch: refused.
         var again = create(); again.serial_number = "Sn-1";
@@ -114,13 +115,20 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IMachineModelService>(s => s.Create(new ModelDto.CreateViewModel { brand = "Gamma", model = "G1" })));
         create.model = "g2"; create.status = "yes";
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IMachineModelService>(s => s.CreateAPI(create)));
+        // A model made by Create is listed, and Update reaches it by its own id, not another row.
+        await factory.Call<IMachineModelService>(s => s.Create(new ModelDto.CreateViewModel { brand = "sigma", model = "xs-500i" }));
+        Task<List<ModelDto.MachineModelViewModel>> models() => factory.Call<IMachineModelService, List<ModelDto.MachineModelViewModel>>(async s => (await s.List()).Where(m => m.brand is "GAMMA" or "SIGMA").ToList());
+        var web = Assert.Single(await models(), m => m.model == "XS-500I");
+        await factory.Call<IMachineModelService>(s => s.Update(new ModelDto.UpdateViewModel { id_machine_model = web.id_machine_model, brand = "sigma", model = "xs-600" }));
+        Assert.Equal(new[] { "G1", "XS-600" }, (await models()).Select(m => m.model).Order());
+        await Add(new Machine { id_machine_model = web.id_machine_model, id_branch = branch.id_branch, id_section = section.id_section, serial_number = "W" });
 
         for (var i = 0; i < 2; i++)
             await Add(new Machine { id_machine_model = model.id_machine_model, id_branch = branch.id_branch, id_section = section.id_section, serial_number = "S" + i });
         var row = Assert.Single(await factory.Call<IMachineModelService, List<ModelDto.MachineModelTableViewModel>>(s => s.ListTable()), r => r.id_machine_model == model.id_machine_model);
         Assert.Equal(("MMOD", 2), (row.name_branch, row.total_count));
         var byBranch = await factory.Call<IMachineModelService, List<ModelDto.GetMachineModelByCompanyModel>>(s => s.GetMachineModelByBranchModel(branch.id_branch));
-        Assert.Equal(new[] { "[ GAMMA ] G1", "[ GAMMA ] G1" }, byBranch.Select(x => x.name_machine_model));
+        Assert.Equal(new[] { "[ GAMMA ] G1", "[ SIGMA ] XS-600" }, byBranch.Select(x => x.name_machine_model));
 
         await factory.Call<IMachineModelService>(s => s.UpdateAPI(new ModelDto.UpdateViewModel { id_dalvetix_machine_model = 900, id_dalvetix_brand = 5, brand = "delta", model = "d1", status = "0" }));
         var api = Assert.Single(await factory.Call<IMachineModelService, List<ModelApi.MachineModelViewModelApi>>(s => s.ListApi()), m => m.id_dalvetix_machine_model == 900);
@@ -131,6 +139,8 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         Assert.True(await listed());
 
         await factory.Call<IMachineModelService>(s => s.DeleteAPI(900));
+        await factory.Call<IMachineModelService>(s => s.Delete(web.id_machine_model));
+        Assert.DoesNotContain(await models(), m => m.id_machine_model == web.id_machine_model);
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IMachineModelService>(s => s.DeleteAPI(900)));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IMachineModelService>(s => s.UpdateStatusAPI(new ModelApi.UpdateStatus { id_dalvetix_machine_model = 900, status = "1" })));
     }
@@ -362,7 +372,7 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         Assert.Empty(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListUseCfdiModel>>(s => s.ListUseCfdi(everyVersion.id_tax_regime, true)));
         Assert.Equal("Mensual", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListCfdiPeriodicity>>(s => s.ListCfdiPeriodicities())).name);
         Assert.Equal("Enero", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListCfdiMonth>>(s => s.ListMonths(monthly.id_periodicity))).name);
-        Assert.Equal("13", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListCfdiMonth>>(s => s.ListMonths(null))).code);
+        Assert.Equal(new[] { "01", "13" }, (await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListCfdiMonth>>(s => s.ListMonths(null))).Select(m => m.code).Where(c => c is "01" or "13").Order());
         Assert.Equal("Sustitucion", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListTypeRelationship>>(s => s.ListRelationships())).name);
     }
 

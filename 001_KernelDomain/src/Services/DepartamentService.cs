@@ -147,8 +147,8 @@ namespace Kernel.Domain.Services
                 //Guardamos los nuevos especimenes
                 foreach(var item in model.specimens)
                 {
-                    // This lookup does not filter on deleted_at, so any existing row for the pair,
-                    // retired or not, stops a new row from being added.
+                    // This lookup does not filter on deleted_at: an existing row for the pair, retired
+                    // just above or earlier, is made live again instead of adding a new row.
                     var dep_specimen = await _context.DepartamentSpecimens.Where(x => x.id_departament == departament.id_departament)
                                                                             .Where(x => x.id_specimen == item.value).FirstOrDefaultAsync();
                     if (dep_specimen == null)
@@ -159,6 +159,10 @@ namespace Kernel.Domain.Services
                             id_specimen = item.value
                         });
                         await _context.SaveChangesAsync();
+                    }
+                    else
+                    {
+                        dep_specimen.deleted_at = null;
                     }
                 }
             }

@@ -67,7 +67,8 @@ namespace Kernel.Domain.Services
 				{
 					id_brand = brand is not null ? brand.id_brand : null,
 					brand = model.brand.ToUpper(),
-					model = model.model.ToUpper()
+					model = model.model.ToUpper(),
+					status = true
 
 				};
 
@@ -88,9 +89,9 @@ namespace Kernel.Domain.Services
 		/// <returns></returns>
 		public async Task Delete(int id_machine_model)
 		{
-			// Delete and Update find the row by id_external, while the API methods find it by
+			// Delete and Update find the row by id_machine_model, while the API methods find it by
 			// id_dalvetix_machine_model; the two ids are not interchangeable.
-			var machine = await _context.MachineModel.Where(mm => mm.id_external == id_machine_model).FirstOrDefaultAsync();
+			var machine = await _context.MachineModel.Where(mm => mm.id_machine_model == id_machine_model).FirstOrDefaultAsync();
 
 			if (machine == null)
 			{
@@ -108,11 +109,11 @@ namespace Kernel.Domain.Services
 		/// <returns>Task</returns>
 		public async Task Update(Kernel.Domain.DTO.Configuration.MachineModel.UpdateViewModel model)
 		{
-			var machine = await _context.MachineModel.Where(mm => mm.id_external == model.id_external).FirstOrDefaultAsync();
+			var machine = await _context.MachineModel.Where(mm => mm.id_machine_model == model.id_machine_model).FirstOrDefaultAsync();
 
 			if (machine == null)
 			{
-				throw new KernelNotFoundException("No se ha seleccionado ningún equipo" + model.id_external);
+				throw new KernelNotFoundException("No se ha seleccionado ningún equipo" + model.id_machine_model);
 			}
 
 			// This duplicate check does not exclude the row being edited, so saving it with an
@@ -217,18 +218,16 @@ namespace Kernel.Domain.Services
 		/// <returns></returns>
 		public async Task<List<Kernel.Domain.DTO.Configuration.MachineModel.GetMachineModelByCompanyModel>> GetMachineModelByBranchModel(int id_branch)
 		{
-			// Each machine in the branch yields one entry, so a model with several machines there
-			// appears several times. Only enabled models are included.
+			// A model with several machines in the branch is given once. Only enabled models are included.
 			var v_machineModelBD = await _context.Machine
 				.Include(x => x.MachineModel)
 				.Where(x => x.id_branch == id_branch)
 				.Where(x => x.MachineModel.status == true)
-				.OrderBy(x => x.MachineModel.brand)
 				.Select(x => new Kernel.Domain.DTO.Configuration.MachineModel.GetMachineModelByCompanyModel
 				{
 					id_machine_model = x.MachineModel.id_machine_model,
 					name_machine_model = "[ " + x.MachineModel.brand + " ] " + x.MachineModel.model
-				}).ToListAsync();
+				}).Distinct().OrderBy(x => x.name_machine_model).ToListAsync();
 
 			return v_machineModelBD;
 		}

@@ -41,7 +41,8 @@ namespace Kernel.Domain.Services
                     id_machine_model = model.id_machine_model,
                     id_branch = model.id_branch,
                     id_section = model.id_section,
-                    serial_number = model.serial_number.ToUpper()
+                    serial_number = model.serial_number.ToUpper(),
+                    status_machine = true
 
                 };
                 _context.Machine.Add(machine);
@@ -74,8 +75,8 @@ namespace Kernel.Domain.Services
 
         public async Task<List<MachineViewModel>> List()
         {
-            // Only assignments whose model has status true are listed, ordered by branch name.
-            return await _context.Machine.Where(m => m.MachineModel.status == true).OrderBy(m => m.Branch.name)
+            // Every assignment is listed with its own status, ordered by branch name.
+            return await _context.Machine.OrderBy(m => m.Branch.name)
                 .Select(m => new MachineViewModel
                 {
                     id_machine = m.id_machine,
@@ -85,7 +86,7 @@ namespace Kernel.Domain.Services
                     serial_number = m.serial_number,
                     name_machine_model = m.MachineModel.brand + " / " + m.MachineModel.model,
                     name_branch = m.Branch.name,
-                    status = m.MachineModel.status,
+                    status = m.status_machine,
                     name_section = m.Section.name
 
                 }).ToListAsync();

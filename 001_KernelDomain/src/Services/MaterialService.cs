@@ -63,12 +63,13 @@ namespace Kernel.Domain.Services
 
         public async Task<List<MaterialViewModel>> List()
         {
-            // Only id and name are projected, so description, abbreviation and habilitado are not
-            // returned.
             return await _context.Materials.Select(s => new MaterialViewModel
             {
                 id_material = s.id_material,
-                name = s.name
+                name = s.name,
+                description = s.description,
+                abbreviation = s.abbreviation,
+                habilitado = s.habilitado
             }).ToListAsync();
         }
 

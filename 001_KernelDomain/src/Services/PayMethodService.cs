@@ -32,7 +32,9 @@ namespace Kernel.Domain.Services
                 var payMethod = new PayMethod()
                 {
                     name = model.name.ToUpper(),
-                    abbreviation = model.abbreviation.ToUpper()
+                    abbreviation = model.abbreviation.ToUpper(),
+                    visibility_work_order = true,
+                    visibility_invoice = true
                 };
                 _context.PayMethod.Add(payMethod);
                 await _context.SaveChangesAsync();
@@ -93,10 +95,10 @@ namespace Kernel.Domain.Services
         {
             var payMethod = await _context.PayMethod.Where(p => p.id_pay_method == model.id_pay_method).FirstOrDefaultAsync();
             // Matches on name or abbreviation, unlike Create, which needs both.
-            var validPayMethod = await _context.PayMethod.FirstOrDefaultAsync(p => p.name.ToUpper() == model.name.ToUpper() || p.abbreviation.ToUpper() == model.abbreviation.ToUpper());
+            var validPayMethod = await _context.PayMethod.FirstOrDefaultAsync(p => p.id_pay_method != model.id_pay_method && (p.name.ToUpper() == model.name.ToUpper() || p.abbreviation.ToUpper() == model.abbreviation.ToUpper()));
 
             // A match on a different id means the new values collide with another method.
-            if(validPayMethod != null && validPayMethod.id_pay_method != model.id_pay_method)
+            if(validPayMethod != null)
             {
                 throw new KernelConflictException("El método de pago ya existe.");
             }
@@ -106,23 +108,11 @@ namespace Kernel.Domain.Services
                 throw new KernelNotFoundException("No se seleccionó ningún método de pago.");
             }
 
-            // True whenever any row shares the name or abbreviation, including the row being
-            // edited, so reaching here means validPayMethod is that same row.
-            if (await _context.PayMethod.AnyAsync(p => p.name.ToUpper() == model.name.ToUpper() || p.abbreviation.ToUpper() == model.abbreviation.ToUpper()))
+            // Both values unchanged (ignoring case) is reported as "no change" rather than a
+            // duplicate; keeping only one of them is an edit.
+            if (await _context.PayMethod.AnyAsync(p => p.id_pay_method == model.id_pay_method && p.name.ToUpper() == model.name.ToUpper() && p.abbreviation.ToUpper() == model.abbreviation.ToUpper()))
             {
-                // Both values unchanged (ignoring case) is reported as "no change" rather than a
-                // duplicate.
-                if (validPayMethod.name.ToUpper() == model.name.ToUpper() && validPayMethod.abbreviation.ToUpper() == model.abbreviation.ToUpper())
-                {
-                    throw new KernelConflictException("No has realizado ningún cambio.");
-                }
-                else
-                {
-                    // Reached when only one of the two values matches the row itself, e.g.
-                    // renaming just the name of "CASH"/"EF" keeps abbreviation "EF", so this
-                    // branch throws.
-                    throw new KernelConflictException("Ya existe un metodo de pago con los datos que intentas registrar.");
-                }
+                throw new KernelConflictException("No has realizado ningún cambio.");
             }
             payMethod.name = model.name.ToUpper();
             payMethod.abbreviation = model.abbreviation.ToUpper();

@@ -86,12 +86,9 @@ namespace Kernel.Domain.Services
             // update rewrites both hash and salt.
             CreatePasswordHash(model.password, out byte[] passwordHash, out byte[] passwordSalt);
 
-            if (await _context.PrinterPoints.AnyAsync(x => x.username.ToLower() == printerPoint.username && model.name == printerPoint.name))
-            {
-                if (model.name == printerPoint.name && printerPoint.username == model.username && printerPoint.password_hash == passwordHash && printerPoint.password_salt == passwordSalt)
-                    throw new KernelConflictException("No has modificado ningún dato.");
-                else throw new KernelConflictException("Ya existe un punto de impresión para el usuario que deseas guardar.");
-            }
+            // The new login is compared, case-insensitively as in Create, with the other points only.
+            if (await _context.PrinterPoints.AnyAsync(x => x.id_printer_point != printerPoint.id_printer_point && x.username.ToLower() == model.username.ToLower()))
+                throw new KernelConflictException("Ya existe un punto de impresión para el usuario que deseas guardar.");
 
             // All four fields are overwritten, so callers must always send the password along with
             // the name and login.

@@ -28,9 +28,8 @@ namespace Kernel.Domain.Services
     public async Task<TypePrecodedTextViewModel> Create(CreateViewModel model)
     {
       string name = model.name.ToLower();
-      // The lowered input is compared to the stored name as is, so whether this catches "Urine"
-      // against "urine" depends on the database collation rather than on this code.
-      if (await _context.TypePrecodedTexts.AnyAsync(t => t.name == name))
+      // Both sides are lowered, so "Urine" and "urine" conflict.
+      if (await _context.TypePrecodedTexts.AnyAsync(t => t.name.ToLower() == name))
         throw new KernelConflictException();
       try
       {
@@ -61,9 +60,8 @@ namespace Kernel.Domain.Services
         throw new KernelNotFoundException();
 
       string name = model.name.ToLower();
-      // Same raw comparison as Create: a stored mixed-case name only matches the lowered input if
-      // the column collation ignores case.
-      var typePrecodedTextSearch = await _context.TypePrecodedTexts.FirstOrDefaultAsync(t => t.name == name);
+      // Same comparison as Create, both sides lowered.
+      var typePrecodedTextSearch = await _context.TypePrecodedTexts.FirstOrDefaultAsync(t => t.name.ToLower() == name);
 
       // Finding the same record is not a conflict, so saving an unchanged name passes.
       if (typePrecodedTextSearch != null && typePrecodedTextSearch.id_type_precoded_text != typePrecodedText.id_type_precoded_text)

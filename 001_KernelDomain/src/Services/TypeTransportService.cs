@@ -30,8 +30,8 @@ namespace Kernel.Domain.Services
     public async Task<TypeTransportViewModel> Create(CreateViewModel model)
     {
       string name = model.name.ToLower();
-      // Unlike Update, both sides are lowered here, so the create check ignores case independently
-      // of collation.
+      // Both sides are lowered, as in Update, so the check ignores case independently of
+      // collation.
       if (await _context.TypeTransports.AnyAsync(t => t.name.ToLower() == name))
         throw new KernelConflictException();
       try
@@ -65,9 +65,7 @@ namespace Kernel.Domain.Services
         throw new KernelNotFoundException();
 
       string name = model.name.ToLower();
-      // Only the input is lowered, so an existing name with capitals may slip past this check
-      // unless the collation ignores case, allowing a duplicate that Create would reject.
-      var typeTransportSearch = await _context.TypeTransports.FirstOrDefaultAsync(t => t.name == name);
+      var typeTransportSearch = await _context.TypeTransports.FirstOrDefaultAsync(t => t.name.ToLower() == name);
 
       if (typeTransportSearch != null && typeTransportSearch.id_type_transport != typeTransport.id_type_transport)
         throw new KernelConflictException();

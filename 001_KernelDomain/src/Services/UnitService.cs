@@ -40,13 +40,12 @@ namespace Kernel.Domain.Services
         /// <param name="model"></param>
         public async Task<ResultCreateUnitViewModel> Create(CreateViewModel model)
         {
-            // The name is lowercased only for the duplicate check; the stored value keeps the
-            // caller's casing, so a row saved with capitals matches here only if the database
-            // comparison ignores case.
+            // The name is lowercased only for the duplicate check, on both sides; the stored value
+            // keeps the caller's casing.
             var unitname = model.unit.ToLower();
             // This check and the insert below are separate round trips, so two concurrent creates
             // of the same name can both pass it.
-            var validatename = await _context.Units.AnyAsync(u => u.unit == unitname);
+            var validatename = await _context.Units.AnyAsync(u => u.unit.ToLower() == unitname);
             if (validatename == true)
             {
                 // A duplicate name is reported as a conflict before anything is added to the

@@ -97,9 +97,8 @@ public class CfdiCatalogsService : ICfdiCatalogsService
 
     public async Task<List<ListCfdiMonth>> ListMonths(int? id_periodicity = null)
     {
-        // Equality with a null id matches only months with no periodicity, so calling without an
-        // argument returns those months, not all months.
-        return await _context.CfdiMonth.Where(x => x.id_periodicity == id_periodicity).
+        // A null id gives every month, not only the months with no periodicity.
+        return await _context.CfdiMonth.Where(x => id_periodicity == null || x.id_periodicity == id_periodicity).
             Select(x => new ListCfdiMonth
             {
                 id_month = x.id_month,
