@@ -76,18 +76,50 @@ public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
         body.LoadHtml("<p>Su factura A100</p>");
         await factory.Call<IEmailService>(x => x.SendEmailReportInvoce("", "lucia@localhost", "Factura " + first.UUID, body.DocumentNode.ChildNodes, first.name_pdf_invoice!, first.name_xml_invoice!));
         Assert.Equal(new[] { first.name_pdf_invoice, first.name_xml_invoice }, PrintTests.Mail("Factura " + first.UUID).Attachments.Select(a => ((MimeKit.MimePart)a).FileName));
+
+        // Pre-invoices of two lines (patient, general public, company global) stamped with the second marked deleted:
+        // only the first is kept and stamped.
+        foreach (var (general, type, nim) in new[] { (false, "1", "F1002"), (true, "1", "F1003"), (false, "2", "F1004") })
+        {
+            var seed = await Order(factory, nim);
+            var model = Model(seed);
+            model.listInvoiceDetails.Add(Model(await Another(seed)).listInvoiceDetails.Single());
+            (model.is_general_public, model.year, model.type_invoice_company) = (general, 2026, type);
+            model.listInvoiceDetails.ForEach(x => x.type_invoice_company = type);
+            model.id_invoice = (await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(model, true))).id_invoice;
+            var ids = await factory.Data(db => db.InvoiceDetails.Where(x => x.id_invoice == model.id_invoice).OrderBy(x => x.id_invoice_detail).Select(x => (int?)x.id_invoice_detail).ToListAsync());
+            (model.listInvoiceDetails[0].id_invoice_detail, model.listInvoiceDetails[1].id_invoice_detail, model.listInvoiceDetails[1].is_deleted) = (ids[0], ids[1], true);
+            await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(model));
+            var kept = await factory.Data(db => db.InvoiceDetails.Include(x => x.Invoices).SingleAsync(x => x.id_invoice == model.id_invoice));
+            Assert.Equal((ids[0], true), (kept.id_invoice_detail, File.ReadAllText(Stored(kept.Invoices!.name_xml_invoice!)).Contains("Total=\"116.00\"")));
+        }
     }
 
     [Fact]
     public async Task Work_orders_to_invoice_are_found_by_patient_and_priced_net_of_tax()
     {
         var s = await Order(factory, "F5001");
+        var company = await factory.Data(db =>
+        {
+            var wop = db.Row(new WorkOrderProfile { id_work_order = s.order, profile = new Profile { code = "PL", name = "LIPIDOS" }, ProfilePrice = new ProfilePrices { price = 348 } });
+            foreach (var code in new[] { "COL", "TRI" })
+                db.Row(new WorkOrderExam { id_work_order = s.order, id_work_order_profile = wop.id_work_order_profile, enable_tax = true, exam = new Exam { code = code, name = code } });
+            db.WorkOrder.Single(x => x.id_work_order == s.order).id_company = db.Row(new Company { code = "F5C", name = "Empresa" }).id_company;
+            db.SaveChanges();
+            return Task.FromResult(db.WorkOrder.Single(x => x.id_work_order == s.order).id_company!.Value);
+        });
         var found = await factory.Call<IInvoicesService, List<ListFilterWorkOrders>>(x => x.GetFilterWorkOrders("lucia perez"));
         Assert.Contains(found, x => x.id_component == s.order && x.component.StartsWith("F5001 / LUCIA Perez Gomez"));
 
         var today = DateTime.Today.ToString("yyyy-MM-dd");
-        var line = Assert.Single(await factory.Call<IInvoicesService, List<ListDetailWorkOrder>>(x => x.GetDetailOrdersForGlobal(s.coin, 0, today, today, s.order, "ADMISION", false)));
-        Assert.Equal((100m, 16m, 0m, "QS QUIMICA", "E48", "F5001"), (line.price, line.price_tax, line.retention, line.name, line.code_unit, line.nim));
+        // The one order, then the company's orders of the day; a profile is one line.
+        foreach (var (id_company, id_work_order) in new[] { (0, s.order), (company, 0) })
+        {
+            var lines = await factory.Call<IInvoicesService, List<ListDetailWorkOrder>>(x => x.GetDetailOrdersForGlobal(s.coin, id_company, today, today, id_work_order, "ADMISION", true));
+            var line = lines.Single(x => x.id_work_order_profile == null);
+            Assert.Equal((100m, 16m, 0m, "QS QUIMICA", "E48", "F5001"), (line.price, line.price_tax, line.retention, line.name, line.code_unit, line.nim));
+            Assert.Equal(("PL LIPIDOS", 300m, 48m), lines.Where(x => x.id_work_order_profile != null).Select(x => (x.name, x.price, x.price_tax)).Single());
+        }
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IInvoicesService, List<ListDetailWorkOrder>>(x => x.GetDetailOrdersForGlobal(-1, 0, today, today, s.order, "", false)));
     }
 
@@ -116,6 +148,16 @@ public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal(("1", "LUCIA PEREZ GOMEZ", "FISICA", "MORAL"), (header.filter_type_billing, header.name_receptor, header.type_person, header.type_person_issuing));
         Assert.Equal(("QUIMICA", "Lucia Perez Gomez", 100m), (header.invoiceBodyDetails.Single().name_exam, header.invoiceBodyDetails.Single().name_patient, header.invoiceBodyDetails.Single().price));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IInvoicesService, InvoiceHeaderViewModel>(x => x.GetInvoiceById(stamped.id_invoice)));
+
+        // A company's credit invoice with 1.25 % withholding: 353.81 + 56.61 - 4.42 = 406.00 is what is pending.
+        var credit = Model(await Another(s));
+        var company = await factory.Data(db => Task.FromResult(db.Row(new Company { code = "FCR", name = "Credito" }).id_company));
+        (credit.id_patient, credit.id_company, credit.type_person_receptor, credit.name_pay_method) = (null, company, true, "PPD");
+        (credit.listInvoiceDetails[0].price, credit.listInvoiceDetails[0].price_tax) = (353.81m, 56.61m);
+        var withheld = (await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(credit))).id_invoice;
+        Assert.Equal(406.0, (await factory.Call<IInvoicesService, List<ListInvoices>>(x => x.FilterInvoices("P", company))).Single().total);
+        var due = await factory.Call<IInvoicesService, ListFilterInvoices>(x => x.GetDetailInvoice(withheld));
+        Assert.Equal((406.0, 406m), (due.total, due.payment_amount));
     }
 
     [Fact]
@@ -150,6 +192,25 @@ public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
         await Cancel("02");
         var cancelled = await factory.Data(db => db.Invoice.SingleAsync(x => x.id_invoice == stamped.id_invoice));
         Assert.Equal((2, stamped.id_user, code02), (cancelled.status_invoice, cancelled.id_user_cancellation, cancelled.id_cfdi_cancellation));
+    }
+
+    [Fact]
+    public async Task A_credit_note_is_stored_net_of_tax_and_its_preview_stamps()
+    {
+        var seed = await Order(factory, "F9001");
+        var stamped = await Stamp(seed);
+        await factory.Data(db => Task.FromResult(db.Row(new InvoiceSettings { id_branch = seed.branch, serie = "NC", initial_folio = 1, TypeDocument = new TypeDocument { code = "E", name = "Egreso" } })));
+        var note = Model(seed);
+        note.type_document = "E";
+        note.ListInvoicesEgreesses = [new() { uuid = stamped.UUID, discount = 58m, productCode = "84111506", unitCode = "E48", concept = "Descuento" }];
+        var created = (await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(note))).id_invoice;
+        note.id_invoice = (await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(note, true))).id_invoice;
+        await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(note));
+
+        Assert.Equal(1, (await factory.Data(db => db.Invoice.SingleAsync(x => x.id_invoice == note.id_invoice))).status_invoice);
+        var related = await factory.Data(db => db.InvoiceReleated.Where(x => x.id_invoice == created || x.id_invoice == note.id_invoice).ToListAsync());
+        Assert.Equal(new int?[] { created, note.id_invoice }, related.Select(x => (int?)x.id_invoice).Distinct().Order());
+        Assert.All(related, r => Assert.Equal((stamped.id_invoice, 58m, 50m, 8m), (r.id_invoice_relationship, r.total, r.subtotal, r.total_tax)));
     }
 
     [Fact]

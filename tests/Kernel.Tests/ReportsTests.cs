@@ -25,6 +25,8 @@ public class ReportsTests(KernelFactory factory) : IClassFixture<KernelFactory>
             db.Row(new ExamProductionCost { id_exam = exam.id_exam, cost = 50, from = new DateTime(2026, 2, 1), to = new DateTime(2026, 3, 1) });
             db.Row(new ExamProductionCost { id_exam = exam.id_exam, cost = 40, from = new DateTime(2025, 12, 1) });
             db.Row(new Price { id_exam = exam.id_exam, price = 120, from = new DateTime(2026, 2, 1) });
+            db.Row(new ExamProductionCost { id_exam = exam.id_exam, cost = 60, from = new DateTime(2026, 8, 1) }); // open, starts after the range
+            db.Row(new Price { id_exam = exam.id_exam, price = 130, from = new DateTime(2026, 8, 1) });
             db.Row(new ProfilePrices { id_profile = profile.id_profile, price = 300, created_at = new DateTime(2026, 2, 10) });
             var day = new DateTime(2026, 2, 15);
             foreach (var id in new[] { exam.id_exam, exam.id_exam, other.id_exam })

@@ -113,9 +113,9 @@ namespace Kernel.Domain.Services
 
                 // Each pass replaces conceptDetail, so only the concept built from the last item
                 // is kept. Its prices come from priceGlobal and description_global, while the tax
-                // nodes after the loop use the sums over every item. The Any check above
+                // nodes after the loop use the sums over every undeleted item. The Any check above
                 // guarantees at least one item, so conceptDetail is never the empty instance.
-                foreach (ListInvoiceDetails invoice in model.listInvoiceDetails)
+                foreach (ListInvoiceDetails invoice in model.listInvoiceDetails.Where(x => !x.is_deleted))
                 {
                     double priceTotalDetail = ((double)invoice.price + (double)invoice.price_urgent);
                     double _priceRetentionsDetail = 0;
@@ -272,7 +272,7 @@ namespace Kernel.Domain.Services
             }
             else
             {
-                foreach (ListInvoiceDetails invoice in model.listInvoiceDetails)
+                foreach (ListInvoiceDetails invoice in model.listInvoiceDetails.Where(x => !x.is_deleted))
                 {
                     ConceptsTaxes invoiceConceptTaxes = new ConceptsTaxes();
                     List<TransfersTaxes> invoiceConceptTransfersTaxes = new List<TransfersTaxes>();

@@ -67,7 +67,7 @@ namespace Kernel.Domain.Services
             double totalTax = 0.0;
             double totalDiscount = 0.0;
 
-            foreach (var item in model.listInvoiceDetails)
+            foreach (var item in model.listInvoiceDetails.Where(x => !x.is_deleted))
             {
                 ConceptsTaxes invoiceCsConceptsTaxes = new ConceptsTaxes();
                 List<TransfersTaxes> invoiceCsTransfersTaxes = new List<TransfersTaxes>();

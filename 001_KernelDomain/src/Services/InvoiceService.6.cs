@@ -326,7 +326,7 @@ namespace Kernel.Domain.Services
                             _releated = new InvoiceReleated
                             {
                                 id_invoice = (int)_invoice.id_invoice,
-                                id_invoice_releated = id,
+                                id_invoice_relationship = id,
                                 UUID_releated = _egreess.uuid,
                                 total = _total,
                                 subtotal = _subtotal,
@@ -565,12 +565,12 @@ namespace Kernel.Domain.Services
                             id = _IdledInvoice.id_invoice;
                             
                             decimal _total = _egreess.discount;
-                            // On creation, tax is taken as 16% of the amount, truncated to two
-                            // decimals, and net is the remainder. For example, 10.00 gives tax
-                            // 1.60 and net 8.40, and 116.00 gives tax 18.56 and net 97.44. This
-                            // differs from the edit branch, which divides by 1.16 instead.
-                            decimal _total_tax = Math.Truncate((_egreess.discount * 0.16m) * 100) / 100;
-                            decimal _subtotal = Math.Truncate((_total - _total_tax) * 100) / 100;
+                            // As in the edit branch, the amount is treated as tax-inclusive at
+                            // 16%: net is the amount divided by 1.16 and tax the remainder, both
+                            // truncated to two decimals. For example, 58.00 gives net 50.00 and
+                            // tax 8.00.
+                            decimal _subtotal = Math.Truncate((_egreess.discount / 1.16m) * 100) / 100;
+                            decimal _total_tax = Math.Truncate((_total - _subtotal) * 100) / 100;
 
                             InvoiceReleated _releated = null;
 

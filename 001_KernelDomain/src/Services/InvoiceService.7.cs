@@ -87,7 +87,7 @@ namespace Kernel.Domain.Services
                         int? id_profile_curve_price = null;
 
                         //validar que el examen no exista ya en la relaci??n a facturar
-                        if (!array.Any(x => x.id_work_order_exam == _test.id_work_order_exam))
+                        if (!array.Any(x => _test.id_work_order_profile != null ? x.id_work_order_profile == _test.id_work_order_profile : x.id_work_order_exam == _test.id_work_order_exam))
                         {
                             //datos de cada examen
                             string name = "";
@@ -327,7 +327,7 @@ namespace Kernel.Domain.Services
                     int? id_profile_curve_price = null;
 
                     //validar que el examen no exista ya en la relaci??n a facturar
-                    if (!array.Any(x => x.id_work_order_exam == _test.id_work_order_exam))
+                    if (!array.Any(x => _test.id_work_order_profile != null ? x.id_work_order_profile == _test.id_work_order_profile : x.id_work_order_exam == _test.id_work_order_exam))
                     {
                         //datos de cada examen
                         string name = "";

@@ -52,7 +52,7 @@ namespace Kernel.Domain.Services
                 decimal _total_taxes = 0;
                 // The total is a double while subtotal and taxes stay decimal. Each is summed over
                 // the invoice's detail lines, and an invoice with no lines gives 0.
-                total = (double)item.InvoiceDetails.Sum(x => (x.price + x.price_urgent + x.price_tax));
+                total = (double)item.InvoiceDetails.Sum(x => (x.price + x.price_urgent + x.price_tax - x.price_retentions));
                 _subtotal = item.InvoiceDetails.Sum(x => (x.price + x.price_urgent));
                 _total_taxes = item.InvoiceDetails.Sum(x => x.price_tax);
 
@@ -89,7 +89,7 @@ namespace Kernel.Domain.Services
         double _subtotal = 0;
         double _total_taxes = 0;
 
-        _total = (double)_detailInvoice.InvoiceDetails.Sum(x => (x.price + x.price_urgent + x.price_tax));
+        _total = (double)_detailInvoice.InvoiceDetails.Sum(x => (x.price + x.price_urgent + x.price_tax - x.price_retentions));
         _subtotal = (double)_detailInvoice.InvoiceDetails.Sum(x => (x.price + x.price_urgent));
         _total_taxes = (double)_detailInvoice.InvoiceDetails.Sum(x => x.price_tax);
 

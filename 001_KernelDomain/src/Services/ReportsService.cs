@@ -40,10 +40,10 @@ namespace Kernel.Domain.Services
         {
             List<ApexChartSerieViewModel<ApexChartSerieNodeViewModel>> response = new List<ApexChartSerieViewModel<ApexChartSerieNodeViewModel>>();
 
-            // Keeps cost periods that start on or after the from day and either end on or before
-            // the to day or are still open (to == null). A period that started before from is
-            // dropped even if it overlaps the range.
-            List<ExamProductionCost> examProductionCosts = await _context.ExamProductionCosts.Where(epc => epc.id_exam == IdExam).Where(epc => epc.from.Date >= Convert.ToDateTime(from).Date).
+            // Keeps cost periods that start between the from and to days and either end on or
+            // before the to day or are still open (to == null). A period that started before from
+            // is dropped even if it overlaps the range.
+            List<ExamProductionCost> examProductionCosts = await _context.ExamProductionCosts.Where(epc => epc.id_exam == IdExam).Where(epc => epc.from.Date >= Convert.ToDateTime(from).Date && epc.from.Date <= Convert.ToDateTime(to).Date).
                 Where(epc => (epc.to.Value.Date <= Convert.ToDateTime(to).Date || epc.to == null)).ToListAsync();
 
 
@@ -65,7 +65,7 @@ namespace Kernel.Domain.Services
 
             // Uses the same window rule as the cost query above, so both series cover matching
             // periods.
-            List<Price> prices = await _context.Price.Where(p => p.id_exam == IdExam).Where(p => p.from.Date >= Convert.ToDateTime(from).Date).
+            List<Price> prices = await _context.Price.Where(p => p.id_exam == IdExam).Where(p => p.from.Date >= Convert.ToDateTime(from).Date && p.from.Date <= Convert.ToDateTime(to).Date).
                 Where(p => (p.to.Value.Date <= Convert.ToDateTime(to).Date || p.to == null)).ToListAsync();
 
             List<ApexChartSerieNodeViewModel> listaTerminosP = new List<ApexChartSerieNodeViewModel>();
