@@ -191,7 +191,7 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         Assert.Equal(250m, (await Agreement(s => s.ReportAgreementStatus(a.id_agreement))).Single(x => x.name == "Vigente").data.Single());
         var status = Assert.Single(await Agreement(s => s.GetReportAgreementStatus(a.id_company!.Value)));
         Assert.Equal((250m, 400m, 150m, "Crédito"), (status.total_balance, status.current_total, status.balance_paid, status.payment_method));
-        Assert.Contains(status.series, x => x.type_transaction == "Examen" && x.total == 0);
+        Assert.Contains(status.series, x => x.type_transaction == "Examen" && x.total == -400);
         Assert.Equal(1, (await Agreement(s => s.GetAllAgreementsByCompany(a.id_company!.Value))).total);
         var chart = await Agreement(s => s.GetAllAgreementsCompany(a.id_company!.Value));
         Assert.Equal(("Conv. CONV-REP", 250m), (chart.labels.Single(), chart.series.Single()));

@@ -332,8 +332,6 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         await Add(new CompanyTurn { code = "2", name = "Retail" });
         await Add(new CompanyTurn { code = "1", name = "Health" });
         await Add(new FinancingMethods { name = "SALDO" });
-        await Add(new UseCfdi { code = "S01", description = "Sin efectos", natural_person = true });
-        await Add(new UseCfdi { code = "G03", description = "Gastos", moral_person = true });
         var additional = await Add(new Additional { code = "AD", name = "Delivery", price = 50 });
         await Add(new WorkOrderPriority { name = "Normal", priority = 1 });
         await Add(new WorkOrderPriority { name = "Urgent", priority = 9 });
@@ -365,9 +363,9 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         await Add(new TypeRelationship { code = "04", name = "Sustitucion" });
 
         Assert.Equal("FACTURA", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListTypeDocument>>(s => s.ListTypeDocuments()), d => d.id_type_document == document.id_type_document).name);
-        Assert.Equal(("MXN", "PESO"), (await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListCoins>>(s => s.ListCoins())).Select(c => (c.code, c.name)).Single());
-        Assert.Equal(new[] { "601", "605" }, (await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.TaxRegimeViewModel>>(s => s.ListTaxRegime("4.0"))).Select(t => t.code).OrderBy(c => c));
-        Assert.Equal("605", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.TaxRegimeViewModel>>(s => s.ListTaxRegime("4.0", true))).code);
+        Assert.Equal(("MXN", "PESO"), (await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListCoins>>(s => s.ListCoins())).Select(c => (c.code, c.name)).Single(c => c.name == "PESO"));
+        Assert.Equal(new[] { "601", "601", "605", "616" }, (await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.TaxRegimeViewModel>>(s => s.ListTaxRegime("4.0"))).Select(t => t.code).OrderBy(c => c));
+        Assert.Equal(new[] { "605", "616" }, (await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.TaxRegimeViewModel>>(s => s.ListTaxRegime("4.0", true))).Select(t => t.code).OrderBy(c => c));
         Assert.Equal("G01", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListUseCfdiModel>>(s => s.ListUseCfdi(everyVersion.id_tax_regime, false))).code);
         Assert.Empty(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListUseCfdiModel>>(s => s.ListUseCfdi(everyVersion.id_tax_regime, true)));
         Assert.Equal("Mensual", Assert.Single(await factory.Call<ICfdiCatalogsService, List<Kernel.Domain.DTO.Configuration.Cfdi.Catalogs.ListCfdiPeriodicity>>(s => s.ListCfdiPeriodicities())).name);

@@ -14,7 +14,7 @@ using Xunit;
 namespace Kernel.Tests;
 
 /// <summary>
-/// The rows a work order stands on (branch, patient, cashier, one imaging exam at its price, pay methods and statuses)
+/// The rows a work order stands on (branch, patient, cashier, one imaging exam at its price, the card pay method)
 /// and the call that makes one through WorkOrderService.Create. Shared by the work order and cash tests.
 /// </summary>
 public class Orders
@@ -34,14 +34,8 @@ public class Orders
         var o = new Orders(factory);
         await factory.Data(async db =>
         {
-            if (!await db.PayMethod.AnyAsync())
-            {
-                db.PayMethod.AddRange(new PayMethod { id_pay_method = Cash, name = "EFECTIVO" }, new PayMethod { id_pay_method = Card, name = "TARJETA" },
-                    new PayMethod { id_pay_method = Credit, name = "CREDITO" });
-                foreach (int id in new[] { 1, 10, 14, 20 })
-                    db.Status.Add(new Status { id_estatus = id, name = $"S{id}", nombre = $"S{id}" });
-                db.Add(new IncomeType { id_income_type = 1, name = "NORMAL" });
-            }
+            if (await db.PayMethod.FindAsync(Card) == null) // cash, credit, the statuses and income type 1 ship with the schema
+                db.PayMethod.Add(new PayMethod { id_pay_method = Card, name = "TARJETA" });
             var line = new CommercialLine { short_name = code, long_name = "LAB " + code, rfc = "XAXX010101000", theme_color = "blue" };
             o.Branch = new Branch { CommercialLine = line, State = new State { name = "SONORA" }, name = "MATRIZ " + code, code = code, number_phone = "1", email = "m@l", address = "a", colony = "c", status = "A" };
             o.Patient = new Patient { name = "ANA", paternal_surname = "LOPEZ", maternal_surname = code, birthday = new DateTime(1990, 5, 1), Gender = new Gender { name = "FEMENINO" } };

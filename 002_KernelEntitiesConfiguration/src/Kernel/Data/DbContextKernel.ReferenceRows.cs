@@ -19,10 +19,10 @@ namespace Kernel.Data
             // Orders made at the counter (1) and from a quote without a patient (3, "Empresas" as ProcessExamService reads it).
             Ship(modelBuilder, new IncomeType { id_income_type = 1, name = "Particular" }, new IncomeType { id_income_type = 3, name = "Empresas" });
             Ship(modelBuilder, new Gender { id_gender = 1, name = "Femenino" }, new Gender { id_gender = 2, name = "Masculino" });
-            // Analyte types in FileHelper.TiposAnalito's numbering.
-            Ship(modelBuilder, new TypeAnalyte { id_type_analyte = 1, name = "Precodificado" }, new TypeAnalyte { id_type_analyte = 2, name = "Numérico" },
+            // Analyte types in FileHelper.TiposAnalito's numbering, under its names.
+            Ship(modelBuilder, new TypeAnalyte { id_type_analyte = 1, name = "Precodificado" }, new TypeAnalyte { id_type_analyte = 2, name = "Numerico" },
                 new TypeAnalyte { id_type_analyte = 3, name = "Calculado" }, new TypeAnalyte { id_type_analyte = 4, name = "Cualitativo" },
-                new TypeAnalyte { id_type_analyte = 5, name = "Microbiología", is_micro = true }, new TypeAnalyte { id_type_analyte = 6, name = "Texto" },
+                new TypeAnalyte { id_type_analyte = 5, name = "Microbiologia", is_micro = true }, new TypeAnalyte { id_type_analyte = 6, name = "Texto" },
                 new TypeAnalyte { id_type_analyte = 7, name = "Complejo" });
             // Cash (ConfigApp:cash_id_pay_method, CashFlowService) and credit (WorkOrderService reads it by id 10 and by name).
             Ship(modelBuilder, new PayMethod { id_pay_method = 1, abbreviation = "01", name = "EFECTIVO", visibility_work_order = true, visibility_invoice = true },
@@ -56,7 +56,6 @@ namespace Kernel.Data
                 new TaxRegime { id_tax_regime = 2, code = "616", name = "Sin obligaciones fiscales", physical_person = true });
             Ship(modelBuilder, new UseCfdi { id_use_cfdi = 1, code = "G03", description = "Gastos en general", natural_person = true, moral_person = true },
                 new UseCfdi { id_use_cfdi = 2, code = "S01", description = "Sin efectos fiscales", natural_person = true, moral_person = true });
-            modelBuilder.Entity<TaxRegimeUseCfdi>().HasData(new TaxRegimeUseCfdi { id_tax_regime = 1, id_use_cfdi = 1 }, new TaxRegimeUseCfdi { id_tax_regime = 2, id_use_cfdi = 2 });
         }
 
         private static void Ship<T>(ModelBuilder modelBuilder, params T[] rows) where T : class
