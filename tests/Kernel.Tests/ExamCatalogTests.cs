@@ -233,10 +233,11 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var (method, model, _, link, info) = await NewAppCodeMethod("ldh");
         Task<T> Methods<T>(Func<IExamMethodService, Task<T>> call) => factory.Call(call);
         // the first method of an exam is its default
-        var first = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
-        var second = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
+        var first = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method }, id_machine_models = new() { new() { value = model.id_machine_model } } }));
+        var second = await Methods(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method }, id_machine_models = new() }));
         var methods = await Methods(s => s.MethodsFromExam(exam.id_exam));
         Assert.Equal(new[] { true, false }, methods.OrderBy(m => m.id_exam_method).Select(m => m.firstOption));
+        Assert.Equal("ROCHE → COBAS ldh", Assert.Single(methods.Single(m => m.id_exam_method == first.id_exam_method).id_machine_models).name);
         // methods offered: a simple exam's from its analytes' app codes on active machines, another's its own
         await Add(new Analyte { id_exam = exam.id_exam, name = "LDH", id_info_analyte = info.id_info_analyte });
         Assert.Equal((link.id_app_code_method, "COBAS ldh"), Assert.Single(await Exam(s => s.GetExamsAnalytesMethods(exam.id_exam, true))) is var m ? (m.id_exam_method, m.name_machine) : default);
@@ -289,9 +290,14 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Equal("", (await Info(s => s.UpdateCharacteristic(new CreateUpdateCharacteristicViewModel { id_info_analyte = color.id_info_analyte, name = "Color", code = "COL" }))).message);
 
         // analytes an exam's methods and machines can report
-        var (method, _, _, _, info) = await NewAppCodeMethod("elec");
-        await factory.Call<IExamMethodService, Met.ResultCreateExamMethodViewModel>(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method } }));
-        Assert.Contains(await Info(s => s.ListFromExamMethods(exam.id_exam)), x => x.id_info_analyte == info.id_info_analyte);
+        var (method, machine, _, _, info) = await NewAppCodeMethod("elec");
+        await NewAppCodeMethod("uro");
+        await factory.Call<IExamMethodService, Met.ResultCreateExamMethodViewModel>(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method }, id_machine_models = new() }));
+        Assert.Equal(new[] { info.id_info_analyte }, (await Info(s => s.ListFromExamMethods(exam.id_exam))).Select(x => x.id_info_analyte));
+        // a method with no machine link adds no machine
+        Assert.Empty(await Info(s => s.ListFromExam(exam.id_exam)));
+        await factory.Call<IExamMethodService, Met.ResultCreateExamMethodViewModel>(s => s.Create(new Met.CreateViewModel { id_exam = exam.id_exam, id_method = new() { value = method.id_method }, id_machine_models = new() { new() { value = machine.id_machine_model } } }));
+        Assert.Equal(info.id_info_analyte, Assert.Single(await Info(s => s.ListFromExam(exam.id_exam))).id_info_analyte);
 
         await factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte));
         await Conflict(() => factory.Call<IInfoAnalyteCharacteristicService>(s => s.Delete(color.id_info_analyte)));
@@ -328,7 +334,11 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.Empty((await Codes(s => s.ListAppCodeByPatient(new ModelAppCodeByNim { nim = "000", machine_model = "COBAS k" }))).listaAppCode);
 
         Assert.Contains(await factory.Call<IAppCodeMethodService, List<Method>>(s => s.ListMethodsAvailables()), m => m.id_method == other.id_method);
-        Assert.Contains(await factory.Call<IAppCodeMethodService, List<Acm.AppCodeMethodView>>(s => s.ListFromInfoAnalyte(info.id_info_analyte)), m => m.code == "K2");
+        // the analyte's code names it, on a machine (K2) or without one (K0)
+        var bare = await Add(new AppCode { code = "K0", convertion_factor = "1", id_brand = code.id_brand, id_info_analyte = info.id_info_analyte });
+        await Add(new AppCodeMethod { id_app_code = bare.id_app_code, id_method = method.id_method, is_active = true });
+        var byInfo = await factory.Call<IAppCodeMethodService, List<Acm.AppCodeMethodView>>(s => s.ListFromInfoAnalyte(info.id_info_analyte));
+        Assert.Equal(("GLUk[GLUCOSA k]", "GLUk[GLUCOSA k]"), (byInfo.Single(m => m.code == "K2").name_info_analyte, byInfo.Single(m => m.code == "K0").name_info_analyte));
         await factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code));
         await Conflict(() => factory.Call<IAppCodeService>(s => s.Delete(row.id_app_code)));
     }
@@ -349,9 +359,12 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Task Save(params int[] exams) => factory.Call<IExamBranchesMaquilaService>(s => s.CreateOrUpdate(new Maq.CreateViewModel { id_branch_origin = origin.id_branch, ListExamBranches = exams.Select(e => new Maq.ExamBranches { id_exam = e, id_branch_destination = destination.id_branch }).ToList() }));
         await Save(exam.id_exam, other.id_exam);
         await Save(exam.id_exam);
-        // a pair left out is marked deleted, not removed
-        Assert.Equal(new[] { "PCR", "VIH" }, (await factory.Call<IExamBranchesMaquilaService, List<Maq.ListExamsBranches>>(s => s.ListExamsBranch(origin.id_branch))).Select(x => x.code).OrderBy(x => x));
+        // a pair left out is marked deleted, not removed, and no longer listed; sent again it comes back
+        Task<List<Maq.ListExamsBranches>> Listed() => factory.Call<IExamBranchesMaquilaService, List<Maq.ListExamsBranches>>(s => s.ListExamsBranch(origin.id_branch));
+        Assert.Equal("PCR", Assert.Single(await Listed()).code);
         Assert.NotNull((await factory.Data(db => Task.FromResult(db.ExamBranchesMaquila.Single(x => x.id_exam == other.id_exam)))).deleted_at);
+        await Save(exam.id_exam, other.id_exam);
+        Assert.Equal(new[] { "PCR", "VIH" }, (await Listed()).Select(x => x.code).OrderBy(x => x));
         await factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam));
         await NotFound(() => factory.Call<IExamBranchesMaquilaService>(s => s.Delete(origin.id_branch, destination.id_branch, other.id_exam)));
     }
@@ -384,11 +397,15 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         await NotFound(() => factory.Call<IExternalLaboratoriesService>(s => s.DeleteExamExternalLaboratory(lab.id_external_laboratory, price.id_price)));
 
         // the exams it runs, with a price history: a changed price closes the current one
-        await factory.Call<IExternalLaboratoryTestsService>(s => s.CreateExternalLaboratoryTest(new() { new() { id_external_laboratory = lab.id_external_laboratory, id_exam = exam.id_exam, price = 250, listExternalLaboratoryTestReceptions = new() } }));
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.CreateExternalLaboratoryTest(new() { new() { id_external_laboratory = lab.id_external_laboratory, id_exam = exam.id_exam, price = 250, listExternalLaboratoryTestReceptions = new() { new() { days_of_week = "1", from = "08:00", to = "12:00" } } } }));
         var row = Assert.Single(await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory)));
-        Assert.Equal(("CULT", 250m), (row.code_profile_exam, row.price));
-        await factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory = lab.id_external_laboratory, id_external_laboratory_test_price = row.id_external_laboratory_test_price, price = 280, listExternalLaboratoryTestReceptions = new() } }));
-        Assert.Equal(280m, Assert.Single(await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory))).price);
+        Assert.Equal(("CULT", 250m, "1"), (row.code_profile_exam, row.price, Assert.Single(row.listExternalLaboratoryTestReceptions).days_of_week));
+        var urine = await NewExam("uro");
+        await factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory = lab.id_external_laboratory, id_exam = exam.id_exam, id_external_laboratory_test_price = row.id_external_laboratory_test_price, price = 280, listExternalLaboratoryTestReceptions = new() { new() { days_of_week = "2", from = "09:00", to = "13:00" } } },
+            new() { id_external_laboratory = lab.id_external_laboratory, id_exam = urine.id_exam, price = 90, listExternalLaboratoryTestReceptions = new() { new() { days_of_week = "3", from = "07:00", to = "08:00" } } } }));
+        var rows = await factory.Call<IExternalLaboratoryTestsService, List<LabTest.ListExternalLaboratoryTest>>(s => s.ListExternalLaboratoryTests(lab.id_external_laboratory));
+        Assert.Equal((280m, "1,2"), rows.Single(r => r.id_exam == exam.id_exam) is var u ? (u.price, string.Join(",", u.listExternalLaboratoryTestReceptions!.Select(r => r.days_of_week).Order())) : default);
+        Assert.Equal("3", Assert.Single(rows.Single(r => r.id_exam == urine.id_exam).listExternalLaboratoryTestReceptions!).days_of_week);
         await NotFound(() => factory.Call<IExternalLaboratoryTestsService>(s => s.UpdateExternalLaboratoryTest(new() { new() { id_external_laboratory_test = row.id_external_laboratory_test, id_external_laboratory_test_price = -1 } })));
         await factory.Call<IExamService>(s => s.UpdateDefaultExternalLaboratory(exam.id_exam, lab.id_external_laboratory));
         Assert.True(Assert.Single((await Exam(s => s.GetExam(exam.id_exam))).ListExternalLaboratories).is_default);

@@ -32,7 +32,7 @@ public class PatientsTests : IClassFixture<KernelFactory>
     private async Task<PatientDto.CreateViewModel> NewPatient(string name, string membership = "", string surname = "perez")
     {
         var gender = await Add(new Gender { name = "femenino" });
-        return new() { id_gender = gender.id_gender, name = name, paternal_surname = surname, maternal_surname = "lopez", birthday = "1990-05-01", email_patient = name + "@x.mx", cp_patient = "01000", phone = "555", curp = "pela900501", membership = membership, new_social_gender = "" };
+        return new() { id_gender = gender.id_gender, name = name, paternal_surname = surname, maternal_surname = "lopez", birthday = "1990-05-01", email_patient = name + "@x.mx", cp_patient = "01000", phone = "555", curp = "pela900501", membership = membership, new_social_gender = null };
     }
 
     private Task<Patient> Read(int id) => factory.Data(db => db.Patients.SingleAsync(p => p.id_patient == id));
@@ -107,7 +107,7 @@ public class PatientsTests : IClassFixture<KernelFactory>
         var id = created.id_patient;
         var gender = (await Read(id)).id_gender;
         // Update with no membership drops the card.
-        await factory.Call<IPatientService>(s => s.Update(new PatientDto.UpdateViewModel { id_patient = id, id_gender = gender.Value, name = "elsa", paternal_surname = "ruiz", maternal_surname = "paz", birthday = new DateTime(1991, 2, 3), curp = "ruie", email_patient = "e@x.mx", membership = "", new_social_gender = "" }));
+        await factory.Call<IPatientService>(s => s.Update(new PatientDto.UpdateViewModel { id_patient = id, id_gender = gender.Value, name = "elsa", paternal_surname = "ruiz", maternal_surname = "paz", birthday = new DateTime(1991, 2, 3), curp = "ruie", email_patient = "e@x.mx", membership = "", new_social_gender = null }));
         var updated = await Read(id);
         Assert.Equal(("RUIZ", "RUIE", null, null), (updated.paternal_surname, updated.curp, updated.membership, updated.unique_uuid));
 
@@ -201,8 +201,6 @@ public class PatientsTests : IClassFixture<KernelFactory>
     public async Task Branches_CreateListUpdateDelete_WithLogo()
     {
         var (line, state, town) = await AddPlace("Centro");
-        // The duplicate check compares the commercial line's external id with the id given.
-        await factory.Data(async db => { (await db.CommercialLine.SingleAsync(l => l.id_commercial_line == line.id_commercial_line)).id_dalvetix_commercial_line = line.id_commercial_line; return await db.SaveChangesAsync(); });
         var logo = Encoding.ASCII.GetBytes("logo");
         BranchDto.CreateViewModel create() => new() { id_commercial_line = line.id_commercial_line, id_state = state.id_state, id_municipality = town.id_municipality, name = "centro", code = "c01", number_phone = "1", email = "c@x", address = "a", colony = "col", url = "", logo = File("logo.png", logo) };
         await factory.Call<IBranchService>(s => s.Create(create()));
@@ -221,10 +219,8 @@ public class PatientsTests : IClassFixture<KernelFactory>
         var stored = await factory.Data(db => db.Branch.SingleAsync(b => b.id_branch == branch.id_branch));
         System.IO.File.Delete(Path.Combine("Storage", "Images", "Branches", "Logos", stored.logo));
 
-        // Delete finds the branch by its external id.
-        await factory.Data(async db => { (await db.Branch.SingleAsync(b => b.id_branch == branch.id_branch)).id_external = 4242; return await db.SaveChangesAsync(); });
-        await factory.Call<IBranchService>(s => s.Delete(4242));
-        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IBranchService>(s => s.Delete(4242)));
+        await factory.Call<IBranchService>(s => s.Delete(branch.id_branch));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IBranchService>(s => s.Delete(branch.id_branch)));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IBranchService, BranchDto.BranchViewModel>(s => s.GetBranchById(branch.id_branch)));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IBranchService>(s => s.Update(update)));
     }

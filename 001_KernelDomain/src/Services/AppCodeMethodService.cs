@@ -38,7 +38,7 @@ namespace Kernel.Domain.Services {
                                 name_method = x.Method.name,
                                 name_brand = x.AppCode.Brand.name,
                                 name_machine_model = x.AppCode.MachineModel.model == null ? "" : x.AppCode.MachineModel.model + "(" + x.AppCode.MachineModel.brand + ")",
-                                name_info_analyte = x.AppCode.InfoAnalyte.app_code + "[" + x.AppCode.InfoAnalyte.name + "]",
+                                name_info_analyte = x.AppCode.InfoAnalyte.code + "[" + x.AppCode.InfoAnalyte.name + "]",
                                 code = x.AppCode.code,
                                 covertion_factor = x.AppCode.convertion_factor
                             }).ToListAsync();
@@ -59,7 +59,7 @@ namespace Kernel.Domain.Services {
                             name_method = x.Method.name,
                             name_brand = x.AppCode.Brand.name,
                             name_machine_model = x.AppCode.MachineModel.model + "(" + x.AppCode.MachineModel.brand + ")",
-                            name_info_analyte = x.AppCode.InfoAnalyte.app_code + "[" + x.AppCode.InfoAnalyte.name + "]",
+                            name_info_analyte = x.AppCode.InfoAnalyte.code + "[" + x.AppCode.InfoAnalyte.name + "]",
                             code = x.AppCode.code,
                             covertion_factor = x.AppCode.convertion_factor
                         }).ToListAsync();

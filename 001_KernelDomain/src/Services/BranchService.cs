@@ -37,12 +37,11 @@ public class BranchService : IBranchService
         var fileNameFirma = "";
         var fileNameBackground = "";
 
-        // A duplicate means the name, the code (both ignoring case) and the commercial line's
-        // id_dalvetix_commercial_line all equal the model's values. Matching only two of them is
-        // allowed.
+        // A duplicate means the name, the code (both ignoring case) and the commercial line
+        // all equal the model's values. Matching only two of them is allowed.
         if (await _context.Branch.Include(x => x.CommercialLine)
                 .AnyAsync(c => c.name.ToUpper() == model.name.ToUpper() && c.code.ToUpper() == model.code.ToUpper() &&
-                               c.CommercialLine.id_dalvetix_commercial_line == model.id_commercial_line))
+                               c.id_commercial_line == model.id_commercial_line))
         {
             throw new KernelConflictException();
         }
@@ -118,9 +117,7 @@ public class BranchService : IBranchService
 
     public async Task Delete(int id_branch)
     {
-        // Looks the branch up by id_external, not by id_branch, so callers must pass the external
-        // identifier here.
-        var branch = await _context.Branch.Where(b => b.id_external == id_branch).FirstOrDefaultAsync();
+        var branch = await _context.Branch.Where(b => b.id_branch == id_branch).FirstOrDefaultAsync();
 
         if (branch == null) throw new KernelNotFoundException();
 

@@ -35,8 +35,8 @@ namespace Kernel.Domain.Services
             {
                 foreach (var item in model.ListExamBranches)
                 {
-                    // A row matching origin, destination and exam is left as is, so sending the
-                    // same pair twice is a no-op.
+                    // A row matching origin, destination and exam is kept (and brought back if it
+                    // was marked deleted), so sending the same pair twice is a no-op.
                     var validated = await _context.ExamBranchesMaquila.Where(x => x.id_branch_origin == model.id_branch_origin).Where(x => x.id_branch_destination == item.id_branch_destination && x.id_exam == item.id_exam).FirstOrDefaultAsync();
                     if (validated == null)
                     {
@@ -48,6 +48,10 @@ namespace Kernel.Domain.Services
                         };
                         _context.ExamBranchesMaquila.Add(Modelo);
                         await _context.SaveChangesAsync();
+                    }
+                    else
+                    {
+                        validated.deleted_at = null;
                     }
 
                 }
@@ -84,7 +88,7 @@ namespace Kernel.Domain.Services
         public async Task<List<ListExamsBranches>> ListExamsBranch(int id_brach)
         {
             // exist and valid are the same constants on every row returned.
-            return await _context.ExamBranchesMaquila.Include(x => x.BranchDestination).Include(x=>x.Exam).Where(x=>x.id_branch_origin == id_brach).Select(x => new ListExamsBranches()
+            return await _context.ExamBranchesMaquila.Include(x => x.BranchDestination).Include(x=>x.Exam).Where(x=>x.id_branch_origin == id_brach && x.deleted_at == null).Select(x => new ListExamsBranches()
             {
                 id_branch_destination = x.id_branch_destination,
                 code = x.Exam.code.ToUpper(),

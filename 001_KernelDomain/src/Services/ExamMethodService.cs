@@ -64,6 +64,16 @@ namespace Kernel.Domain.Services
                 // machine-model link rows below need.
                 await _context.SaveChangesAsync();
 
+                foreach (var machine in model.id_machine_models)
+                {
+                    _context.ExamMethodMachineModels.Add(new ExamMethodMachineModel
+                    {
+                        id_exam_method = examMethod.id_exam_method,
+                        id_machine_model = machine.value
+                    });
+                }
+                await _context.SaveChangesAsync();
+
                 var result = new ResultCreateExamMethodViewModel
                 {
                     id_exam_method = examMethod.id_exam_method

@@ -72,6 +72,8 @@ namespace Kernel.Domain.Services
                                 {
                                     var external_tests_receptions = new ExternalLaboratoryTestReceptions
                                     {
+                                        id_external_laboratory = item.id_external_laboratory,
+                                        id_exam = item.id_exam,
                                         days_of_week = receptions.days_of_week,
                                         from = TimeSpan.Parse(receptions.from),
                                         to = TimeSpan.Parse(receptions.to),
@@ -154,7 +156,17 @@ namespace Kernel.Domain.Services
 
                 if (validTest)
                 {
-                    List<ListExternalLaboratoryTestReceptions> testReceptions = new List<ListExternalLaboratoryTestReceptions>();
+                    // Receptions are kept per laboratory and exam.
+                    List<ListExternalLaboratoryTestReceptions> testReceptions = await _context.ExternalLaboratoryTestReceptions
+                        .Where(r => r.id_external_laboratory == item.id_external_laboratory && r.id_exam == item.id_exam)
+                        .Select(r => new ListExternalLaboratoryTestReceptions
+                        {
+                            id_external_laboratory_test_reception = r.id_external_laboratory_test_reception,
+                            id_external_laboratory_test = item.id_external_laboratory_test,
+                            days_of_week = r.days_of_week,
+                            from = r.from,
+                            to = r.to
+                        }).ToListAsync();
 
                     // The current price is the row with a null end date. Only the first such row
                     // is read.
@@ -226,6 +238,8 @@ namespace Kernel.Domain.Services
                                     {
                                         var external_tests_receptions = new ExternalLaboratoryTestReceptions
                                         {
+                                            id_external_laboratory = externalTest.id_external_laboratory,
+                                            id_exam = externalTest.id_exam.Value,
                                             days_of_week = receptions.days_of_week,
                                             from = TimeSpan.Parse(receptions.from),
                                             to = TimeSpan.Parse(receptions.to),
@@ -285,6 +299,8 @@ namespace Kernel.Domain.Services
                             {
                                 var data = new ExternalLaboratoryTestReceptions
                                 {
+                                    id_external_laboratory = externalTest.id_external_laboratory,
+                                    id_exam = externalTest.id_exam.Value,
                                     days_of_week = item.days_of_week,
                                     from = TimeSpan.Parse(item.from),
                                     to = TimeSpan.Parse(item.to),

@@ -204,7 +204,7 @@ namespace Kernel.Domain.Services
             var exam = await _context.Exams.Where(x => x.id_exam == id_exam).FirstOrDefaultAsync();
             var exam_methods = await _context.ExamMethods.Where(x => x.id_exam == exam.id_exam).Select(x => x.id_method).ToListAsync();
             var list_info_analytes = new List<InfoAnalyteCharacteristicView>();
-            var app_codes = await _context.AppCodeMethods.ToListAsync();
+            var app_codes = await _context.AppCodeMethods.Where(x => exam_methods.Contains(x.id_method)).ToListAsync();
 
             foreach (var item in app_codes)
             {
@@ -242,11 +242,14 @@ namespace Kernel.Domain.Services
             var lista_maquinas = new List<int>();
 
             // Only the first ExamMethodMachineModels row per exam method is used, so each method
-            // contributes one machine model.
+            // contributes one machine model, or none when it has no machine link.
             foreach (var item in examMethods)
             {
                 var component_index = await _context.ExamMethodMachineModels.Where(x => x.id_exam_method == item.id_exam_method).FirstOrDefaultAsync();
-                lista_maquinas.Add(component_index.id_machine_model);
+                if (component_index != null)
+                {
+                    lista_maquinas.Add(component_index.id_machine_model);
+                }
             }
 
             var lista_analitos = new List<InfoAnalyteCharacteristicView>();

@@ -64,7 +64,7 @@ namespace Kernel.Domain.Services
 
             // A non-empty new_social_gender creates that gender and replaces the selected id. If
             // Create returns 0 or less, the id sent by the caller is kept.
-            if (model.new_social_gender != "")
+            if (!string.IsNullOrEmpty(model.new_social_gender))
             {
                var socialGenderObject = new SocialGenderView()
                 { 
@@ -459,7 +459,7 @@ namespace Kernel.Domain.Services
                 throw new KernelNotFoundException("No se encontro al paciente seleccionado");
             }
 
-            if (model.new_social_gender != "")
+            if (!string.IsNullOrEmpty(model.new_social_gender))
             {
                var socialGenderObject = new SocialGenderView()
                 { 
