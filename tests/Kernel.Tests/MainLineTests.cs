@@ -37,7 +37,7 @@ public class MainLineTests(KernelFactory factory) : IClassFixture<KernelFactory>
         // an exam priced on the line, its method, a numeric analyte with its range, a profile and a quote
         var exam = (await Call<IExamService, Exams.DetailViewModel>(s => s.Create(new Exams.CreateViewModel { id_section = Chemistry, id_specimen = specimen, id_specimen_provenance = provenance,
             code = "glu", alias = "glu", name = "glucosa", abbreviation = "glu", is_simple = false, list_prices = [new() { id_commercial_line = Line, price_commercial_line = 116 }], list_transports = [] }))).id_exam;
-        var method = (await Call<IExamMethodService, Kernel.Domain.DTO.Configuration.ExamMethods.ResultCreateExamMethodViewModel>(s => s.Create(new() { id_exam = exam, id_method = new() { value = Manual } }))).id_exam_method;
+        var method = (await Call<IExamMethodService, Kernel.Domain.DTO.Configuration.ExamMethods.ResultCreateExamMethodViewModel>(s => s.Create(new() { id_exam = exam, id_method = new() { value = Manual }, id_machine_models = [] }))).id_exam_method;
         await Call<IExamService>(s => s.CreateOrUpdateAnalytes([new() { id_analyte = -1, id_analyte_group = 0, id_exam = exam, name = "Glucosa", id_type_analyte = Numeric, integers = 3, compute = "", print = true,
             analyte_age_gender_ranges = [new() { id_analyte_age_gender_range = -1, id_exam_method = method, days_from = 0, days_to = 36500 }],
             analyte_number_alerts = [new() { id_analyte_age_gender_range = -1, low_alert = 40, low = 70, normal_min = 70, normal_max = 110, high = 110, high_alert = 400 }] }]));
