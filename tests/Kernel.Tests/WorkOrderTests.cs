@@ -96,12 +96,41 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
 
     private Task<Company> NewCompany(string code) => Add(new Company { code = code, name = "EMPRESA " + code, customer_since = DateTime.Today, is_block = 1, companyTurn = new CompanyTurn { code = code, name = "T" } });
 
-    private async Task<ResultViewModel> ForCompany(Orders o, Company company)
+    private async Task<ResultViewModel> ForCompany(Orders o, Company company, CreateViewModel? model = null)
     {
-        var model = o.Model((Orders.Cash, 500));
+        model ??= o.Model((Orders.Cash, 500));
         model.id_company = company.id_company;
         return await o.Create(model);
     }
+
+    /// <summary>A profile QB of two serum exams of a section of its own (returned), at 300 on the branch's line, its sample taken.</summary>
+    private Task<(ListExamProfile item, int section)> Profile(Orders o) => factory.Data(db =>
+    {
+        var serum = db.Row(new Specimen { name = "SUERO" });
+        var section = db.Row(new Section { name = "QUIMICA " + o.Branch.code, abbreviation = "QC", enable_reception = true });
+        var profile = db.Row(new Profile { code = "QB" + o.Branch.code, name = "QUIMICA BASICA", abbreviation = "QB" });
+        foreach (var name in new[] { "GLUCOSA", "UREA" })
+        {
+            var exam = db.Row(new Exam { id_section = section.id_section, id_specimen = serum.id_specimen, code = name + o.Branch.code, name = name, abbreviation = name });
+            db.Row(new ExamMethod { id_exam = exam.id_exam, name = "M", code = "M", firstOption = true, is_active = true });
+            db.Row(new ProfileExam { id_profile = profile.id_profile, id_exam = exam.id_exam });
+        }
+        var price = db.Row(new ProfilePrices { id_profile = profile.id_profile, id_commercial_line = o.Branch.id_commercial_line, id_branch = o.Branch.id_branch, price = 300 });
+        return Task.FromResult((new ListExamProfile { id_profile = profile.id_profile, id_price = price.id_profile_price, name = profile.name,
+            array_specimens = new() { new() { id_specimen = serum.id_specimen, check_specimen = true } } }, section.id_section));
+    });
+
+    /// <summary>The order model of the X-ray and the profile, paid in cash.</summary>
+    private static CreateViewModel WithProfile(Orders o, ListExamProfile profile, decimal cash = 800)
+    {
+        var model = o.Model((Orders.Cash, cash));
+        model.listExamProfile.Add(profile);
+        return model;
+    }
+
+    /// <summary>An order's entry lists both its X-ray and its profile with the profile's two exams.</summary>
+    private static void Both(Orders o, ListFilterWorkOrder entry) =>
+        Assert.Equal((o.Exam.name, "QUIMICA BASICA", 2), (Assert.Single(entry.listExam).name, Assert.Single(entry.listProfile).name_profile, entry.listProfile[0].listExam.Count));
 
     [Fact]
     public async Task Numbers_are_consecutive_per_branch_and_day()
@@ -121,7 +150,7 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         int Alerts() => File.Exists(alerts) ? File.ReadAllLines(alerts).Count(x => x == "1") : 0;
         int alertsBefore = Alerts();
         var first = await o.Create((Orders.Cash, 300), (Orders.Card, 200));
-        var second = await o.Create((Orders.Cash, 500));
+        var second = await o.Create(WithProfile(o, (await Profile(o)).item));
         Assert.True(Alerts() - alertsBefore >= 2); // each order alerted its printer point through the printer API
 
         var order = await o.Order(first.id_work_order);
@@ -132,14 +161,19 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal(o.Exam.id_exam, woe.id_exam);
         Assert.Equal(1, await factory.Data(db => db.PrintedStickerExams.CountAsync(x => x.id_work_order_exam == woe.id_work_order_exam && db.PrinterTasks.Any(t => t.id_printer_task == x.id_print_task && !t.is_document)))); // the sticker task printed it
         Assert.Equal($"C{DateTime.Now:yyMMdd}0002", (await o.Order(second.id_work_order)).nim);
+        Assert.Equal(3, await factory.Data(db => db.PrintedStickerExams.CountAsync(x => db.WorkOrderExam.Any(e => e.id_work_order_exam == x.id_work_order_exam && e.id_work_order == second.id_work_order)))); // the profile's exams too
 
         var byNim = Assert.Single(await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.SearchWorkOrderFromNim(order.nim)));
         Assert.Equal(o.Exam.name, Assert.Single(byNim.listExam).name);
-        Assert.Equal(new[] { second.id_work_order, first.id_work_order },
-            (await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.SearchWorkOrderFromPatient(o.Patient.id_patient))).Select(x => x.id_work_order));
+        Both(o, Assert.Single(await WO(s => s.SearchWorkOrderFromNim($"C{DateTime.Now:yyMMdd}0002"))));
+        var byPatient = await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.SearchWorkOrderFromPatient(o.Patient.id_patient));
+        Assert.Equal(new[] { second.id_work_order, first.id_work_order }, byPatient.Select(x => x.id_work_order));
+        Both(o, byPatient[0]);
         Assert.Contains(await factory.Call<IWorkOrderService, List<WorkOrderViewModel>>(s => s.List()), x => x.id_work_order == first.id_work_order);
         var range = new DataFromRangeNim { date_range_nim = DateTime.Today, branch_range_nim = o.Branch.id_branch, init_range_nim = 1, end_range_nim = 2 };
-        Assert.Equal(2, (await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.GetWorkOrdersFromRangeNim(range))).Count);
+        var inRange = await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.GetWorkOrdersFromRangeNim(range));
+        Assert.Equal(2, inRange.Count);
+        Both(o, inRange.Single(x => x.id_work_order == second.id_work_order));
         Assert.Equal(o.Exam.name, Assert.Single(await factory.Call<IWorkOrderService, List<ListTestWorkOrder>>(s => s.ListTestWorkOrder(first.id_work_order))).name_test);
 
         var detail = await factory.Call<IWorkOrderService, ViewDetailWorkOrder>(s => s.DetailWorkOrder(first.id_work_order));
@@ -225,12 +259,17 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
     {
         var o = await Orders.Seed(factory, "L");
         var company = await NewCompany("L");
-        int mine = (await o.Create((Orders.Cash, 500))).id_work_order, theirs = (await ForCompany(o, company)).id_work_order;
-        var sections = new List<ListSectionsWorkSheetDay> { new() { id_section = o.Exam.id_section } };
+        var (profile, chemistry) = await Profile(o);
+        int mine = (await o.Create((Orders.Cash, 500))).id_work_order, theirs = (await ForCompany(o, company, WithProfile(o, profile))).id_work_order;
+        var sections = new List<ListSectionsWorkSheetDay> { new() { id_section = o.Exam.id_section }, new() { id_section = chemistry } };
 
-        Assert.Equal(new[] { theirs, mine }, (await WO(s => s.ListFilter(Today, Today, o.Branch.id_branch, sections, 0))).Select(x => x.id_work_order));
+        var filtered = await WO(s => s.ListFilter(Today, Today, o.Branch.id_branch, sections, 0));
+        Assert.Equal(new[] { theirs, mine }, filtered.Select(x => x.id_work_order));
+        Both(o, filtered[0]);
         await Assert.ThrowsAsync<KernelConflictException>(() => WO(s => s.ListFilter(Today, Today, o.Branch.id_branch, sections, 9)));
-        Assert.Equal(2, (await WO(s => s.ListPending(Today, Today, o.Branch.id_branch, 1, sections, true))).Count);
+        var pendingToday = await WO(s => s.ListPending(Today, Today, o.Branch.id_branch, 1, sections, true));
+        Assert.Equal(2, pendingToday.Count);
+        Both(o, pendingToday.Single(x => x.id_work_order == theirs));
         Assert.Equal(theirs, Assert.Single(await WO(s => s.ListWorkOrdersByCompany(company.id_company))).id_work_order);
         Assert.NotNull(Assert.Single(await WO(s => s.ListDetailTests(mine))).id_work_order_exam);
         Assert.Equal(o.Exam.name, Assert.Single(Assert.Single(await WO(s => s.GetExambyWorkOrder(mine))).listExam).name);
@@ -256,6 +295,7 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var doctor = await Add(new Doctor { name = "dr house", Specialty = new Specialty { name = "medicina" } });
 
         await WO(s => s.SaveDoctor(id, doctor.id_doctor));
+        await WO(s => s.SaveDoctor(id, doctor.id_doctor)); // already linked: not linked again
         Assert.Equal("DR HOUSE", Assert.Single((await WO(s => s.DetailWorkOrder(id))).listDoctorsWorkOrders).name);
         int link = await factory.Data(db => db.WorkOrderDoctors.Where(x => x.id_work_order == id).Select(x => x.id_work_order_doctor).SingleAsync());
         await WO(s => s.DeleteDoctor(link));
@@ -283,12 +323,19 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var updated = await o.Order(id);
         Assert.Equal(("EN AYUNAS", 2, 600m), (updated.observations, updated.WorkOrderExams!.Count, updated.WorkOrderPayments!.Sum(x => x.amount)));
 
-        var withDiscount = o.Model((Orders.Cash, 475));
+        var (profile, _) = await Profile(o);
+        profile.id_common_discount = (await factory.Data(db => Task.FromResult(db.Row(new CommonDiscount { name = "COMUN", code = "COMUN", auto_redeem = true })))).id_common_discount;
+        (profile.auto_redeem, profile.discount) = (true, 10);
+        var withDiscount = WithProfile(o, profile, 475 + 270);
         withDiscount.listExamProfile[0].id_special_discount = (await Add(new SpecialDiscount { id_user = o.User.id_user })).id_special_discount;
         withDiscount.listExamProfile[0].discount = 5;
-        await o.Create(withDiscount);
+        int discounted = (await o.Create(withDiscount)).id_work_order;
         var discount = Assert.Single(await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 1, "NA")));
         Assert.Equal((500f, 25f, 475f, "Descuento especial"), (discount.price, discount.discount, discount.price_discount, discount.type_discount));
+        var common = Assert.Single(await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 2, "NA")));
+        Assert.Equal((300f, 30f, 270f, "Descuento comun"), (common.price, common.discount, common.price_discount, common.type_discount));
+        Assert.Equal(2, (await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 0, $"U{DateTime.Now:yyMMdd}0002"))).Count);
+        Both(o, await WO(s => s.GetInformationWorkOrder(new GetInformationWorkOrder { id_work_order = discounted, username = "1001", password = "htds-1001" })));
     }
 
     [Fact]
@@ -316,7 +363,8 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
     public async Task Specimen_check_and_the_day_work_sheet()
     {
         var o = await Orders.Seed(factory, "S");
-        var order = await o.Order((await o.Create((Orders.Cash, 500))).id_work_order);
+        var (profile, _) = await Profile(o);
+        var order = await o.Order((await o.Create(WithProfile(o, profile))).id_work_order);
         var sheet = new WorkSheetDayViewModel { date = DateTime.Today, date2 = DateTime.Today, id_branch = o.Branch.id_branch, id_section = o.Exam.id_section, nim = order.nim,
             checkTypePrint = "list", list_sections = new() { new() { id_section = o.Exam.id_section } } };
 
@@ -330,7 +378,10 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal("ANA LOPEZ S", Assert.Single(await InRange(1, 2)).name_patient);
         Assert.Empty(await InRange(2, 3));
 
-        Assert.Equal("exito", await WO(s => s.CheckSpecimenFromWorkOrder(new WorkOrderCheckSpecimenViewModel { id_work_order = order.id_work_order, list_specimens = new() { new() { check_specimen = false } } })));
+        Task<string> Uncheck(int specimen) => WO(s => s.CheckSpecimenFromWorkOrder(new WorkOrderCheckSpecimenViewModel { id_work_order = order.id_work_order, list_specimens = new() { new() { id_specimen = specimen, check_specimen = false } } }));
+        Assert.Equal("exito", await Uncheck(profile.array_specimens[0].id_specimen));
+        Assert.Single(await WO(s => s.GetExamsCheckSpecimen(sheet))); // the serum's exams only: the X-ray keeps its sample
+        await Uncheck(o.Exam.id_specimen);
         Assert.Empty(await WO(s => s.GetExamsCheckSpecimen(sheet)));
     }
 
@@ -361,8 +412,14 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         await Add(new IncomeCashier { id_branch = o.Branch.id_branch, id_payment = 1, operation = false, cash = 30, registration_date = DateTime.Now });
         await Add(new DateCut { id_branch = o.Branch.id_branch, initial_date = DateTime.Today });
 
-        var byLine = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, Today, DateTime.Today.AddDays(1).ToString("yyyy-MM-dd")));
-        Assert.Equal((1, 1, order.nim), (byLine.total_Work_Orders, byLine.total_ExamAndPerfil, Assert.Single(byLine.WorkOrderDetailPatient).nim));
+        string tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+        var byLine = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, Today, tomorrow, status_work_order: 1, id_user: o.User.id_user));
+        Assert.Equal((1, 1, order.nim, 1), (byLine.total_Work_Orders, byLine.total_ExamAndPerfil, Assert.Single(byLine.WorkOrderDetailPatient).nim, byLine.total_Patient));
+        foreach (var (status, user, company, pending) in new (int?, int?, int?, int?)[] { (9, null, null, null), (null, -1, null, null), (null, null, -1, null), (null, null, null, 1) })
+        {
+            var none = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, Today, tomorrow, status, user, company, pending));
+            Assert.Equal((0, 0), (none.total_Work_Orders, none.WorkOrderDetailPatient.Count));
+        }
         Assert.Single((await WO(s => s.DetailDashboardbyNim(o.User.id_user, order.nim))).WorkOrderDetailPatient);
         var branch = await Svc(s => s.Get_Dashboard(o.Branch.id_branch, null, null, null, null, null, null, null));
         Assert.Equal((1, 1), (branch.total_Work_Orders, branch.total_Patient));
@@ -384,13 +441,28 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
     {
         var o = await Orders.Seed(factory, "B");
         var company = await NewCompany("B");
-        int mine = (await o.Create((Orders.Cash, 500))).id_work_order, theirs = (await ForCompany(o, company)).id_work_order;
+        var (profile, _) = await Profile(o);
+        int mine = (await o.Create(WithProfile(o, profile))).id_work_order;
+        // The company's agreement (credit) takes 10 % off the X-ray and the profile; its movements are typed as the statements chart them
+        var agreement = await factory.Data(db =>
+        {
+            foreach (var (type, name) in new[] { (1, "Examen"), (2, "Perfil"), (3, "Descuento") })
+                _ = db.Set<TypeAgreementTransaction>().Find(type) ?? db.Row(new TypeAgreementTransaction { id_type_agreement_transaction = type, name = name });
+            return Task.FromResult(db.Row(new Agreement { id_company = company.id_company, id_commercial_line = o.Branch.id_commercial_line, FinancingMethods = new FinancingMethods { name = "CREDITO" },
+                credit_limit = 10000, status = true, validity = DateTime.Today.AddDays(30) }));
+        });
+        var model = WithProfile(o, profile, 450 + 270);
+        model.listExamProfile.ForEach(x => (x.id_agreement, x.discount) = (agreement.id_agreement, 10));
+        int theirs = (await ForCompany(o, company, model)).id_work_order;
+        Assert.Equal(new[] { (-500m, 1), (50m, 3), (-300m, 2), (30m, 3) }, await factory.Data(db => db.AgreementTransaction.Where(x => x.id_work_order == theirs)
+            .OrderBy(x => x.id_agreement_transaction).Select(x => new { x.amount, x.id_type_agreement_transaction }).ToListAsync()) is var moves ? moves.Select(x => (x.amount, x.id_type_agreement_transaction)) : null);
 
         var client = Assert.Single(await Svc(s => s.get_client_orders_invoice(o.Patient.id_patient)));
-        Assert.Equal((mine, 500m), (client.id_work_order, Assert.Single(client.ExamsProfiles).price));
-        Assert.Equal(theirs, Assert.Single(await WO(s => s.GetInfoWorkOrderByCompany(company.id_company))).id_work_order);
+        Assert.Equal((mine, "500,300"), (client.id_work_order, string.Join(",", client.ExamsProfiles.Select(x => x.price))));
+        var byCompany = Assert.Single(await WO(s => s.GetInfoWorkOrderByCompany(company.id_company)));
+        Assert.Equal((theirs, "500,300"), (byCompany.id_work_order, string.Join(",", byCompany.ExamsProfiles.Select(x => x.price))));
         Assert.Equal(theirs, Assert.Single(await WO(s => s.GetInfoWorkOrderInvoiceClient(company.id_company))).id_work_order);
-        Assert.Equal(500m, Assert.Single(Assert.Single(await Svc(s => s.GetListInvoiceAsync(company.id_company, o.Exam.id_exam, 0, Today, Today))).ExamsProfiles).price);
+        Assert.Equal(new[] { 500m, 300m }, Assert.Single(await Svc(s => s.GetListInvoiceAsync(company.id_company, o.Exam.id_exam, 0, Today, Today))).ExamsProfiles.Select(x => x.price));
         Assert.Empty(await Svc(s => s.GetListInvoiceAsync(company.id_company, 0, 0, "2000-01-01", "2000-01-02")));
         var row = Assert.Single(await Svc(s => s.List_Excel(o.Branch.id_branch)));
         Assert.Equal((1, company.name), (row.consecutivo, row.company));

@@ -289,9 +289,20 @@ namespace Kernel.Domain.Services
                 // The upper bound is midnight at the start of date_to, so orders later on that day
                 // are excluded.
                 DateTime dateTime_To = DateTime.ParseExact(f_str_to, format, System.Globalization.CultureInfo.InvariantCulture);
+                // The status, user, company and pending filters narrow the orders counted and
+                // listed. Pending means an order of an earlier day that took status 10 today.
+                var orders = _context.WorkOrder.AsQueryable();
+                if (status_work_order != null)
+                    orders = orders.Where(x => x.id_estatus_order == status_work_order);
+                if (id_user != null)
+                    orders = orders.Where(x => x.id_user == id_user);
+                if (id_company != null)
+                    orders = orders.Where(x => x.id_company == id_company);
+                if (is_pending == 1)
+                    orders = orders.Where(x => x.created_at.Date != DateTime.Parse(hoy).Date && _context.Work_Order_Logs.Any(l => l.id_work_order == x.id_work_order && l.id_estatus == 10 && l.created_at.Date == DateTime.Parse(hoy).Date));
                 if(nim == null)
                 {
-                    workOrderTotalWorkOrders = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => x.id_estatus_order != 10).ToListAsync();
+                    workOrderTotalWorkOrders = await orders.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => x.id_estatus_order != 10).ToListAsync();
                     foreach (var item in workOrderTotalWorkOrders)
                     {
                         // An order adds its exam count if it has any exams, and only otherwise its
@@ -311,7 +322,7 @@ namespace Kernel.Domain.Services
                 }
                 else
                 {
-                    workOrderTotalWorkOrders = await _context.WorkOrder.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.nim == nim).Where(x => x.id_estatus_order != 10).ToListAsync();
+                    workOrderTotalWorkOrders = await orders.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.nim == nim).Where(x => x.id_estatus_order != 10).ToListAsync();
                     foreach (var item in workOrderTotalWorkOrders)
                     {
                         if (item.WorkOrderExams.Count > 0)
@@ -327,13 +338,14 @@ namespace Kernel.Domain.Services
                     work_order_dashboard.total_Work_Orders = workOrderTotalWorkOrders.Count;
                     work_order_dashboard.total_ExamAndPerfil = countProfile + countExam;
                 }
+                work_order_dashboard.total_Patient = workOrderTotalWorkOrders.Count(x => x.id_company == null);
 
                
                if(nim != null)
                 {
                     // Here the status-10 filter runs after the projection. The query is still
                     // translated, because id_estatus_order is copied directly.
-                    WorkOrderDetailPatient = await _context.WorkOrder.OrderByDescending(a => a.created_at).Include(a => a.patient).Include(a => a.branch).Include(a => a.IncomeType)
+                    WorkOrderDetailPatient = await orders.OrderByDescending(a => a.created_at).Include(a => a.patient).Include(a => a.branch).Include(a => a.IncomeType)
                 .Where(a => a.branch.id_commercial_line == id_commercial_line)
                 .Where(a => a.nim == nim)
                 .Select(x => new WorkOrderDetailPatient
@@ -352,9 +364,9 @@ namespace Kernel.Domain.Services
                 }
                else
                 {
-                // This query has no status filter. It is loaded first and then projected in
+                // This query has no status-10 filter. It is loaded first and then projected in
                 // memory, so the "hh:mm tt" formatting runs in .NET with the current culture.
-                var workOrderDetail = await _context.WorkOrder.OrderByDescending(a => a.created_at).Include(a => a.patient).Include(a => a.branch).Include(a => a.IncomeType)
+                var workOrderDetail = await orders.OrderByDescending(a => a.created_at).Include(a => a.patient).Include(a => a.branch).Include(a => a.IncomeType)
                 .Where(a => a.branch.id_commercial_line == id_commercial_line)
                 .Where(a => a.created_at >= dateTime_From)
                 .Where(a => a.created_at <= dateTime_To).ToListAsync();

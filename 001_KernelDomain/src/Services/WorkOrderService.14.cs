@@ -102,8 +102,8 @@ namespace Kernel.Domain.Services
                     // The lists taken here are the same instances held by the existing entry, so
                     // the additions below change that entry directly and nothing has to be stored
                     // back.
-                    listProfiles = valid_work_order.listProfile.Count > 0 ? valid_work_order.listProfile : new List<ListProfileWorkOrder>();
-                    listExams = valid_work_order.listExam.Count > 0 ? valid_work_order.listExam : new List<ListExamWorkOrder>();
+                    listProfiles = valid_work_order.listProfile;
+                    listExams = valid_work_order.listExam;
                     // Sections are shared with the existing entry in the same way as profiles and
                     // exams.
                     listSections = valid_work_order.listSections;

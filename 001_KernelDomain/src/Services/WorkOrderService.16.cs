@@ -171,23 +171,6 @@ namespace Kernel.Domain.Services
                     throw ex;
                 }
             }
-            else
-            {
-                try { 
-               var workdoctor = new WorkOrderDoctors()
-               {
-                   id_work_order=id_work_order,
-                   id_doctor=id_doctor
-               };
-
-               await  _context.WorkOrderDoctors.AddAsync(workdoctor);
-               await _context.SaveChangesAsync();
-                }
-                catch (Exception ex)
-                {
-                    throw ex;
-                }
-            }
 
         }
 

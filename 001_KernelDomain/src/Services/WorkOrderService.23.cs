@@ -47,9 +47,10 @@ namespace Kernel.Domain.Services
                                                        select (i.id_work_order_profile)).ToListAsync();
 
                 // Kept as an IQueryable so the optional exam and date filters below are added to
-                // the same SQL query, which runs only when it is enumerated.
+                // the same SQL query, which runs only when it is enumerated. Exams of a profile are
+                // billed through their profile's line.
                 var examsNotRelated = (from we in _context.WorkOrderExam.Include(we => we.exam).Include(we => we.Price)
-                                       where we.id_work_order == test.id_work_order && listInvoiceExam.Contains(we.id_work_order_exam) == false
+                                       where we.id_work_order == test.id_work_order && we.id_work_order_profile == null && listInvoiceExam.Contains(we.id_work_order_exam) == false
                                        select we).AsQueryable();
 
                 var profilesNotRelated = (from wp in _context.WorkOrderProfile.Include(wp => wp.profile).Include(wp => wp.ProfilePrice)

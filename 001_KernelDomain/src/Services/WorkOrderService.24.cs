@@ -64,7 +64,7 @@ namespace Kernel.Domain.Services
                         discount = _context.WorkOrderDiscount.Where(d => d.id_work_order_exam == x.id_work_order_exam).Sum(d => d.amount),
                     }).ToListAsync();
 
-                // Profile lines set no id_exam or price, so they keep the view model's defaults.
+                // Profile lines set no id_exam; their price is the profile's price.
                 var ordersProfiles = await _context.WorkOrderProfile
                     .Include(x => x.profile)
                     .Where(x => x.id_work_order == item.id_work_order)
@@ -75,6 +75,7 @@ namespace Kernel.Domain.Services
                         id_work_order_profile = x.id_work_order_profile,
                         name_test = x.profile.name,
                         code_test = x.profile.abbreviation,
+                        price = x.ProfilePrice.price,
                         discount = _context.WorkOrderDiscount.Where(d => d.id_work_order_profile == x.id_work_order_profile).Sum(d => d.amount),
                     }).ToListAsync();
 

@@ -79,8 +79,8 @@ namespace Kernel.Domain.Services
                 // up in the entry without reassigning it.
                 if (valid_work_order != null)
                 {
-                    listProfiles = (valid_work_order.listProfile.Count > 0) ? valid_work_order.listProfile : listProfiles;
-                    listExams = (valid_work_order.listExam.Count > 0) ? valid_work_order.listExam : listExams;
+                    listProfiles = valid_work_order.listProfile;
+                    listExams = valid_work_order.listExam;
                     listSections = valid_work_order.listSections;
 
                     // An exam with a work-order profile goes under that profile. A second exam of

@@ -78,10 +78,9 @@ namespace Kernel.Domain.Services
                 if (valid_work_order != null)
                 {
                     // These lists are the same instances stored on the existing entry, so adding
-                    // to them updates that entry in place. An empty list is swapped for a new one
-                    // that is not stored back, but the individual-exam branch reassigns listExam
-                    // below.
-                    listProfileWorkOrder = valid_work_order.listProfile.Count > 0 ? valid_work_order.listProfile : new List<ListProfileWorkOrder>();
+                    // to them updates that entry in place. An empty exam list is swapped for a new
+                    // one, which the individual-exam branch stores back below.
+                    listProfileWorkOrder = valid_work_order.listProfile;
 
                     listExamWorkOrder = valid_work_order.listExam.Count > 0 ? valid_work_order.listExam : new List<ListExamWorkOrder>();
                     // po secciones

@@ -93,11 +93,10 @@ namespace Kernel.Domain.Services
 
                     if (valid_work_order != null)
                     {
-                        // When the stored lists already hold items, these are the same list
-                        // instances as in the entry. The Adds below then update that entry in
-                        // place, with no re-insertion.
-                        listProfileWorkOrders = valid_work_order.listProfile.Count > 0 ? valid_work_order.listProfile : new List<ListProfileWorkOrder>();
-                        listExamWorkOrders = valid_work_order.listExam.Count > 0 ? valid_work_order.listExam : new List<ListExamWorkOrder>();
+                        // These are the same list instances as in the entry. The Adds below then
+                        // update that entry in place, with no re-insertion.
+                        listProfileWorkOrders = valid_work_order.listProfile;
+                        listExamWorkOrders = valid_work_order.listExam;
                         listSectionViewModels = valid_work_order.listSections;
 
                         if (wExams.id_work_order_profile != null)

@@ -27,10 +27,9 @@ namespace Kernel.Domain.Services
             DateTime fecha = DateTime.Now;
             foreach (var item in model.list_specimens)
             {
-                // All exams of the order are reloaded for every specimen entry, and each entry
-                // overwrites the flag on every exam. The value from the last entry in
-                // list_specimens is the one that stays.
-                List<WorkOrderExam> woe = await _context.WorkOrderExam.Include(x => x.exam).Include(x => x.exam).ThenInclude(x => x.Section).Where(x => x.id_work_order == model.id_work_order).ToListAsync();
+                // Each specimen entry sets the flag on the exams of the order taken with that
+                // specimen.
+                List<WorkOrderExam> woe = await _context.WorkOrderExam.Include(x => x.exam).Include(x => x.exam).ThenInclude(x => x.Section).Where(x => x.id_work_order == model.id_work_order && x.exam.id_specimen == item.id_specimen).ToListAsync();
                 if (woe != null)
                 {
                     foreach (var p in woe)

@@ -94,12 +94,12 @@ namespace Kernel.Domain.Services
                     int id_work_order = (int)temp.workOrder.id_work_order;
                 }
                 det.percentage = row.percentage;
-                // temp is dynamic, so Price is looked up at run time on whichever entity was
-                // chosen; a missing member throws there, not at compile time.
-                det.price = (float)temp.Price.price;
+                // The list price is the exam's price, or the profile's price for a profile discount.
+                decimal price = row.id_work_order_exam != null ? row.workOrderExam.Price.price : row.workOrderProfile.ProfilePrice.price;
+                det.price = (float)price;
                 det.discount = (float)row.amount;
                 // The net price is list price minus discount amount, e.g. 500 - 75 = 425.
-                det.price_discount = (float)(temp.Price.price - row.amount);
+                det.price_discount = (float)(price - row.amount);
                 string tipo = "";
                 // When several discount ids are set, the label follows this order: common, then
                 // special, then agreement; with none set it stays empty.

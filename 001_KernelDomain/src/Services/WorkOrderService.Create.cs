@@ -483,6 +483,9 @@ namespace Kernel.Domain.Services
                                                                 _context.WorkOrderExamLog.Add(workOrderExamLog);
                                                                 _context.SaveChanges();
                                                             }
+
+                                                            if (wOrderExam.id_work_order_exam != 0)
+                                                                examtoma.Add(wOrderExam.id_work_order_exam);
                                                         }
                                                         catch (Exception e)
                                                         {
@@ -731,6 +734,7 @@ namespace Kernel.Domain.Services
                                                         id_agreement_period = newAgreementPeriod.id_agreement_period,
                                                         id_work_order = id_WorkOrder,
                                                         id_work_order_profiles = addWorkOrderProfile.id_work_order_profile,
+                                                        id_type_agreement_transaction = 2, // Perfil
                                                         is_period_transaction = false,
                                                         amount = -profilePrice.price
                                                     };
@@ -742,6 +746,7 @@ namespace Kernel.Domain.Services
                                                         id_work_order = id_WorkOrder,
                                                         id_work_order_profiles = addWorkOrderProfile.id_work_order_profile,
                                                         id_work_order_discount = workOrderDiscountAgree.id_work_order_discount,
+                                                        id_type_agreement_transaction = 3, // Descuento
                                                         is_period_transaction = false,
                                                         amount = amountDis
                                                     };
@@ -1126,6 +1131,7 @@ namespace Kernel.Domain.Services
                                                     id_agreement_period = newAgreementPeriod.id_agreement_period,
                                                     id_work_order = id_WorkOrder,
                                                     id_work_order_exam = work_order_exam.id_work_order_exam,
+                                                    id_type_agreement_transaction = 1, // Examen
                                                     is_period_transaction = false,
                                                     amount = (price.price * -1)
                                                 };
@@ -1137,6 +1143,7 @@ namespace Kernel.Domain.Services
                                                     id_work_order = id_WorkOrder,
                                                     id_work_order_exam = work_order_exam.id_work_order_exam,
                                                     id_work_order_discount = workOrderDiscountAgree.id_work_order_discount,
+                                                    id_type_agreement_transaction = 3, // Descuento
                                                     is_period_transaction = false,
                                                     amount = amountDis
                                                 };
