@@ -454,8 +454,8 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var model = WithProfile(o, profile, 450 + 270);
         model.listExamProfile.ForEach(x => (x.id_agreement, x.discount) = (agreement.id_agreement, 10));
         int theirs = (await ForCompany(o, company, model)).id_work_order;
-        Assert.Equal(new[] { (-500m, 1), (50m, 3), (-300m, 2), (30m, 3) }, await factory.Data(db => db.AgreementTransaction.Where(x => x.id_work_order == theirs)
-            .OrderBy(x => x.id_agreement_transaction).Select(x => new { x.amount, x.id_type_agreement_transaction }).ToListAsync()) is var moves ? moves.Select(x => (x.amount, x.id_type_agreement_transaction)) : null);
+        var moves = await factory.Data(db => db.AgreementTransaction.Where(x => x.id_work_order == theirs).OrderBy(x => x.id_agreement_transaction).Select(x => new { x.amount, x.id_type_agreement_transaction }).ToListAsync());
+        Assert.Equal(new[] { (-500m, 1), (50m, 3), (-300m, 2), (30m, 3) }, moves.Select(x => (x.amount, x.id_type_agreement_transaction)));
 
         var client = Assert.Single(await Svc(s => s.get_client_orders_invoice(o.Patient.id_patient)));
         Assert.Equal((mine, "500,300"), (client.id_work_order, string.Join(",", client.ExamsProfiles.Select(x => x.price))));
