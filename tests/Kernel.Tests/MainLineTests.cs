@@ -13,6 +13,7 @@ namespace Kernel.Tests;
 /// Issue 32: the program on an empty database of its own, with the reference rows it ships and no row added by the
 /// test, runs a laboratory's main line through its services: from the catalogs to a stamped invoice and a cash flow.
 /// </summary>
+[Collection("Work orders")] // its order makes sticker files as WorkOrderTests' orders do
 public class MainLineTests(KernelFactory factory) : IClassFixture<KernelFactory>
 {
     private Task<T> Call<TService, T>(Func<TService, Task<T>> call) where TService : notnull => factory.Call(call);
