@@ -330,8 +330,12 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var byCode = await Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "COBAS k", app_codes = new() { new() { app_code = "K2" } } }));
         Assert.Equal("POT", Assert.Single(Assert.Single(byCode.listexambyappcode).list_exams).code);
         await Conflict(() => Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "none", app_codes = new() })));
-        // no work order for the nim: an empty answer, never an error
+        // no work order for the nim: an empty answer, never an error; a tube label (nim and sample suffix) finds its order
         Assert.Empty((await Codes(s => s.ListAppCodeByPatient(new ModelAppCodeByNim { nim = "000", machine_model = "COBAS k" }))).listaAppCode);
+        var lucia = new WorkOrder { nim = "0012612130001", id_income_type = 1, id_estatus_order = 1, id_branch = (await NewBranch("001")).id_branch, User = new Kernel.Entities.Security.User { username = "u001" },
+            patient = new Patient { name = "LUCIA", paternal_surname = "PEREZ", maternal_surname = "GOMEZ" } };
+        await Add(new WorkOrderExam { id_exam = exam.id_exam, id_estatus_exam = 3, workOrder = lucia });
+        Assert.Equal("LUCIA PEREZ GOM", (await Codes(s => s.ListAppCodeByPatient(new ModelAppCodeByNim { nim = "001261213000101", machine_model = "COBAS k" }))).paciente.full_name);
 
         Assert.Contains(await factory.Call<IAppCodeMethodService, List<Method>>(s => s.ListMethodsAvailables()), m => m.id_method == other.id_method);
         // the analyte's code names it, on a machine (K2) or without one (K0)

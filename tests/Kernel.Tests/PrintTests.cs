@@ -186,15 +186,18 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
     public async Task Print_lists_take_released_exams_stamp_their_first_print_and_follow_the_selection()
     {
         var order = await ReleasedOrder(factory, "R1005");
-        Task<ListTestPrintResults> List(bool is_printed, List<ListExamPrintView>? exams = null) =>
-            factory.Call<IPrintResultService, ListTestPrintResults>(s => s.GetListCapturesPrintNew(order.id_work_order, order.id_patient!.Value, new DateTime(1990, 5, 1), 1, is_printed, 0, exams!));
+        Task<ListTestPrintResults> List(bool is_printed, List<ListExamPrintView>? exams = null, int ban = 0) =>
+            factory.Call<IPrintResultService, ListTestPrintResults>(s => s.GetListCapturesPrintNew(order.id_work_order, order.id_patient!.Value, new DateTime(1990, 5, 1), 1, is_printed, ban, exams!));
 
         var preview = await List(false);
         Assert.Equal("QUIMICA SANGUINEA", Assert.Single(preview.ListExams).name);
         Assert.NotNull(await factory.Data(db => Task.FromResult(db.WorkOrderExamResult.Single(x => x.WorkOrderExam.id_work_order == order.id_work_order).first_impresion)));
         Assert.Empty((await List(false, new() { new ListExamPrintView { id_exam = -1 } })).ListExams);
 
-        Assert.Single((await List(true)).ListExams); // released (6, Release_status): printed as well as previewed
+        await factory.Data(db => { db.WorkOrderExamLog.Add(new WorkOrderExamLogs { id_work_order = order.id_work_order, logs = "[{\"id_estatus\":6}]",
+            id_work_order_exam = db.WorkOrderExam.Single(x => x.id_work_order == order.id_work_order).id_work_order_exam }); return db.SaveChangesAsync(); });
+        Assert.Single((await List(true, ban: 1)).ListExams); // released (6, Release_status): printed as well as previewed
+        Assert.Single((await List(true)).ListExams); // printed (9, Release_status): printed again
     }
 
     [Fact]

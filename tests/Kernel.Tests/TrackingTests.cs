@@ -237,13 +237,13 @@ public class TrackingTests : IClassFixture<KernelFactory>
     }
 
     /// <summary>
-    /// The local part of the legacy import: an order found by nim, its exams kept to the department's specimens;
+    /// The local part of the legacy import: an order found by its tube label, its exams kept to the department's specimens;
     /// GetWorkOrder stores the patient and tests once; an unknown nim is refused.
     /// </summary>
     [Fact]
     public async Task Legacy_samples_come_from_the_local_orders()
     {
-        var lab = await Seed(factory, "SAS00001");
+        var lab = await Seed(factory, "0012612130001");
         var (serum, urine) = (new Departament { name = "TOMA", Area = new Area { name = "LAB" } }, new Departament { name = "OTRO", Area = new Area { name = "LAB" } });
         await factory.Data(async db =>
         {
@@ -253,7 +253,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
                 new DepartamentSpecimen { id_departament = urine.id_departament, Specimen = new Specimen { name = "ORINA" } });
             return await db.SaveChangesAsync();
         });
-        var byNim = new DataModel { nim = lab.Order.nim, id_departament = serum.id_departament };
+        var byNim = new DataModel { nim = lab.Order.nim + "01", id_departament = serum.id_departament }; // a tube label: the nim and its sample suffix
         var patient = Assert.Single((await factory.Call<ISassService, ResponsePatientSample>(s => s.GetDataFromPatient(byNim))).lista_pruebas);
         Assert.Equal(("ANA LOPEZ RUIZ", lab.Exam.id_work_order_exam), (patient.name_patient.Trim(), Assert.Single(patient.listExam).id_work_order_exam));
         Assert.Empty(Assert.Single((await factory.Call<ISassService, ResponsePatientSample>(s => s.GetDataFromPatient(new DataModel { nim = lab.Order.nim, id_departament = urine.id_departament }))).lista_pruebas).listExam);

@@ -267,8 +267,8 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal(theirs, Assert.Single(await WO(s => s.ListWorkOrdersByCompany(company.id_company))).id_work_order);
         Assert.NotNull(Assert.Single(await WO(s => s.ListDetailTests(mine))).id_work_order_exam);
         Assert.Equal(o.Exam.name, Assert.Single(Assert.Single(await WO(s => s.GetExambyWorkOrder(mine))).listExam).name);
-        var filled = await Svc(s => s.CreateListWorkOrder(new() { new ListFilterWorkOrder { id_work_order = mine, send_results_pacient = true } }));
-        Assert.Equal(o.Exam.name, Assert.Single(Assert.Single(filled).listExam).name);
+        var filled = await Svc(s => s.CreateListWorkOrder(new() { new ListFilterWorkOrder { id_work_order = theirs, send_results_pacient = true }, new ListFilterWorkOrder { id_work_order = mine, send_results_pacient = true } }));
+        Assert.Equal((o.Exam.name, 2, 1), (Assert.Single(filled[1].listExam).name, filled[0].listSections.Count, filled[1].listSections.Count)); // each order its own sections
 
         // Pending: an order of an earlier day that took status 10 today.
         await factory.Data(async db =>
@@ -428,6 +428,13 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
 
         var amount = await WO(s => s.DetailAmount(o.User.id_user, o.Branch.id_branch));
         Assert.Equal((100m, 50m, 30m, 120m), (amount.income_cash, amount.income_card_transfer, amount.expenses, amount.total));
+
+        // Pending: an order of an earlier day that took status 10 today
+        int late = (await o.Create((Orders.Cash, 500))).id_work_order;
+        await factory.Data(async db => { (await db.WorkOrder.FindAsync(late))!.created_at = DateTime.Today.AddDays(-1); return await db.SaveChangesAsync(); });
+        await WO(s => s.UpdateStatusWorkOrder(new WorkOrderUpdateStatus { id_work_order = late, id_estatus_order = 10 }, o.User.id_user));
+        var earlier = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), tomorrow, is_pending: 1));
+        Assert.Equal((1, late), (earlier.total_Work_Orders, Assert.Single(earlier.WorkOrderDetailPatient).id_work_order));
     }
 
     [Fact]

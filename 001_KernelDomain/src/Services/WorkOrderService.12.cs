@@ -267,7 +267,8 @@ namespace Kernel.Domain.Services
 
         /// <summary>
         /// Builds the order dashboard for one commercial line, either by patient nim or by date
-        /// range. Orders with id_estatus_order 10 are left out of the counts.
+        /// range. Orders with id_estatus_order 10 are left out of the counts, unless is_pending 1
+        /// asks for the pending ones.
         /// </summary>
         public async Task<WorkOrderDashboard> DetailDashboard(int id_commercial_line, string nim = null, string date_from = null, string date_to = null, int? status_work_order = null, int? id_user = null, int? id_company = null, int? is_pending = null)
         {
@@ -302,7 +303,7 @@ namespace Kernel.Domain.Services
                     orders = orders.Where(x => x.created_at.Date != DateTime.Parse(hoy).Date && _context.Work_Order_Logs.Any(l => l.id_work_order == x.id_work_order && l.id_estatus == 10 && l.created_at.Date == DateTime.Parse(hoy).Date));
                 if(nim == null)
                 {
-                    workOrderTotalWorkOrders = await orders.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => x.id_estatus_order != 10).ToListAsync();
+                    workOrderTotalWorkOrders = await orders.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.created_at >= dateTime_From && x.created_at <= dateTime_To).Where(x => is_pending == 1 || x.id_estatus_order != 10).ToListAsync();
                     foreach (var item in workOrderTotalWorkOrders)
                     {
                         // An order adds its exam count if it has any exams, and only otherwise its
@@ -322,7 +323,7 @@ namespace Kernel.Domain.Services
                 }
                 else
                 {
-                    workOrderTotalWorkOrders = await orders.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.nim == nim).Where(x => x.id_estatus_order != 10).ToListAsync();
+                    workOrderTotalWorkOrders = await orders.OrderByDescending(x => x.created_at).Include(x => x.WorkOrderExams).Include(x => x.WorkOrderProfiles).Where(x => x.branch.id_commercial_line == id_commercial_line).Where(x => x.nim == nim).Where(x => is_pending == 1 || x.id_estatus_order != 10).ToListAsync();
                     foreach (var item in workOrderTotalWorkOrders)
                     {
                         if (item.WorkOrderExams.Count > 0)
@@ -360,7 +361,7 @@ namespace Kernel.Domain.Services
                     id_estatus_order = x.id_estatus_order,
                     is_parcial = x.results_partial,
                     is_urgent = x.IncomeType.is_urgent
-                }).Where(x => x.id_estatus_order != 10).ToListAsync();
+                }).Where(x => is_pending == 1 || x.id_estatus_order != 10).ToListAsync();
                 }
                else
                 {
@@ -383,7 +384,7 @@ namespace Kernel.Domain.Services
                     id_estatus_order = x.id_estatus_order,
                     is_parcial = x.results_partial,
                     is_urgent = x.IncomeType.is_urgent
-                }).Where(x => x.id_estatus_order != 10).ToList();
+                }).Where(x => is_pending == 1 || x.id_estatus_order != 10).ToList();
                 }
                 
 

@@ -16,12 +16,12 @@ namespace Kernel.Domain.Services
         public async Task<List<ListFilterWorkOrder>> CreateListWorkOrder(List<ListFilterWorkOrder> workOrders)
         {
             List<ListFilterWorkOrder> lista = new List<ListFilterWorkOrder>();
-            List<ListSectionViewModel> listaSec = new List<ListSectionViewModel>();
 
             foreach (var workOrder in workOrders)
             {
 
                 int id_workOrder = workOrder.id_work_order;
+                List<ListSectionViewModel> listaSec = new List<ListSectionViewModel>();
 
 
                 // Orders that don't send results to the patient get empty lists, so the profile,
