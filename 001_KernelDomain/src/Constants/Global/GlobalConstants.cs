@@ -19,7 +19,7 @@ namespace Kernel.Domain.Constants.Global
         /// valid for this version.
         /// </summary>
         public const string versionCfdi = "4.0";
-        public const string ClassProductServiceGenPub = "01010100";
+        public const string ClassProductServiceGenPub = "01010101";
         public const string CodeUnitAct = "E48";
         public const string CodePeriodicityDiary = "01";
 
