@@ -21,10 +21,9 @@ public class ListInvoiceDetails
     public int? id_price { get; set; }
     public int? id_profile_price { get; set; }
     /// <summary>
-    /// Has no setter, so this value cannot be filled from outside the class and keeps its default
-    /// of null.
+    /// Can be filled from outside the class; keeps its default of null when not set.
     /// </summary>
-    public int? id_profile_curve_price { get; }
+    public int? id_profile_curve_price { get; set; }
     public int id_class_product_service { get; set; }
     public int? id_product_service { get; set; }
     public int id_unit { get; set; }
