@@ -40,29 +40,28 @@ public partial class AgreementService : IAgreementService
                     {
                         // The current statement uses open periods: to is null, payment is required
                         // and unpaid, and the period started on or before today.
-                        getAgreementPeriod = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to == null && x.payment_at == null && x.from.Date <= DateTime.Now.Date).ToList();
-                        // Take runs before OrderBy, so the ordering only sorts the rows already
-                        // taken. number_period therefore counts rows in the order the database
-                        // returns them.
-                        getAgreementPeriodGral = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to == null && x.payment_at == null && x.from.Date <= DateTime.Now.Date).Take(number_period).OrderBy(x => x.id_agreement_period).ToList();
+                        getAgreementPeriod = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to == null && x.payment_at == null && x.from.Date <= DateTime.Now.Date).OrderBy(x => x.id_agreement_period).ToList();
+                        // OrderBy runs before Take, so number_period counts rows in period id
+                        // order.
+                        getAgreementPeriodGral = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to == null && x.payment_at == null && x.from.Date <= DateTime.Now.Date).OrderBy(x => x.id_agreement_period).Take(number_period).ToList();
 
                     }
                     else
                     {
                         // Past statements use closed periods (to set) that still require payment
                         // and are unpaid.
-                        getAgreementPeriod = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to != null && x.payment_at == null && x.from.Date <= DateTime.Now.Date).ToList();
+                        getAgreementPeriod = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to != null && x.payment_at == null && x.from.Date <= DateTime.Now.Date).OrderBy(x => x.id_agreement_period).ToList();
                         // This query has no start-date filter, unlike the list above, so the two
                         // lists can differ in length.
-                        getAgreementPeriodGral = await this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to != null && x.payment_at == null).Take(number_period).OrderBy(x => x.id_agreement_period).ToListAsync();
+                        getAgreementPeriodGral = await this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.payment_required == true && x.to != null && x.payment_at == null).OrderBy(x => x.id_agreement_period).Take(number_period).ToListAsync();
                     }
                 }
                 else
                 {
                     // Without the statement flag, every period of the agreement is listed
                     // regardless of payment state.
-                    getAgreementPeriod = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement).ToList();
-                    getAgreementPeriodGral = await this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement).Take(number_period).OrderBy(x => x.id_agreement_period).ToListAsync();
+                    getAgreementPeriod = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement).OrderBy(x => x.id_agreement_period).ToList();
+                    getAgreementPeriodGral = await this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement).OrderBy(x => x.id_agreement_period).Take(number_period).ToListAsync();
                 }
                 // Last throws InvalidOperationException when no period matches the filters above.
                 // A number_period of 0 also leaves the list empty. Otherwise the last row taken is
