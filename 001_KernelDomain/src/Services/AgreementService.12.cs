@@ -77,9 +77,8 @@ namespace Kernel.Domain.Services
                     // is_period_transaction flag. The sign is flipped, so a sum of -400 adds 400.
                     cargo = _context.AgreementTransaction.Where(x => x.id_agreement == period.id_agreement).Where(x => x.id_agreement_period == period.id_agreement_period).Sum(x => x.amount);
 
-                    // .Value throws InvalidOperationException when credit_limit is null, even
-                    // though the result is not used afterwards.
-                    decimal agreement_credit = (period.Agreement.credit_limit.Value);
+                    // A missing credit_limit reads as zero. The result is not used afterwards.
+                    decimal agreement_credit = (period.Agreement.credit_limit.GetValueOrDefault());
 
                     cargo = cargo * -1;
 
@@ -149,9 +148,8 @@ namespace Kernel.Domain.Services
                     if (periodPosition > 0)
                     {
                         // Day 1 is the day after the period ended. When ts is 0 or negative (the
-                        // period ends today or later), none of the first three ranges match, and
-                        // the amount falls into the last bucket.
-                        if ((ts.TotalDays >= 1 && ts.TotalDays <= 30))
+                        // period ends today or later), the amount is counted in the first bucket.
+                        if ((ts.TotalDays <= 30))
                         {
                             // Each bucket list holds at most one element. The first amount creates
                             // it, and later amounts are added to that same element.
@@ -217,7 +215,7 @@ namespace Kernel.Domain.Services
                     // remainder lowers the bucket total.
                     cargo = _context.AgreementTransaction.Where(x => x.id_agreement == period.id_agreement).Where(x => x.id_agreement_period == period.id_agreement_period).Sum(x => x.amount);
 
-                    decimal agreement_credit = (period.Agreement.credit_limit.Value);
+                    decimal agreement_credit = (period.Agreement.credit_limit.GetValueOrDefault());
 
                     cargo = cargo * -1;
 
@@ -225,7 +223,7 @@ namespace Kernel.Domain.Services
                     // 250 overdue.
                     cargo = cargo - payments_periods;
 
-                    if ((ts.TotalDays >= 1 && ts.TotalDays <= 30))
+                    if ((ts.TotalDays <= 30))
                     {
                         if (thirthyDays.Count >= 1)
                         {

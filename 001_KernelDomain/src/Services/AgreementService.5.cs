@@ -130,7 +130,7 @@ namespace Kernel.Domain.Services
                         totalCompany += resultTransaction * (-1);
                     }else{
                         totalTransactions = _context.AgreementTransaction.Where(x => x.id_agreement == period.id_agreement).Where(x => x.id_agreement_period == period.id_agreement_period).Sum(x => x.amount);
-                        decimal credit_limit = (decimal) period.Agreement.credit_limit;
+                        decimal credit_limit = period.Agreement.credit_limit.GetValueOrDefault();
                         // Sums are negated so that negative transaction totals show up as a
                         // positive unpaid balance.
                         balance += (totalTransactions*(-1));
@@ -156,7 +156,7 @@ namespace Kernel.Domain.Services
                             totalCompany += resultTransaction * (-1);
                         }else{
                             totalTransactions = _context.AgreementTransaction.Where(x => x.id_agreement == period.id_agreement).Where(x => x.id_agreement_period == period.id_agreement_period).Sum(x => x.amount);
-                            decimal credit_limit = (decimal) period.Agreement.credit_limit;
+                            decimal credit_limit = period.Agreement.credit_limit.GetValueOrDefault();
                             balance += (totalTransactions*(-1));
                             totalCompany += (totalTransactions*(-1));
                         }
