@@ -62,7 +62,7 @@ namespace Kernel.Domain.Services
             {
                 Rows = await lstQry.ToListAsync(),
                 TotalRows = len,
-                TotalPages = (long)Math.Ceiling((double)len / len),
+                TotalPages = (long)Math.Ceiling((double)len / Math.Max(len, 1)),
                 Page = 1
             };
         }
