@@ -41,9 +41,8 @@ namespace Kernel.Domain.Services
                 // always a whole number of days overdue.
                 var today = DateTime.Now.Date;
                 var dueDate = period.to.Value.Date;
-                // Periods due today give 0 and periods due later give a negative value; neither
-                // fits the first three ranges, so both fall to the final else and are counted as
-                // over 90 days.
+                // Periods due today give 0 and periods due later give a negative value; both are
+                // counted in the 1-30 bucket.
                 TimeSpan difference = today - dueDate;
 
                 decimal leftAmount = 0;
@@ -80,7 +79,7 @@ namespace Kernel.Domain.Services
 
                     if (TotalAmount > 0)
                     {
-                        if (difference.TotalDays >= 1 && difference.TotalDays <= 30)
+                        if (difference.TotalDays <= 30)
                         {
                             // Each bucket list holds at most one element, a running sum, because
                             // the loop only ever updates the single existing entry. A bucket with
@@ -141,16 +140,15 @@ namespace Kernel.Domain.Services
                         .Where(x => x.id_agreement == period.id_agreement && x.id_agreement_period == period.id_agreement_period)
                         .Sum(x => x.amount);
 
-                    // The discard still reads .Value, so a null credit_limit throws
-                    // InvalidOperationException and aborts the whole chart.
-                    _ = period.Agreement.credit_limit.Value;
+                    // The credit limit is read and discarded; a null value is allowed.
+                    _ = period.Agreement.credit_limit;
                     rightAmount = leftAmount * -1 - paymentsPeriod;
 
                     // Unlike the SALDO branch, every amount goes into a bucket here, including
                     // zero or negative ones.
                     totalGlobal = totalGlobal + rightAmount;
 
-                    if (difference.TotalDays >= 1 && difference.TotalDays <= 30)
+                    if (difference.TotalDays <= 30)
                     {
                         if (first.Count >= 1)
                         {
