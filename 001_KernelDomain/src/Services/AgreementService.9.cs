@@ -70,9 +70,9 @@ namespace Kernel.Domain.Services
                         // Here every transaction of the period counts, charges and payments alike,
                         // and the entry is always listed.
                         pagado = System.Linq.Queryable.Sum(System.Linq.Queryable.Where(System.Linq.Queryable.Where(this._context.AgreementTransaction, (x => (x.id_agreement == periodo.id_agreement))), (x => (x.id_agreement_period == periodo.id_agreement_period))), (x => x.amount));
-                        // Throws if the agreement has no credit limit, even though the value is
+                        // Reads zero if the agreement has no credit limit; the value is
                         // not used further.
-                        decimal quotaagreemnet = periodo.Agreement.credit_limit.Value;
+                        decimal quotaagreemnet = periodo.Agreement.credit_limit.GetValueOrDefault();
                         debe = (pagado * (decimal)(-1));
                         Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay b = new Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay()
                         {
