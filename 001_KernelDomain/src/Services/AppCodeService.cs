@@ -244,7 +244,7 @@ namespace Kernel.Domain.Services
             {
                 var data_analytes = await _context.Analytes
                                                 .Include(x => x.TypeAnalyte)
-                                                .Include(x => x.AnalyteReference)
+                                                .Include(x => x.AnalyteReference).ThenInclude(r => r.TypeAnalyte)
                                                 .Include(x => x.Exam)
                                                 .Include(x => x.TypeAnalyte)
                                                 .Where(x => x.id_info_analyte == item.id_info_analyte)
