@@ -160,6 +160,11 @@ public class CashFlowService : Interfaces.ICashFlowService
             // No earlier closing today means the shift started at midnight.
             if(dateIni == "") dateIni = filterDate;
         }
+        else
+        {
+            dateIni = cash_flow.created_at.ToString("yyyy-MM-dd") + " 00:00:00";
+            dateEnd = cash_flow.created_at.ToString("yyyy-MM-dd HH:mm:ss");
+        }
 
         var cashFlowPayment = await this._context.CashFlowPayments
             .Where(x => x.id_cash_flow == cash_flow.id_cash_flow)
