@@ -93,7 +93,7 @@ namespace Kernel.Domain.Services
                 smtp.UseDefaultCredentials = Convert.ToBoolean(_config["Email:UseDefaultCredentials"]);
                 smtp.Credentials = new NetworkCredential(_config["Email:Credentials:Username"], _config["Email:Credentials:Password"]);
 
-                MailMessage message = new MailMessage();
+                using MailMessage message = new MailMessage();
                 message.To.Add(to);
                 message.From = new MailAddress(from);
                 message.Subject = subject;
@@ -138,7 +138,7 @@ namespace Kernel.Domain.Services
                 smtp.UseDefaultCredentials = Convert.ToBoolean(_config["Email_Invoice:UseDefaultCredentials"]);
                 smtp.Credentials = new NetworkCredential(_config["Email_Invoice:Credentials:Username"], _config["Email_Invoice:Credentials:Password"]);
 
-                MailMessage message = new MailMessage();
+                using MailMessage message = new MailMessage();
                 message.To.Add(to);
                 message.From = new MailAddress(from);
                 message.Subject = subject;
