@@ -91,10 +91,11 @@ namespace Kernel.Domain.Services
         public async Task Update(Kernel.Domain.DTO.Configuration.ExamIndications.UpdateViewModel model)
         {
             ExamIndication indication = await _context.ExamIndication.Where(i => i.id_exam_indication == model.id_exam_indication).FirstOrDefaultAsync();
-            // Compares the upper-cased stored text with the incoming text unchanged. A match on
+            // Compares the upper-cased stored text with the upper-cased incoming text. A match on
             // the same id is allowed, so saving an indication under its own name does not
             // conflict.
-            ExamIndication indicationValidator = await _context.ExamIndication.Where(i => i.indication.ToUpper() == model.indication).FirstOrDefaultAsync();
+            string upperIndication = model.indication.ToUpper();
+            ExamIndication indicationValidator = await _context.ExamIndication.Where(i => i.indication.ToUpper() == upperIndication).FirstOrDefaultAsync();
 
             if (indicationValidator != null && indicationValidator.id_exam_indication != model.id_exam_indication) throw new KernelConflictException();
             if (indication == null) throw new KernelNotFoundException();
@@ -216,6 +217,7 @@ namespace Kernel.Domain.Services
                     catch (Exception)
                     {
                         transaction.Rollback();
+                        throw;
                     }
                 }
             }
