@@ -42,9 +42,9 @@ namespace Kernel.Domain.Services
                 // The first method created for an exam becomes its default; later ones are added
                 // as alternatives, so each exam keeps at most one firstOption row from this path.
                 var defaultMethod = true;
-                // Inactive rows are not filtered out, so a retired method that still holds
-                // firstOption keeps later methods from becoming the default.
-                var metodoValidate = await _context.ExamMethods.Where(x => x.id_exam == model.id_exam).Where(x => x.firstOption == true).FirstOrDefaultAsync();
+                // Only active rows are considered, so a retired method that still holds
+                // firstOption does not keep later methods from becoming the default.
+                var metodoValidate = await _context.ExamMethods.Where(x => x.id_exam == model.id_exam).Where(x => x.is_active == true).Where(x => x.firstOption == true).FirstOrDefaultAsync();
                 if (metodoValidate != null)
                 {
                     defaultMethod = false;
@@ -100,6 +100,11 @@ namespace Kernel.Domain.Services
 
             // A method added from an analyser code always enters as the default, and the exam's
             // id_app_code_method_default below is pointed at the same app code method.
+            var previousDefaults = await _context.ExamMethods.Where(x => x.id_exam == model.id_exam).Where(x => x.firstOption == true).ToListAsync();
+            foreach (var previous in previousDefaults)
+            {
+                previous.firstOption = false;
+            }
             var newExamMethod = new ExamMethod
             {
                 id_exam = model.id_exam,
@@ -169,9 +174,9 @@ namespace Kernel.Domain.Services
                 // of the exam is removed outright and the new one takes its place as default.
                 if (validacion == null)
                 {
-                    // Only the first match is removed, whether active or not; any further methods
+                    // Only the current default is removed, whether active or not; any further methods
                     // of the exam stay as they are.
-                    var metododefault = await _context.ExamMethods.Where(x => x.id_exam == model.id_exam).FirstOrDefaultAsync();
+                    var metododefault = await _context.ExamMethods.Where(x => x.id_exam == model.id_exam).Where(x => x.firstOption == true).FirstOrDefaultAsync();
                     if (metododefault != null)
                     {
                         _context.ExamMethods.Remove(metododefault);
