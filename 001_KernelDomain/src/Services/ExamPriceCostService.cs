@@ -60,12 +60,12 @@ namespace Kernel.Domain.Services
 
             var ids_exams = resultsSkip.Select(x => x.id_exam).ToList();
 
-            // Prices for this rate, limited to the exams on the current page, that start in the
-            // future or have no end or an end not yet passed. Exams with no such row keep a price
+            // Prices for this rate, limited to the exams on the current page, that have already
+            // started and have no end or an end not yet passed. Exams with no such row keep a price
             // of 0.
             var rate_exam_sell_prices = await _context.Price
                 .Where(p => p.id_rate == id_rate &&
-                (p.from >= DateTime.Now ||
+                (p.from <= DateTime.Now &&
                 (
                     p.to == default
                     ||
@@ -81,7 +81,7 @@ namespace Kernel.Domain.Services
             // Production costs use the same date rule as prices but are not filtered by rate.
             var costs_exams = await _context.ExamProductionCosts
                 .Where(p =>
-                (p.from >= DateTime.Now ||
+                (p.from <= DateTime.Now &&
                 (
                     p.to == default
                     ||

@@ -72,7 +72,7 @@ namespace Kernel.Domain.Services
                     price = await _context.Price
                         .Where(x => x.id_exam == exam.ProfileExam.id_exam)
                         .Where(x => x.Rate.id_commercial_line == exam.id_commercial_line)
-                        .Where(x => x.from >= DateTime.Now || x.to == null || x.to.Value >= DateTime.Now)
+                        .Where(x => x.from <= DateTime.Now && (x.to == null || x.to.Value >= DateTime.Now))
                         .Where(x => x.Rate.default_rate == true)
                         .Include(x => x.Rate)
                         .Select(x => x.price)
