@@ -102,6 +102,7 @@ namespace Kernel.Domain.Services
             
             foreach (var woe in work_order_exams)
             {
+                id_status_exam = 4;
                 var work_order_exam_result =  await _context.WorkOrderExamResult.Where(x => x.id_exam == woe.id_exam && x.id_work_order_exam == woe.id_work_order_exam).FirstOrDefaultAsync();
 
                 // Same row as woe, fetched again; it throws if that exam has no result row.
@@ -142,9 +143,8 @@ namespace Kernel.Domain.Services
                         else
                         {
                             // A duplicate analyte and sampling pair drops the status to 3.
-                            // id_status_exam is declared outside the exam loop and never reset, so
-                            // every later log for this and all remaining exams in the profile also
-                            // uses 3.
+                            // id_status_exam is reset only at the start of each exam, so every
+                            // later log for this exam also uses 3.
                             id_status_exam = 3;
                         }
 
@@ -220,7 +220,7 @@ namespace Kernel.Domain.Services
                                     var newSection = new Section
                                     {
                                         name = section,
-                                        abbreviation = section.Substring(0, 3)
+                                        abbreviation = section.Substring(0, Math.Min(3, section.Length))
                                     };
 
                                     _context.Sections.Add(newSection);
@@ -250,12 +250,14 @@ namespace Kernel.Domain.Services
                                 validExam.is_simple = type_test == "complejo" ? false : true;
                                 await _context.SaveChangesAsync();
 
-                                // The import updates an existing exam's rate-1 price whatever
-                                // model.type is, and throws NullReferenceException if that exam
-                                // has no rate-1 price. decimal.Parse uses the server culture, so
+                                // A type 1 import updates an existing exam's rate-1 price when
+                                // that exam has one. decimal.Parse uses the server culture, so
                                 // "12.50" parses differently under a comma-decimal culture.
                                 var preciosValidacion = await _context.Price.Where(x => x.id_exam == validExam.id_exam && x.id_rate == 1).FirstOrDefaultAsync();
-                                preciosValidacion.price = price != "" ? decimal.Parse(price) : 0;
+                                if (model.type == 1 && preciosValidacion != null)
+                                {
+                                    preciosValidacion.price = price != "" ? decimal.Parse(price) : 0;
+                                }
                                 await _context.SaveChangesAsync();
 
                                 // This message is built after is_simple has already been
