@@ -81,7 +81,7 @@ namespace Kernel.Domain.Services
 
                     // FirstOrDefaultAsync without an ordering means that if several rows qualify,
                     // which one is used depends on the database.
-                    var list_agreementsg = await _context.Agreements.Where(x => x.id_company == id_company).Where(x => x.is_global != null).Where(x => x.authorize_user > 0).Where(x => x.validity > hoy).Include(x => x.AgreementTests).Include(x => x.AgreementTests).ThenInclude(x => x.AgreementTestRanges).FirstOrDefaultAsync();
+                    var list_agreementsg = await _context.Agreements.Where(x => x.id_company == id_company).Where(x => x.is_global == true).Where(x => x.authorize_user > 0).Where(x => x.validity > hoy).Include(x => x.AgreementTests).Include(x => x.AgreementTests).ThenInclude(x => x.AgreementTestRanges).FirstOrDefaultAsync();
                     if (list_agreementsg != null)
                     {
                         if (type == "Exam")

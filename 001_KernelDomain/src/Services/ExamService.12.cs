@@ -20,8 +20,20 @@ namespace Kernel.Domain.Services
         public async Task UpdateHistoricInAnalyte(UpdateHistoricInAnalyte model)
         {
             var work_order_exam = await _context.WorkOrderExam.Where(x => x.id_work_order_exam == model.id_work_order_exam).FirstOrDefaultAsync();
+            if (work_order_exam is null)
+            {
+                throw new KernelNotFoundException($"No se ha encontrado la admisión");
+            }
             var work_order_exam_result = await _context.WorkOrderExamResult.Where(x => x.id_work_order_exam == work_order_exam.id_work_order_exam).FirstOrDefaultAsync();
+            if (work_order_exam_result is null)
+            {
+                throw new KernelNotFoundException($"No se ha capturado un resultado");
+            }
             var analyte_result = await _context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == work_order_exam_result.id_work_order_exam_result).Where(x => x.id_analyte == model.id_analyte).FirstOrDefaultAsync();
+            if (analyte_result is null)
+            {
+                throw new KernelNotFoundException($"No se ha encontrado el analito");
+            }
 
             // A value of zero or less leaves the stored range unchanged, so callers can update one
             // field without clearing the others.
@@ -126,7 +138,7 @@ namespace Kernel.Domain.Services
 
                         agreement_available.id_agreement = agreement.id_agreement;
                         agreement_available.contract_number = agreement.contract_number;
-                        agreement_available.id_agreement_test_range = ranges.First().id_agreement_test;
+                        agreement_available.id_agreement_test_range = ranges.First().id_agreement_test_ranges;
                         agreement_available.percentage = ranges.First().percentage;
                         agreement_available.is_global = false;
                         agreement_available.auto_reedem = true;
@@ -140,9 +152,9 @@ namespace Kernel.Domain.Services
                 if (!available)
                 {
                     // This lookup requires authorize_user > 0 instead of status == true, and
-                    // accepts any non-null is_global, so both true and false rows qualify. Only
-                    // the first row returned is examined.
-                    var global_agr = await _context.Agreements.Where(x => x.id_company == id_company).Where(x => x.is_global != null).Where(x => x.authorize_user > 0).Where(x => x.validity > DateTime.Now).Include(x => x.AgreementTests).Include(x => x.AgreementTests).ThenInclude(x => x.AgreementTestRanges).FirstOrDefaultAsync();
+                    // accepts only rows whose is_global is true. Only the first row returned is
+                    // examined.
+                    var global_agr = await _context.Agreements.Where(x => x.id_company == id_company).Where(x => x.is_global == true).Where(x => x.authorize_user > 0).Where(x => x.validity > DateTime.Now).Include(x => x.AgreementTests).Include(x => x.AgreementTests).ThenInclude(x => x.AgreementTestRanges).FirstOrDefaultAsync();
 
                     if (global_agr != null)
                     {
@@ -161,7 +173,7 @@ namespace Kernel.Domain.Services
 
                             agreement_available.id_agreement = global_agr.id_agreement;
                             agreement_available.contract_number = global_agr.contract_number;
-                            agreement_available.id_agreement_test_range = ranges.First().id_agreement_test;
+                            agreement_available.id_agreement_test_range = ranges.First().id_agreement_test_ranges;
                             agreement_available.percentage = ranges.First().percentage;
                             agreement_available.is_global = true;
                             agreement_available.auto_reedem = true;
@@ -194,7 +206,7 @@ namespace Kernel.Domain.Services
 
                         agreement_available.id_agreement = global_agr.id_agreement;
                         agreement_available.contract_number = global_agr.contract_number;
-                        agreement_available.id_agreement_test_range = ranges.First().id_agreement_test;
+                        agreement_available.id_agreement_test_range = ranges.First().id_agreement_test_ranges;
                         agreement_available.percentage = ranges.First().percentage;
                         agreement_available.is_global = true;
                         agreement_available.auto_reedem = true;
