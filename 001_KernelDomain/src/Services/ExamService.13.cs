@@ -96,7 +96,7 @@ namespace Kernel.Domain.Services
 
                     if (valid_captura.Count() > 0)
                     {
-                        if (valid_captura.Count() != valid_captura.Count())
+                        if (valid_captura.Count() != work_order_exams_total.Count())
                         {
                             id_status_final = 5;
                         }
@@ -285,6 +285,9 @@ namespace Kernel.Domain.Services
             WorkOrderExam work_order_exam = await _context.WorkOrderExam.Where(x => x.id_work_order_exam == id_work_order_exam).FirstOrDefaultAsync();
             if (work_order_exam != null) {
                 ExamMethod method_exam = await _context.ExamMethods.Where(x => x.id_exam == work_order_exam.id_exam).Where(x => x.firstOption == true).Where(x => x.is_active == true).FirstOrDefaultAsync();
+                if (method_exam == null) {
+                    return id_method_select;
+                }
                 work_order_exam.id_exam_method = method_exam.id_exam_method;
                 _context.SaveChanges();
 
@@ -338,7 +341,7 @@ namespace Kernel.Domain.Services
                     WorkOrderExamResult work_exam_result = await _context.WorkOrderExamResult.Where(x => x.id_work_order_exam == id_work_order_exam).FirstOrDefaultAsync();
                     if (work_exam_result != null) {
                         work_exam_result.id_exam_method = method_exam.id_exam_method;
-                        work_exam_result.id_app_code_method = method_exam.id_exam_method;
+                        work_exam_result.id_app_code_method = is_appcode ? method_exam.id_app_code_method : method_exam.id_exam_method;
 
                         _context.SaveChanges();
                     }
