@@ -331,7 +331,7 @@ namespace Kernel.Domain.Services
                     if (exam.is_simple)
                     {
                         var app_code = all_app_codes_methods
-                        .Where(x => x.id_app_code == aagr.id_app_code_method)
+                        .Where(x => x.id_app_code_method == aagr.id_app_code_method)
                         .FirstOrDefault();
 
                         exam_method = all_exams_methods
