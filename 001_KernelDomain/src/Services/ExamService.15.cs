@@ -195,7 +195,7 @@ namespace Kernel.Domain.Services
 
             analytetextAlertsModel.ToList().ForEach(alert =>
             {
-                alert.method = methods.FirstOrDefault(a => a.Code.EqualsTo(alert.id_method.ToString())).Description;
+                alert.method = methods.FirstOrDefault(a => a.Code.EqualsTo(alert.id_method.ToString()))?.Description;
             });
 
 
