@@ -196,10 +196,10 @@ namespace Kernel.Domain.Services
                         exam_capture.release_date = fecha.ToString("dd/MM/yyyy hh:mm tt");
                         exam_capture.User = work_order_exam_result.User;
                     }
-                    // The configured status list is split on commas and each entry is matched by
-                    // substring. For example, status 1 matches an entry of 12. Any matching exam
+                    // The configured status list is split on commas and each entry is compared
+                    // as a whole. Any matching exam
                     // turns double validation on for the whole order.
-                    if (showReleaseForDoubleValidation && _config["Release_status:ids_release_status"].Split(',').Where(x => x.Contains(exam.id_estatus_exam.ToString())).FirstOrDefault() != null)
+                    if (showReleaseForDoubleValidation && _config["Release_status:ids_release_status"].Split(',').Where(x => x.Trim() == exam.id_estatus_exam.ToString()).FirstOrDefault() != null)
                     {
                         doubleValidation = true;
                     }
@@ -513,7 +513,10 @@ namespace Kernel.Domain.Services
                                     else
                                     {
                                         var method = exam_capture.methods.FirstOrDefault();
-                                        exam_capture.method_selected = method.id_exam_method;
+                                        if (method != null)
+                                        {
+                                            exam_capture.method_selected = method.id_exam_method;
+                                        }
                                     }
                                 }
                                 if (exam_capture.method_selected == null && !exam_capture.is_imagenology)
@@ -600,7 +603,10 @@ namespace Kernel.Domain.Services
                         if (exam_capture.method_selected == null)
                         {
                             var method = exam_capture.methods.FirstOrDefault();
-                            exam_capture.method_selected = method.id_exam_method;
+                            if (method != null)
+                            {
+                                exam_capture.method_selected = method.id_exam_method;
+                            }
                         }
                         exams_capture.Add(exam_capture);
                     }
