@@ -31,11 +31,12 @@ namespace Kernel.Domain.Services
             // another analyte.
             int contador_posicion = 1;
 
+            // Map of incoming analyte id to stored id, kept across items, so complex-formula
+            // inputs can resolve negative ids saved earlier in this request.
+            var lista_analitos = new Dictionary<int, int>();
+
             foreach (var analyte_item in model)
             {
-                // Map of incoming analyte id to stored id, rebuilt per item, so complex-formula
-                // inputs can only resolve negative ids saved in this same item.
-                var lista_analitos = new Dictionary<int, int>();
                 // Map of incoming negative age and gender range ids to the ids given on insert;
                 // alerts and value ranges of the same item look their range up here.
                 var lista_age_gender = new Dictionary<int, int>();
@@ -102,7 +103,8 @@ namespace Kernel.Domain.Services
 
                         // An update maps the id to itself, so later lookups by this id return the
                         // same id.
-                        lista_analitos.Add(analyte.id_analyte, analyte.id_analyte);
+                        if (analyte == null) { throw new KernelNotFoundException(); }
+                        lista_analitos[analyte.id_analyte] = analyte.id_analyte;
                     }
                     else
                     {
@@ -134,7 +136,7 @@ namespace Kernel.Domain.Services
                             _context.Analytes.Add(analyte);
                             await _context.SaveChangesAsync();
 
-                            lista_analitos.Add(id_analyte_aux, analyte.id_analyte);
+                            lista_analitos[id_analyte_aux] = analyte.id_analyte;
                         }
                         catch (Exception)
                         {
@@ -328,7 +330,7 @@ namespace Kernel.Domain.Services
                                         await _context.SaveChangesAsync();
                                         AnalyteTextAlert newTextAlert = new AnalyteTextAlert()
                                         {
-                                            id_analyte_age_gender_range = analyteTextAlert.id_analyte_age_gender_range,
+                                            id_analyte_age_gender_range = id_analyte_age_gender_range_aux,
                                             text = ata.text,
                                             is_active = true
                                         };
@@ -653,7 +655,7 @@ namespace Kernel.Domain.Services
                                         await _context.SaveChangesAsync();
                                         AnalyteTextAlert newTextAlert = new AnalyteTextAlert()
                                         {
-                                            id_analyte_age_gender_range = analyteTextAlert.id_analyte_age_gender_range,
+                                            id_analyte_age_gender_range = id_analyte_age_gender_range_aux,
                                             text = ata.text,
                                             is_active = true
                                         };
@@ -776,7 +778,7 @@ namespace Kernel.Domain.Services
                                 {
                                     id_analyte_number = analyteNumber.id_analyte_number,
                                     id_type_precoded_text = analyte_item.id_type_precoded_text == 0 ? null : analyte_item.id_type_precoded_text,
-                                    replace = (bool)analyte_item.replace,
+                                    replace = analyte_item.replace == null ? false : (bool)analyte_item.replace,
                                     auto_select = auto_seleccionable,
                                 };
                                 _context.AnalyteRanges.Add(analyteRange);
@@ -900,7 +902,7 @@ namespace Kernel.Domain.Services
                                 else
                                 {
                                     // A zero or negative input id must match an analyte created
-                                    // earlier in this same item.
+                                    // earlier in this request.
                                     id_analyte_aux = lista_analitos[key.id_analyte];
                                 }
                                 var complexValueAnalyte = new ComplexValueAnalyte() { id_complex_analyte_compute = analyteComplex.id_complex_analyte_compute, id_analyte = id_analyte_aux, variable = key.variable };
@@ -937,7 +939,8 @@ namespace Kernel.Domain.Services
                             await _context.SaveChangesAsync();
                         }
 
-                        lista_analitos.Add(analyte.id_analyte, analyte.id_analyte);
+                        if (analyte == null) { throw new KernelNotFoundException(); }
+                        lista_analitos[analyte.id_analyte] = analyte.id_analyte;
                     }
                     else
                     {
@@ -968,7 +971,7 @@ namespace Kernel.Domain.Services
                             _context.Analytes.Add(analyte);
                             await _context.SaveChangesAsync();
 
-                            lista_analitos.Add(id_analyte_aux, analyte.id_analyte);
+                            lista_analitos[id_analyte_aux] = analyte.id_analyte;
                         }
                         catch (Exception)
                         {
