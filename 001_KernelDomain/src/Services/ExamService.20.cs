@@ -143,9 +143,9 @@ namespace Kernel.Domain.Services
                 var medical_groups = await _context.DoctorSpecialty.Where(x => x.id_doctor == id_doctor).ToListAsync();
                 var medical_groups_doctor = medical_groups.GroupBy(x => x.id_specialty).ToList();
                 // The agreements are narrowed by the specialty of the doctor's first grouped
-                // specialty row. The earlier 51 is always overwritten here. With no specialty
-                // rows, indexing the empty list throws.
-                id_medical_group= medical_groups_doctor[0].Key;
+                // specialty row. With no specialty rows, the earlier 51 is kept.
+                if (medical_groups_doctor.Count > 0)
+                    id_medical_group= medical_groups_doctor[0].Key;
                 agreements = agreements.Where(x => x.medical_group == id_medical_group).ToList();
             }
 
