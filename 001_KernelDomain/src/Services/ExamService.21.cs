@@ -52,16 +52,16 @@ namespace Kernel.Domain.Services
                 if (!exi)
                 {
                     // Only the first global agreement found is used, even if several match.
-                    var global_e = await _context.Agreements.Where(x => (id_company != 0 ? x.id_company == id_company : x.id_doctor == id_doctor) && x.is_global != default
+                    var global_e = await _context.Agreements.Where(x => (id_company != 0 ? x.id_company == id_company : x.id_doctor == id_doctor) && x.is_global == true
                         && x.status == true && x.validity > DateTime.Now).Include(x => x.AgreementTests).ThenInclude(x => x.AgreementTestRanges).FirstOrDefaultAsync();
                     if (global_e != null)
                     {
                         var test = global_e.AgreementTests.Where(x => x.id_test == id_exam).FirstOrDefault();
-                        if (test != null)
+                        if (test != null && test.AgreementTestRanges.Any())
                         {
                             var range_order = test.AgreementTestRanges.OrderBy(x => x.max);
                             result.id_agreement = global_e.id_agreement;
-                            result.id_agreement_test_range = range_order.First().id_agreement_test;
+                            result.id_agreement_test_range = range_order.First().id_agreement_test_ranges;
                             result.contract_number = global_e.contract_number;
                             result.percentage = range_order.First().percentage;
                             result.is_global = true;
@@ -89,7 +89,7 @@ namespace Kernel.Domain.Services
                         {
                             result.id_agreement = pl.id_agreement;
                             result.contract_number = pl.contract_number;
-                            result.id_agreement_test_range = item.id_agreement_test;
+                            result.id_agreement_test_range = r.id_agreement_test_ranges;
                             result.percentage = r.percentage;
                             result.is_global = true;
                             result.auto_reedem = true;
