@@ -99,7 +99,7 @@ namespace Kernel.Domain.Services
                     // A branch rate excludes membership rates by name. With a null id_branch the
                     // comparison matches rates without a branch, so the query may pick up a
                     // company-wide rate here.
-                    var price_in_branch = await _context.Price.Include(p => p.Rate).Where(p => p.Rate.name.ToUpper() != "MEMBRESIAS" && p.Rate.id_branch == id_branch && p.id_exam == id_exam && p.from <= fechauni && (p.to == null || p.to >= fechauni)).FirstOrDefaultAsync();
+                    var price_in_branch = await _context.Price.Include(p => p.Rate).Where(p => p.Rate.TypeRates.name.ToUpper() != "MEMBRESIAS" && p.Rate.id_branch == id_branch && p.id_exam == id_exam && p.from <= fechauni && (p.to == null || p.to >= fechauni)).FirstOrDefaultAsync();
                     if (price_in_branch == null)
                     {
                         // Fallback to a rate tied to the business line with no branch. Both
@@ -193,11 +193,11 @@ namespace Kernel.Domain.Services
                                         {
                                             if (branch.id_branch == id_branch)
                                             {
-                                                 // When item.Sections is non-null, the discount goes
-                                                 // through exclusions, tests and sections; otherwise
-                                                 // it applies to every test with the discount's
-                                                 // general percentage.
-                                                 if(item.Sections != null)
+                                                 // When the discount has sections, tests or exclusions,
+                                                 // it goes through exclusions, tests and sections;
+                                                 // otherwise it applies to every test with the
+                                                 // discount's general percentage.
+                                                 if(item.Sections != null && (item.Sections.Count > 0 || item.DiscountTest.Count > 0 || await _context.CommonDiscountExamExclude.AnyAsync(x => x.id_common_discount == item.id_common_discount)))
                                                 {
                                                     // One query per matching discount reads that
                                                     // discount's excluded tests.

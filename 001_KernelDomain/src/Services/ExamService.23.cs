@@ -88,11 +88,11 @@ namespace Kernel.Domain.Services
             // a returned price always comes from one of the three sources.
             if (!includeMemberShip)
             {
-                // This excludes membership by rate name, while the membership lookup matches on
-                // the rate type name. FirstOrDefault has no ordering, so if several valid prices
+                // This excludes membership rates by rate type, as the membership lookup does.
+                // FirstOrDefault has no ordering, so if several valid prices
                 // exist, which one is picked is up to the database.
                 var priceCommon = await _context.Price.Include(p => p.Rate)
-                                        .FirstOrDefaultAsync(p => p.Rate.name.ToUpper() != "MEMBRESIAS" &&
+                                        .FirstOrDefaultAsync(p => p.Rate.TypeRates.name.ToUpper() != "MEMBRESIAS" &&
                                                             p.Rate.id_branch == id_branch && p.id_exam == id_exam && p.from <= fechauni &&
                                                                 (p.to == null || p.to >= fechauni));
 
@@ -252,10 +252,10 @@ namespace Kernel.Domain.Services
                                                 {
                                                     if (b.id_branch == id_branch)
                                                     {
-                                                        // When Sections is null, the discount applies to any
-                                                        // exam on a matching line and branch, with no exam
+                                                        // With no sections, tests or exclusions, the discount applies
+                                                        // to any exam on a matching line and branch, with no exam
                                                         // or section filtering.
-                                                        if (item.Sections != null)
+                                                        if (item.Sections != null && (item.Sections.Count > 0 || item.DiscountTest.Count > 0 || await _context.CommonDiscountExamExclude.AnyAsync(x => x.id_common_discount == item.id_common_discount)))
                                                         {
 
                                                             var listExamExclude = await _context.CommonDiscountExamExclude.Where(x => x.id_common_discount == item.id_common_discount).ToListAsync();

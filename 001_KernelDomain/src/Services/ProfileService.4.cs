@@ -59,7 +59,7 @@ namespace Kernel.Domain.Services
                 // to is null. Only if the branch has none does the lookup fall back to a line-wide
                 // rate with no branch.
                 var validProfile = await _context.Price.Include(x => x.Rate)
-                    .Where(x => x.Rate.name.ToUpper() != "MEMBRESIAS"
+                    .Where(x => x.Rate.TypeRates.name.ToUpper() != "MEMBRESIAS"
                     && x.Rate.id_branch == (int?)id_branch && x.id_profile == (int?)id_profile
                     && x.from <= DateTime.Now
                     && (x.to == null || x.to.Value >= DateTime.Now)).FirstOrDefaultAsync();
