@@ -44,7 +44,7 @@ namespace Kernel.Domain.Services
                  disabled_analyte = false,
                  id_exam = x.id_exam,
                  id_section = x.id_section,
-                 id_subsection = (int)x.id_subsection,
+                 id_subsection = x.id_subsection,
                  id_specimen = x.id_specimen,
                  id_specimen_provenance = x.id_specimen_provenance,
                  code = x.code,
@@ -78,7 +78,7 @@ namespace Kernel.Domain.Services
                      disabled_analyte = false,
                      id_exam = c.id_exam,
                      id_section = c.id_section,
-                     id_subsection = (int)c.id_subsection,
+                     id_subsection = c.id_subsection,
                      id_specimen = c.id_specimen,
                      id_specimen_provenance = c.id_specimen_provenance,
                      code = c.code,
@@ -211,13 +211,12 @@ namespace Kernel.Domain.Services
                           .Select(x => x.price)
                           .FirstOrDefaultAsync();
 
-                            // The lookup filters on the parent's id_exam, not the child's, so
-                            // every child gets the parent's matrix price. SingleOrDefaultAsync
-                            // throws if more than one checked row matches.
+                            // The lookup filters on the child's id_exam, so each child gets its
+                            // own matrix price. The first matching checked row is used.
                             GetMatrixConfiguration = await _context.MatrixConfiguration
-                          .Where(v => v.is_check == true && v.id_exam == exam.id_exam && v.id_research_proyect == id_research_project)
+                          .Where(v => v.is_check == true && v.id_exam == item.id_exam && v.id_research_proyect == id_research_project)
                           .Select(v => v.PriceMatrixConfiguration)
-                          .SingleOrDefaultAsync();
+                          .FirstOrDefaultAsync();
 
                             // The price rule matches the parent's: for example, a recall of 40
                             // plus a matrix price of 300 gives 340.
@@ -299,9 +298,9 @@ namespace Kernel.Domain.Services
                             }
 
                             // The && conditions bind tighter than ||, so a checked row for this
-                            // exam and project is one way to match. A row of any project whose
+                            // exam and project is one way to match. A row of this project whose
                             // grouper equals the raw grouper_request text is the other.
-                            if (matriz_with_complementary.Count == 0 && (await _context.MatrixConfiguration.AnyAsync(v => v.is_check == true && v.id_exam == exam.id_exam && v.id_research_proyect == id_research_project || v.grouper == exam.grouper_request)) && banderaVerificacion == false)
+                            if (matriz_with_complementary.Count == 0 && (await _context.MatrixConfiguration.AnyAsync(v => v.is_check == true && v.id_exam == exam.id_exam && v.id_research_proyect == id_research_project || (v.grouper == exam.grouper_request && v.id_research_proyect == id_research_project))) && banderaVerificacion == false)
                             {
                                 ///Primero se recupera precio del estudio cargado en la matriz
                                 GetMatrixConfiguration = await _context.MatrixConfiguration
@@ -322,13 +321,12 @@ namespace Kernel.Domain.Services
 
                                 foreach (var item in exam.Child)
                                 {
-                                    // Same lookup as the first branch: filtered by the parent's
-                                    // id_exam, so all children take the parent's matrix price, and
-                                    // more than one matching row throws.
+                                    // Same lookup as the first branch: filtered by the child's
+                                    // id_exam, so each child takes its own matrix price.
                                     GetMatrixConfiguration = await _context.MatrixConfiguration
-                                  .Where(v => v.is_check == true && v.id_exam == exam.id_exam && v.id_research_proyect == id_research_project)
+                                  .Where(v => v.is_check == true && v.id_exam == item.id_exam && v.id_research_proyect == id_research_project)
                                   .Select(v => v.PriceMatrixConfiguration)
-                                  .SingleOrDefaultAsync();
+                                  .FirstOrDefaultAsync();
 
                                     item.price_matrix_configuration = GetMatrixConfiguration;
                                     item.price_matrix_configuration_sin_promocion = item.price_matrix_configuration;
@@ -661,7 +659,7 @@ namespace Kernel.Domain.Services
                                             {
                                                 id_exam = e.id_exam,
                                                 id_section = e.id_section,
-                                                id_subsection = (int)e.id_subsection,
+                                                id_subsection = e.id_subsection,
                                                 id_specimen = e.id_specimen,
                                                 id_specimen_provenance = e.id_specimen_provenance,
                                                 code = e.code,
@@ -729,17 +727,22 @@ namespace Kernel.Domain.Services
             if (workOrder != null)
             {
                 var pending_exam = false;
+                int totalExamAprovacion = 0;
+                var totalExamPath = 0;
 
                 foreach (var item in releaseWorkOrder.exams)
                 {
-                    int totalExamAprovacion = 0;
-                    var totalExamPath = 0;
 
                     // Only an exam with an assignment time is considered. When several rows match,
                     // the first one returned is used.
                     var workOrderExam = await this._context.WorkOrderExam
                        .Where(exam => exam.id_exam == item.id_exam && exam.id_work_order == workOrder.id_work_order && exam.TestAssignmentTime != null)
                        .FirstOrDefaultAsync();
+
+                    if (workOrderExam == null)
+                    {
+                        continue;
+                    }
 
                     // These two results are loaded here but not used again in this method.
                     var workOrderExamResult = await this._context.WorkOrderExamResult
@@ -800,9 +803,8 @@ namespace Kernel.Domain.Services
                             /// Registro de liberación de orden de trabajo en bitácora
                             await _utilities.RegisterBinnacle(Convert.ToInt32(this._context.WorkOrder.Where(a => a.id_work_order == releaseWorkOrder.id_work_order).FirstOrDefault().id_patient), id_user, "ResultCapture/ValidateAutorizationPatient", 1, "Impresión de orden de trabajo: " + releaseWorkOrder.id_work_order + ", Estudio: " + item.id_exam);
 
-                            // Both counters are declared inside the loop and reset for every exam,
-                            // so each holds 0 or 1. They equal releaseWorkOrder.exams.Count() only
-                            // when the request carries a single exam.
+                            // Both counters accumulate across the exams of the request, so they
+                            // equal releaseWorkOrder.exams.Count() once every exam was counted.
                             totalExamAprovacion += 1;
                             pending_exam = true;
                         }
@@ -837,7 +839,7 @@ namespace Kernel.Domain.Services
                             WorkOrderExamResultHistory history = new() { };
 
                             // The result history row is written only when a result exists. The
-                            // analyte history below has no such check.
+                            // analyte history below is written only when an analyte row exists.
                             if (workOrderExam.WorkOrderExamResults.Count > 0)
                             {
                                 history.id_work_order_exam_result = workOrderExam.WorkOrderExamResults.FirstOrDefault().id_work_order_exam_result;
@@ -855,19 +857,22 @@ namespace Kernel.Domain.Services
                                 .Where(x => x.id_work_order_exam == workOrderExam.id_work_order_exams)
                                 .FirstOrDefaultAsync();
 
-                            WorkOrderExamAnalyteHistory _history = new()
+                            if (workOrderExamAnalytesHistory != null)
                             {
-                                id_work_order_exam_analyte = workOrderExamAnalytesHistory.id_work_order_exam_analyte,
-                                result = workOrderExamAnalytesHistory.result,
-                                status_result = workOrderExamAnalytesHistory.status_result,
-                                observations = workOrderExamAnalytesHistory.observations,
-                                status = workOrderExamAnalytesHistory.status,
-                                emmit = workOrderExamAnalytesHistory.emmit,
-                                created_at = DateTime.Now
-                            };
+                                WorkOrderExamAnalyteHistory _history = new()
+                                {
+                                    id_work_order_exam_analyte = workOrderExamAnalytesHistory.id_work_order_exam_analyte,
+                                    result = workOrderExamAnalytesHistory.result,
+                                    status_result = workOrderExamAnalytesHistory.status_result,
+                                    observations = workOrderExamAnalytesHistory.observations,
+                                    status = workOrderExamAnalytesHistory.status,
+                                    emmit = workOrderExamAnalytesHistory.emmit,
+                                    created_at = DateTime.Now
+                                };
 
-                            this._context.WorkOrderExamAnalyteHistory.Add(_history);
-                            await this._context.SaveChangesAsync();
+                                this._context.WorkOrderExamAnalyteHistory.Add(_history);
+                                await this._context.SaveChangesAsync();
+                            }
                         }
                     }
                     /// Condición para etiqueta de tubo primario
