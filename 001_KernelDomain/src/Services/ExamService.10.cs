@@ -58,8 +58,7 @@ namespace Kernel.Domain.Services
 
                 // Logged once per exam here, but inside the loop in the curves branch, so a curve
                 // exam writes one log entry per analyte row, duplicates included.
-                // id_exam_method.Value throws if the exam has no method.
-                await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
             } 
             else
             {
@@ -72,7 +71,7 @@ namespace Kernel.Domain.Services
                         listado.Add(item);
                     } 
 
-                    await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                    await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
                 }
             }
             
@@ -127,7 +126,7 @@ namespace Kernel.Domain.Services
                             listado.Add(item);
                         }
 
-                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
                     }
                 } 
                 else
@@ -148,7 +147,7 @@ namespace Kernel.Domain.Services
                             id_status_exam = 3;
                         }
 
-                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
                     }
                 }
 

@@ -116,10 +116,10 @@ namespace Kernel.Domain.Services
                     else
                     {
                         // Here the log entry is written only for released exams;
-                        // id_exam_method.Value throws if the method is null.
+                        // id_exam_method is passed as is, as in the partial branch.
                         if (item.id_estatus_exam == 4 || item.id_estatus_exam == 5)
                         {
-                            await UpdateLogs(id_log, item.id_work_order_exam, work_order.id_work_order, id_user, item.id_exam, "N/A", item.id_exam_method.Value, 0, 0);
+                            await UpdateLogs(id_log, item.id_work_order_exam, work_order.id_work_order, id_user, item.id_exam, "N/A", item.id_exam_method, 0, 0);
                         }
                     }
                 }

@@ -344,10 +344,9 @@ namespace Kernel.Domain.Services
 
 			await _context.SaveChangesAsync();
 
-			// Writes status 17 to the exam log and then to the order log. The Value call throws
-			// when the exam has no method.
+			// Writes status 17 to the exam log and then to the order log.
 			await _examService.UpdateLogs(17, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user,
-				work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+				work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
 
 			await _examService.updatelogsworkorder(17, work_order_exam.id_work_order, id_user);
 		}
@@ -374,7 +373,7 @@ namespace Kernel.Domain.Services
 
 				foreach (var exam in work_order_exams) 
 				{
-					await _examService.UpdateLogs(10, exam.id_work_order_exam, work_order.id_work_order, id_user, exam.id_exam, "N/A", exam.id_exam_method.Value, 0, 0);
+					await _examService.UpdateLogs(10, exam.id_work_order_exam, work_order.id_work_order, id_user, exam.id_exam, "N/A", exam.id_exam_method, 0, 0);
 				}
 
 				// The order log gets status 10 even when none of its exams are in status 6.
