@@ -467,6 +467,7 @@ x.id_exam == analito.Exam.id_exam
                                         x.id_analyte == item.id &&
                                         x.id_precoded_text == (id_precoded_text == 0 ? null : (int?)id_precoded_text) &&
                                         x.number == (id_precoded_text == 0 && text == "" ? (float?)number : null) &&
+                                        x.text == text &&
                                         x.is_curve == true &&
                                         x.number_sampling == Convert.ToInt32(item.sub_id) &&
                                         x.id_method == metodo.id_method &&
