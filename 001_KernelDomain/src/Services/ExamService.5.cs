@@ -348,7 +348,7 @@ namespace Kernel.Domain.Services
             }
             else
             {
-                for (int i = init_range; i <= end_range; i += incremento)
+                for (int i = init_range; incremento > 0 && i <= end_range; i += incremento)
                 {
                     ResultTestCompute dto = null;
 
