@@ -68,9 +68,9 @@ namespace Kernel.Domain.Services
                     name_type_analyte = (_analyte.AnalyteReference ?? _analyte).TypeAnalyte.name,
                     name_analyte_group = _analyte.AnalyteGroup != null ? _analyte.AnalyteGroup.name : null,
                     name_type_precoded_text = (_analyte.AnalyteReference ?? _analyte).AnalytePrecodedText == null &&
-                                                ((_analyte.id_type_analyte_alt != 4 && _analyte.id_type_analyte_alt != 5)) ?
+                                                ((_analyte.id_type_analyte_alt != 4 && _analyte.id_type_analyte_alt != 5 && _analyte.id_type_analyte_alt != 7)) ?
                                                     null :
-                                                ((_analyte.id_type_analyte_alt != 4 && _analyte.id_type_analyte_alt != 5)) ?
+                                                ((_analyte.id_type_analyte_alt != 4 && _analyte.id_type_analyte_alt != 5 && _analyte.id_type_analyte_alt != 7)) ?
                                                     (_analyte.AnalyteReference ?? _analyte).AnalytePrecodedText.TypePrecodedText.name :
                                                 (_analyte.AnalyteReference ?? _analyte).AnalyteNumber.AnalyteRange.TypePrecodedText == null ?
                                                     null :
@@ -240,7 +240,7 @@ namespace Kernel.Domain.Services
                     {
                         foreach (int _app_code in (from r in _list_app_codes_global.Where(x => x.id_info_analyte == _analyte.AnalyteReference.id_info_analyte) select r.id_app_code).ToList())
                         {
-                            _list_local_methods_app = _list_local_methods_app_global.Where(x => x.id_app_code == _app_code).ToList();
+                            _list_local_methods_app.AddRange(_list_local_methods_app_global.Where(x => x.id_app_code == _app_code));
                         }
                     }
                     else
