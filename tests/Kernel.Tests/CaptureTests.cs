@@ -237,9 +237,10 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         {
             Assert.StartsWith("imagenology-C5301-", name);
             Assert.Equal("%PDF-1.4", File.ReadAllText(path));
-            await Save(); // a second upload keeps the first document
+            await Save(); // a second upload replaces the document on the same record
             var stored = await factory.Data(db => db.WorkOrderExamImagenology.Where(x => x.WorkOrderExamResult.id_work_order_exam == lab.woe).ToListAsync());
-            Assert.Equal((name, lab.user), (stored.Single().document, stored.Single().id_user_validation));
+            Assert.Equal((await Document(lab.exam), lab.user), (stored.Single().document, stored.Single().id_user_validation));
+            Assert.NotEqual(name, stored.Single().document);
         }
         finally
         {

@@ -283,8 +283,7 @@ namespace Kernel.Domain.Services
             newWorkOrderExamResult.id_work_order_exam_result && x.is_interface == false)
                .FirstOrDefaultAsync();
             // A new non-interface document is added only when none exists for this result;
-            // otherwise the existing record is left as it was and the file written above is not
-            // referenced by it.
+            // otherwise the existing record is pointed at the newly written file, if any.
             if (job_order == null)
             {
                 // The capturing user is also recorded as the validator, with the validation time
@@ -300,6 +299,11 @@ namespace Kernel.Domain.Services
                 };
 
                 _context.WorkOrderExamImagenology.Add(resultImage);
+                await _context.SaveChangesAsync();
+            }
+            else if (!string.IsNullOrEmpty(fileName))
+            {
+                job_order.document = fileName;
                 await _context.SaveChangesAsync();
             }
 
