@@ -132,7 +132,7 @@ namespace Kernel.Domain.Services
                         // so the total is a sum of cent values.
                         _priceRetentionsDetail = priceTotalDetail * 1.25 / 100;
                         _priceRetentionsDetail = Math.Round(_priceRetentionsDetail, 2);
-                        _priceRetentionsDetail = System.Math.Truncate(_priceRetentionsDetail * 100) / 100;
+                        _priceRetentionsDetail = System.Math.Truncate(Math.Round(_priceRetentionsDetail * 100)) / 100;
                         // This writes the withholding back onto the caller's detail object, so the
                         // caller sees it after this method returns.
                         invoice.price_retentions = (decimal)_priceRetentionsDetail;
@@ -209,16 +209,15 @@ namespace Kernel.Domain.Services
                     // Unit value is price divided by quantity, truncated to cents, so it can fall
                     // short of the line amount. Example: price 250 with amount "3" gives 83.33,
                     // and 83.33 × 3 = 249.99, not 250. A non-numeric amount makes int.Parse throw.
-                    // An amount of "0" makes the double division infinite, and the decimal cast
-                    // then throws OverflowException.
-                    decimal _valueUnit = (decimal)Math.Truncate(((invoice.price / int.Parse(invoice.amount)) * 100)) / 100;
+                    // An amount of "0" throws DivideByZeroException.
+                    decimal _valueUnit = Math.Truncate((decimal)invoice.price / int.Parse(invoice.amount) * 100) / 100;
 
                     double _priceRetentionsDetail = 0;
                     if (!typePersonIssuing && typePersonReceptor)
                     {
                         _priceRetentionsDetail = invoice.price * 1.25 / 100;
                         _priceRetentionsDetail = Math.Round(_priceRetentionsDetail, 2);
-                        _priceRetentionsDetail = System.Math.Truncate(_priceRetentionsDetail * 100) / 100;
+                        _priceRetentionsDetail = System.Math.Truncate(Math.Round(_priceRetentionsDetail * 100)) / 100;
 
                         rententions = rententions + _priceRetentionsDetail;
                         invoiceConceptTransfersRetentions.Add(new ListTransfersRetentions()
@@ -234,7 +233,7 @@ namespace Kernel.Domain.Services
                     // VAT is truncated to cents, not rounded, per exam line. Example: 333.33 ×
                     // 0.16 = 53.3328 becomes 53.33, and 100.05 × 0.16 = 16.008 becomes 16.00. The
                     // header VAT is the sum of these truncated values.
-                    decimal _amountTotalDetail = (decimal)Math.Truncate(((invoice.price * 0.16) * 100)) / 100;
+                    decimal _amountTotalDetail = Math.Truncate(((decimal)invoice.price * 0.16m) * 100) / 100;
                     totalArmed = totalArmed + invoice.price;
                     taxes = taxes + _amountTotalDetail;
                     totalDiscount = totalDiscount + (double)invoice.priceDiscount;
@@ -286,7 +285,7 @@ namespace Kernel.Domain.Services
                     {
                         _priceRetentionsDetail = priceTotalDetail * 1.25 / 100;
                         _priceRetentionsDetail = Math.Round(_priceRetentionsDetail, 2);
-                        _priceRetentionsDetail = System.Math.Truncate(_priceRetentionsDetail * 100) / 100;
+                        _priceRetentionsDetail = System.Math.Truncate(Math.Round(_priceRetentionsDetail * 100)) / 100;
 
                         // As in the global branch, the rounded withholding is written back onto
                         // the caller's detail item.
