@@ -128,7 +128,7 @@ namespace Kernel.Domain.Services
             // Only the total is truncated to two decimals. SubTotal and the tax totals are sent as
             // raw double sums, so Total may differ from SubTotal - discount + tax by less than a
             // cent.
-            invoiceHeader.Total = (Math.Truncate(totalInvoice * 100) / 100); //Se trunca el monto a dos decimales.
+            invoiceHeader.Total = (double)(Math.Truncate((decimal)totalInvoice * 100) / 100); //Se trunca el monto a dos decimales.
             invoiceHeader.Impuestos = invoiceHeaderTaxes;
             invoiceHeader.InformacionGlobal = globalInformation;
 
@@ -242,7 +242,7 @@ namespace Kernel.Domain.Services
                 double basedTotal = (Math.Truncate(((double)item.payment_amount / 1.16) * 100) / 100);
                 // Tax is whatever remains after the base, truncated again, so base plus tax equals
                 // the payment for two-decimal amounts. Example: 100.00 - 86.20 = 13.80.
-                double taxTotal = Math.Truncate(((double)item.payment_amount - basedTotal) * 100) / 100;
+                double taxTotal = (double)(Math.Truncate(((decimal)item.payment_amount - (decimal)basedTotal) * 100) / 100);
                 _complementListTransferDr.Add(new ComplementTransferDR { BaseDR = basedTotal, ImpuestoDR = "002", TipoFactorDR = "Tasa", TasaOCuotaDR = "0.160000", ImporteDR = taxTotal });
                 _amount_payments = _amount_payments + (double)item.payment_amount;
                 _complementTransferDR.TrasladoDR = _complementListTransferDr;
@@ -273,7 +273,7 @@ namespace Kernel.Domain.Services
             // per-document bases of 86.20 + 86.20 = 172.40, but the whole-payment base is 200 /
             // 1.16 = 172.41.
             _amount_based = (Math.Truncate(((double)_amount_payments / 1.16) * 100) / 100);
-            _amount_tax = Math.Truncate(((double)_amount_payments - _amount_based) * 100) / 100;
+            _amount_tax = (double)(Math.Truncate(((decimal)_amount_payments - (decimal)_amount_based) * 100) / 100);
             _complementListTranslateP.Add(new ComplementTraslateP
             {
                 BaseP = _amount_based,
