@@ -44,7 +44,7 @@ String typeDocument, String typePayMethod, String search, IPaginationUtility pag
             // DateTime.MinValue. Empty or null filter strings skip their condition, but search is
             // skipped only when null, so an empty search matches every row that has any listed
             // field non-null.
-            IQueryable<Kernel.Entities.Configuration.Invoices> lstData = from q1 in context.CfdIs
+            var lstData = from q1 in context.CfdIs
             .Include(x => x.InvoicesRelationWithholdings)
                           .ThenInclude(irw => irw.Withholding)
                           .ThenInclude(w => w.WithholdingsTaxes)
@@ -88,7 +88,7 @@ String typeDocument, String typePayMethod, String search, IPaginationUtility pag
               // listed. RetencionIVA takes the withholding amount of the IVA tax when one exists,
               // otherwise that of the first other tax. Withholdings whose series has a description
               // link to the payroll receipt, and the rest link to the withholding download.
-              var listInvoices = await lstData.Select(w => new ListInvoicesViewModel
+              var listInvoices = await lstData.Skip((pagination.Page - 1) * pagination.PageSize).Take(pagination.PageSize).Select(w => new ListInvoicesViewModel
                   {
                       Id = w.Id,
                       Serie = w.Serie,
@@ -131,8 +131,8 @@ String typeDocument, String typePayMethod, String search, IPaginationUtility pag
               return new PageResult<ListInvoicesViewModel>
               {
                   CurrentPage = pagination.Page,
-                  PageCount = pagination.PageSize,
-                  PageSize = pagination.Page,
+                  PageCount = (int)Math.Ceiling(total / (double)pagination.PageSize),
+                  PageSize = pagination.PageSize,
                   RowCount = total,
                   Results = listInvoices,
                   FirstRowOnPage = pagination.SetRecord(),
