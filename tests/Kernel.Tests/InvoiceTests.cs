@@ -140,7 +140,7 @@ public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal(("A100", "Timbrada", 116.0, "MXN"), (list.results.Single().SerieFolio, list.results.Single().StatuaInvoice, list.results.Single().Total, list.results.Single().CodeCoin));
 
         var pending = await factory.Call<IInvoicesService, List<ListInvoices>>(x => x.FilterInvoices("I", null, s.patient));
-        Assert.Equal(new[] { ("A100", 116.0, true), ("A101", 116.0, false) }, pending.OrderBy(x => x.folio).Select(x => (x.folio, x.total, x.is_paid)));
+        Assert.Equal(new[] { ("A100", 116.0, true) }, pending.Select(x => (x.folio, x.total, x.is_paid))); // the pre-invoice A101 is not stamped
         var detail = await factory.Call<IInvoicesService, ListFilterInvoices>(x => x.GetDetailInvoice(stamped.id_invoice));
         Assert.Equal((1, 116m, 116m, 0m, stamped.UUID), (detail.parciality_number, detail.previous_amount, detail.payment_amount, detail.outside_balance, detail.uuid));
 

@@ -39,11 +39,11 @@ namespace Kernel.Domain.Services
         { 
             var listFilterInvoices = new List<ListInvoices>();
             // For "P" this matches only unpaid invoices with status 1 for the given company.
-            // Otherwise the conditional operators group as (status 1 and type "I" and id_company
-            // given) ? company match : (row has a patient ? patient match : general-public flag
-            // match). The status and type checks therefore apply only on the company branch.
+            // Otherwise it matches status 1 and type "I" and then (id_company given ? company
+            // match : (row has a patient ? patient match : general-public flag match)). The status
+            // and type checks therefore apply on every branch.
             var invoices = await _context.Invoice.Where(x => type_invoice == "P" ?  x.id_company == id_company && x.is_paid == false && x.status_invoice == 1
-                    : x.status_invoice == 1 && x.type_invoice == "I" && id_company != null ? x.id_company == id_company :  x.id_patient != null ? x.id_patient == id_patient : x.is_general_public == is_general_pubic).Include(x => x.Coins).Include(x => x.InvoiceDetails).Include(x => x.PayMethod).ToListAsync();
+                    : x.status_invoice == 1 && x.type_invoice == "I" && (id_company != null ? x.id_company == id_company :  x.id_patient != null ? x.id_patient == id_patient : x.is_general_public == is_general_pubic)).Include(x => x.Coins).Include(x => x.InvoiceDetails).Include(x => x.PayMethod).ToListAsync();
            
             foreach(var item in invoices)
             {
