@@ -216,23 +216,24 @@ namespace Kernel.Domain.Services
 
             if (body != null)
             {
-                // The paths are compared exactly after lower-casing, so a trailing slash or a
-                // query string bypasses the masking. A body that does not deserialize throws here.
-                if (path.ToLower() == "/api/users/login") //Si es el login mascaramos la clave
+                // The paths are compared after lower-casing and dropping a trailing slash
+                // (Request.Path carries no query string). A body that does not deserialize throws
+                // here.
+                if (path.ToLower().TrimEnd('/') == "/api/users/login") //Si es el login mascaramos la clave
                 {
                     var login = JsonConvert.DeserializeObject<Kernel.Domain.DTO.Security.Users.LoginViewModel>(body);
                     login.password = "********";
                     body = JsonConvert.SerializeObject(login);
                 }
 
-                if (path.ToLower() == "/api/users/loginsampling") //Si es el login mascaramos la clave
+                if (path.ToLower().TrimEnd('/') == "/api/users/loginsampling") //Si es el login mascaramos la clave
                 {
                     var login = JsonConvert.DeserializeObject<LoginSamplingViewModel>(body);
                     login.password = "********";
                     body = JsonConvert.SerializeObject(login);
                 }
 
-                if (path.ToLower() == "/api/users/logintracking") //Si es el login mascaramos la clave
+                if (path.ToLower().TrimEnd('/') == "/api/users/logintracking") //Si es el login mascaramos la clave
                 {
                     // This route uses the Companies LoginViewModel, not the Users one. Fields
                     // missing from the chosen model are dropped from the stored payload.
@@ -241,7 +242,7 @@ namespace Kernel.Domain.Services
                     body = JsonConvert.SerializeObject(login);
                 }
 
-                if (path.ToLower() == "/api/company/login") //Si es el login mascaramos la clave
+                if (path.ToLower().TrimEnd('/') == "/api/company/login") //Si es el login mascaramos la clave
                 {
                     var login = JsonConvert.DeserializeObject<Kernel.Domain.DTO.Security.Users.LoginViewModel>(body);
                     login.password = "********";
