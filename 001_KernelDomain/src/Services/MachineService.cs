@@ -305,6 +305,14 @@ namespace Kernel.Domain.Services
                 var machine_model = await _context.MachineModel.Where(m => m.id_dalvetix_machine_model == item.id_dalvetix_machine_model).FirstOrDefaultAsync();
                 //Busca la sucursal en nuestra base de datos
                 var branch = await _context.Branch.Where(m => m.id_dalvetix_branch == item.id_dalvetix_branch).FirstOrDefaultAsync();
+                if (machine_model == null)
+                {
+                    throw new KernelNotFoundException("No se encuentra el modelo.");
+                }
+                if (branch == null)
+                {
+                    throw new KernelNotFoundException("No se encuentra la sucursal.");
+                }
 
                 // bandera 1 means a new assignment; any other value updates the machine found by
                 // id_dalvetix_machine.
@@ -377,6 +385,14 @@ namespace Kernel.Domain.Services
                 var machine_model = await _context.MachineModel.Where(m => m.id_dalvetix_machine_model == item.id_dalvetix_machine_model).FirstOrDefaultAsync();
                 //Busca la sucursal en nuestra base de datos
                 var branch = await _context.Branch.Where(m => m.id_dalvetix_branch == item.id_dalvetix_branch).FirstOrDefaultAsync();
+                if (machine_model == null)
+                {
+                    throw new KernelNotFoundException("No se encuentra el modelo.");
+                }
+                if (branch == null)
+                {
+                    throw new KernelNotFoundException("No se encuentra la sucursal.");
+                }
 
                 var machine = await _context.Machine.Where(m => m.id_dalvetix_machine == item.id_dalvetix_machine).FirstOrDefaultAsync();
                 Boolean status_machine = false;
