@@ -44,7 +44,8 @@ namespace Kernel.Domain.Services.Micro
             {
                 Antibiogram antibiogram = new Antibiogram
                 {
-                    antibiogram = model.antibiogram
+                    antibiogram = model.antibiogram,
+                    is_cim = model.is_cim
                 };
 
                 _context.Antibiograms.Add(antibiogram);
@@ -138,6 +139,7 @@ namespace Kernel.Domain.Services.Micro
             }
 
             antibiogram.antibiogram = model.antibiogram;
+            antibiogram.is_cim = model.is_cim;
             await _context.SaveChangesAsync();
 
             foreach (AntibiogramAntibiotic item in antibiotics)
