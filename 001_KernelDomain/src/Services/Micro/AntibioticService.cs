@@ -78,6 +78,11 @@ namespace Kernel.Domain.Services.Micro
             {
                 throw new KernelNotFoundException();
             }
+            var exist = await _context.Antibiotics.AnyAsync(s => s.id_mic_antibiotic != model.id_mic_antibiotic && s.antibiotic.ToUpper() == model.antibiotic.ToUpper());
+            if(exist)
+            {
+                throw new KernelConflictException("Ya existe un antibiotico con este nombre");
+            }
             editar.antibiotic = model.antibiotic;
             await _context.SaveChangesAsync();
         }
