@@ -111,10 +111,13 @@ namespace Kernel.Domain.Services.Micro
             // Each step saves on its own; a failure midway leaves the bacterium updated with a
             // partial set of links.
             await _context.SaveChangesAsync();
+            // Without an antibiogram list in the model the stored links are kept.
+            if (model.antibiograms is null)
+            {
+                return;
+            }
             // Links whose antibiogram is absent from the model are removed first, then missing
-            // ones are added, so after Update the links match model.antibiograms exactly. A null
-            // antibiogram list in the model throws here when any link exists, and always at the
-            // add loop.
+            // ones are added, so after Update the links match model.antibiograms exactly.
             foreach (var item in antibiograms)
             {
                 var antibiogramexist = model.antibiograms.Where(x => x.id_mic_antibiogram == item.id_mic_antibiogram).FirstOrDefault();
@@ -155,9 +158,9 @@ namespace Kernel.Domain.Services.Micro
             _context.WorkOrderExamAnalyte.RemoveRange(eliminar);
             await _context.SaveChangesAsync();
             AntibiogramModel objeliminar = new AntibiogramModel();
-            // The antibiogram column holds a JSON list of AntibiogramModel; a null column makes
-            // the list null and the loop throws.
-            var AntibiogramList = JsonConvert.DeserializeObject<List<AntibiogramModel>>(work_order_exam_result.antibiogram);
+            // The antibiogram column holds a JSON list of AntibiogramModel; a null column is
+            // treated as an empty list.
+            var AntibiogramList = work_order_exam_result.antibiogram == null ? new List<AntibiogramModel>() : JsonConvert.DeserializeObject<List<AntibiogramModel>>(work_order_exam_result.antibiogram) ?? new List<AntibiogramModel>();
             // Only the first entry for this bacterium is removed; further entries with the same id
             // stay.
             foreach (var item in AntibiogramList)
