@@ -124,11 +124,16 @@ namespace Kernel.Domain.Services.Micro
             culture.culture = model.culture;
             await _context.SaveChangesAsync();
 
+            // Sin lista de bacterias en el modelo, los vínculos existentes se conservan
+            if (model.bacteriums is null)
+            {
+                return;
+            }
+
             // Eliminar bacterias que no se encuentran en la propiedad bacteria del modelo
             foreach (var item in bacterias)
             {
-                // A null model.bacteriums throws here only when links already exist. It always
-                // throws at the add pass below.
+                // model.bacteriums is never null here; a null list returns before this pass.
                 if (model.bacteriums.Where(x => x.id_mic_bacterium == item.id_mic_bacterium).FirstOrDefault() is null)
                 {
                     // Fetched again by its own key; with a single context this returns the
