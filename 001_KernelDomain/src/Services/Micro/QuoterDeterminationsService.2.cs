@@ -51,14 +51,17 @@ namespace Kernel.Domain.Services.Micro
                     if (company != null)
                     {
                         // The company's default business name supplies the contact details; if
-                        // none is marked default, reading its fields throws.
+                        // none is marked default, the contact details are left empty.
                         var businessName = company.CompanyBusinessName.Where(x => x.is_default == true).FirstOrDefault();
 
                         itemDiary.name_company = company.name;
-                        itemDiary.phone = businessName.phone;
-                        itemDiary.address = businessName.address;
-                        itemDiary.colony = businessName.colony;
-                        itemDiary.cp = businessName.cp;
+                        if (businessName != null)
+                        {
+                            itemDiary.phone = businessName.phone;
+                            itemDiary.address = businessName.address;
+                            itemDiary.colony = businessName.colony;
+                            itemDiary.cp = businessName.cp;
+                        }
                     }
                 }
 
