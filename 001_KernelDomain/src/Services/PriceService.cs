@@ -50,11 +50,12 @@ namespace Kernel.Domain.Services
 
             // Finds the price already in force at model.from for the same owner and the same exam
             // or panel: with an id_rate it matches on the rate, otherwise on the external
-            // laboratory. Both date conditions say p.from <= model.from, and the newest such start
-            // wins.
+            // laboratory. It must start on or before model.from (one starting at the same instant is
+            // closed before its start, so the new one replaces it) and not have ended before it, and
+            // the newest such start wins.
             Price? price_old = await _context.Price
                 .Where(p => (model.id_rate != null ? p.id_rate == model.id_rate : p.id_external_laboratory == model.id_external_laboratory) &&
-                p.from <= model.from && model.from >= p.from &&
+                p.from <= model.from && (p.to == null || p.to >= model.from) &&
                 p.id_exam == (model.id_exam == 0 ? null : model.id_exam) &&
                 p.id_profile == (model.id_profile == 0 ? null : model.id_profile))
                 .OrderByDescending(p => p.from)
@@ -70,13 +71,14 @@ namespace Kernel.Domain.Services
             }
 
             // An open-ended price is capped just before a later price that already exists, so it
-            // does not run over it. This lookup matches on id_rate alone and takes the first later
-            // price returned, not the earliest one.
+            // does not run over it. This lookup matches the same owner as above and takes the
+            // earliest later price.
             if (model.to == null) {
                 Price? price_last = await _context.Price
-                .Where(p => p.id_rate == model.id_rate && p.id_exam == (model.id_exam == 0 ? null : model.id_exam) &&
+                .Where(p => (model.id_rate != null ? p.id_rate == model.id_rate : p.id_external_laboratory == model.id_external_laboratory) && p.id_exam == (model.id_exam == 0 ? null : model.id_exam) &&
                 p.id_profile == (model.id_profile == 0 ? null : model.id_profile) &&
                 p.from > model.from)
+                .OrderBy(p => p.from)
                 .FirstOrDefaultAsync();
 
                 if (price_last is not null)
@@ -249,11 +251,10 @@ namespace Kernel.Domain.Services
                 throw new KernelConflictException();
             }
 
-            // Unlike Create, this lookup matches on id_rate only and ignores the external
-            // laboratory. It can also return the row being edited if that row starts on or before
-            // the new date.
+            // Like Create, this lookup matches the edited row's owner (its rate, or its external
+            // laboratory when it has no rate) and skips the edited row and prices already ended.
             Price? price_old = await _context.Price
-               .Where(p => p.id_rate == model.id_rate && p.from <= model.from && model.from >= p.from &&
+               .Where(p => (profile.id_rate != null ? p.id_rate == profile.id_rate : p.id_external_laboratory == profile.id_external_laboratory) && p.id_price != profile.id_price && p.from <= model.from && (p.to == null || p.to >= model.from) &&
                p.id_exam == (model.id_exam == 0 ? null : model.id_exam) &&
                p.id_profile == (model.id_profile == 0 ? null : model.id_profile))
                .OrderByDescending(p => p.from).FirstOrDefaultAsync();
@@ -265,8 +266,9 @@ namespace Kernel.Domain.Services
             }
 
             Price? price_last = await _context.Price
-                .Where(p => p.id_rate == model.id_rate && p.id_exam == (model.id_exam == 0 ? null : model.id_exam) &&
-                p.id_profile == (model.id_profile == 0 ? null : model.id_profile) && p.from > model.from)
+                .Where(p => (profile.id_rate != null ? p.id_rate == profile.id_rate : p.id_external_laboratory == profile.id_external_laboratory) && p.id_exam == (model.id_exam == 0 ? null : model.id_exam) &&
+                p.id_profile == (model.id_profile == 0 ? null : model.id_profile) && p.from > model.from && p.id_price != model.id_price)
+                .OrderBy(p => p.from)
                 .FirstOrDefaultAsync();
 
             // The end date the caller sends is always replaced: it is set just before the next
