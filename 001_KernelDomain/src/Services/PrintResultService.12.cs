@@ -66,10 +66,10 @@ namespace Kernel.Domain.Services
                 if (ListExams != null && ListExams.Count > 0) {
                     if (_test.id_work_order_profile != null) 
                     {
-                        // The caller's list must contain this id_exam. Otherwise FirstOrDefault
-                        // returns null and the .listExam access throws. A matching exam is skipped
+                        // The caller's list must contain this id_exam. Otherwise the exam is
+                        // skipped. A matching exam is skipped
                         // unless one of its entries belongs to this same profile instance.
-                        if(ListExams.Where(x => x.id_exam ==_test.id_exam).FirstOrDefault().listExam.FindAll(x => x.id_work_order_profile == _test.id_work_order_profile).ToList().Count == 0)
+                        if((ListExams.Where(x => x.id_exam ==_test.id_exam).FirstOrDefault()?.listExam.FindAll(x => x.id_work_order_profile == _test.id_work_order_profile).ToList().Count ?? 0) == 0)
                             continue;
                     }
                     else 
@@ -214,7 +214,7 @@ namespace Kernel.Domain.Services
                                     // The deserialized list would be null for the JSON literal
                                     // "null", and Where would throw here. This branch and the
                                     // standalone branch filter before the null check. The
-                                    // new-profile branch never filters.
+                                    // new-profile branch filters through a null-conditional call.
                                     var ListMicAntibiogram = ListMicAntibiograms.Where(x => x.id_work_order_exam == _workOrderExamResult.id_work_order_exam).ToList();
                                     if(ListMicAntibiogram != null && ListMicAntibiogram.Count > 0)
                                     {
@@ -296,13 +296,11 @@ namespace Kernel.Domain.Services
                                     }
                                     
                                 }
-                                // Unlike the other branches, this one keeps every antibiogram
-                                // entry in the JSON and does not filter by id_work_order_exam. A
-                                // shared antibiogram therefore shows entries that belong to other
-                                // exams in the order.
+                                // Like the other branches, only the antibiogram entries for this
+                                // work-order exam are kept.
                                 if (_workOrderExamResult.antibiogram != "" && _workOrderExamResult.antibiogram != null) 
                                 {
-                                    var ListMicAntibiogram = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(_workOrderExamResult.antibiogram);
+                                    var ListMicAntibiogram = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(_workOrderExamResult.antibiogram)?.Where(x => x.id_work_order_exam == _workOrderExamResult.id_work_order_exam).ToList();
                                     if (ListMicAntibiogram != null && ListMicAntibiogram.Count > 0)
                                     {
                                         foreach (var _antibiogram in ListMicAntibiogram)

@@ -108,7 +108,7 @@ namespace Kernel.Domain.Services
                                         // Si el resultado contiene antibiograma
                                         if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                                         {
-                                            List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                            List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                             if (antibiograms != null && antibiograms.Count > 0)
                                             {
@@ -172,7 +172,7 @@ namespace Kernel.Domain.Services
                                         // Procesa antibiograma si existe
                                         if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                                         {
-                                            List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                            List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                             if (antibiograms != null && antibiograms.Count > 0)
                                             {
@@ -239,7 +239,7 @@ namespace Kernel.Domain.Services
                                     // Procesa antibiograma si existe
                                     if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                                     {
-                                        List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                        List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                         if (antibiograms != null && antibiograms.Count > 0)
                                         {
@@ -308,7 +308,7 @@ namespace Kernel.Domain.Services
                                 // Procesa antibiograma si existe
                                 if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                                 {
-                                    List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                    List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                     if (antibiograms != null && antibiograms.Count > 0)
                                     {
@@ -452,7 +452,7 @@ namespace Kernel.Domain.Services
                                     if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                                     {
                                         //Agregar lista de resultado de examen con antibiograma existente
-                                        List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                        List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                         if (antibiograms != null && antibiograms.Count > 0)
                                         {
@@ -526,7 +526,7 @@ namespace Kernel.Domain.Services
                                     if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                                     {
                                         //Agregar lista de resultado de examen con antibiograma existente
-                                        List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                        List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                         if (antibiograms != null && antibiograms.Count > 0)
                                         {
@@ -602,7 +602,7 @@ namespace Kernel.Domain.Services
                                 if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                                 {
                                     //Agregar lista de resultado de examen con antibiograma existente
-                                    List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                    List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                     if (antibiograms != null && antibiograms.Count > 0)
                                     {
@@ -681,7 +681,7 @@ namespace Kernel.Domain.Services
                             if (work_order_exam_result.antibiogram != null && work_order_exam_result.antibiogram != "")
                             {
                                 //Generar lista de microorganismos
-                                List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram);
+                                List<ListMicAntibiogram> antibiograms = JsonConvert.DeserializeObject<List<ListMicAntibiogram>>(work_order_exam_result.antibiogram)?.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).ToList();
 
                                 if (antibiograms != null && antibiograms.Count > 0)
                                 {
