@@ -260,15 +260,21 @@ namespace Kernel.Domain.Services
 
                 // The results for each sample are drawn right after its data tables, so they share
                 // its position in the document.
-                resultResponse = await PaintResultsInPdf(_document, true, sample.ListExamsMicroSan);
+                ReturnPainResults sampleResponse = await PaintResultsInPdf(_document, true, sample.ListExamsMicroSan);
+                resultResponse.is_alertResult = resultResponse.is_alertResult || sampleResponse.is_alertResult;
+                if (sampleResponse.ListImaaginingDocuments != null)
+                {
+                    if (resultResponse.ListImaaginingDocuments == null) resultResponse.ListImaaginingDocuments = sampleResponse.ListImaaginingDocuments;
+                    else resultResponse.ListImaaginingDocuments.AddRange(sampleResponse.ListImaaginingDocuments);
+                }
 
             }
 
             footerDocument.comments_work_order = _WorkOrder.comments_print_result;
             footerDocument.IsPrintFirmResponsibleSanitary = true;
             footerDocument.RouteFirm = (_WorkOrder.branch.image_firm != "" && _WorkOrder.branch.image_firm != null) ? _WorkOrder.branch.image_firm : "";
-            // The alert flag and the external document list both come from the last
-            // PaintResultsInPdf call, because resultResponse is reassigned in every loop pass.
+            // The alert flag and the external document list both gather the results of every
+            // PaintResultsInPdf call made in the loop.
             footerDocument.IsShowAlertResult = resultResponse.is_alertResult;
             footerDocument.NameResponsibleSanitary = _WorkOrder.branch.name_responsible;
             footerDocument.CertificateResponsibleSanitary = _WorkOrder.branch.certificate;

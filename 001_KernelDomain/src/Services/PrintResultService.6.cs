@@ -734,7 +734,9 @@ namespace Kernel.Domain.Services
                 };
                 // Check approved/ not approved exam
 
+                var earlierDocuments = resultResponse.ListImaaginingDocuments;
                 resultResponse = await PaintResultsInPdfMicrobiology(_document, true, _informationSample.ListExamsMicroSan);
+                if (earlierDocuments != null) resultResponse.ListImaaginingDocuments = earlierDocuments.Concat(resultResponse.ListImaaginingDocuments ?? new List<string>()).ToList();
 
                 footerDocument.comments_work_order = _WorkOrder.comments_print_result;
                 footerDocument.IsPrintFirmResponsibleSanitary = true;
