@@ -605,6 +605,11 @@ namespace Kernel.Domain.Services
                                     }
                                     else if (_analyte.result != "")
                                     {
+                                        if (_analyte.is_file)
+                                        {
+                                            documentsAnalytesFiles.Add(_analyte.result);
+                                        }
+
                                         // "warning" shows the down arrow and "danger" the up
                                         // arrow. Either one switches the result to the bold
                                         // abnormal font and turns on the footer legend. Any other
