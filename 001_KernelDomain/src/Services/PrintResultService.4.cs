@@ -1489,7 +1489,8 @@ public partial class PrintResultService : IPrintResultService
             // Here has_group means the exam holds at least one file analyte. Such exams print no
             // header, analytes or validation line; their analyte results are only collected as
             // attached document names.
-            bool has_group = _valueProfile.listAnalytes.Any(a => a.is_file == true);
+            bool has_group = _valueProfile.listAnalytes != null &&
+                             _valueProfile.listAnalytes.Any(a => a.is_file == true);
 
             // Exams that are neither imaging nor have analytes are skipped entirely, so they do
             // not count toward counterExams. The next-page lookup still indexes the full list.
@@ -1676,7 +1677,7 @@ public partial class PrintResultService : IPrintResultService
                             // An analyte named exactly "NOTA" is not printed as a row. Both the
                             // trimmed, case-insensitive check and the exact check must pass, so
                             // only the exact spelling is skipped.
-                            if (_analyte.name.Trim().Equals("NOTA", StringComparison.OrdinalIgnoreCase) &&
+                            if (_analyte.name?.Trim().Equals("NOTA", StringComparison.OrdinalIgnoreCase) == true &&
                                 _analyte.name == "NOTA")
                             {
                                 var testclave = _analyte.name;
