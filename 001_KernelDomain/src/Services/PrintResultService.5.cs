@@ -387,9 +387,9 @@ namespace Kernel.Domain.Services
                 // Fall back to a fixed break position when no usable space is found
                 if (spaceIndex == 0 || spaceIndex > maxLineLength)
                 {
-                    // With no space in range, the break falls at a fixed 40 regardless of
-                    // maxLineLength. If the limit is above 40, lines can end up shorter than it.
-                    spaceIndex = 40;
+                    // With no space in range, the break falls at 40, or at maxLineLength when
+                    // that is smaller. If the limit is above 40, lines can end up shorter than it.
+                    spaceIndex = Math.Min(40, maxLineLength);
                 }
 
                 formattedString.AppendLine(remainingString.Substring(0, spaceIndex).TrimEnd());
