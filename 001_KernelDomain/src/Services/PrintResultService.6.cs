@@ -86,7 +86,7 @@ namespace Kernel.Domain.Services
                     dearsirmadam = _agreement != null ? _agreement.Seller != null ? _agreement.Seller.name : name_cliente : name_cliente;
                 }
             }
-            else
+            else if (_WorkOrder.patient != null)
             {
                 // Without a company, the contact data comes from the patient record.
                 AddressCompany = _WorkOrder.patient.address;
@@ -130,7 +130,7 @@ namespace Kernel.Domain.Services
                         // joins that entry, and every descriptive field is overwritten with this
                         // exam's detail sample, so the last exam of a folio decides what the page
                         // shows.
-                        var findSample = informationSamples.FirstOrDefault(item => item.Folio == findDetailSample.QuoterTypeSample.folio);
+                        var findSample = informationSamples.FirstOrDefault(item => item.Folio == (findDetailSample?.QuoterTypeSample != null ? findDetailSample.QuoterTypeSample.folio : ""));
                         if (findSample != null)
                         {
                             findSample.Id_mic_detail_sample = _examR.id_mic_detail_sample.Value;
