@@ -879,9 +879,9 @@ namespace Kernel.Domain.Services
                             {
                                 string _html = "";
                                 List<string> _images = new List<string>();
-                                // The reference HTML is scanned line by line. Any line containing
-                                // "<img" is dropped whole from the HTML, including any other text
-                                // on that line. The part after the first comma of its data:image
+                                // The reference HTML is scanned line by line. On any line containing
+                                // "<img" the image tags are removed and the rest of the line is kept
+                                // in the HTML. The part after the first comma of its data:image
                                 // attribute is kept as base64 image bytes. Splitting on the double
                                 // quote isolates attribute values, so only images whose src is in
                                 // double quotes are picked up.
@@ -892,7 +892,7 @@ namespace Kernel.Domain.Services
                                         ;
                                     if (line.Contains("<table"))
                                     {
-                                        line = "<table class='table table-bordered table-xs'>";
+                                        line = System.Text.RegularExpressions.Regex.Replace(line, "<table[^>]*>?", "<table class='table table-bordered table-xs'>");
                                     }
                                     if (line.Contains("<img"))
                                     {
@@ -917,6 +917,7 @@ namespace Kernel.Domain.Services
                                                 _images.Add(_strnig_base[1]);
                                             }
                                         }
+                                        _html += System.Text.RegularExpressions.Regex.Replace(line, "<img[^>]*>", "");
                                     }
                                     else
                                     {
@@ -1511,10 +1512,10 @@ namespace Kernel.Domain.Services
                             {
                                 string _html = "";
                                 List<string> _images = new List<string>();
-                                // Same line scan as in the profile path. Lines with "<img" lose
-                                // their text and yield only the base64 payload. Every "<table"
-                                // line is replaced whole by a fixed bordered table tag, so any
-                                // attributes on the source table are discarded.
+                                // Same line scan as in the profile path. Lines with "<img" keep
+                                // their other text and yield the base64 payload. The opening
+                                // "<table" tag is replaced by a fixed bordered table tag and the
+                                // rest of the line kept, so any attributes on the source table are discarded.
                                 while (sr.Peek() > -1)
                                 {
                                     String line;
@@ -1528,7 +1529,7 @@ namespace Kernel.Domain.Services
                                     }
                                     if (line.Contains("<table"))
                                     {
-                                        line = "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >";
+                                        line = System.Text.RegularExpressions.Regex.Replace(line, "<table[^>]*>?", "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >");
                                     }
                                     if (line.Contains("<img"))
                                     {
@@ -1553,6 +1554,7 @@ namespace Kernel.Domain.Services
                                                 _images.Add(_strnig_base[1]);
                                             }
                                         }
+                                        _html += System.Text.RegularExpressions.Regex.Replace(line, "<img[^>]*>", "");
                                     }
                                     else
                                     {

@@ -1229,8 +1229,9 @@ public partial class PrintResultService : IPrintResultService
 
                                 // The HTML is processed line by line before the HTMLWorker parse.
                                 // Self-closing paragraphs are rewritten as closing tags, any line
-                                // containing "<table" is replaced entirely by a fixed styled table
-                                // tag, and lines with images are taken out of the text.
+                                // containing "<table" has its opening table tag replaced by a fixed
+                                // styled table tag, and image tags are removed from the text with the
+                                // rest of the line kept.
                                 using (StringReader d = new StringReader(cad))
                                 {
                                     string myString = "";
@@ -1244,13 +1245,13 @@ public partial class PrintResultService : IPrintResultService
                                             x = x.Replace("<p />", "</p>");
                                         }
 
-                                        // The whole line is replaced, so anything else on the same
-                                        // line as the opening table tag, such as text or other
-                                        // cells, is dropped.
+                                        // Only the opening table tag is replaced, so anything else on
+                                        // the same line as the opening table tag, such as text or other
+                                        // cells, is kept.
                                         if (x.Contains("<table"))
                                         {
                                             x =
-                                                "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >";
+                                                System.Text.RegularExpressions.Regex.Replace(x, "<table[^>]*>?", "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >");
                                         }
 
                                         // For an <img> line, the line is split on double quotes
@@ -1258,7 +1259,8 @@ public partial class PrintResultService : IPrintResultService
                                         // Everything after its first comma is then taken as
                                         // base64, for example "data:image/png;base64,XXXX" gives
                                         // "XXXX". Single-quoted attributes or non-data URLs are
-                                        // not found, and the line is dropped without an image.
+                                        // not found and give no image. The image tags are removed
+                                        // and the rest of the line is kept.
                                         if (x.Contains("<img"))
                                         {
                                             string[] g = x.Split("\"");
@@ -1284,6 +1286,7 @@ public partial class PrintResultService : IPrintResultService
                                                     array_img.Add(_str[1]);
                                                 }
                                             }
+                                            myString += System.Text.RegularExpressions.Regex.Replace(x, "<img[^>]*>", "");
                                         }
                                         else
                                         {
@@ -2443,7 +2446,7 @@ public partial class PrintResultService : IPrintResultService
                             if (x.Contains("<table"))
                             {
                                 x =
-                                    "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >";
+                                    System.Text.RegularExpressions.Regex.Replace(x, "<table[^>]*>?", "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >");
                             }
 
                             if (x.Contains("<img"))
@@ -2471,6 +2474,7 @@ public partial class PrintResultService : IPrintResultService
                                         array_img.Add(_str[1]);
                                     }
                                 }
+                                myString += System.Text.RegularExpressions.Regex.Replace(x, "<img[^>]*>", "");
                             }
                             else
                             {

@@ -8,6 +8,7 @@ using iTextSharp.text.html.simpleparser;
 using iTextSharp.text.pdf;
 using Kernel.Domain.DTO.Configuration;
 using Microsoft.EntityFrameworkCore;
+using System.Text.RegularExpressions;
 
 namespace Kernel.Domain.Services
 {
@@ -712,12 +713,13 @@ namespace Kernel.Domain.Services
                                             // before the legacy HTMLWorker reads it.
                                             if (line.Contains("<p />"))
                                                 line = line.Replace("<p />", "</p>");
-                                            // Any line containing "<table" is replaced entirely
-                                            // with a fixed bordered table tag. Anything else on
-                                            // that line, such as the first row, is lost.
+                                            // The opening "<table" tag on a line is replaced with
+                                            // a fixed bordered table tag. Anything else on that
+                                            // line, such as the first row, is kept.
                                             if (line.Contains("<table"))
-                                                line = "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >";
-                                            // Lines with an image are removed from the HTML. The
+                                                line = Regex.Replace(line, "<table[^>]*>?", "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >");
+                                            // Image tags are removed from the HTML and the rest of
+                                            // the line is kept. The
                                             // line is split on double quotes, the first piece
                                             // containing "data:image" is kept, and the text after
                                             // its first comma is the base64 payload. For example,
@@ -743,13 +745,14 @@ namespace Kernel.Domain.Services
                                                     if (base64Split.Length > 1)
                                                         base64Images.Add(base64Split[1]);
                                                 }
+                                                html += Regex.Replace(line, "<img[^>]*>", "");
                                             }
                                             else
                                                 html += line;
                                         }
 
-                                        // html holds every non-image line joined without line
-                                        // breaks, so the parsed text loses the original line
+                                        // html holds every line, with image tags removed, joined
+                                        // without line breaks, so the parsed text loses the original line
                                         // breaks.
                                         List<IElement> htmlList = HTMLWorker.ParseToList(new StringReader(html.ToString()), styleTest);
 
@@ -1288,10 +1291,10 @@ namespace Kernel.Domain.Services
 
                                     if (line.Contains("<p />"))
                                         line = line.Replace("<p />", "</p>");
-                                    // The whole line is replaced with the fixed table tag, the
+                                    // The opening table tag is replaced with the fixed table tag, the
                                     // same as in the profile loop.
                                     if (line.Contains("<table"))
-                                        line = "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >";
+                                        line = Regex.Replace(line, "<table[^>]*>?", "<table border='1' bordercolor='#ccc' cellpadding='2' cellspacing='0' style='max-width: 30%; border-collapse:collapse; font-size: 6px; border: 1px solid #000;' >");
                                     // The same base64 extraction as above: the payload after the
                                     // first comma of the first quoted "data:image" piece.
                                     if (line.Contains("<img"))
@@ -1314,6 +1317,7 @@ namespace Kernel.Domain.Services
                                             if (base64Split.Length > 1)
                                                 base64Images.Add(base64Split[1]);
                                         }
+                                        html += Regex.Replace(line, "<img[^>]*>", "");
                                     }
                                     else
                                         html += line;
