@@ -68,7 +68,7 @@ namespace Kernel.Domain.Services
                 // Resolved against the process working directory, not the content root. If
                 // RouteFirm is null or does not match a file, the signature image is skipped, but
                 // the signature text below is still printed.
-                var filePathImg = Path.GetFullPath(Path.Combine(new string[] { "Storage", "Images", "Branches", "Firmas", model.RouteFirm }));
+                var filePathImg = Path.GetFullPath(Path.Combine(new string[] { "Storage", "Images", "Branches", "Firmas", model.RouteFirm ?? string.Empty }));
 
                 if (File.Exists(filePathImg))
                 {
