@@ -252,10 +252,13 @@ namespace Kernel.Domain.Services
                         if (item.profile.is_curve)
                         {
                             var en_exam = await _context.WorkOrderExam.Where(x => x.id_work_order_profile == item.id_work_order_profile && x.is_canceled == false).FirstOrDefaultAsync();
-                            if (en_exam != null)
+                            if (en_exam != null && !string.IsNullOrEmpty(en_exam.curves))
                             {
                                 var _model = JsonConvert.DeserializeObject<List<CurveViewModel>>(en_exam.curves);
-                                urgency = (double)_model[0].price;
+                                if (_model != null && _model.Count > 0)
+                                {
+                                    urgency = (double)_model[0].price;
+                                }
                             }
                         }
 
@@ -675,6 +678,11 @@ namespace Kernel.Domain.Services
 
                         }
                         var barcode = workOrder.nim;
+                        var specimen = await _context.Specimens.Where(x => x.id_specimen == grupo.Key).FirstOrDefaultAsync();
+                        if (serverUlr != "https://lab-three.example")
+                        {
+                            barcode += (specimen == null ? "" : specimen.code_specimen);
+                        }
 
                         var payload = new Sticker25X55InfoViewModel();
                         payload.name = workOrder.patient.paternal_surname + " " + workOrder.patient.maternal_surname + " " + workOrder.patient.name;
@@ -704,11 +712,6 @@ namespace Kernel.Domain.Services
                         payload.gender = workOrder.patient.Gender.name;
                         payload.age = Math.Truncate((DateTime.Now - workOrder.patient.birthday).TotalDays / 365).ToString();
                         payload.birthday = workOrder.patient.birthday.ToString("yyyy/MM/dd");
-                        var specimen = await _context.Specimens.Where(x => x.id_specimen == grupo.Key).FirstOrDefaultAsync();
-                        if (serverUlr != "https://lab-three.example")
-                        {
-                            barcode += (specimen == null ? "" : specimen.code_specimen);
-                        }
                         payload.transport = (specimen == null ? "" : specimen.name) + (exam_transport == null ? "" : " / " + exam_transport.SamplingItem.abbreviation);
                         payload.exam_name = nombres;
                         // The section list includes only tests outside a bundle. A group made up
@@ -1181,10 +1184,13 @@ namespace Kernel.Domain.Services
                         if (item.profile.is_curve)
                         {
                             var en_exam = await _context.WorkOrderExam.Where(x => x.id_work_order_profile == item.id_work_order_profile && x.id_estatus_exam != 20).FirstOrDefaultAsync();
-                            if (en_exam != null)
+                            if (en_exam != null && !string.IsNullOrEmpty(en_exam.curves))
                             {
                                 var _model = JsonConvert.DeserializeObject<List<CurveViewModel>>(en_exam.curves);
-                                price = (double)_model[0].price;
+                                if (_model != null && _model.Count > 0)
+                                {
+                                    price = (double)_model[0].price;
+                                }
                             }
                         }
                         else
