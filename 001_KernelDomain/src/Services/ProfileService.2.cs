@@ -81,10 +81,9 @@ namespace Kernel.Domain.Services
                     while (!sreader.EndOfStream)
                     {
 
-                        // Plain comma split: a quoted field containing a comma shifts every later
-                        // column, and a row with fewer than eight fields throws
-                        // IndexOutOfRangeException.
-                        var rows = sreader.ReadLine().Split(',');
+                        // Quoted fields may contain commas, and a row with fewer than eight fields
+                        // throws IndexOutOfRangeException.
+                        var rows = SplitCsvLine(sreader.ReadLine());
 
                         var code = rows[0];
                         var abbreviation = rows[1];
@@ -468,10 +467,10 @@ namespace Kernel.Domain.Services
 
 
                 // Pads short parts with leading zeros: "7" with integers = 3 becomes "007".
-                // Padding the decimal part on the left changes its value, so ".5" with decimals =
-                // 2 becomes ".05".
+                // The decimal part is padded on the right, so ".5" with decimals = 2 becomes
+                // ".50".
                 integer = integer.ToString().PadLeft(search.integers, '0');
-                decimals = decimals.ToString().PadLeft(search.decimals, '0');
+                decimals = decimals.ToString().PadRight(search.decimals, '0');
 
             }
 
@@ -524,6 +523,28 @@ namespace Kernel.Domain.Services
 
             return lista;
 
+        }
+
+        private static string[] SplitCsvLine(string line)
+        {
+            var fields = new List<string>();
+            var field = new System.Text.StringBuilder();
+            bool inQuotes = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                char c = line[i];
+                if (inQuotes)
+                {
+                    if (c == '"' && i + 1 < line.Length && line[i + 1] == '"') { field.Append('"'); i++; }
+                    else if (c == '"') inQuotes = false;
+                    else field.Append(c);
+                }
+                else if (c == '"' && field.Length == 0) inQuotes = true;
+                else if (c == ',') { fields.Add(field.ToString()); field.Clear(); }
+                else field.Append(c);
+            }
+            fields.Add(field.ToString());
+            return fields.ToArray();
         }
 
     }
