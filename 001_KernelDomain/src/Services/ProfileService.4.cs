@@ -183,9 +183,9 @@ namespace Kernel.Domain.Services
                 {
                     int id_agreement_test = companyAgreement.id_agreement_test;
 
-                    // This only checks that some agreement branch row exists for the branch; it is
-                    // not filtered by the agreement found above.
-                    var agreementBranch = await _context.AgreementBranches.Where(ab => ab.id_branch == id_branch).FirstOrDefaultAsync();
+                    // This checks that the agreement found above has an agreement branch row for
+                    // the branch.
+                    var agreementBranch = await _context.AgreementBranches.Where(ab => ab.id_branch == id_branch && ab.id_agreement == companyAgreement.id_agreement).FirstOrDefaultAsync();
                     if (agreementBranch != null)
                     {
                         have_agreement = true;
