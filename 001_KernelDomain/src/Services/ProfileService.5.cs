@@ -32,7 +32,7 @@ namespace Kernel.Domain.Services
 
                 // Takes the newest active profile of that price by CreateAt; inactive profiles
                 // never appear in the summary.
-                var profile = await (from p in _context.ProfilePrices
+                var profile = price == null ? null : await (from p in _context.ProfilePrices
                                      where p.PriceId == price.Id && p.Active == true
                                      orderby p.CreateAt descending
                                      select p).FirstOrDefaultAsync();
