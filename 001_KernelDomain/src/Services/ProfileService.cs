@@ -71,6 +71,8 @@ namespace Kernel.Domain.Services
         public async Task<ProfileViewModelById> ListProfileById(int id_profile)
         {
             var profile = await _context.Profiles.Include(p => p.ProfileExams).ThenInclude(p => p.ProfileExamCommercialLines).FirstOrDefaultAsync(p => p.id_profile == id_profile);                      
+            if (profile == null)
+                throw new KernelNotFoundException();
             var profileById = new ProfileViewModelById
             {
                 id_profile = profile.id_profile,
@@ -365,6 +367,15 @@ namespace Kernel.Domain.Services
                         // The existing line row is looked up by its own id, not by the exam and
                         // line pair.
                         var profileExamCommercialLines = await _context.ProfileExamCommercialLines.FirstOrDefaultAsync(x=>x.id_profile_exam_commercial_line==exam.id_profile_exam_commercial_line);
+                        if (profileExamCommercialLines == null)
+                        {
+                            profileExamCommercialLines = new ProfileExamCommercialLines
+                            {
+                                id_profile_exam = exam.id_profile_exam,
+                                id_commercial_line = id_commercial_line
+                            };
+                            _context.ProfileExamCommercialLines.Add(profileExamCommercialLines);
+                        }
                         {
                             profileExamCommercialLines.percentage = exam.percentage;
                             profileExamCommercialLines.percentageMaquilaWithSampling = exam.percentage_with_toma;
@@ -580,13 +591,13 @@ namespace Kernel.Domain.Services
                         throw new KernelConflictException($"El examen: {exam.name} no pertenece al área de {branch_area} de la sucursal {branch.name}");
 
                     // Gives one row for each commercial line of this package exam, limited to
-                    // exams that are active in an active area of the branch. id_commercial_line is
-                    // not filtered here, unlike in the nested-package query.
+                    // exams that are active in an active area of the branch, limited to the
+                    // requested id_commercial_line as in the nested-package query.
                     foreach (var commercial_line in (from ex in _context.ExamBranchAreas
                                                      join ba in _context.BranchAreas on ex.id_branch_area equals ba.id_branch_area
                                                      join pr in _context.ProfileExamCommercialLines on profileExam.id_profile_exam equals pr.id_profile_exam
                                                      join cl in _context.CommercialLines on pr.id_commercial_line equals cl.id_commercial_line
-                                                     where ex.id_branch_area == id_branch_area && ex.id_exam == exam.id_exam && ex.status == true && ba.status==true//Validación
+                                                     where pr.id_commercial_line == id_commercial_line && ex.id_branch_area == id_branch_area && ex.id_exam == exam.id_exam && ex.status == true && ba.status==true//Validación
                                                      select new Profile_comercial_line
                                                      {
                                                          id_commercial_line = cl.id_commercial_line,
@@ -743,9 +754,11 @@ namespace Kernel.Domain.Services
                         }
                         #endregion
 
-                        nuevoExamen.commercial_line_lines.Add(comercial_line);
+                        if (!nuevoExamen.commercial_line_lines.Contains(comercial_line))
+                            nuevoExamen.commercial_line_lines.Add(comercial_line);
 
-                        model.Exams.Add(nuevoExamen);
+                        if (!model.Exams.Contains(nuevoExamen))
+                            model.Exams.Add(nuevoExamen);
 
                         #region Cálculo de precios Linea comercial
 
@@ -923,9 +936,11 @@ namespace Kernel.Domain.Services
                             }
                             #endregion
 
-                            nuevoExamen.commercial_line_lines.Add(comercial_line);
+                            if (!nuevoExamen.commercial_line_lines.Contains(comercial_line))
+                                nuevoExamen.commercial_line_lines.Add(comercial_line);
                             
-                            model.Exams.Add(nuevoExamen);
+                            if (!model.Exams.Contains(nuevoExamen))
+                                model.Exams.Add(nuevoExamen);
 
                             #region Cálculo de precios de Convenio Linea comercial
 
