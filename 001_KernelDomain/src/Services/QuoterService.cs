@@ -719,7 +719,14 @@ namespace Kernel.Domain.Services
             // The client name is HTML-encoded before it is placed in the markup.
             nodeListHtml.Add(HtmlNode.CreateNode("<div style='width: 100%; text-align=center;'><h2>Bienvenido, le enviamos su cotización realizada por " + System.Net.WebUtility.HtmlEncode(nameClient) + "</h2></div>"));
             nodeListHtml.Add(HtmlNode.CreateNode("<div style='margin-top:10px; width:100%; '><h1>Ha solicitado el envío de su cotización</h1></div>"));
-            await _emailService.SendEmailReport(null, email, "Envío de cotización", nodeListHtml, namePdf, "Email_Template.html");
+            try
+            {
+                await _emailService.SendEmailReport(null, email, "Envío de cotización", nodeListHtml, namePdf, "Email_Template.html");
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.TraceError(e.ToString());
+            }
         }
 
         /// <summary>

@@ -516,7 +516,7 @@ namespace Kernel.Domain.Services
                 // payments table and balance summary, in that order.
                 foreach (AgreementDetail item in agreementDetails)
                 {
-                    var abbreviationExam = _context.CommercialLine.Where(b => b.id_commercial_line == item.id_commercial_line).FirstOrDefaultAsync();
+                    var abbreviationExam = await _context.CommercialLine.Where(b => b.id_commercial_line == item.id_commercial_line).FirstOrDefaultAsync();
 
                     contentPDF.Add(HtmlNode.CreateNode("<div style='width: 100%;'>" +
                                                         "<table style='width: 39%; float: right;'>" +
@@ -804,8 +804,8 @@ namespace Kernel.Domain.Services
         }
 
         /// <summary>
-        /// async void means the caller cannot await this method, and an exception thrown after the
-        /// first await cannot be caught by the caller.
+        /// async void means the caller cannot await this method; a send failure is caught and
+        /// traced here, so it never escapes to the thread pool.
         /// </summary>
         private async void SendEmailStatement(string namePdf, int idCompany, string name_company)
         {
@@ -822,7 +822,14 @@ namespace Kernel.Domain.Services
 
             // The PDF is passed by name only, so it must still exist in the location the email
             // service reads from when it attaches the file.
-            await _emailService.SendEmailReport(null, "statements@mail.example", "Solicitud de estado de cuenta", contentMessagge, namePdf, "Email_Template.html");
+            try
+            {
+                await _emailService.SendEmailReport(null, "statements@mail.example", "Solicitud de estado de cuenta", contentMessagge, namePdf, "Email_Template.html");
+            }
+            catch (Exception e)
+            {
+                Trace.TraceError(e.ToString());
+            }
 
         }
 
