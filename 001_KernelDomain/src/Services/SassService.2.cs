@@ -176,15 +176,14 @@ namespace Kernel.Domain.Services
                                     nameSection = rowSection.name_section;
                                 }
 
-                                // Every sample uses the truncated search text as both order number
-                                // and barcode, not the order's own number, so name searches
-                                // produce samples keyed by that text.
+                                // Every sample uses the order's own number as both order number
+                                // and barcode.
                                 var sample = new PatientSampleCollectionExam()
                                 {
-                                    nim = nim,
+                                    nim = workOrder.nim,
                                     id_sample_type = 1,
                                     id_exam = exp.id_exam,
-                                    sticker_barcode = nim,
+                                    sticker_barcode = workOrder.nim,
                                     name_section = nameSection,
                                     name_exam = exp.name,
                                     abbreviation = exp.abbreviation,
@@ -228,16 +227,16 @@ namespace Kernel.Domain.Services
                     {
                         var sample = new PatientSampleCollectionExam()
                         {
-                            nim = nim,
+                            nim = workOrder.nim,
                             id_sample_type = 1,
                             id_exam = exp.id_exam,
-                            sticker_barcode = nim,
+                            sticker_barcode = workOrder.nim,
                             name_section = exp.name_section,
                             name_exam = exp.name,
                             abbreviation = exp.abbreviation,
                             name_type_sample = exp.name_specimen,
                             abbrev = exp.abbreviation,
-                            status = exp.name,
+                            status = "1",
                             init_time = fecha_actual,
                             end_time = null,
                             minutes = null
@@ -274,7 +273,7 @@ namespace Kernel.Domain.Services
                                         // Sections are merged case-insensitively across all
                                         // orders. The first spelling seen is kept, and the shared
                                         // list grows with each order.
-                                        if (sections.Any(s => s.name_section.ToUpper() == section.name_section.ToUpper()) == false)
+                                        if (sections.Any(s => (s.name_section ?? "").ToUpper() == (section.name_section ?? "").ToUpper()) == false)
                                         {
                                             sections.Add(new ListSectionViewModel
                                             {
@@ -302,7 +301,7 @@ namespace Kernel.Domain.Services
                       }).ToListAsync();
                         foreach (var section in listSections)
                         {
-                            if (sections.Any(s => s.name_section.ToUpper() == section.name_section.ToUpper()) == false)
+                            if (sections.Any(s => (s.name_section ?? "").ToUpper() == (section.name_section ?? "").ToUpper()) == false)
                             {
                                 sections.Add(new ListSectionViewModel
                                 {
@@ -325,7 +324,7 @@ namespace Kernel.Domain.Services
             {
                 // The patient record is saved only when no record with this order number exists
                 // yet, which makes repeated calls idempotent for the patient. Any failure here is
-                // ignored and does not stop the tests from saving.
+                // passed to the caller and stops the tests from saving.
                 var recordExist = await _context.PatientSampleCollections.Where(x => x.nim == paciente.nim).FirstOrDefaultAsync();
 
                 if (recordExist == null)
@@ -336,7 +335,7 @@ namespace Kernel.Domain.Services
                 }
 
             }
-            catch (Exception exp) { }
+            catch (Exception exp) { throw; }
 
 
 
@@ -344,7 +343,7 @@ namespace Kernel.Domain.Services
             {
                 // Each test is saved on its own, keyed by order number plus exam. A duplicate exam
                 // within the batch is skipped once the first is stored. The first failure ends the
-                // loop and leaves later tests unsaved.
+                // loop, leaves later tests unsaved and is passed to the caller.
                 foreach (var item in samples)
                 {
                     var recordExist = await _context.PatientSampleCollectionExams.Where(x => x.nim == item.nim
@@ -357,7 +356,7 @@ namespace Kernel.Domain.Services
                     }
                 }
             }
-            catch (Exception exp) { }
+            catch (Exception exp) { throw; }
 
             try
             {
