@@ -45,11 +45,11 @@ namespace Kernel.Domain.Services
             {
                 ResponsePatientSample tt = new ResponsePatientSample();
                 List<ListFilterSamplePatient> rr = new List<ListFilterSamplePatient>();
-                // Exam ids from the single tests and micro detail sample ids go into this one set.
-                // The set is declared outside the per-order loop, so a detail sample is listed
-                // only once in the whole response, under the first order that reaches it. A detail
-                // sample whose id equals an exam id already added is skipped as well.
+                // Exam ids from the single tests go into one set and micro detail sample ids into
+                // another. The sets are declared outside the per-order loop, so a detail sample is listed
+                // only once in the whole response, under the first order that reaches it.
                 HashSet<int> exam_filter = new HashSet<int>();
+                HashSet<int> detail_filter = new HashSet<int>();
 
                 DateTime dateCurrent = DateTime.Now;
 
@@ -238,7 +238,7 @@ namespace Kernel.Domain.Services
                                         // is added at the end of the first pass. Later quoter rows
                                         // for the same detail sample are therefore dropped, and
                                         // only the first folio is kept.
-                                        if (!exam_filter.Contains(_detailS.id_mic_detail_sample))
+                                        if (!detail_filter.Contains(_detailS.id_mic_detail_sample))
                                         {
                                             // This adds one entry per type sample, each carrying
                                             // the type's abbreviation and name. With no type
@@ -268,7 +268,7 @@ namespace Kernel.Domain.Services
                                             }
 
 
-                                            exam_filter.Add(_detailS.id_mic_detail_sample); // Agrega el Id a la lista para no permitir que sea agregado por segunda ocasion 
+                                            detail_filter.Add(_detailS.id_mic_detail_sample); // Agrega el Id a la lista para no permitir que sea agregado por segunda ocasion 
                                         }
 
                                     }
