@@ -49,7 +49,7 @@ namespace Kernel.Domain.Services
                 decimal percentage = 0;
                 // The production cost uses the same date filter. With no cost row, the list price
                 // is used as the base instead.
-                var examCost = await _context.ExamProductionCosts.Where(x => x.id_exam == exam.id_exam).Where(x => x.from >= DateTime.Now || x.to == null || x.to >= DateTime.Now).FirstOrDefaultAsync();
+                var examCost = await _context.ExamProductionCosts.Where(x => x.id_exam == exam.id_exam).Where(x => x.from >= DateTime.Now || x.to == null || x.to >= DateTime.Now).OrderBy(x => x.from).FirstOrDefaultAsync();
 
                 decimal productionPrice;
 
@@ -122,7 +122,7 @@ namespace Kernel.Domain.Services
                 return listPriceExam;
 
             decimal percentage = 0;
-            var examCost = await _context.ExamProductionCosts.Where(x => x.id_exam == listPriceExam.id_exam).Where(x => x.from >= DateTime.Now || x.to == null || x.to >= DateTime.Now).FirstOrDefaultAsync();
+            var examCost = await _context.ExamProductionCosts.Where(x => x.id_exam == listPriceExam.id_exam).Where(x => x.from >= DateTime.Now || x.to == null || x.to >= DateTime.Now).OrderBy(x => x.from).FirstOrDefaultAsync();
 
             decimal productionPrice;
 
