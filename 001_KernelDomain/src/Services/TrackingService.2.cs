@@ -58,7 +58,7 @@ namespace Kernel.Domain.Services
                         {
                             end_time = item.end_time,
                             id_process = item.id_process,
-                            id_section = item.id_process,
+                            id_section = id_section,
                             id_tracking = item.id_tracking,
                             id_user = item.id_user,
                             init_time = item.init_time,
@@ -149,7 +149,7 @@ namespace Kernel.Domain.Services
                                 {
                                     end_time = track.end_time,
                                     id_process = track.id_process,
-                                    id_section = track.id_process,
+                                    id_section = id_section,
                                     id_tracking = track.id_tracking,
                                     id_user = track.id_user,
                                     init_time = track.init_time,
