@@ -48,11 +48,10 @@ namespace Kernel.Domain.Services
                     // otherwise the result is null.
                     var workOrderExam = await _context.WorkOrderExam.Include(x => x.exam).ThenInclude(x => x.Section).Where(x => x.id_work_order_exam == item.id_work_order_exam).Where(x => x.exam.id_section == section.id_section).FirstOrDefaultAsync();
 
-                    if (workOrder != null)
+                    if (workOrder != null && workOrderExam != null)
                     {
 
-                        // workOrderExam is dereferenced here, so every listed tracking must point
-                        // to an exam of this section.
+                        // Only trackings whose exam belongs to this section are listed.
                         trackignsModels.Add(new TrackingModel
                         {
                             end_time = item.end_time,
@@ -133,7 +132,9 @@ namespace Kernel.Domain.Services
                                 {
                                     end_time = tracking.end_time,
                                     id_process = tracking.id_process,
-                                    id_section = tracking.id_process,
+                                    id_section = section.id_section,
+                                    id_work_order = tracking.id_work_order,
+                                    id_work_order_exam = tracking.id_work_order_exam,
                                     id_tracking = tracking.id_tracking,
                                     id_user = tracking.id_user,
                                     init_time = tracking.init_time,
@@ -160,7 +161,7 @@ namespace Kernel.Domain.Services
 
                             foreach (var examen in workOrderExamNotDone)
                             {
-                                if (NotDoneExam(examen, trackingModelInCourse))
+                                if (!NotDoneExam(examen, trackingModelInCourse))
                                 {
                                     countExamInWorkOrder++;
                                 }
@@ -243,12 +244,12 @@ namespace Kernel.Domain.Services
 
                                     if (processs != null)
                                     {
-                                        if (model.id_rack_available != 0 || model.id_rack_available != null)
+                                        if (model.id_rack_available != 0 && model.id_rack_available != null)
                                         {
                                             // The tracking goes to the first available position of
                                             // the rack; the ya flag stops after one insert per
                                             // exam.
-                                            var racksAvailable = await _context.RackAvailables.Where(x => x.id_rack == id_rack_available).Where(x => x.isAvailable == true).ToListAsync();
+                                            var racksAvailable = await _context.RackAvailables.Where(x => x.id_rack == _context.RackAvailables.Where(r => r.id_rack_available == model.id_rack_available).Select(r => r.id_rack).FirstOrDefault()).Where(x => x.isAvailable == true).ToListAsync();
 
                                             bool ya = false;
 
