@@ -43,10 +43,9 @@ namespace Kernel.Domain.Services
 
                     List<Kernel.Entities.Configuration.Tracking> list_trackings = new List<Kernel.Entities.Configuration.Tracking>();
 
-                    // This expression creates the exception without throwing it, so a missing work
-                    // order does not stop the run here.
+                    // A missing work order stops the run here.
                     if (workOrder == null)
-                        new KernelConflictException();
+                        throw new KernelConflictException();
 
                     var section = await _context.Sections.Where(x => x.id_section == model.id_section).FirstOrDefaultAsync();
 
@@ -64,9 +63,9 @@ namespace Kernel.Domain.Services
                         // abbreviation. When nothing matches, the default 0 comes back.
                         int not_exist = model.list_not_exams.Where(x => exam_aux.abbreviation.Contains(x.ToString())).FirstOrDefault();
 
-                        // The test is true for any non-negative value, so only a negative entry in
-                        // list_not_exams reaches the else branch.
-                        if (not_exist == 0 || not_exist > 0)
+                        // Only exams with no matching excluded value take this branch; excluded
+                        // exams reach the else branch.
+                        if (not_exist == 0)
                         {
                             // Reception rows (is_sampling true) are left out, so only step
                             // trackings decide whether to start or end a step.
@@ -246,10 +245,9 @@ namespace Kernel.Domain.Services
                                         // checked.
                                         if (process_previous.position == process_requests.position)
                                         {
-                                            // Filters by work order only, so the first exam row of
-                                            // that order gets check_specimen, which is not
-                                            // necessarily the current item.
-                                            var work_order_exam = await _context.WorkOrderExam.Where(x => x.id_work_order == item.id_work_order).FirstOrDefaultAsync();
+                                            // Filters by the current exam row, so the current item
+                                            // gets check_specimen.
+                                            var work_order_exam = await _context.WorkOrderExam.Where(x => x.id_work_order_exam == item.id_work_order_exam).FirstOrDefaultAsync();
                                             work_order_exam.check_specimen = true;
 
                                             await _context.SaveChangesAsync();
@@ -415,10 +413,8 @@ namespace Kernel.Domain.Services
                                         process_rack.ultimate_position_process = process_last.position;
                                         process_rack.next_position_process = null;
                                         process_rack.next_id_process = null;
-                                        // The rack id is assigned its own value again. Setting the
-                                        // tracking's rack id only happens in the other start
-                                        // branch.
-                                        process_rack.id_rack_available = (int)id_rack_available;
+                                        // The new tracking records the rack it runs on.
+                                        new_tracking.id_rack_available = id_rack_available;
                                     }
 
                                     list_trackings.Add(new_tracking);
@@ -437,7 +433,7 @@ namespace Kernel.Domain.Services
                         }
                         else
                         {
-                            // Reached only for negative excluded values. The ending rules do not
+                            // Reached only for excluded exams. The ending rules do not
                             // apply here; only the minimum time and force_execute count.
                             List<Kernel.Entities.Configuration.Tracking> trackings = await _context.Trackings.Where(x => x.id_work_order == item.id_work_order).Where(x => x.id_work_order_exam == item.id_work_order_exam).Where(x => x.is_sampling == false).ToListAsync();
 
@@ -456,9 +452,8 @@ namespace Kernel.Domain.Services
 
                             if (model.force_execute == true)
                             {
-                                // Committing inside the loop ends the transaction. A later Commit
-                                // or Rollback on the same transaction in this call would throw.
-                                trans.Commit();
+                                // Saves inside the transaction; the commit happens after the loop.
+                                await _context.SaveChangesAsync();
                                 response.code = 200;
                                 status = "END";
                                 response.message = "Se finalizo el proceso con éxito";
@@ -476,10 +471,11 @@ namespace Kernel.Domain.Services
                             // returned.
                             if (is_end_process && is_init_process)
                             {
-                                // Even with force, list_trackings is not added on this path, so
-                                // the started trackings are not inserted.
+                                // With force, the started trackings are inserted and committed.
                                 if (model.force_execute == true)
                                 {
+                                    _context.Trackings.AddRange(list_trackings);
+                                    await _context.SaveChangesAsync();
                                     trans.Commit();
                                     response.code = 200;
                                     status = "END";
@@ -495,7 +491,7 @@ namespace Kernel.Domain.Services
                                 }
                             }
 
-                            else if (is_init_process == true && !is_end_process)
+                            else if (!is_end_process)
                             {
                                 _context.Trackings.AddRange(list_trackings);
                                 await _context.SaveChangesAsync();
