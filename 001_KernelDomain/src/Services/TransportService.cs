@@ -65,9 +65,9 @@ namespace Kernel.Domain.Services
 
     public async Task Update(TransportView model)
     {
-      // Lookup is by id alone without the category filter, so any sampling item id is accepted
+      // Lookup is by id within category 3, so only transport ids are accepted
       // here.
-      var transport = await _context.SamplingItems.Where(x => x.id_sampling_item == model.id_transport).FirstOrDefaultAsync();
+      var transport = await _context.SamplingItems.Where(x => x.id_sampling_items_category == 3).Where(x => x.id_sampling_item == model.id_transport).FirstOrDefaultAsync();
       if (transport is null)
         throw new KernelNotFoundException();
 
@@ -87,9 +87,9 @@ namespace Kernel.Domain.Services
 
     public async Task Delete(int id_transport)
     {
-      // Like Update, deletion does not check the category, so any sampling item with this id is
+      // Like Update, deletion checks the category, so only a transport with this id is
       // removed.
-      var transport = await _context.SamplingItems.FirstOrDefaultAsync(t => t.id_sampling_item == id_transport);
+      var transport = await _context.SamplingItems.FirstOrDefaultAsync(t => t.id_sampling_items_category == 3 && t.id_sampling_item == id_transport);
 
       if (transport == null)
         throw new KernelNotFoundException();
