@@ -97,7 +97,6 @@ namespace Kernel.Domain.Services
                         foreach (var analyte in test.ListAnalitesNotValidations)
                         {
                             analyte.status = "Analito sin resultado";
-                            listAnalite.Add(analyte.id_analyte);
                         }
                     }
 
