@@ -19,17 +19,24 @@ namespace Kernel.Domain.Services
         /// </summary>
         public static volatile IDictionary<int, Mutex> blocked_list = new Dictionary<int, Mutex>();
 
+        private static readonly object blocked_list_lock = new object();
+
         public string MakeNumberWorkOrder(int id_branch, DateTime date)
         {
-            if (!blocked_list.ContainsKey(id_branch))
+            Mutex branch_mutex;
+            lock (blocked_list_lock)
             {
-                blocked_list.Add(id_branch, new Mutex());
+                if (!blocked_list.ContainsKey(id_branch))
+                {
+                    blocked_list.Add(id_branch, new Mutex());
+                }
+                branch_mutex = blocked_list[id_branch];
             }
             // Starts at 1 so the first order of a branch's day gets number 1.
             int last_number = 1;
             try
             {
-                blocked_list[id_branch].WaitOne();    
+                branch_mutex.WaitOne();    
                 // Only the time-stripped date is compared, so any time on the same day matches.
                 var work_order_last = _context.WorkOrderDay.Where(x => x.id_branch == id_branch).Where(x => x.date==date.Date).OrderByDescending(x => x.number).FirstOrDefault();
 
@@ -48,11 +55,11 @@ namespace Kernel.Domain.Services
                 _context.WorkOrderDay.Add(work_order_day);
                 _context.SaveChanges();
 
-                blocked_list[id_branch].ReleaseMutex();
+                branch_mutex.ReleaseMutex();
             }
             catch(Exception e)
             {
-                blocked_list[id_branch].ReleaseMutex();
+                branch_mutex.ReleaseMutex();
 
                 throw e;
             }
