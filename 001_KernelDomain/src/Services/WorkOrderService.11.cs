@@ -16,8 +16,8 @@ namespace Kernel.Domain.Services
     {
         public async Task<List<ListFilterWorkOrder>> ListDetailUrgentCriticTest(string date_from, string date_to, int? id_branch = null, string nim = null)
         {
-            // Each profile's listExam takes every exam of the order that has any profile id, not
-            // only the exams of that profile. Standalone exams are those with no profile id.
+            // Each profile's listExam takes only the exams of the order that belong to that
+            // profile. Standalone exams are those with no profile id.
             var query = _context.WorkOrder.OrderByDescending(wo => wo.created_at).Include(wo => wo.patient).Include(wo => wo.branch).Include(wo => wo.IncomeType).Include(wo => wo.WorkOrderExams).ThenInclude(wo => wo.exam).Include(wo => wo.WorkOrderProfiles).ThenInclude(p => p.profile)
                 .Select(wo => new ListFilterWorkOrder
                 {
@@ -35,7 +35,7 @@ namespace Kernel.Domain.Services
                         id_profile = p.id_profile,
                         name_profile = p.profile.name,
                         price = p.ProfilePrice.price,
-                        listExam = p.workOrder.WorkOrderExams.Where(we => we.id_work_order_profile != null).Select(we => new ListExamWorkOrder
+                        listExam = p.workOrder.WorkOrderExams.Where(we => we.id_work_order_profile == p.id_work_order_profile).Select(we => new ListExamWorkOrder
                         {
                             id_exam = we.id_exam,
                             name = we.exam.name,
