@@ -141,8 +141,7 @@ namespace Kernel.Domain.Services
 
             if (work_order_exam_log != null)
             {
-                // A log row with null logs is left as it is and a second row is added. Later calls
-                // keep reading the first row, so they take this path again.
+                // A log row with null logs is filled in place.
                 if (work_order_exam_log.logs == null)
                 {
                     ExamLog s = new ExamLog
@@ -168,7 +167,7 @@ namespace Kernel.Domain.Services
                         logs = examlogsR
                     };
 
-                    _context.WorkOrderExamLog.Add(work_order_exam_log1);
+                    work_order_exam_log.logs = examlogsR;
                     _context.SaveChanges();
 
                     work_order_exam.id_estatus_exam = id_status_examF;
@@ -471,7 +470,6 @@ namespace Kernel.Domain.Services
             List<ExamLog> examlogs = new List<ExamLog>();
             WorkOrderExamLogs work_order_exam_log = await _context.WorkOrderExamLog.Where(x => x.id_work_order_exam == work_order_exam_result.id_work_order_exam).FirstOrDefaultAsync();
             // The entry is always status 4 with capture "N/A" and analyte fields 0.
-            // id_exam_method.Value throws when the result has no method.
             ExamLog wa = new ExamLog
             {
                 created_at = DateTime.Now.ToString("dd/MM/yyyy hh:mm tt"),
@@ -479,7 +477,7 @@ namespace Kernel.Domain.Services
                 id_user = id_user,
                 id_exam = work_order_exam_result.id_exam,
                 capture="N/A",
-                id_exam_method = work_order_exam_result.id_exam_method.Value,
+                id_exam_method = work_order_exam_result.id_exam_method,
                 id_type_analyte = 0,
                 id_analyte = 0
             };
@@ -500,7 +498,7 @@ namespace Kernel.Domain.Services
                         logs = examlogsR
                     };
 
-                    _context.WorkOrderExamLog.Add(work_order_exam_log1);
+                    work_order_exam_log.logs = examlogsR;
                     _context.SaveChanges();
 
                     work_order_exam.id_estatus_exam = id_status_exam;

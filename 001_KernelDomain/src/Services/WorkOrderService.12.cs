@@ -56,8 +56,8 @@ namespace Kernel.Domain.Services
                         logs = logs
 
                     };
-                    // The history row is inserted and saved before the exam is flagged canceled.
-                    _context.WorkOrderExamLog.Add(examenLog);
+                    // The history row is updated and saved before the exam is flagged canceled.
+                    work_order_exam_log.logs = examenLog.logs;
                     _context.SaveChanges();
                     work_order_exam.is_canceled = true;
                     work_order_exam.id_estatus_exam = id_status_examF;
@@ -282,14 +282,13 @@ namespace Kernel.Domain.Services
                 string hoy = now.ToString("yyyy-MM-dd") + " 00:00:00";
                 int countExam = 0, countProfile = 0, countExamMonth = 0, countProfileMonth = 0;
                 string format = "yyyy-MM-dd HH:mm";
-                // date_from and date_to must be "yyyy-MM-dd". They are parsed even when nim is
-                // given, so a null or malformed date throws, and that is rethrown below.
+                // date_from and date_to must be "yyyy-MM-dd". A null date leaves that side of the
+                // range open; a malformed date throws, and that is rethrown below.
                 String f_str_from = date_from + " 00:00";
                 String f_str_to = date_to + " 00:00";
-                DateTime dateTime_From = DateTime.ParseExact(f_str_from, format, System.Globalization.CultureInfo.InvariantCulture);
-                // The upper bound is midnight at the start of date_to, so orders later on that day
-                // are excluded.
-                DateTime dateTime_To = DateTime.ParseExact(f_str_to, format, System.Globalization.CultureInfo.InvariantCulture);
+                DateTime dateTime_From = date_from == null ? DateTime.MinValue : DateTime.ParseExact(f_str_from, format, System.Globalization.CultureInfo.InvariantCulture);
+                // The upper bound is the last moment of date_to, so the whole end day is included.
+                DateTime dateTime_To = date_to == null ? DateTime.MaxValue : DateTime.ParseExact(f_str_to, format, System.Globalization.CultureInfo.InvariantCulture).AddDays(1).AddTicks(-1);
                 // The status, user, company and pending filters narrow the orders counted and
                 // listed. Pending means an order of an earlier day that took status 10 today.
                 var orders = _context.WorkOrder.AsQueryable();
