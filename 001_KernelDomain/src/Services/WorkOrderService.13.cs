@@ -46,9 +46,9 @@ namespace Kernel.Domain.Services
                 // gives 123.
                 int nim_integer = Convert.ToInt32(item.nim.Substring((longitud_nim-4), 4));
                 // Taken together, both tests keep numbers from inicio to final inclusive when
-                // inicio < final. When inicio equals final, or inicio is greater, no order passes.
+                // inicio <= final. When inicio is greater, no order passes.
                 if ((nim_integer >= inicio && nim_integer < final)
-                    || (nim_integer <= final && nim_integer > inicio))
+                    || (nim_integer <= final && nim_integer >= inicio))
                 {
                     if(item.WorkOrderExams.Count > 0)
                     {

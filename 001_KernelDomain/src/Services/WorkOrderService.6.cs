@@ -60,9 +60,9 @@ namespace Kernel.Domain.Services
 
                 // An order is kept when its suffix lies in the closed range from init to end. The
                 // two halves together accept init <= n <= end. With init 5 and end 10, suffixes 5
-                // through 10 pass. If init equals end, or init is greater than end, neither half
-                // holds and nothing is returned.
-                if ((nim_number >= init && nim_number < end) || (nim_number <= end && nim_number > init))
+                // through 10 pass. If init equals end only that number passes; if init is greater
+                // than end nothing is returned.
+                if ((nim_number >= init && nim_number < end) || (nim_number <= end && nim_number >= init))
                 {
                     List<ListProfileWorkOrder> listProfileWorkOrders = new List<ListProfileWorkOrder>();
                     List<ListExamWorkOrder> listExamWorkOrders = new List<ListExamWorkOrder>();
