@@ -105,7 +105,7 @@ namespace Kernel.Domain.Services
                    .Where(x => item.id_estatus_order != (int)Kernel.Entities.Enumerations.Common.EstatusWorkOrder.Cancelado).Select(x => new ListaDevolution
                    {
                        id_work_order_devolution = x.id_work_order_devolution,
-                       id_work_order_exam = x.id_work_order,
+                       id_work_order_exam = x.id_work_order_exam,
                        id_work_order_profile = x.id_work_order_profile,
                        amount = x.amount,
                        iva = (decimal)x.iva,
@@ -116,7 +116,7 @@ namespace Kernel.Domain.Services
                 {
                     // Each refund row gives amount minus discount plus VAT. For example, amount
                     // 500, discount 50 and VAT 72 give 522.
-                    _cancellAndVat = (list.amount - list.discount_amount) + list.iva;
+                    _cancellAndVat += (list.amount - list.discount_amount) + list.iva;
                 }
 
 
