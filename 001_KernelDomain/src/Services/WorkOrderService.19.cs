@@ -193,7 +193,7 @@ namespace Kernel.Domain.Services
 
                     // Pending here means a status-10 log written today for an order created on
                     // another day. There is one row per log, so an order with two such logs today
-                    // appears twice. This query has no branch condition.
+                    // appears twice. Only orders of this branch are included.
                     var work_order_logs = await _context.Work_Order_Logs
                                                         .Include(x => x.WorkOrder)
                                                         .ThenInclude(x => x.patient)
@@ -204,6 +204,7 @@ namespace Kernel.Domain.Services
                                                         .ThenInclude(x => x.branch)
                                                         .Where(x => x.id_estatus == 10 && x.created_at.Date == DateTime.Parse(hoy).Date)
                                                         .Where(x => x.WorkOrder.created_at.Date != DateTime.Parse(hoy).Date)
+                                                        .Where(x => x.WorkOrder.id_branch == id_commercial_line)
                                                         .ToListAsync();
 
                     // Agregar Workorder pending
@@ -331,6 +332,7 @@ namespace Kernel.Domain.Services
                                                                      .Select(pe => new ListExamWorkOrder
                                                                      {
                                                                          id_work_order_profile = pe.id_work_order_profile,
+                                                                         id_exam = pe.exam.id_exam,
                                                                          id_work_order_exam = pe.id_work_order_exam,
                                                                          name = pe.exam.name,
                                                                          check_specimen = pe.check_specimen,
@@ -378,11 +380,10 @@ namespace Kernel.Domain.Services
                                             })
                                             .ToListAsync();
 
-            // Distinct exam ids from the profiles' exam lists. These are used to look up the
+            // Distinct exam ids from the profiles' exams. These are used to look up the
             // section names shown on the dashboard.
-            var ids_exams_secciones = List_Profiles
-                                        .Where(x => x != null && x.listExam != null && x.listExam.Any())
-                                        .SelectMany(x => x.listExam.Select(y => y.id_exam).ToList())
+            var ids_exams_secciones = List_ExamsWorker
+                                        .Select(y => y.id_exam)
                                         .Distinct()
                                         .ToList();
 
@@ -688,9 +689,9 @@ namespace Kernel.Domain.Services
                     is_invoiced = item.is_invoiced
                 });
 
-                // Every working item gets the same shared section list. It holds the sections
+                // Every returned row gets the same shared section list. It holds the sections
                 // gathered from all orders processed so far.
-                item.listSections = lista_secciones;
+                lista[lista.Count - 1].listSections = lista_secciones;
             }
 
             result.WorkOrderDetailPatient = lista;
