@@ -402,10 +402,10 @@ namespace Kernel.Domain.Services
                                             _context.SaveChanges();
                                         }
 
-                                        // Inside a profile, each exam gets its own discount rows,
-                                        // and each row carries the whole determination's discount
-                                        // amount.
-                                        if (quoter_determination.id_discount > 0)
+                                        // Inside a profile, the discount rows carrying the
+                                        // whole determination's discount amount are attached to the
+                                        // first exam only (agreement and special discount alike).
+                                        if (quoter_determination.id_discount > 0 && item == examenes_perfil[0])
                                         {
                                             var agremment = await _context.Agreements.Where(x => x.id_agreement == quoter_determination.id_discount).FirstOrDefaultAsync();
 
@@ -429,7 +429,7 @@ namespace Kernel.Domain.Services
                                             await _context.SaveChangesAsync();
                                         }
 
-                                        if (quoter_determination.price_discount_par > default(decimal))
+                                        if (quoter_determination.price_discount_par > default(decimal) && item == examenes_perfil[0])
                                         {
 
                                             WorkOrderDiscount wodispar = new WorkOrderDiscount
