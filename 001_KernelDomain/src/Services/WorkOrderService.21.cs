@@ -169,11 +169,11 @@ namespace Kernel.Domain.Services
                     {
                         List<CurveViewModel> curveModel = new List<CurveViewModel>();
 
-                        // The in-house path casts Id_profile to int, so it must be non-null here
-                        // or the cast throws.
-                        listSample = await _commonService.ValidSampleCentrifugWork((int)exam.Id_profile, null, (int)id_commercial_line, workOrder.Reference_date, "");
+                        // The in-house path uses profile 0 and the exam id when the exam has no
+                        // profile.
+                        listSample = await _commonService.ValidSampleCentrifugWork(exam.Id_profile ?? 0, exam.Id_profile == null ? (int?)exam.Id_exam : null, (int)id_commercial_line, workOrder.Reference_date, "");
                         profileCurve = await _pricingService.GetCuveValue(workOrder.Id_customer, exam.Id_exam, id_work_order, false, 0);
-                        curveModel = await _pricingService.GetDiscountCurve((int)exam.Id_profile, (double)exam.Standard_rate, workOrder.Customer.Id_customer_category, workOrder.Id_bill_customer, workOrder.Gc_org_id,
+                        curveModel = await _pricingService.GetDiscountCurve(exam.Id_profile ?? 0, (double)exam.Standard_rate, workOrder.Customer.Id_customer_category, workOrder.Id_bill_customer, workOrder.Gc_org_id,
                         (double)exam.Discount_per, exam.Id_exam, workOrder.Id_doctor == null ? null : ((int)workOrder.Id_doctor), workOrder.Id_customer == null ? null : ((int)workOrder.Id_customer), false);
                         model1.desable_unit = true;
                         model1.edit_all_flag = false;
