@@ -46,7 +46,7 @@ public partial class WorkOrderService : IWorkOrderService
                .Select(x => new ListaDevolution()
                {
                    id_work_order_devolution = x.id_work_order_devolution,
-                   id_work_order_exam = x.id_work_order,
+                   id_work_order_exam = x.id_work_order_exam,
                    id_work_order_profile = x.id_work_order_profile,
                    amount = x.amount,
                    iva = (decimal)x.iva,
@@ -56,7 +56,7 @@ public partial class WorkOrderService : IWorkOrderService
             // becomes 149. Math.Round uses banker's rounding, so 148.50 becomes 148. The second
             // Where runs after the projection because it filters on the pay method name. For a
             // company order only fully paid rows are kept. For a patient order a row is dropped
-            // only when it is both not fully paid and named "CREDITO".
+            // only when it is a "CREDITO" row already fully paid, as its payment has a row of its own.
             List<ListUpdatePayMethods> ls = await _context.WorkOrderPayments.Include(p => p.PayMethod)
                                     .Where(p => p.id_work_order == workOrder.id_work_order)
                                     .Select(p => new ListUpdatePayMethods()

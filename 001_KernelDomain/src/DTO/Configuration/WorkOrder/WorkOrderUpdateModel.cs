@@ -76,7 +76,7 @@ namespace Kernel.Domain.DTO.Configuration.WorkOrder
     {
         public int id_work_order_devolution { get; set; }
         public int id_work_order { get; set; }
-        public int id_work_order_exam { get; set; }
+        public Nullable<int> id_work_order_exam { get; set; }
         public Nullable<int> id_work_order_profile { get; set; }
         /// <summary>
         /// Amount, tax and discount are stored separately; a net figure combines all three.
