@@ -195,8 +195,8 @@ namespace Kernel.Domain.Services
                     int nim_number = Convert.ToInt32(item.nim.Substring(n - 4, 4));
                     // The two clauses together accept start through end inclusive when start is
                     // below end; for example, start 5 and end 8 accepts 5, 6, 7 and 8. When the
-                    // bounds are equal or reversed, neither clause can hold and no order passes.
-                    if ((nim_number >= nim_1 && nim_number < nim_2) || (nim_number <= nim_2 && nim_number > nim_1))
+                    // bounds are equal only that number passes; when reversed, no order passes.
+                    if ((nim_number >= nim_1 && nim_number <= nim_2) || (nim_number <= nim_2 && nim_number > nim_1))
                     {
                         bool pass = false;
                         if (list_branches != null)
