@@ -159,7 +159,7 @@ namespace Kernel.Domain.Utilities
                             "<p class='text-xs-left font-weight-bold text-info pt-1' style='font-size: 11px;'><i class='icon-calendar'></i>   Fecha de corte</p>"+
                         "</div>"+
                         "<div class='col-sm-6 col-md-6 col-xs-6' style='border-radius: 15px; display: flex;'>"+
-                            "<p class='font-weight-bold text-xs-right pt-1' style='font-size: 11px;'>"+(informationPeriod.to == null ? "A la fecha" : informationPeriod.to.Value.ToString("dd/MM/yyyy"))+"</p>"+
+                            "<p class='font-weight-bold text-xs-right pt-1' style='font-size: 11px;'>"+(informationPeriod?.to == null ? "A la fecha" : informationPeriod.to.Value.ToString("dd/MM/yyyy"))+"</p>"+
                         "</div>"+
                     "</div>"+
                 "</div>"+
@@ -185,13 +185,13 @@ namespace Kernel.Domain.Utilities
                 "</div>"+
                 "<div class='row'>"+
                     "<div class='col-sm-4 col-md-4 col-xs-4'>"+
-                        "<p class='text-xs-center font-weight-bold' style='padding:10px; font-size: 11px; background-color: #f1f2f5; border-radius: 15px; display: flex;'>"+informationPeriod.from.ToString("dd/MM/yyyy")+" - "+(informationPeriod.to == null ? "A la fecha" : informationPeriod.to.Value.ToString("dd/MM/yyyy"))+"</p>"+
+                        "<p class='text-xs-center font-weight-bold' style='padding:10px; font-size: 11px; background-color: #f1f2f5; border-radius: 15px; display: flex;'>"+(informationPeriod?.from.ToString("dd/MM/yyyy") ?? "")+" - "+(informationPeriod?.to == null ? "A la fecha" : informationPeriod.to.Value.ToString("dd/MM/yyyy"))+"</p>"+
                     "</div>"+
                     "<div class='col-sm-4 col-md-4 col-xs-4'>"+
                         "<p class='text-xs-center font-weight-bold' style='padding:10px; font-size: 11px; background-color: #f1f2f5; border-radius: 15px; display: flex;'>"+System.Net.WebUtility.HtmlEncode(informationAgreement.PayMethod.name)+"</p>"+
                     "</div>"+
                     "<div class='col-sm-4 col-md-4 col-xs-4'>"+
-                        "<p class='text-xs-center font-weight-bold' style='padding:10px; font-size: 11px; background-color: #f1f2f5; border-radius: 15px; display: flex;'>"+(informationPeriod.to == null ? "----" : informationPeriod.to.Value.ToString("dd/MM/yyyy"))+"</p>"+
+                        "<p class='text-xs-center font-weight-bold' style='padding:10px; font-size: 11px; background-color: #f1f2f5; border-radius: 15px; display: flex;'>"+(informationPeriod?.to == null ? "----" : informationPeriod.to.Value.ToString("dd/MM/yyyy"))+"</p>"+
                     "</div>"+
                 "</div>"+
                 "<div class='row mt-1'>"+
@@ -476,11 +476,10 @@ namespace Kernel.Domain.Utilities
 
             //Save body content
             var paths = new[] { "Storage", "Temp" };
-            // The file name is fixed, so every call writes to the same body file and overwrites
-            // the previous one.
+            // The file name carries a unique suffix, so each call writes its own body file.
             string name = "";
-            name = "estado_cuenta_body";
-            // The result is Storage/Temp/estado_cuenta_body.html, relative to the working
+            name = "estado_cuenta_body_" + System.Guid.NewGuid().ToString("N");
+            // The result is Storage/Temp/<name>.html, relative to the working
             // directory.
             var fullPath = System.IO.Path.Combine(paths.ToList().Append(name+".html").ToArray());
             doc.Save(fullPath);
