@@ -118,9 +118,9 @@ namespace Kernel.Domain.Utilities
             documentPhoneBranch.AppendChildren(tblBranchPhone);
 
 
-            const string fileName = "cotizacion_header";
-            // Writes to Storage/Temp/cotizacion_header.html relative to the working directory. The
-            // name is fixed, so each call overwrites the previous header file.
+            string fileName = "cotizacion_header_" + Guid.NewGuid().ToString("N");
+            // Writes to Storage/Temp/cotizacion_header_<id>.html relative to the working directory. The
+            // name is unique per call, so concurrent calls do not overwrite each other's header file.
             var pdfPath = Path.Combine(new[] { "Storage", "Temp" }.ToList().Append(fileName + ".html").ToArray());
             doc.Save(pdfPath);
 
