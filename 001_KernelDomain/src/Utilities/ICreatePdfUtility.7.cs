@@ -317,9 +317,9 @@ namespace Kernel.Domain.Utilities
                     // Each row is appended to the tbody found above, so rows of all pages land in
                     // that one element.
                     tBodyDetail_node.AppendChildren(tbodyDetail_body);
-
-                    tBodyDetail_node.AppendChild(HtmlNode.CreateNode(@"<div class='page_break'></div>"));
                 }
+
+                colDetailCashFlow_body.Add(HtmlNode.CreateNode(@"<div class='page_break'></div>"));
 
                 colDetailCashFlow_node.AppendChildren(colDetailCashFlow_body);
             }
