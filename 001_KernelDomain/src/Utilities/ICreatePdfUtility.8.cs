@@ -361,11 +361,11 @@ namespace Kernel.Domain.Utilities
             foreach (var item in consentModel.List_questions)
             {
                 // On the last question the title cell is widened to finish the row. If it stands
-                // alone it spans 3 columns, and if it is second it spans 2. If it is third, the
-                // 2-column span makes the title row overflow by one cell.
+                // alone it spans 3 columns, and if it is second it spans 2. If it is third, it
+                // spans 1 column.
                 if (count_total == total)
                 {
-                    row = new PdfPCell(new Paragraph(item.question, title_list)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER, VerticalAlignment = Element.ALIGN_MIDDLE, Padding = 8, BorderWidthBottom = 1.5f, BorderColorBottom = color_input, Colspan = count == 1 ? 3 : 2 };
+                    row = new PdfPCell(new Paragraph(item.question, title_list)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER, VerticalAlignment = Element.ALIGN_MIDDLE, Padding = 8, BorderWidthBottom = 1.5f, BorderColorBottom = color_input, Colspan = count == 1 ? 3 : (count == 2 ? 2 : 1) };
                     table.AddCell(row);
 
                 }
@@ -426,14 +426,16 @@ namespace Kernel.Domain.Utilities
                     // were widened by the same rule, the columns stay aligned.
                     if (count_total == total)
                     {
+                        int cell = 0;
                         foreach (var item2 in list_response)
                         {
-                            row = new PdfPCell(new Paragraph(item2, header_questions)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER, Colspan = count == 1 ? 3 : 2, Padding = 7 };
+                            row = new PdfPCell(new Paragraph(item2, header_questions)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER, Colspan = count == 1 ? 3 : (++cell == count ? 2 : 1), Padding = 7 };
                             table.AddCell(row);
                         }
+                        cell = 0;
                         foreach (var item2 in list_title)
                         {
-                            row = new PdfPCell(new Paragraph(item2, title_responsabilitie)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER, Colspan = count == 1 ? 3 : 2, Padding = 7 };
+                            row = new PdfPCell(new Paragraph(item2, title_responsabilitie)) { Border = 0, HorizontalAlignment = Element.ALIGN_CENTER, Colspan = count == 1 ? 3 : (++cell == count ? 2 : 1), Padding = 7 };
                             table.AddCell(row);
                         }
                         list_response = new List<string>();
