@@ -40,7 +40,7 @@ public partial class ICreatePdfUtility
             // Every database and model value is HTML-encoded before it goes into markup, so text
             // containing '<' or '&' shows as literal characters. The date is formatted as
             // day/month/year, followed by the short time of the current culture.
-            content.Add(HtmlNode.CreateNode($"<div style='width: 100%; margin-top: 20px;'><div style='width: 45%; padding: 5px; float: left;'><div class='table-responsive'><table class='table'><tbody><tr><td><b>NIM :</b> {EncodeReportText(item.nim)}</td></tr><tr><td><b>Paciente :</b> {EncodeReportText(workOrder.patient.name)} {EncodeReportText(workOrder.patient.paternal_surname)} {EncodeReportText(workOrder.patient.maternal_surname)}</td></tr><tr><td><b>Sexo :</b> {EncodeReportText(workOrder.patient.Gender.name)}</td></tr></tbody></table</div></div><div style='width: 45%; padding: 5px; float: right;'><div class='table-responsive'><table class='table'><tbody><tr><td><b>Fecha de ingreso :</b> {item.created_at.ToString("dd/MM/yyyy")} {item.created_at.ToShortTimeString()}</td></tr><tr><td><b>Sucursal :</b> {EncodeReportText(workOrder.branch.name)}</td></tr></tbody></table</div></div></div>"));
+            content.Add(HtmlNode.CreateNode($"<div style='width: 100%; margin-top: 20px;'><div style='width: 45%; padding: 5px; float: left;'><div class='table-responsive'><table class='table'><tbody><tr><td><b>NIM :</b> {EncodeReportText(item.nim)}</td></tr><tr><td><b>Paciente :</b> {EncodeReportText(workOrder.patient.name)} {EncodeReportText(workOrder.patient.paternal_surname)} {EncodeReportText(workOrder.patient.maternal_surname)}</td></tr><tr><td><b>Sexo :</b> {EncodeReportText(workOrder.patient.Gender.name)}</td></tr></tbody></table></div></div><div style='width: 45%; padding: 5px; float: right;'><div class='table-responsive'><table class='table'><tbody><tr><td><b>Fecha de ingreso :</b> {item.created_at.ToString("dd/MM/yyyy")} {item.created_at.ToShortTimeString()}</td></tr><tr><td><b>Sucursal :</b> {EncodeReportText(workOrder.branch.name)}</td></tr></tbody></table></div></div></div>"));
 
             HtmlNode bodyOrder = HtmlNode.CreateNode("<div style='width: 100%; border-bottom: 2px solid #000; padding-bottom: 25px;' class='table-responsive'></div>");
             HtmlNode tableNode = HtmlNode.CreateNode("<table class='table table-size'></table>");
@@ -112,7 +112,7 @@ public partial class ICreatePdfUtility
         // Inserts the title into the header template's element whose class contains
         // "datosDocumento".
         var contentNode = doc.DocumentNode.SelectSingleNode("//*[contains(@class, 'datosDocumento')]");
-        content.Add(HtmlNode.CreateNode($"<div style='text-align: center;'><h2>REPORTE DE ORDENES DE TRABAJO</h2><h3>ANALITOS SIN VALIDAR / SIN RESULTADO</ h3></div>"));
+        content.Add(HtmlNode.CreateNode($"<div style='text-align: center;'><h2>REPORTE DE ORDENES DE TRABAJO</h2><h3>ANALITOS SIN VALIDAR / SIN RESULTADO</h3></div>"));
         contentNode.AppendChildren(content);
         var pathFile = new[] { "Storage", "Temp" };
         var nameFileReport = $"analytes_notvalidation_header_{DateTime.Now.Ticks / 10000}";
