@@ -87,8 +87,8 @@ namespace Kernel.Domain.Utilities
 
     public string Base64ToImage(string base64, string defaultName, string[] route)
     {
-      // Only the text before the first comma is decoded.
-      byte[] bytes = Convert.FromBase64String(base64.Split(",")[0]);
+      // Only the text after the last comma is decoded.
+      byte[] bytes = Convert.FromBase64String(base64.Split(",").Last());
       using (MemoryStream ms = new MemoryStream(bytes, 0, bytes.Length))
       {
         Image image = Image.FromStream(ms, true);
