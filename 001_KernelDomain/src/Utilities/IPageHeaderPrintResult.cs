@@ -200,9 +200,8 @@ namespace Kernel.Domain.Utilities
         }
 
         /// <summary>
-        /// Returns days when under one calendar month in the same year and month, months when the
-        /// year matches, otherwise whole years reduced by one if this year's birthday month or day
-        /// has not yet come.
+        /// Returns days under one full month, whole months under one year, otherwise whole years
+        /// reduced by one if this year's birthday month or day has not yet come.
         /// </summary>
         public string patient_birthday(DateTime age)
         {
@@ -210,14 +209,15 @@ namespace Kernel.Domain.Utilities
             DateTime dtPessada = age;
             int anos = dtFutura.Year - dtPessada.Year;
             int meses = dtFutura.Month - dtPessada.Month;
+            int total_meses = anos * 12 + meses - (dtFutura.Day < dtPessada.Day ? 1 : 0);
             // Days are counted from the current time, not midnight, so the same-day value is 0 and
             // falls through to the year branch, printing "0 año(s)".
             int days = DateTime.Now.Subtract(age).Days;
             var response = "";
 
-            if (anos == 0 && meses == 0 && days > 0) response = days.ToString() + (days > 1 ? " dias" : " dia");
-            else if (anos == 0 && meses > 0) response = (meses.ToString() + (meses == 1 ? " mes" : " meses"));
-            else if (meses < 0 || (meses == 0 && dtFutura < dtPessada.Date)) response = (--anos).ToString() + " año(s)";
+            if (total_meses == 0 && days > 0) response = days.ToString() + (days > 1 ? " dias" : " dia");
+            else if (total_meses > 0 && total_meses < 12) response = (total_meses.ToString() + (total_meses == 1 ? " mes" : " meses"));
+            else if (meses < 0 || (meses == 0 && dtFutura.Day < dtPessada.Day)) response = (--anos).ToString() + " año(s)";
             else response = anos.ToString() + " año(s)";
             
             return response;
