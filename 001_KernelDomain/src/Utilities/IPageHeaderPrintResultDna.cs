@@ -316,12 +316,14 @@ namespace Kernel.Domain.Utilities
             }
             else if (year == 0 && month > 0)
             {
-                _counting = month + (month == 1 ? " mes" : " meses");
+                if (today.Day < currentSraleMap.Day) month--;
+                _counting = month > 0 ? month + (month == 1 ? " mes" : " meses") : day + (day > 1 ? " dias" : " dia");
             }
             else if (month < 0 || month == 0 && today.Day < currentSraleMap.Day)
             {
                 year--;
-                _counting = year + " año(s)";
+                double months = month + 12 - (today.Day < currentSraleMap.Day ? 1 : 0);
+                _counting = year > 0 ? year + " año(s)" : months > 0 ? months + (months == 1 ? " mes" : " meses") : day + (day > 1 ? " dias" : " dia");
             }
             else
             {
