@@ -277,7 +277,7 @@ namespace Kernel.Domain.Utilities
 
 
         /// <summary>
-        /// Returns age as days under one month, months when the year is unchanged, and otherwise
+        /// Returns age as days under one month, months under one year, and otherwise
         /// whole years, in Spanish labels.
         /// </summary>
         public string patient_birthday(DateTime age)
@@ -290,17 +290,18 @@ namespace Kernel.Domain.Utilities
             int years = Now.Year - Age.Year;
             int months = Now.Month - Age.Month;
             int days_ = DateTime.Now.Subtract(age).Days;
+            int total_months = years * 12 + months - (Now.Day < Age.Day ? 1 : 0);
             string calculation = "";
 
             // The birthday is parsed without a time, so days_ here counts full days since birth.
-            if (years == 0 && months == 0 && days_ > 0)
+            if (total_months == 0 && days_ > 0)
             {
                 calculation = days_.ToString() + (days_ > 1 ? " dias" : " dia");
 
             }
-            else if (years == 0 && months > 0)
+            else if (total_months > 0 && total_months < 12)
             {
-                calculation = months.ToString() + (months == 1 ? " mes" : " meses");
+                calculation = total_months.ToString() + (total_months == 1 ? " mes" : " meses");
             }
             else if (months < 0 || ((months == 0) && Now.Day < Age.Day))
             {
