@@ -241,8 +241,8 @@ namespace Kernel.Domain.Utilities
 
         #region Parsing Fechas
         /// <summary>
-        /// Returns the age as days, months or years. Days are used when the year and month match
-        /// today's, months when only the year matches, and years otherwise.
+        /// Returns the age as days, months or years. Days are used under one full month, months
+        /// under one full year, and years otherwise.
         /// </summary>
         public string patient_birthday(DateTime age)
         {
@@ -254,6 +254,8 @@ namespace Kernel.Domain.Utilities
 
             int numMonths = today.Month - birthDate.Month;
 
+            int totalMonths = years * 12 + numMonths - (today.Day < birthDate.Day ? 1 : 0);
+
             // This uses the current time, not just the date, so the day count is the number of
             // whole days elapsed.
             TimeSpan totalDays = DateTime.Now.Subtract(age);
@@ -263,15 +265,16 @@ namespace Kernel.Domain.Utilities
             string stringDays = "";
 
 
-            if (years == 0 && numMonths == 0 && numDays > 0)
+            if (totalMonths == 0 && numDays > 0)
             {
                 if (numDays > 1)
                     stringDays = numDays.ToString() + " dias";
                 else
                     stringDays = numDays.ToString() + " dia";
             }
-            else if (years == 0 && numMonths > 0)
+            else if (totalMonths > 0 && totalMonths < 12)
             {
+                numMonths = totalMonths;
 
                 if (numMonths == 1)
                     stringDays = numMonths.ToString() + " mes";

@@ -300,8 +300,8 @@ namespace Kernel.Domain.Utilities
         }
 
         /// <summary>
-        /// Returns the age as days when born in the current month, as months when born in the
-        /// current year, and otherwise as completed years. Example: born 2000-05-20, checked on
+        /// Returns the age as days under one full month, as months under one full year, and
+        /// otherwise as completed years. Example: born 2000-05-20, checked on
         /// 2024-05-10, gives month 0 and day 10 &lt; 20, so 23 año(s).
         /// </summary>
         public string patient_birthday(DateTime age)
@@ -311,6 +311,7 @@ namespace Kernel.Domain.Utilities
 
             double year = today.Year - currentSraleMap.Year;
             double month = today.Month - currentSraleMap.Month;
+            double months = year * 12 + month - (today.Day < currentSraleMap.Day ? 1 : 0);
 
             // Uses the current time rather than the date alone, so days are counted as whole
             // 24-hour spans.
@@ -320,13 +321,13 @@ namespace Kernel.Domain.Utilities
 
             string _counting = "";
 
-            if (year == 0 && month == 0 && day > 0)
+            if (months == 0 && day > 0)
             {
                 _counting = day + (day > 1 ? " dias" : " dia");
             }
-            else if (year == 0 && month > 0)
+            else if (months > 0 && months < 12)
             {
-                _counting = month + (month == 1 ? " mes" : " meses");
+                _counting = months + (months == 1 ? " mes" : " meses");
             }
             else if (month < 0 || month == 0 && today.Day < currentSraleMap.Day)
             {

@@ -219,8 +219,8 @@ namespace Kernel.Domain.Utilities
 
         #region Parsing Fechas
         /// <summary>
-        /// Returns the age as days, months or years. Days are used when the year and month match
-        /// today's, months when only the year matches, and years otherwise.
+        /// Returns the age as days, months or years. Days are used under one full month, months
+        /// under one full year, and years otherwise.
         /// </summary>
         public string patient_birthday(DateTime age)
         {
@@ -240,7 +240,7 @@ namespace Kernel.Domain.Utilities
             string stringDays = "";
 
 
-            if (years == 0 && numMonths == 0 && numDays > 0)
+            if (years == 0 && (numMonths == 0 || (numMonths == 1 && today.Day < birthDate.Day)) && numDays > 0)
             {
                 if (numDays > 1)
                     stringDays = numDays.ToString() + " dias";
@@ -249,6 +249,8 @@ namespace Kernel.Domain.Utilities
             }
             else if (years == 0 && numMonths > 0)
             {
+                if (today.Day < birthDate.Day)
+                    numMonths--;
 
                 if (numMonths == 1)
                     stringDays = numMonths.ToString() + " mes";
@@ -261,6 +263,14 @@ namespace Kernel.Domain.Utilities
 
                 years--;
                 stringDays = years.ToString() + " año(s)";
+                if (years == 0)
+                {
+                    numMonths += 12;
+                    if (today.Day < birthDate.Day)
+                        numMonths--;
+
+                    stringDays = numMonths > 0 ? numMonths.ToString() + (numMonths == 1 ? " mes" : " meses") : numDays.ToString() + (numDays > 1 ? " dias" : " dia");
+                }
             }
             else
             {
