@@ -157,8 +157,8 @@ namespace Kernel.Domain.Utilities
             tableDataUser.AddCell(new PdfPCell(new Phrase("Reimpresión: " + _configHeaderPrint._date_print, font8_4)) { Border = 0, PaddingTop = 1.5f, HorizontalAlignment = Element.ALIGN_LEFT }); // fecha de la ultima impresion
             tableDataUser.AddCell(new PdfPCell(new Phrase("Cliente: " + _configHeaderPrint._type_client, font8_3)) { Border = 0, PaddingTop = 1.5f, HorizontalAlignment = Element.ALIGN_LEFT });
             tableDataUser.AddCell(new PdfPCell(new Phrase("Sexo: " + _configHeaderPrint._gender_patient + "   Edad: " + _edad + ", " + _configHeaderPrint._birthday_patient, font8_6)) { Border = 0, PaddingTop = 1.5f, HorizontalAlignment = Element.ALIGN_LEFT });
-            // This is row six, beyond rows 0 to 4 written below, so the password text is not
-            // drawn.
+            // Spans all three columns in row index 4, the last row the QR cell spans; rows 0 to 4
+            // are written below, so the password is drawn.
             tableDataUser.AddCell(new PdfPCell(new Phrase("Clave: " + _configHeaderPrint._password, font8_9)) { Border = 0, PaddingTop = 2.5f, PaddingRight = 20f, Colspan = 3, HorizontalAlignment = Element.ALIGN_RIGHT });
 
             // ===========================================================================
@@ -232,7 +232,7 @@ namespace Kernel.Domain.Utilities
 
 
         /// <summary>
-        /// Same rules as the other handler: days, then months in the same year, then whole years,
+        /// Same rules as the other handler: days, then months under one year, then whole years,
         /// reduced by one before the birthday.
         /// </summary>
         public string patient_birthday(DateTime age)
@@ -251,12 +251,21 @@ namespace Kernel.Domain.Utilities
             }
             else if (years == 0 && months > 0)
             {
-                calculation = months.ToString() + (months == 1 ? " mes" : " meses");
+                if (Now.Day < Age.Day) months--;
+                calculation = months > 0 ? months.ToString() + (months == 1 ? " mes" : " meses") : days_.ToString() + (days_ > 1 ? " dias" : " dia");
             }
             else if (months < 0 || ((months == 0) && Now.Day < Age.Day))
             {
                 years--;
                 calculation = years.ToString() + " año(s)";
+                if (years == 0)
+                {
+                    months += 12;
+                    if (Now.Day < Age.Day) months--;
+                    calculation = months > 0
+                        ? months.ToString() + (months == 1 ? " mes" : " meses")
+                        : days_.ToString() + (days_ > 1 ? " dias" : " dia");
+                }
             }
             else
             {
