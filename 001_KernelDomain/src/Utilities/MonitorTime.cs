@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -56,9 +57,9 @@ namespace Kernel.Domain.Utilities
             // repeated in a loop yields a single total.
             foreach(Tuple<string, double> record in records.GroupBy(x => x.Item1).Select(x => new Tuple<string, double>(x.Key, x.Sum(y => y.Item2))).ToList()) 
             { 
-                // N8 formats with the current culture, so a group separator or decimal comma can
-                // add extra commas to the row.
-                fileWriter.WriteLine(record.Item1 + ", " + record.Item2.ToString("N8"));
+                // F8 with the invariant culture writes no group separator and uses a decimal
+                // point, so the value adds no commas to the row.
+                fileWriter.WriteLine(record.Item1 + ", " + record.Item2.ToString("F8", CultureInfo.InvariantCulture));
             }
             fileWriter.Close();
         }
