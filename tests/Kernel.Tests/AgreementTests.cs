@@ -209,6 +209,16 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         Assert.True((await factory.Call<IExamService, ValidateAgreement>(s => s.GetExistAgreement(company, 0, exam.id_exam))).is_agreement);
         Assert.Equal((a.id_agreement, 15f), await factory.Call<IExamService, ValidateAgreement>(s => s.GetEpsConvenioHealthParams(company, 0, exam.id_exam)) is var e ? (e.id_agreement, e.percentage) : default);
 
+        // A company whose own (non-global) agreement lacks the exam gets its global agreement's range with the lowest max
+        var (own, _, _, _) = await NewAgreement("CONV-OWN");
+        await factory.Data(db => db.Agreements.Where(x => x.id_agreement == own.id_agreement).ExecuteUpdateAsync(u => u.SetProperty(x => x.is_global, false)));
+        var global = await factory.Data(db => Task.FromResult(db.Row(new Agreement { contract_number = "CONV-GLOBAL", id_company = own.id_company, is_global = true, authorize_user = 1, status = true, validity = DateTime.Now.AddDays(30),
+            AgreementTests = new List<AgreementTest> { new() { id_exam = exam.id_exam, id_test = exam.id_exam, AgreementTestRanges = new List<AgreementTestRange> { new() { min = 11, max = 50, percentage = 5 }, new() { min = 1, max = 10, percentage = 8 } } } } })));
+        var lowest = global.AgreementTests!.Single().AgreementTestRanges!.Single(r => r.max == 10).id_agreement_test_ranges;
+        var viaGlobal = await factory.Call<IExamService, ValidateAgreement>(s => s.GetAgreementFromCompany(own.id_company!.Value, exam.id_exam, "Exam"));
+        Assert.Equal((global.id_agreement, true, lowest, 8f), (viaGlobal.id_agreement, viaGlobal.is_global, viaGlobal.id_agreement_test_range, viaGlobal.percentage));
+        Assert.Equal((global.id_agreement, true, lowest), await Agreement(s => s.GetInformationAgreementFromCompany(own.id_company!.Value, exam.id_exam, "Exam")) is var g ? (g.id_agreement, g.is_global, g.id_agreement_test_range) : default);
+
         // Once expired, no lookup finds it; an exam outside every agreement is not found either
         await factory.Data(db => db.Agreements.Where(x => x.id_agreement == a.id_agreement).ExecuteUpdateAsync(u => u.SetProperty(x => x.validity, DateTime.Now.AddDays(-1))));
         Assert.Equal(0, (await factory.Call<IExamService, ValidateAgreement>(s => s.GetAgreementFromCompany(company, exam.id_exam, "Exam"))).id_agreement);

@@ -260,6 +260,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
 
         var other = await Release(section + 1); // another section: nothing is released
         Assert.Equal((false, 0), (other.release, other.list_id_work_order_exams.Count));
+        await factory.Data(async db => { (await db.WorkOrderExam.FindAsync(lab.woe))!.id_exam_method = null; return await db.SaveChangesAsync(); }); // an exam with no method is released too
         var released = await Release(section);
         Assert.Equal((true, lab.woe), (released.release, released.list_id_work_order_exams.Single()));
         Assert.NotNull((await factory.Data(db => db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == lab.woe))).release_date);

@@ -79,6 +79,11 @@ public class CashTests : IClassFixture<KernelFactory>
         model.id_work_order_first = int.MaxValue;
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<ICashFlowService, int>(s => s.Create(model, o.User.id_user)));
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<ICashFlowService, string>(s => s.PrintTicket(-1)));
+
+        // A closing of an earlier day (none today) still prints, over its own day
+        await factory.Data(db => db.CashFlow.Where(x => x.id_cash_flow == id).ExecuteUpdateAsync(u => u.SetProperty(x => x.created_at, DateTime.Now.AddDays(-1))));
+        string earlier = await factory.Call<ICashFlowService, string>(s => s.PrintTicket(id));
+        Assert.True(File.Exists(Path.Combine(KernelFactory.HostFolder, "Storage", "Temp", earlier + ".pdf")));
     }
 
     [Fact]

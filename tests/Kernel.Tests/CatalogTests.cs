@@ -244,11 +244,14 @@ public class CatalogTests : IClassFixture<KernelFactory>
     public async Task Transports()
     {
         // Transports are the sampling items of category 3.
-        await Add(new SamplingItem { name = "Jeringa", id_sampling_items_category = 1 });
+        var syringe = await Add(new SamplingItem { name = "Jeringa", id_sampling_items_category = 1 });
         await Catalog<ITransportService, TransportView>(
             s => s.Create(new TransportView { name = "Hielera", code = "H1" }), s => s.List(), x => x.id_transport, x => x.name, "Hielera",
             (s, id) => s.Update(new TransportView { id_transport = id, name = "Caja termica", code = "H2" }), "Caja termica", (s, id) => s.Delete(id));
         Assert.Empty(await factory.Call<ITransportService, List<TransportView>>(s => s.List()));
+        // an item of another category is not a transport to delete
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<ITransportService>(s => s.Delete(syringe.id_sampling_item)));
+        Assert.NotNull(await factory.Data(db => db.SamplingItems.FindAsync(syringe.id_sampling_item).AsTask()));
     }
 
     [Fact]

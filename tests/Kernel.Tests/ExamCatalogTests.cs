@@ -253,6 +253,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var added = await Methods(s => s.AddExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
         Assert.Equal("ENZIMATICO ldh[ENZldh]", added.name_method);
         Assert.Equal(link.id_app_code_method, (await factory.Data(db => db.Exams.FindAsync(exam.id_exam).AsTask()))!.id_app_code_method_default);
+        Assert.Equal(link.id_app_code_method, Assert.Single(await factory.Data(db => Task.FromResult(db.ExamMethods.Where(x => x.id_exam == exam.id_exam && x.firstOption).ToList()))).id_app_code_method);
         var again = await Methods(s => s.UpdateExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
         Assert.Equal("ENZIMATICO ldh", again.name_method);
         // AddMethodExam links the exam methods of an app code method to its analyser's machine model, once

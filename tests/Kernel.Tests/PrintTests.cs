@@ -86,6 +86,13 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
         foreach (var expected in new[] { "Lucia Perez Gomez", "Dr. Ramon Soto", "QUIMICA SANGUINEA", "Glucosa", "120.5", "mg/dL", "70 - 100", "Hiperglucemia", "NOTA: en ayunas", "Referencia global de quimica", "Página 1 de 1" })
             Assert.Contains(expected, text);
 
+        // the age counts whole years, or months under one year
+        foreach (var (birthday, age) in new[] { (DateTime.Today.AddYears(-30).AddDays(1), "Edad: 29 año(s)"), (DateTime.Today.AddYears(-1).AddDays(1), "Edad: 11 meses") })
+        {
+            await factory.Data(async db => { (await db.Patients.FindAsync(order.id_patient))!.birthday = birthday; return await db.SaveChangesAsync(); });
+            Assert.Contains(age, PdfText(Path.Combine("Storage", "Temp", await factory.Call<IPrintResultService, string>(s => s.MakeResult("R1001", 0)))));
+        }
+
         // forty more values fill a second page: each page counts two
         await factory.Data(db =>
         {

@@ -195,15 +195,18 @@ public class SecurityTests : IClassFixture<KernelFactory>
         var id = await MakeUser("logger");
         var token = (await Login(s => s.Login(new LoginViewModel { username = "logger", password = Password }))).token;
         await factory.Call<ILogService>(s => s.Write(Context(token, "/api/users/login", "POST", 200), "{\"username\":\"logger\",\"password\":\"secret-1\"}"));
+        await factory.Call<ILogService>(s => s.Write(Context(null, "/api/users/login/", "POST", 200), "{\"username\":\"logger\",\"password\":\"secret-2\"}"));
         await factory.Call<ILogService>(s => s.Write(Context("forged.token.value", "/api/areas", "GET", 404), null));
         await factory.Call<ILogService>(s => s.Write(Context(null, "/api/areas/3", "DELETE", 200), null));
 
         var all = await factory.Call<ILogService, Kernel.Domain.DTO.PageResult<LogViewModel>>(s => s.List(new IPaginationUtility { EnablePagination = true, Size = 2 }, new LogFilter()));
-        Assert.Equal((3, 2, 2), (all.total_records, all.result_count, all.next_page));
+        Assert.Equal((4, 2, 2), (all.total_records, all.result_count, all.next_page));
         Assert.Equal("/api/areas/3", all.results[0].url);
         var mine = await factory.Call<ILogService, Kernel.Domain.DTO.PageResult<LogViewModel>>(s => s.List(new IPaginationUtility(), new LogFilter { ids_users = new() { id.ToString() } }));
         Assert.Equal("LOGGER", Assert.Single(mine.results).username);
         Assert.DoesNotContain(Password, mine.results[0].payload);
+        var slash = await factory.Call<ILogService, Kernel.Domain.DTO.PageResult<LogViewModel>>(s => s.List(new IPaginationUtility(), new LogFilter { url = "login/" }));
+        Assert.DoesNotContain("secret-2", Assert.Single(slash.results).payload); // a trailing slash is masked too
         var anonymous = await factory.Call<ILogService, Kernel.Domain.DTO.PageResult<LogViewModel>>(s => s.List(new IPaginationUtility(), new LogFilter { ids_users = new() { "NULL" }, url = "AREAS", method = "get", status_code = 404 }));
         Assert.Equal("Anonimo", Assert.Single(anonymous.results).username);
         var none = await factory.Call<ILogService, Kernel.Domain.DTO.PageResult<LogViewModel>>(s => s.List(new IPaginationUtility(), new LogFilter { from = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd") }));

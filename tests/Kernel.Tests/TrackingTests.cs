@@ -212,6 +212,11 @@ public class TrackingTests : IClassFixture<KernelFactory>
         var lab = await Seed(factory, "REF00001");
         var reception = await Execute(lab.Model(0));
         Assert.Equal(("TDM", "Muestra recibida con éxito"), ((string)reception.status, (string)reception.message));
+        var checkedLab = await Seed(factory, "REF00002"); // a reception that also checks for pending exams
+        var checkedModel = checkedLab.Model(0);
+        checkedModel.validate_exams_pending = true;
+        Assert.Equal(200, (await Execute(checkedModel)).code);
+        Assert.True(Assert.Single(await Trackings(checkedLab)).is_sampling);
         var state = new DataNimViewModel { nim = lab.Order.nim, id_process = 0, id_user = lab.User.id_user };
         Task<List<ListPatient>> State(DataNimViewModel m) => factory.Call<ITrackingService, List<ListPatient>>(s => s.StateFromNim(m));
 

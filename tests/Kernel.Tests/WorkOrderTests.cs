@@ -168,6 +168,8 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var inRange = await factory.Call<IWorkOrderService, List<ListFilterWorkOrder>>(s => s.GetWorkOrdersFromRangeNim(range));
         Assert.Equal(2, inRange.Count);
         Both(o, inRange.Single(x => x.id_work_order == second.id_work_order));
+        range.end_range_nim = 1; // equal bounds: that one number
+        Assert.Equal(first.id_work_order, Assert.Single(await WO(s => s.GetWorkOrdersFromRangeNim(range))).id_work_order);
         Assert.Equal(o.Exam.name, Assert.Single(await factory.Call<IWorkOrderService, List<ListTestWorkOrder>>(s => s.ListTestWorkOrder(first.id_work_order))).name_test);
 
         var detail = await factory.Call<IWorkOrderService, ViewDetailWorkOrder>(s => s.DetailWorkOrder(first.id_work_order));
@@ -386,9 +388,12 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         await Add(new Analyte { id_exam = o.Exam.id_exam, name = "DENSIDAD", code = "DEN" });
         var order = await o.Order((await o.Create((Orders.Cash, 500))).id_work_order);
         await Add(new WorkOrderExamResult { id_exam = o.Exam.id_exam, id_work_order_exam = order.WorkOrderExams!.Single().id_work_order_exam }); // captured, no value yet
+        int uncaptured = (await o.Create((Orders.Cash, 500))).id_work_order; // no result row at all
 
-        var pending = Assert.Single(await WO(s => s.ListNimNotValidations(Today, Today)), x => x.id_work_order == order.id_work_order);
+        var list = await WO(s => s.ListNimNotValidations(Today, Today));
+        var pending = Assert.Single(list, x => x.id_work_order == order.id_work_order);
         Assert.Equal("Analito sin resultado", Assert.Single(Assert.Single(pending.ListTestNotValidations).ListAnalitesNotValidations).status);
+        Assert.Equal("Analito sin resultado", Assert.Single(Assert.Single(Assert.Single(list, x => x.id_work_order == uncaptured).ListTestNotValidations).ListAnalitesNotValidations).status);
         string excel = await WO(s => s.DownloadReportNimNotValidation(Today, Today, downloadExcel: true));
         Assert.False(string.IsNullOrEmpty(excel));
         await Assert.ThrowsAsync<KernelForbiddenException>(() => WO(s => s.DownloadReportNimNotValidation("2000-01-01", "2000-01-01", true)));
@@ -409,6 +414,9 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         string tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
         var byLine = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, Today, tomorrow, status_work_order: 1, id_user: o.User.id_user));
         Assert.Equal((1, 1, order.nim, 1), (byLine.total_Work_Orders, byLine.total_ExamAndPerfil, Assert.Single(byLine.WorkOrderDetailPatient).nim, byLine.total_Patient));
+        var oneDay = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, Today, Today)); // the end day counts whole
+        Assert.Equal((1, order.nim), (oneDay.total_Work_Orders, Assert.Single(oneDay.WorkOrderDetailPatient).nim));
+        Assert.Equal(1, (await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, order.nim))).total_Work_Orders); // by nim, no dates
         foreach (var (status, user, company, pending) in new (int?, int?, int?, int?)[] { (9, null, null, null), (null, -1, null, null), (null, null, -1, null), (null, null, null, 1) })
         {
             var none = await WO(s => s.DetailDashboard(o.Branch.id_commercial_line, null, Today, tomorrow, status, user, company, pending));
