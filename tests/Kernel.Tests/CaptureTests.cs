@@ -237,9 +237,10 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         {
             Assert.StartsWith("imagenology-C5301-", name);
             Assert.Equal("%PDF-1.4", File.ReadAllText(path));
-            await Save(); // a second upload keeps the first document
+            await Save(); // a second upload replaces the document on the same record
             var stored = await factory.Data(db => db.WorkOrderExamImagenology.Where(x => x.WorkOrderExamResult.id_work_order_exam == lab.woe).ToListAsync());
-            Assert.Equal((name, lab.user), (stored.Single().document, stored.Single().id_user_validation));
+            Assert.Equal((await Document(lab.exam), lab.user), (stored.Single().document, stored.Single().id_user_validation));
+            Assert.NotEqual(name, stored.Single().document);
         }
         finally
         {
@@ -259,6 +260,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
 
         var other = await Release(section + 1); // another section: nothing is released
         Assert.Equal((false, 0), (other.release, other.list_id_work_order_exams.Count));
+        await factory.Data(async db => { (await db.WorkOrderExam.FindAsync(lab.woe))!.id_exam_method = null; return await db.SaveChangesAsync(); }); // an exam with no method is released too
         var released = await Release(section);
         Assert.Equal((true, lab.woe), (released.release, released.list_id_work_order_exams.Single()));
         Assert.NotNull((await factory.Data(db => db.WorkOrderExamResult.SingleAsync(x => x.id_work_order_exam == lab.woe))).release_date);

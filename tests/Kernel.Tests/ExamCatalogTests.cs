@@ -197,8 +197,8 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var id = int.Parse(row.id_component);
         Assert.Equal("SIN MAQUILLAJE", (await factory.Call<IExamIndicationService, Ind.FindById>(s => s.FindIndication(id))).indication);
         await factory.Call<IExamIndicationService>(s => s.Create(new Ind.CreateViewModel { indication = "orina" }));
-        // the stored text is compared upper case, against the new text as sent
-        await Conflict(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "ORINA" })));
+        // the stored text and the new text are compared upper case
+        await Conflict(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "orina" })));
         await NotFound(() => factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = -1, indication = "x" })));
         await factory.Call<IExamIndicationService>(s => s.Update(new Ind.UpdateViewModel { id_exam_indication = id, indication = "Sin crema" }));
         Assert.Contains(await factory.Call<IExamIndicationService, List<Ind.ExamIndicationViewModel>>(s => s.ListExamIndications()), x => x.id_exam_indication == id && x.indication == "SIN CREMA");
@@ -253,6 +253,7 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         var added = await Methods(s => s.AddExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
         Assert.Equal("ENZIMATICO ldh[ENZldh]", added.name_method);
         Assert.Equal(link.id_app_code_method, (await factory.Data(db => db.Exams.FindAsync(exam.id_exam).AsTask()))!.id_app_code_method_default);
+        Assert.Equal(link.id_app_code_method, Assert.Single(await factory.Data(db => Task.FromResult(db.ExamMethods.Where(x => x.id_exam == exam.id_exam && x.firstOption).ToList()))).id_app_code_method);
         var again = await Methods(s => s.UpdateExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
         Assert.Equal("ENZIMATICO ldh", again.name_method);
         // AddMethodExam links the exam methods of an app code method to its analyser's machine model, once

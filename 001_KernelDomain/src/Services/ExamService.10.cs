@@ -58,8 +58,7 @@ namespace Kernel.Domain.Services
 
                 // Logged once per exam here, but inside the loop in the curves branch, so a curve
                 // exam writes one log entry per analyte row, duplicates included.
-                // id_exam_method.Value throws if the exam has no method.
-                await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
             } 
             else
             {
@@ -72,7 +71,7 @@ namespace Kernel.Domain.Services
                         listado.Add(item);
                     } 
 
-                    await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                    await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
                 }
             }
             
@@ -102,6 +101,7 @@ namespace Kernel.Domain.Services
             
             foreach (var woe in work_order_exams)
             {
+                id_status_exam = 4;
                 var work_order_exam_result =  await _context.WorkOrderExamResult.Where(x => x.id_exam == woe.id_exam && x.id_work_order_exam == woe.id_work_order_exam).FirstOrDefaultAsync();
 
                 // Same row as woe, fetched again; it throws if that exam has no result row.
@@ -126,7 +126,7 @@ namespace Kernel.Domain.Services
                             listado.Add(item);
                         }
 
-                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
                     }
                 } 
                 else
@@ -142,13 +142,12 @@ namespace Kernel.Domain.Services
                         else
                         {
                             // A duplicate analyte and sampling pair drops the status to 3.
-                            // id_status_exam is declared outside the exam loop and never reset, so
-                            // every later log for this and all remaining exams in the profile also
-                            // uses 3.
+                            // id_status_exam is reset only at the start of each exam, so every
+                            // later log for this exam also uses 3.
                             id_status_exam = 3;
                         }
 
-                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method.Value, 0, 0);
+                        await UpdateLogs(id_status_exam, work_order_exam.id_work_order_exam, work_order_exam.id_work_order, id_user, work_order_exam.id_exam, "N/A", work_order_exam.id_exam_method, 0, 0);
                     }
                 }
 
@@ -220,7 +219,7 @@ namespace Kernel.Domain.Services
                                     var newSection = new Section
                                     {
                                         name = section,
-                                        abbreviation = section.Substring(0, 3)
+                                        abbreviation = section.Substring(0, Math.Min(3, section.Length))
                                     };
 
                                     _context.Sections.Add(newSection);
@@ -250,12 +249,14 @@ namespace Kernel.Domain.Services
                                 validExam.is_simple = type_test == "complejo" ? false : true;
                                 await _context.SaveChangesAsync();
 
-                                // The import updates an existing exam's rate-1 price whatever
-                                // model.type is, and throws NullReferenceException if that exam
-                                // has no rate-1 price. decimal.Parse uses the server culture, so
+                                // A type 1 import updates an existing exam's rate-1 price when
+                                // that exam has one. decimal.Parse uses the server culture, so
                                 // "12.50" parses differently under a comma-decimal culture.
                                 var preciosValidacion = await _context.Price.Where(x => x.id_exam == validExam.id_exam && x.id_rate == 1).FirstOrDefaultAsync();
-                                preciosValidacion.price = price != "" ? decimal.Parse(price) : 0;
+                                if (model.type == 1 && preciosValidacion != null)
+                                {
+                                    preciosValidacion.price = price != "" ? decimal.Parse(price) : 0;
+                                }
                                 await _context.SaveChangesAsync();
 
                                 // This message is built after is_simple has already been
