@@ -1,6 +1,6 @@
 namespace Kernel.Entities.Configuration
 {
-    /// <summary>Alert text of a numeric analyte's range under one price (ExamService.17 GetAlertByAnalytes).</summary>
+    /// <summary>Alert text of a numeric analyte's range under one price (ExamService.MobileCapture GetAlertByAnalytes).</summary>
     public class AnalyteRangeAlertText
     {
         public int id_analyte_range_alert_text { get; set; }

@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Kernel.Entities.Configuration
 {
-    /// <summary>Section an analyte is captured under (ExamService.17).</summary>
+    /// <summary>Section an analyte is captured under (ExamService.MobileCapture).</summary>
     public class AnalyteSection
     {
         public int id_analyte_section { get; set; }

@@ -1,6 +1,6 @@
 namespace Kernel.Entities.Configuration
 {
-    /// <summary>Section an exam is captured under on the mobile capture tree (ExamService.17).</summary>
+    /// <summary>Section an exam is captured under on the mobile capture tree (ExamService.MobileCapture).</summary>
     public class ExamSection
     {
         public int id_exam_section { get; set; }

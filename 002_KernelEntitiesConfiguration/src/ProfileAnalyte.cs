@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Kernel.Entities.Configuration
 {
-    /// <summary>An analyte's link to a profile, with its alert texts by price (ExamService.17 GetAlertByAnalytes).</summary>
+    /// <summary>An analyte's link to a profile, with its alert texts by price (ExamService.MobileCapture GetAlertByAnalytes).</summary>
     public class ProfileAnalyte
     {
         public int id_profile_analyte { get; set; }

@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Kernel.Entities.Configuration
 {
-    /// <summary>Positive result of a precoded text type, with its alert texts by price (ExamService.17 GetAlertByAnalytes).</summary>
+    /// <summary>Positive result of a precoded text type, with its alert texts by price (ExamService.MobileCapture GetAlertByAnalytes).</summary>
     public class TypePrecodedTextPositive
     {
         public int id_type_precoded_text_positive { get; set; }

@@ -2,7 +2,7 @@ namespace Kernel.Entities.Command
 {
     /// <summary>
     /// Analyte type ids (TypeAnalyte.id_type_analyte) in the numbering of FileHelper.TiposAnalito,
-    /// which the literals of ExamService.7 follow: 2 numeric, 3 computed, 4 qualitative, 5
+    /// which the literals of ExamService.CaptureAnalytes follow: 2 numeric, 3 computed, 4 qualitative, 5
     /// microbiology, 7 complex. No literal in the code names the smear and culture types; they
     /// take ids of their own.
     /// </summary>

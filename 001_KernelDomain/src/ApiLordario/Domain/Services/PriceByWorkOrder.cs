@@ -3,7 +3,7 @@ using Kernel.Data;
 namespace ApiLordario.Domain.Services
 {
     /// <summary>
-    /// The price id a work order was sold under, which ExamService.17 matches against the id_price
+    /// The price id a work order was sold under, which ExamService.MobileCapture matches against the id_price
     /// of alert texts.
     /// </summary>
     public static class PriceByWorkOrder
