@@ -13,7 +13,7 @@ namespace Kernel.Domain.Services
     public partial class WorkOrderService : IWorkOrderService
     {
         // Repeat members, out of the build: _context is declared in WorkOrderService.cs, fromFileUtility in
-        // WorkOrderService.16.cs, and WorkOrderService.Create.cs holds the Create that is built (this one reads
+        // WorkOrderService.ExamsDoctors.cs, and WorkOrderService.Create.cs holds the Create that is built (this one reads
         // CreateViewModel members the DTO lacks). The symbol is defined nowhere.
 #if WORK_ORDER_TEMPLATE_DESIGN
         private readonly DbContextKernel _context;
