@@ -18,7 +18,7 @@ if (!string.IsNullOrEmpty(builder.Configuration.GetConnectionString("RedisCache"
 
 // Every service under its interface, one group per part of the program.
 
-// -- access and users (issue 20)
+// -- access and users
 // AccessService reads the API description through ISwaggerProvider, whose generator needs the API explorer.
 builder.Services.AddEndpointsApiExplorer();
 builder.Services.AddScoped<IAccessService, AccessService>();
@@ -27,7 +27,7 @@ builder.Services.AddScoped<ILogService, LogService>();
 builder.Services.AddScoped<IRolesService, RolesService>();
 builder.Services.AddScoped<IUserService, UserService>();
 
-// -- simple catalogs (issue 6)
+// -- simple catalogs
 builder.Services.AddScoped<IAreaService, AreaService>();
 builder.Services.AddScoped<IDepartamentService, DepartamentService>();
 builder.Services.AddScoped<IMaterialService, MaterialService>();
@@ -49,7 +49,7 @@ builder.Services.AddScoped<ITypePrecodedTextService, TypePrecodedTextService>();
 builder.Services.AddScoped<ITypeTransportService, TypeTransportService>();
 builder.Services.AddScoped<IUnitService, UnitService>();
 
-// -- machines, racks, prices, read-only lists, CFDI catalogs (issue 7)
+// -- machines, racks, prices, read-only lists, CFDI catalogs
 builder.Services.AddScoped<IMachineService, MachineService>();
 builder.Services.AddScoped<IMachineModelService, MachineModelService>();
 builder.Services.AddScoped<IRackService, RackService>();
@@ -69,12 +69,12 @@ builder.Services.AddScoped<ITypeRateService, TypeRateService>();
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Cfdi.ICfdiCatalogsService, Kernel.Domain.Services.Cfdi.CfdiCatalogsService>();
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Cfdi.ISettingsSeriesFoliosService, Kernel.Domain.Services.Cfdi.SettingsSeriesFoliosService>();
 
-// -- patients, doctors, branches (issue 8)
+// -- patients, doctors, branches
 builder.Services.AddScoped<IPatientService, PatientService>();
 builder.Services.AddScoped<IDoctorService, DoctorService>();
 builder.Services.AddScoped<IBranchService, BranchService>();
 
-// -- exam catalog (issue 9)
+// -- exam catalog
 builder.Services.AddScoped<IExamService, ExamService>();
 builder.Services.AddScoped<IExamIndicationService, ExamIndicationService>();
 builder.Services.AddScoped<IExamMethodService, ExamMethodService>();
@@ -88,41 +88,41 @@ builder.Services.AddScoped<IExternalLaboratoryTestsService, ExternalLaboratoryTe
 builder.Services.AddScoped<ILoincService, LoincService>();
 builder.Services.AddScoped<ITabPriceExamService, TabPriceExamService>();
 
-// -- analytes, precoded texts (issue 10)
+// -- analytes, precoded texts
 builder.Services.AddScoped<IPrecodedTextService, PrecodedTextService>();
 
-// -- profiles, quotes, samplings (issue 11)
+// -- profiles, quotes, samplings
 builder.Services.AddScoped<IProfileService, ProfileService>();
 builder.Services.AddScoped<IProfilePriceService, ProfilePricesService>();
 builder.Services.AddScoped<IQuoterService, QuoterService>();
 builder.Services.AddScoped<ISamplingService, SamplingService>();
 
-// -- agreements, special discounts (issue 12)
+// -- agreements, special discounts
 builder.Services.AddScoped<IAgreementService, AgreementService>();
 builder.Services.AddScoped<ICommercialLineService, CommercialLineService>();
 builder.Services.AddScoped<ISpecialDiscountService, SpecialDiscountService>();
 
-// -- work orders (issue 13)
+// -- work orders
 builder.Services.AddScoped<IWorkOrderDayService, WorkOrderDayService>();
 builder.Services.AddScoped<IWorkOrderService, WorkOrderService>();
 
-// -- cash (issue 14)
+// -- cash
 builder.Services.AddScoped<ICashFlowService, CashFlowService>();
 
-// -- tickets, stickers, results, e-mail (issue 15)
+// -- tickets, stickers, results, e-mail
 builder.Services.AddScoped<IEmailService, EmailService>();
 builder.Services.AddScoped<IStickerService, StickerService>();
 builder.Services.AddScoped<IPrintTicketService, PrintTicketService>();
 builder.Services.AddScoped<IPrintResultService, PrintResultService>();
 
-// -- result capture and validation (issue 16)
+// -- result capture and validation
 builder.Services.AddScoped<IProcessExamService, ProcessExamService>();
 
-// -- tracking, legacy samples (issue 17)
+// -- tracking, legacy samples
 builder.Services.AddScoped<ISassService, SassService>();
 builder.Services.AddScoped<ITrackingService, TrackingService>();
 
-// -- microbiology (issue 18)
+// -- microbiology
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IAntibiogramService, Kernel.Domain.Services.Micro.AntibiogramService>();
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IAntibioticService, Kernel.Domain.Services.Micro.AntibioticService>();
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IBacteriumService, Kernel.Domain.Services.Micro.BacteriumService>();
@@ -137,10 +137,10 @@ builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ISitesService, Kernel.
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.IThermometerService, Kernel.Domain.Services.Micro.ThermometerService>();
 builder.Services.AddScoped<Kernel.Domain.Interfaces.Micro.ITypeSamplesService, Kernel.Domain.Services.Micro.TypeSamplesService>();
 
-// -- invoices (issue 19)
+// -- invoices
 builder.Services.AddScoped<IInvoicesService, InvoiceService>();
 
-// -- reports, partner API, lock test (issue 21)
+// -- reports, partner API, lock test
 builder.Services.AddScoped<IReportsService, ReportsService>();
 builder.Services.AddScoped<IDalvetixMedicalService, DalvetixMedicalService>();
 builder.Services.AddScoped<TestService>();

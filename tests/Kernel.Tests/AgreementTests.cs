@@ -14,7 +14,7 @@ using Agreement = Kernel.Entities.Configuration.Agreement;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 12: agreements with companies, their wallet and reports, the exam lookups, special discounts.</summary>
+/// <summary>Agreements with companies, their wallet and reports, the exam lookups, special discounts.</summary>
 public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory>
 {
     private Task<T> Agreement<T>(Func<IAgreementService, Task<T>> call) => factory.Call(call);

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 10: analytes of an exam, their reference values and alerts, formulas, precoded texts.</summary>
+/// <summary>Analytes of an exam, their reference values and alerts, formulas, precoded texts.</summary>
 public class AnalyteTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;
@@ -281,7 +281,7 @@ public class AnalyteTests : IClassFixture<KernelFactory>
     }
 }
 
-/// <summary>Issue 10: the age and gender ranges of an analyte served from Redis (ConnectionStrings:RedisCache).</summary>
+/// <summary>The age and gender ranges of an analyte served from Redis (ConnectionStrings:RedisCache).</summary>
 public class AnalyteRedisTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 14: cash cuts, credit and cash flows over work orders paid in cash, by card and on credit.</summary>
+/// <summary>Cash cuts, credit and cash flows over work orders paid in cash, by card and on credit.</summary>
 [Collection("Work orders")]
 public class CashTests : IClassFixture<KernelFactory>
 {

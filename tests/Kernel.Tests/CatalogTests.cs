@@ -26,7 +26,7 @@ using Un = Kernel.Domain.DTO.Configuration.Units;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 6: the simple catalogs, each created, listed, updated and deleted through its service.</summary>
+/// <summary>The simple catalogs, each created, listed, updated and deleted through its service.</summary>
 public class CatalogTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;

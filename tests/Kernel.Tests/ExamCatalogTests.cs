@@ -21,7 +21,7 @@ using Acm = Kernel.Domain.DTO.Configuration.AppCodeMethods;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 9: the exam catalog, through the program's own services.</summary>
+/// <summary>The exam catalog, through the program's own services.</summary>
 public class ExamCatalogTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;

@@ -22,7 +22,7 @@ using UnitDto = Kernel.Domain.DTO.Configuration.UnitConversions;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 7: machines, racks, prices, unit conversion, read-only lists, CFDI catalogs.</summary>
+/// <summary>Machines, racks, prices, unit conversion, read-only lists, CFDI catalogs.</summary>
 public class ListsAndPricesTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;

@@ -10,7 +10,7 @@ using Invoices = Kernel.Domain.DTO.Configuration.Invoices;
 namespace Kernel.Tests;
 
 /// <summary>
-/// Issue 32: the program on an empty database of its own, with the reference rows it ships and no row added by the
+/// The program on an empty database of its own, with the reference rows it ships and no row added by the
 /// test, runs a laboratory's main line through its services: from the catalogs to a stamped invoice and a cash flow.
 /// </summary>
 [Collection("Work orders")] // its order makes sticker files as WorkOrderTests' orders do

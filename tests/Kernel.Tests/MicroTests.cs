@@ -22,7 +22,7 @@ using Ts = Kernel.Domain.DTO.Configuration.TypeSamples;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 18: the microbiology catalogs, the bacteria of a capture, thermometers and micro quotes.</summary>
+/// <summary>The microbiology catalogs, the bacteria of a capture, thermometers and micro quotes.</summary>
 public class MicroTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;

@@ -17,7 +17,7 @@ using PatientDto = Kernel.Domain.DTO.Configuration.Patients;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 8: patients (with their QR card), doctors, branches (with the CSV upload).</summary>
+/// <summary>Patients (with their QR card), doctors, branches (with the CSV upload).</summary>
 public class PatientsTests : IClassFixture<KernelFactory>
 {
     private readonly KernelFactory factory;

@@ -12,7 +12,7 @@ using QuoterCreate = Kernel.Domain.DTO.Configuration.Quoter.CreateViewModel;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 11: profiles (packages of exams), their prices, quotes and samplings.</summary>
+/// <summary>Profiles (packages of exams), their prices, quotes and samplings.</summary>
 public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFactory>
 {
     private Task<T> Profile<T>(Func<IProfileService, Task<T>> call) => factory.Call(call);

@@ -23,7 +23,7 @@ using Xunit;
 
 namespace Kernel.Tests;
 
-/// <summary>Issue 20: users, roles, access, one-time codes, logs.</summary>
+/// <summary>Users, roles, access, one-time codes, logs.</summary>
 public class SecurityTests : IClassFixture<KernelFactory>
 {
     private const string Password = "secret-1";

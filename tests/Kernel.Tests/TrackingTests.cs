@@ -13,7 +13,7 @@ using Xunit;
 namespace Kernel.Tests;
 
 /// <summary>
-/// Issue 17: a sample tracked by its nim through the steps of its exam, by rack and when sent; the legacy sample
+/// A sample tracked by its nim through the steps of its exam, by rack and when sent; the legacy sample
 /// import on the local orders.
 /// </summary>
 public class TrackingTests : IClassFixture<KernelFactory>

@@ -69,7 +69,7 @@ public class Orders
     public Task<WorkOrder> Order(int id) => factory.Data(db => db.WorkOrder.Include(x => x.WorkOrderExams).Include(x => x.WorkOrderPayments).FirstAsync(x => x.id_work_order == id));
 }
 
-/// <summary>Issue 13: work orders made through WorkOrderService.Create, then found, detailed, changed and cancelled.</summary>
+/// <summary>Work orders made through WorkOrderService.Create, then found, detailed, changed and cancelled.</summary>
 [Collection("Work orders")] // not beside CashTests: the sticker files of two orders made in one millisecond share a name
 public class WorkOrderTests : IClassFixture<KernelFactory>
 {

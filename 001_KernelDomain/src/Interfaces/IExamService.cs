@@ -24,7 +24,7 @@ namespace Kernel.Domain.Interfaces
         Task UpdateLogs(int id_status_exam, int id_work_order_exam, int id_work_order, int id_user, int id_exam, string capture, int? id_exam_method, int id_type_analyte, int id_analyte);
         Task updatelogsworkorder(int id_status_order, int id_work_order, int id_user);
 
-        // exam catalog (issue 9)
+        // exam catalog
         Task<DetailViewModel> Create(Kernel.Domain.DTO.Configuration.Exams.CreateViewModel model);
         Task Update(Kernel.Domain.DTO.Configuration.Exams.UpdateViewModel model);
         Task Delete(int id_exam);
@@ -51,7 +51,7 @@ namespace Kernel.Domain.Interfaces
         Task<ExamWhitPrice> GetExamWithPrice(int id_branch, int id_exam, int id_commercial_line, int id_patient = 0, bool stric_validation = true, bool? is_membership = false, int id_company = 0, int id_doctor = 0, bool available_common_discount = true);
         Task<ExamWhitPrice> GetExamByQuote(int id_exam, int? id_branch = null, int? id_commercial_line = null, int? id_patient = null, bool stric_validation = false, int id_company = 0, int id_doctor = 0, bool? is_membership = false, bool available_common_discount = false);
 
-        // analytes, reference values, alerts, precoded texts, formulas (issue 10)
+        // analytes, reference values, alerts, precoded texts, formulas
         Task CreateOrUpdateAnalytes(List<CreateOrUpdateAnalyteViewModel> model);
         Task DeleteAnalyte(int id_analyte);
         Task<List<AnalyesFromExamViewModel>> GetAnalytesFromExam(int id_exam);
@@ -88,12 +88,12 @@ namespace Kernel.Domain.Interfaces
         Task<List<PrecodedTextCapture>> GetAvailablesPrecodedText(int id_analyte);
         Task CreateOrUpdateAvailables(CreateOrUpdateAvailable model);
 
-        // agreement lookups from exams (issue 12)
+        // agreement lookups from exams
         Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetAgreementFromCompany(int id_company, int examProfile, string type);
         Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetExistAgreement(int id_company, int id_doctor, int id_exam);
         Task<Kernel.Domain.DTO.Configuration.Agreement.ValidateAgreement> GetEpsConvenioHealthParams(int id_company, int id_doctor, int id_exam);
 
-        // result capture, validation and release (issue 16)
+        // result capture, validation and release
         Task<List<AnalyesFromExamViewModel>> GetAnalytes(int id_exam);
         Task<List<AnalyteTextAlertViewModel>> GetAlertByAnalytes(int id_exam, int id_analyte, string result, int id_work_order, int? id_study);
         Task<CaptureResultViewModel> CaptureFromNim(CaptureFromNimModel model);

@@ -530,7 +530,7 @@ namespace Kernel.Data
             modelBuilder.Entity<RoleView>().HasQueryFilter(x => x.deleted_at == null);
             modelBuilder.Entity<UserRole>().HasQueryFilter(x => x.deleted_at == null);
 
-            // Tables the exam pieces read (issues 9, 10, 16): mobile capture sections and order, alert texts by price.
+            // Tables the exam pieces read: mobile capture sections and order, alert texts by price.
             modelBuilder.Entity<AnalyteRangeAlertText>().HasKey(x => x.id_analyte_range_alert_text);
             modelBuilder.Entity<AnalyteSection>().HasKey(x => x.id_analyte_section);
             modelBuilder.Entity<ExamSection>().HasKey(x => x.id_exam_section);
