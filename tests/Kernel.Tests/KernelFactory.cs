@@ -62,8 +62,8 @@ public class KernelFactory : WebApplicationFactory<Program>
     private static string FindHostFolder()
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "000_KernelApi")))
+        while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "Kernel.Api")))
             dir = dir.Parent;
-        return Path.Combine(dir!.FullName, "000_KernelApi");
+        return Path.Combine(dir!.FullName, "Kernel.Api");
     }
 }
