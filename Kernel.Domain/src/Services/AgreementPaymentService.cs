@@ -279,19 +279,19 @@ namespace Kernel.Domain.Services
         {
             var lista = new List<ListAgreementByClient>();
 
-            var investors = await _context.Agreements
+            var agreements = await _context.Agreements
                 .Where(a => a.id_company == id_company)
                 .ToListAsync();
 
-            if (investors.Count >= 1)
+            if (agreements.Count >= 1)
             {
-                foreach (var investor in investors)
+                foreach (var agreement in agreements)
                 {
                     var listPayments = await _context.AgreementPaymentPeriod
                         .Include(x => x.AgreementPeriod)
                         .Include(x => x.AgreementPayments)
                         .ThenInclude(x => x.User)
-                        .Where(x => x.AgreementPeriod.id_agreement == investor.id_agreement)
+                        .Where(x => x.AgreementPeriod.id_agreement == agreement.id_agreement)
                         .Select(x => new ListPayments
                         {
                             id_user = x.AgreementPayments.id_user,
@@ -305,8 +305,8 @@ namespace Kernel.Domain.Services
 
                     lista.Add(new ListAgreementByClient
                     {
-                        id_agreement = investor.id_agreement,
-                        code_agreement = investor.contract_number,
+                        id_agreement = agreement.id_agreement,
+                        code_agreement = agreement.contract_number,
                         ListPayments = listPayments
                     });
                 }

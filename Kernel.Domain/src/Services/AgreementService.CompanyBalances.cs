@@ -92,7 +92,7 @@ namespace Kernel.Domain.Services
                 // This applies the same open-or-unpaid period filter as the transaction query, so
                 // paid amounts are subtracted only from the periods counted there. It runs once
                 // per agreement.
-                var toBusiness = _context.AgreementPaymentPeriod
+                var amountPaid = _context.AgreementPaymentPeriod
                 .Include(x => x.AgreementPeriod).ThenInclude(x => x.Agreement)
                 .Where(x => x.AgreementPeriod.to == null || x.AgreementPeriod.payment_at == null)
                 .Where(x => x.AgreementPeriod.Agreement.id_company == id_company)
@@ -116,7 +116,7 @@ namespace Kernel.Domain.Services
                     total = agreement.total;
                 }
 
-                total = total - toBusiness;
+                total = total - amountPaid;
 
                 // Series and labels are appended together so that index i in both lists refers to
                 // the same agreement.

@@ -87,8 +87,7 @@ namespace Kernel.Domain.Services
                         };
                         System.DateTime? hasta = periodo.to;
                         b.expiration_date = hasta.Value.ToString("dd/MM/yyyy");
-                        Kernel.Domain.DTO.Configuration.Agreement.AgreementPendingPay view = b;
-                        saldos.Add(view);
+                        saldos.Add(b);
                     }
                 }
             }

@@ -107,11 +107,11 @@ namespace Kernel.Domain.Services
                         // ranges. The ranges are removed and saved first, then the test row, so
                         // the test never goes while its ranges still point at it. The entry stays
                         // in the returned list with no prices set.
-                        var curves = await _context.AgreementTests.Where(x => x.id_agreement_test == newTest.id_agreement_test).FirstOrDefaultAsync();
+                        var agreementTest = await _context.AgreementTests.Where(x => x.id_agreement_test == newTest.id_agreement_test).FirstOrDefaultAsync();
                         List<AgreementTestRange> ranges = await _context.AgreementTestRange.Where(x => x.id_agreement_test == newTest.id_agreement_test).ToListAsync();
                         _context.AgreementTestRange.RemoveRange(ranges);
                         await _context.SaveChangesAsync();
-                        _context.AgreementTests.Remove(curves);
+                        _context.AgreementTests.Remove(agreementTest);
                         await _context.SaveChangesAsync();
                     }
                 }
@@ -195,11 +195,11 @@ namespace Kernel.Domain.Services
                         // Same cleanup as for a missing exam: ranges first, then the agreement
                         // test, each saved separately. The entry is still returned with no profile
                         // prices.
-                        var curves = await _context.AgreementTests.Where(x => x.id_agreement_test == newTest.id_agreement_test).FirstOrDefaultAsync();
+                        var agreementTest = await _context.AgreementTests.Where(x => x.id_agreement_test == newTest.id_agreement_test).FirstOrDefaultAsync();
                         List<AgreementTestRange> ranges = await _context.AgreementTestRange.Where(x => x.id_agreement_test == newTest.id_agreement_test).ToListAsync();
                         _context.AgreementTestRange.RemoveRange(ranges);
                         await _context.SaveChangesAsync();
-                        _context.AgreementTests.Remove(curves);
+                        _context.AgreementTests.Remove(agreementTest);
                         await _context.SaveChangesAsync();
                     }
                 }

@@ -471,7 +471,7 @@ namespace Kernel.Domain.Services
                 // and in the loop below.
                 List<int?> ids_info_analytes = info_analytes_all.Select(x => x.id_info_analyte_alt).ToList();
 
-                List<AppCode> olr = await _context.AppCodes
+                List<AppCode> machine_app_codes = await _context.AppCodes
                     .Where(ac => ac.id_machine_model == data_machine_model.id_machine_model && ids_info_analytes.Contains(ac.id_info_analyte))
                     .ToListAsync();
 
@@ -479,7 +479,7 @@ namespace Kernel.Domain.Services
                 {
                     foreach (var info_analyte in info_analytes_all.Where(ia => ia.id_exam == examen.id_exam).ToList())
                     {
-                        AppCode data_app_code = olr.Where(ac => ac.id_machine_model == data_machine_model.id_machine_model && ac.id_info_analyte == info_analyte.id_info_analyte_alt).FirstOrDefault();
+                        AppCode data_app_code = machine_app_codes.Where(ac => ac.id_machine_model == data_machine_model.id_machine_model && ac.id_info_analyte == info_analyte.id_info_analyte_alt).FirstOrDefault();
 
                         if (data_app_code != null)
                         {

@@ -209,7 +209,7 @@ public class CashFlowService : Interfaces.ICashFlowService
                         .Where(x => x.id_work_order == item.id_work_order && x.id_status_work_order != (int)EnumStatusWorkOrder.devolution_total)
                         .SumAsync(x => (double)(x.amount - x.discount_amount) + x.iva);
 
-                    amount_devolutions += (double)amountDevolution;
+                    amount_devolutions += amountDevolution;
                 }
 
                 if(item.WorkOrderExams.Count > 0)
@@ -329,9 +329,8 @@ public class CashFlowService : Interfaces.ICashFlowService
         info_ticket.amount_total = Math.Round(amount_total);
         info_ticket.comments = cash_flow.comments;
 
-        var resultF = this._createPdfUtility.MakeTicketCashFlow(info_ticket,listMovements,
+        return this._createPdfUtility.MakeTicketCashFlow(info_ticket,listMovements,
             this._config);
-        return resultF;
     }
 
     public async Task<string> PrintCashClosing(PrintCashClosingViewModel model)
@@ -344,7 +343,6 @@ public class CashFlowService : Interfaces.ICashFlowService
             .Where(u => ids_users.Contains(u.id_user))
             .ToListAsync();
 
-        var resultF =  await this._createPdfUtility.MakeCashClosing(model,this._config, list_users);
-        return resultF;
+        return await this._createPdfUtility.MakeCashClosing(model,this._config, list_users);
     }
 }

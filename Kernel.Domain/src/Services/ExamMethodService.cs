@@ -19,7 +19,7 @@ namespace Kernel.Domain.Services
         public async Task<List<ExamMethodViewModel>> List()
         {
             // Only active methods are listed; retired ones stay in the table but are hidden here.
-            var everything = await _context.ExamMethods.Where(x => x.is_active == true).Select(u => new ExamMethodViewModel
+            return await _context.ExamMethods.Where(x => x.is_active == true).Select(u => new ExamMethodViewModel
             {
                 id_exam_method = u.id_exam_method,
                 name = u.name,
@@ -28,7 +28,6 @@ namespace Kernel.Domain.Services
                 id_exam = u.id_exam,
                 name_exam = u.Exam.name + "[" + u.Exam.code + "]"
             }).ToListAsync();
-            return everything;
         }
 
         public async Task<ResultCreateExamMethodViewModel> Create(CreateViewModel model)

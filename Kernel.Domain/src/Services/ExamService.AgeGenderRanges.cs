@@ -67,10 +67,10 @@ namespace Kernel.Domain.Services
                 {
                     // The key is built from the requested id_analyte only. A missing or empty
                     // entry counts as a miss and falls through to the database.
-                    var redisCityList = (string)cache.StringGet("AnalyteAgeGenderRangesFromAnalyte-" + id_analyte);
-                    if (!string.IsNullOrEmpty(redisCityList))
+                    var cachedRanges = (string)cache.StringGet("AnalyteAgeGenderRangesFromAnalyte-" + id_analyte);
+                    if (!string.IsNullOrEmpty(cachedRanges))
                     {
-                        return JsonConvert.DeserializeObject<List<AnalyteAgeGenderRangeViewModel>>(redisCityList);
+                        return JsonConvert.DeserializeObject<List<AnalyteAgeGenderRangeViewModel>>(cachedRanges);
                     }
                 }
 

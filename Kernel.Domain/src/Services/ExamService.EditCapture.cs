@@ -33,8 +33,8 @@ namespace Kernel.Domain.Services
             var listDoctors = await _context.WorkOrderDoctors.Include(x => x.Doctor).Where(x => x.id_work_order == work_order.id_work_order).Select(x => x.Doctor).ToListAsync();
             // Only the first sampling-time row for this sample number supplies the capture
             // comments. A missing row gives an empty string instead of null.
-            var target_Sample = await _context.SamplingsTime.Where(x => x.nim == work_order.nim).Select(x => x.comments).FirstOrDefaultAsync();
-            var comments = target_Sample ??= "";
+            var sampling_comments = await _context.SamplingsTime.Where(x => x.nim == work_order.nim).Select(x => x.comments).FirstOrDefaultAsync();
+            var comments = sampling_comments ??= "";
             var work_order_exams = new List<WorkOrderExam>();
             // Exams with a deletion date are left out, so soft-deleted exams never reach the
             // capture screen, the analyte queries or the profiles.

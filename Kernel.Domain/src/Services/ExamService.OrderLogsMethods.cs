@@ -50,7 +50,7 @@ namespace Kernel.Domain.Services
 
             // Exams in status 20 are left out of this count. It is the denominator for every "all
             // exams reached X" check below, so status 20 exams never block a full-order status.
-            List<WorkOrderExam> work_order_exams_total = await _context.WorkOrderExam.Where(x => x.id_work_order == id_work_order).Where(x => x.id_estatus_exam != 20).ToListAsync();
+            List<WorkOrderExam> work_order_exams_total = await _context.WorkOrderExam.Where(x => x.id_work_order == id_work_order).Where(x => x.id_estatus_exam != (int)EnumStatusExams.cancelado).ToListAsync();
 
             // The order keeps its current status unless a case below sets one. Cases 7, 8, 9, 13
             // and 15, and any case whose condition fails, write the unchanged status to the log.

@@ -128,10 +128,10 @@ namespace Kernel.Domain.Services
             // never both evaluated.
             if (id_company != 0 || id_doctor != 0)
             {
-                var integration = await GetEpsConvenioHealthParams(id_company, id_doctor, id_exam);
-                if (integration != null)
+                var eps_agreement = await GetEpsConvenioHealthParams(id_company, id_doctor, id_exam);
+                if (eps_agreement != null)
                 {
-                    agreement = integration;
+                    agreement = eps_agreement;
                     apply_agreement = true;
                 }
             }

@@ -178,12 +178,12 @@ namespace Kernel.Domain.Services
                     // list.
                     examlogs = JsonConvert.DeserializeObject<List<ExamLog>>(work_order_exam_log.logs);
 
-                    ExamLog exammm = examlogs.Last();
+                    ExamLog last_log = examlogs.Last();
 
                     // Requesting 4 while the last entry is 17 first appends a 3 entry, so the
                     // status-4 rules below see a last status of 3 and accept the 4. Sequence: ...,
                     // 3, 17 -> ..., 3, 17, 3, 4.
-                    if(exammm.id_estatus == 17 && id_status_exam == 4)
+                    if(last_log.id_estatus == 17 && id_status_exam == 4)
                     {
                         // The inserted 3 entry copies user, capture, method and analyte from the
                         // most recent earlier 3 entry when there is one; otherwise it takes this
@@ -219,7 +219,7 @@ namespace Kernel.Domain.Services
                             examlogs = JsonConvert.DeserializeObject<List<ExamLog>>(work_order_exam_log.logs);
 
 
-                             exammm = examlogs.Last();
+                             last_log = examlogs.Last();
 
                         }
                         else
@@ -248,7 +248,7 @@ namespace Kernel.Domain.Services
 
                             examlogs = JsonConvert.DeserializeObject<List<ExamLog>>(work_order_exam_log.logs);
 
-                            exammm = examlogs.Last();
+                            last_log = examlogs.Last();
                         }
                     }
                     
@@ -258,8 +258,8 @@ namespace Kernel.Domain.Services
                     {
                         // A request for 3 is stored as 3 only when the last status is 1, 2, 3, 11,
                         // 14 or 17; after any other status it is stored as 4.
-                        if (exammm.id_estatus == 1  || exammm.id_estatus == 2 || exammm.id_estatus == 3 || exammm.id_estatus == 14 || exammm.id_estatus == 17||
-                            exammm.id_estatus == 11)
+                        if (last_log.id_estatus == 1  || last_log.id_estatus == 2 || last_log.id_estatus == 3 || last_log.id_estatus == 14 || last_log.id_estatus == 17||
+                            last_log.id_estatus == 11)
                         {
                             id_status_examF = id_status_exam;
                         }
@@ -275,13 +275,13 @@ namespace Kernel.Domain.Services
 
                         // A request for 4 is accepted only right after a 3; otherwise the last
                         // status is repeated, so the exam status does not change.
-                        if (exammm.id_estatus == 3)
+                        if (last_log.id_estatus == 3)
                         {
                             id_status_examF = id_status_exam;
                         }
                         else
                         {
-                            id_status_examF = exammm.id_estatus;
+                            id_status_examF = last_log.id_estatus;
                         }
                     }
                     //Capturado
@@ -290,26 +290,26 @@ namespace Kernel.Domain.Services
 
                         // Requests for 5 and for 6 both need a last status of 4; otherwise the
                         // last status is logged again.
-                        if (exammm.id_estatus == 4)
+                        if (last_log.id_estatus == 4)
                         {
                             id_status_examF = id_status_exam;
                         }
                         else
                         {
-                            id_status_examF = exammm.id_estatus;
+                            id_status_examF = last_log.id_estatus;
                         }
                     }
                     //Liberado
                     else if (id_status_exam == 6)
                     {
 
-                        if (exammm.id_estatus == 4)
+                        if (last_log.id_estatus == 4)
                         {
                             id_status_examF = id_status_exam;
                         }
                         else
                         {
-                            id_status_examF = exammm.id_estatus;
+                            id_status_examF = last_log.id_estatus;
                         }
                     }
                     //Cancelado

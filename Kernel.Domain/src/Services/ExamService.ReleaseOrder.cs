@@ -68,8 +68,8 @@ namespace Kernel.Domain.Services
                     }
                     else
                     {
-                        var wss = await this._context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == work_order_exam_result.id_work_order_exam_result && x.date_validation != null && x.id_user_validation != null).FirstOrDefaultAsync();
-                        if (wss != null)
+                        var validated_analyte = await this._context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == work_order_exam_result.id_work_order_exam_result && x.date_validation != null && x.id_user_validation != null).FirstOrDefaultAsync();
+                        if (validated_analyte != null)
                         {
                             dataReleaseWorkOrder.list_id_work_order_exams.Add(wora.id_work_order_exam);
                             work_order_exam_result.release_date = DateTime.Now;

@@ -153,8 +153,8 @@ namespace Kernel.Domain.Services
                                 foreach (var curv in curveexamresult)
                                 {
                                     note_log = 3;
-                                    var wrrw = await this._context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == curv.id_work_order_exam_result && x.number_sampling == i.time.value).ToListAsync();
-                                    if (wrrw == null || (wrrw != null && wrrw.Count() == 0))
+                                    var sampling_analytes = await this._context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == curv.id_work_order_exam_result && x.number_sampling == i.time.value).ToListAsync();
+                                    if (sampling_analytes == null || (sampling_analytes != null && sampling_analytes.Count() == 0))
                                     {
                                         if (idtime != i.time.value)
                                         {
@@ -217,8 +217,8 @@ namespace Kernel.Domain.Services
                                 foreach (var curv in curveexamresult)
                                 {
                                     note_log = 3;
-                                    var wrrw = await this._context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == curv.id_work_order_exam_result && x.number_sampling == i.time.value).ToListAsync();
-                                    if (wrrw == null || (wrrw != null && wrrw.Count() == 0))
+                                    var sampling_analytes = await this._context.WorkOrderExamAnalyte.Where(x => x.id_work_order_exam_result == curv.id_work_order_exam_result && x.number_sampling == i.time.value).ToListAsync();
+                                    if (sampling_analytes == null || (sampling_analytes != null && sampling_analytes.Count() == 0))
                                     {
                                         if (idtime != i.time.value)
                                         {
@@ -781,7 +781,7 @@ x.id_exam == analito.Exam.id_exam
                 work_order_logs = new WorkOrderLogs()
                 {
                     id_work_order = saveCapture.id_work_order,
-                    id_estatus = (int)id_estatus,
+                    id_estatus = id_estatus,
                     id_user = id_user
                 };
                 this._context.Work_Order_Logs.Add(work_order_logs);

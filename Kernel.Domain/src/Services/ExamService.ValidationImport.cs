@@ -423,11 +423,11 @@ namespace Kernel.Domain.Services
                 // links included, against the request.
                 var lists = await _context.ExamsIndications.Where(x => x.id_exam == model.id_exam).ToListAsync();
 
-                foreach (var exy in lists)
+                foreach (var examIndication in lists)
                 {
-                    if (model.ListIndications.Where(x => Convert.ToInt32(x.id_exam_indication) == exy.id_exam_indication).FirstOrDefault() == null)
+                    if (model.ListIndications.Where(x => Convert.ToInt32(x.id_exam_indication) == examIndication.id_exam_indication).FirstOrDefault() == null)
                     {
-                        _context.ExamsIndications.Remove(exy);
+                        _context.ExamsIndications.Remove(examIndication);
                         await _context.SaveChangesAsync();
                     }
                 }

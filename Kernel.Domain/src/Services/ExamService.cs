@@ -105,8 +105,8 @@ namespace Kernel.Domain.Services
             // A code must be unique across both exams and profiles; the message names the exam
             // table when both match.
             bool validacion = await _context.Exams.AnyAsync(e => e.code.ToUpper() == model.code.ToUpper());
-            bool d = await _context.Profiles.AnyAsync(e => e.code.ToUpper() == model.code.ToUpper());
-            if (validacion || d)
+            bool profileCodeExists = await _context.Profiles.AnyAsync(e => e.code.ToUpper() == model.code.ToUpper());
+            if (validacion || profileCodeExists)
             {
                 throw new KernelConflictException("El código ya existe en otro " + (validacion ? "éxamen": "perfil"));
             }
@@ -336,7 +336,7 @@ namespace Kernel.Domain.Services
                                        .ToListAsync();
             }
 
-            var env = new PageResult<ExamViewModel>
+            return new PageResult<ExamViewModel>
             {
                 result_count = results.Count(),
                 results = results,
@@ -345,12 +345,11 @@ namespace Kernel.Domain.Services
                 total_pages = pagination.EnablePagination ? pagination.TotalPage(records_count) : 1,
                 total_records = records_count
             };
-            return env;
         }
 
         public async Task<List<ReferenceExamsModel>> ListReferenceExams()
         {
-            var query = await _context.Exams
+            return await _context.Exams
                 .Where(x => x.is_referenced == true)
                 .Select(x => new ReferenceExamsModel
                 {
@@ -359,8 +358,6 @@ namespace Kernel.Domain.Services
                     name = x.name
                 })
                 .ToListAsync();
-
-            return query;
         }
 
         public async Task<List<ExamViewModel>> ListSimpleExams(int id_exam)
@@ -369,13 +366,11 @@ namespace Kernel.Domain.Services
             // empty list.
             var simple_exams = await _context.ExamSimpleExams.Where(x => x.id_exam == id_exam).Select(x => x.id_simple_exam).ToListAsync();
 
-            var b = await _context.Exams.Where(x => simple_exams.Contains(x.id_exam)).Select(x => new ExamViewModel 
+            return await _context.Exams.Where(x => simple_exams.Contains(x.id_exam)).Select(x => new ExamViewModel 
             {
                 id_exam = x.id_exam,
                 name = x.name
             }).OrderBy(x => x.name).ToListAsync();
-
-            return b;
         }
 
         public async Task<List<DetailViewModel>> ListDetail()
@@ -437,10 +432,10 @@ namespace Kernel.Domain.Services
                     // Only the first user that has this exam in configuration 1 is checked, so
                     // whether that user has a personalized rate decides the rule for every
                     // configuration using the exam.
-                    bool x = await _context.Users.AnyAsync(x => x.username == users_with_exam[0].username && x.personalized_rate == true);
-                    // This reads as (no_has_price != x) == true: the update is refused when
+                    bool hasPersonalizedRate = await _context.Users.AnyAsync(x => x.username == users_with_exam[0].username && x.personalized_rate == true);
+                    // This reads as (no_has_price != hasPersonalizedRate) == true: the update is refused when
                     // no_has_price differs from that user's personalized_rate flag.
-                    if (model.no_has_price != x == true)
+                    if (model.no_has_price != hasPersonalizedRate == true)
                     {
                         throw new KernelConflictException("Para éxamenes en uso en configuraciones de usuarios o perfiles no se puede cambiar sin tarifa o con tarifa");
                     }

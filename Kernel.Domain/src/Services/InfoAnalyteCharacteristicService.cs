@@ -245,10 +245,10 @@ namespace Kernel.Domain.Services
             // contributes one machine model, or none when it has no machine link.
             foreach (var item in examMethods)
             {
-                var component_index = await _context.ExamMethodMachineModels.Where(x => x.id_exam_method == item.id_exam_method).FirstOrDefaultAsync();
-                if (component_index != null)
+                var method_machine_model = await _context.ExamMethodMachineModels.Where(x => x.id_exam_method == item.id_exam_method).FirstOrDefaultAsync();
+                if (method_machine_model != null)
                 {
-                    lista_maquinas.Add(component_index.id_machine_model);
+                    lista_maquinas.Add(method_machine_model.id_machine_model);
                 }
             }
 

@@ -70,7 +70,7 @@ namespace Kernel.Domain.Services
             {
                 // DateTime.Parse uses the current culture, so dateFrom and dateTo must be in a
                 // format that culture accepts.
-                var work_orders = await _context.WorkOrder.Where(x => x.id_company == id_company && x.created_at.Date >= DateTime.Parse(dateFrom).Date && x.created_at.Date <= DateTime.Parse(dateTo).Date && x.id_estatus_order != 20).ToListAsync();
+                var work_orders = await _context.WorkOrder.Where(x => x.id_company == id_company && x.created_at.Date >= DateTime.Parse(dateFrom).Date && x.created_at.Date <= DateTime.Parse(dateTo).Date && x.id_estatus_order != (int)Kernel.Entities.Enumerations.Common.EstatusWorkOrder.Cancelado).ToListAsync();
 
                 foreach (WorkOrder item in work_orders)
                 {
@@ -160,32 +160,32 @@ namespace Kernel.Domain.Services
                                     price = (decimal)((double)price / 1.1475);
                                     // Every intermediate result is truncated to the currency's
                                     // decimals, so rounding never carries up between steps.
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
 
                                     // Urgency is added only when positive, and always after the
                                     // tax has been removed, so it is treated as a net amount.
                                     if (price_urgent > 0)
                                     {
                                         price = (decimal)((double)price + (double)price_urgent);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     if (discount != 0)
                                     {
                                         price = (decimal)((double)price - (double)discount);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     //calcular iva
                                     price_tax = (decimal)((double)price * g_value_iva) / 100;
-                                    price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                    price_tax = truncate_number((double)price_tax, g_decimals);
 
                                     // Retention is 1.25% of the final net price. For example,
                                     // 100.00 gives 1.25. Only the branches where the order has a
                                     // company and type_person is false set it; elsewhere it stays
                                     // 0.
                                     retention = (decimal)((double)price * 0.0125);
-                                    retention = (decimal)truncate_number((double)retention, g_decimals);
+                                    retention = truncate_number((double)retention, g_decimals);
                                 }
                                 else
                                 {
@@ -195,22 +195,22 @@ namespace Kernel.Domain.Services
                                     // 116.00 / 1.16 = 100.00.
                                     double div = (1 + (g_value_iva / 100));
                                     price = (decimal)((double)price / div);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
 
                                     if (price_urgent > 0)
                                     {
                                         price = (decimal)((double)price + (double)price_urgent);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     if (discount != 0)
                                     {
                                         price = (decimal)((double)price - (double)discount);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     price_tax = (decimal)((double)price * g_value_iva) / 100;
-                                    price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                    price_tax = truncate_number((double)price_tax, g_decimals);
                                 }
                             }
                             else
@@ -222,17 +222,17 @@ namespace Kernel.Domain.Services
                                     if (price_urgent > 0)
                                     {
                                         price = (decimal)((double)price + (double)price_urgent);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     if (discount != 0)
                                     {
                                         price = (decimal)((double)price - (double)discount);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     price_tax = (decimal)((double)price * g_value_iva / 100);
-                                    price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                    price_tax = truncate_number((double)price_tax, g_decimals);
 
                                     decimal total = price + price_tax;
 
@@ -242,37 +242,37 @@ namespace Kernel.Domain.Services
                                     // = 16, a net price of 100.00 gives VAT 16.00, a total of
                                     // 116.00 and a new price of 101.09.
                                     price = (decimal)Math.Round((double)total / (1.1475), g_decimals);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
 
                                     price_tax = Math.Round((decimal)((double)price * g_value_iva / 100), g_decimals);
-                                    price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                    price_tax = truncate_number((double)price_tax, g_decimals);
 
                                     retention = (decimal)Math.Round((double)price * 0.0125, g_decimals);
-                                    retention = (decimal)truncate_number((double)retention, g_decimals);
+                                    retention = truncate_number((double)retention, g_decimals);
                                 }
                                 else
                                 {
                                     if (price_urgent > 0)
                                     {
                                         price = (decimal)((double)price + (double)price_urgent);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     if (discount != 0)
                                     {
                                         price = (decimal)((double)price - (double)discount);
-                                        price = (decimal)truncate_number((double)price, g_decimals);
+                                        price = truncate_number((double)price, g_decimals);
                                     }
 
                                     price_tax = (decimal)((double)price * g_value_iva / 100);
-                                    price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                    price_tax = truncate_number((double)price_tax, g_decimals);
                                 }
                             }
 
                             // Urgency and discount are truncated only for reporting on the line.
                             // The price above already used the untruncated values.
-                            price_urgent = (decimal)truncate_number((double)price_urgent, g_decimals);
-                            discount = (decimal)truncate_number((double)discount, g_decimals);
+                            price_urgent = truncate_number((double)price_urgent, g_decimals);
+                            discount = truncate_number((double)discount, g_decimals);
 
                             // id_exam is set only for stand-alone exams, and the profile ids only
                             // for profile tests. nim fills both nim and identification_code.
@@ -314,7 +314,7 @@ namespace Kernel.Domain.Services
             else
             {
                 // First throws if the order does not exist or has status 20.
-                var rs_work_order = await _context.WorkOrder.Where(x => x.id_work_order == id_work_order && x.id_estatus_order != 20).FirstAsync();
+                var rs_work_order = await _context.WorkOrder.Where(x => x.id_work_order == id_work_order && x.id_estatus_order != (int)Kernel.Entities.Enumerations.Common.EstatusWorkOrder.Cancelado).FirstAsync();
 
                 // Same rule as in the date-range loop: withholding applies only to orders tied to
                 // a company.
@@ -386,12 +386,12 @@ namespace Kernel.Domain.Services
                                 // Same fixed 1.1475 net-price factor as in the date-range mode.
                                 // For example, 114.75 becomes 100.00.
                                 price = (decimal)((double)price / 1.1475);
-                                price = (decimal)truncate_number((double)price, g_decimals);
+                                price = truncate_number((double)price, g_decimals);
 
                                 if (price_urgent > 0)
                                 {
                                     price = (decimal)((double)price + (double)price_urgent);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 // In this branch the discount is subtracted only when it is
@@ -399,35 +399,35 @@ namespace Kernel.Domain.Services
                                 if (discount > 0)
                                 {
                                     price = (decimal)((double)price - (double)discount);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 price_tax = (decimal)((double)price * g_value_iva) / 100;
-                                price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                price_tax = truncate_number((double)price_tax, g_decimals);
 
                                 retention = (decimal)((double)price * 0.0125);
-                                retention = (decimal)truncate_number((double)retention, g_decimals);
+                                retention = truncate_number((double)retention, g_decimals);
                             }
                             else
                             {
                                 double div = (1 + (g_value_iva / 100));
                                 price = (decimal)((double)price / div);
-                                price = (decimal)truncate_number((double)price, g_decimals);
+                                price = truncate_number((double)price, g_decimals);
 
                                 if (price_urgent > 0)
                                 {
                                     price = (decimal)((double)price + (double)price_urgent);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 if (discount != 0)
                                 {
                                     price = (decimal)((double)price - (double)discount);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 price_tax = (decimal)((double)price * g_value_iva) / 100;
-                                price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                price_tax = truncate_number((double)price_tax, g_decimals);
                             }
                         }
                         else
@@ -437,17 +437,17 @@ namespace Kernel.Domain.Services
                                 if (price_urgent > 0)
                                 {
                                     price = (decimal)((double)price + (double)price_urgent);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 if (discount > 0)
                                 {
                                     price = (decimal)((double)price - (double)discount);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 price_tax = (decimal)((double)price * g_value_iva / 100);
-                                price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                price_tax = truncate_number((double)price_tax, g_decimals);
 
                                 decimal total = price + price_tax;
 
@@ -455,35 +455,35 @@ namespace Kernel.Domain.Services
                                 // divided by 1.1475 and VAT and retention are taken from the new
                                 // net price.
                                 price = (decimal)Math.Round((double)total / (1.1475), g_decimals);
-                                price = (decimal)truncate_number((double)price, g_decimals);
+                                price = truncate_number((double)price, g_decimals);
 
                                 price_tax = Math.Round((decimal)((double)price * g_value_iva / 100), g_decimals);
-                                price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                price_tax = truncate_number((double)price_tax, g_decimals);
 
                                 retention = (decimal)Math.Round((double)price * 0.0125, g_decimals);
-                                retention = (decimal)truncate_number((double)retention, g_decimals);
+                                retention = truncate_number((double)retention, g_decimals);
                             }
                             else
                             {
                                 if (price_urgent > 0)
                                 {
                                     price = (decimal)((double)price + (double)price_urgent);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 if (discount != 0)
                                 {
                                     price = (decimal)((double)price - (double)discount);
-                                    price = (decimal)truncate_number((double)price, g_decimals);
+                                    price = truncate_number((double)price, g_decimals);
                                 }
 
                                 price_tax = (decimal)((double)price * g_value_iva / 100);
-                                price_tax = (decimal)truncate_number((double)price_tax, g_decimals);
+                                price_tax = truncate_number((double)price_tax, g_decimals);
                             }
                         }
 
-                        price_urgent = (decimal)truncate_number((double)price_urgent, g_decimals);
-                        discount = (decimal)truncate_number((double)discount, g_decimals);
+                        price_urgent = truncate_number((double)price_urgent, g_decimals);
+                        discount = truncate_number((double)discount, g_decimals);
 
                         array.Add(new ListDetailWorkOrder()
                         {

@@ -236,7 +236,7 @@ namespace Kernel.Domain.Services
                     decimal _amountTotalDetail = Math.Truncate(((decimal)invoice.price * 0.16m) * 100) / 100;
                     totalArmed = totalArmed + invoice.price;
                     taxes = taxes + _amountTotalDetail;
-                    totalDiscount = totalDiscount + (double)invoice.priceDiscount;
+                    totalDiscount = totalDiscount + invoice.priceDiscount;
 
                     invoiceConceptTransfersTaxes.Add(new TransfersTaxes()
                     {
@@ -347,7 +347,7 @@ namespace Kernel.Domain.Services
             // Total is subtotal plus VAT minus withholding, rounded to cents. Discounts are
             // accumulated but do not enter this figure. Example: 1000.00 + 160.00 − 12.50 =
             // 1147.50.
-            double totalGlobal = Math.Round(((double)totalArmed + (double)taxes) - rententions, 2);
+            double totalGlobal = Math.Round((totalArmed + (double)taxes) - rententions, 2);
 
             //Creating Detail Data Heder
 
@@ -392,7 +392,7 @@ namespace Kernel.Domain.Services
                 invoiceHeader.Moneda = _code_coin;
                 invoiceHeader.TipoDeComprobante = "I";
                 invoiceHeader.Exportacion = "01";
-                invoiceHeader.SubTotal = (double)totalArmed;
+                invoiceHeader.SubTotal = totalArmed;
                 invoiceHeader.comentarios = model.additional_comments;
                 invoiceHeader.Total = totalGlobal;
                 invoiceHeader.Impuestos = invoiceHeaderTaxes;
@@ -460,7 +460,7 @@ namespace Kernel.Domain.Services
                 invoiceHeader.Moneda = _code_coin;
                 invoiceHeader.TipoDeComprobante = "I";
                 invoiceHeader.Exportacion = "01";
-                invoiceHeader.SubTotal = (double)totalArmed;
+                invoiceHeader.SubTotal = totalArmed;
                 invoiceHeader.comentarios = model.additional_comments;
                 invoiceHeader.Total = totalGlobal;
                 invoiceHeader.Impuestos = invoiceHeaderTaxes;
@@ -521,7 +521,7 @@ namespace Kernel.Domain.Services
                 invoiceHeader.Moneda = _code_coin;
                 invoiceHeader.TipoDeComprobante = "I";
                 invoiceHeader.Exportacion = "01";
-                invoiceHeader.SubTotal = (double)totalArmed;
+                invoiceHeader.SubTotal = totalArmed;
                 invoiceHeader.comentarios = model.additional_comments;
                 invoiceHeader.Total = totalGlobal;
                 invoiceHeader.Impuestos = invoiceHeaderTaxes;

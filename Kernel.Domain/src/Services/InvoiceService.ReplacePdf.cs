@@ -27,7 +27,7 @@ namespace Kernel.Domain.Services
                 if (!base64.Contains("result-"))//Si el base64 no contiene la aperura del objeto
                 {
 
-                    List<string> directors = new List<string> { "Storage", "Invoices" };
+                    List<string> directories = new List<string> { "Storage", "Invoices" };
 
                     // The name is the current tick count divided by 10000, so two calls in the
                     // same millisecond get the same name.
@@ -35,7 +35,7 @@ namespace Kernel.Domain.Services
                     var pdfBytes = Convert.FromBase64String(base64);
                     base64 = fileName;
 
-                    var publicoDir = directors.ToList();
+                    var publicoDir = directories.ToList();
                     publicoDir.Add(fileName);
                     var outputPath = Path.Combine(publicoDir.ToArray());
 
