@@ -147,10 +147,10 @@ namespace Kernel.Domain.Services
                         // ignored.
                         if (rows != null && rows.Length > 3)
                         {
-                            string brand = (string)rows[0];
-                            string model = (string)rows[1];
-                            string section = (string)rows[2];
-                            string serial_number = (string)rows[3];
+                            string brand = rows[0];
+                            string model = rows[1];
+                            string section = rows[2];
+                            string serial_number = rows[3];
 
                             // Every imported machine goes to branch 190, whatever the file holds.
                             int id_branch = 190;

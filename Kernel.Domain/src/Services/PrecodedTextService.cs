@@ -210,8 +210,7 @@ namespace Kernel.Domain.Services
 
             var analyte = await _context.Analytes.Where(x => x.id_analyte == id_analyte).FirstOrDefaultAsync();
             // Only the first link found for the analyte is used.
-            var apt = await _context.AnalytePrecodedTexts.Where(x=> x.id_analyte == id_analyte).FirstOrDefaultAsync();
-            var analyte_precoded_text = apt;
+            var analyte_precoded_text = await _context.AnalytePrecodedTexts.Where(x=> x.id_analyte == id_analyte).FirstOrDefaultAsync();
             if (analyte_precoded_text != null)
             {
                 var availables = await _context.AnalytePrecodedTextAvailables.Where(x => x.id_analyte_precoded_text == analyte_precoded_text.id_analyte_precoded_text).ToListAsync();

@@ -123,9 +123,7 @@ namespace Kernel.Domain.Services
 			chartLine.options = ChartOptions;
 
 			// Encoded so the JSON can travel inside a URL.
-			var mes = HttpUtility.UrlEncode(JsonConvert.SerializeObject(chartLine));
-
-			return mes;
+			return HttpUtility.UrlEncode(JsonConvert.SerializeObject(chartLine));
 		}
 	}
 }

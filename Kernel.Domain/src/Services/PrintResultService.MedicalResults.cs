@@ -287,7 +287,7 @@ namespace Kernel.Domain.Services
                                 {
                                     // Procesa imagenología
                                     ExamImagenology examImagenology = new ExamImagenology();
-                                    examImagenology = await CreateResultImagenology((int)work_order_exam_result.id_work_order_exam_result);
+                                    examImagenology = await CreateResultImagenology(work_order_exam_result.id_work_order_exam_result);
                                     list_histories.examImagenology = examImagenology;
                                     list_histories.listAnalytes = null;
                                 }
@@ -657,7 +657,7 @@ namespace Kernel.Domain.Services
                             {
                                 // Genera el resultado del examen de imaginologia
                                 ExamImagenology examImagenology = new ExamImagenology();
-                                examImagenology = await CreateResultImagenology((int)work_order_exam_result.id_work_order_exam_result);
+                                examImagenology = await CreateResultImagenology(work_order_exam_result.id_work_order_exam_result);
                                 list_histories2.examImagenology = examImagenology;
                                 list_histories2.listAnalytes = null;
                             }

@@ -241,10 +241,8 @@ namespace Kernel.Domain.Services
                     foreach (var item in profiles)
                     {
                         string name_profile;
-                        // In this loop, urgency holds the bundle's base price and price holds its
-                        // urgency charge. The math below follows those roles.
-                        var urgency = (double)item.ProfilePrice.price;
-                        var price = (double)item.price_urgent;
+                        var price = (double)item.ProfilePrice.price;
+                        var urgency = (double)item.price_urgent;
                         double taxIva = 0.00;
                         // For a curve bundle, the price comes from the first entry of the curves
                         // JSON on its first non-canceled test, which replaces the ProfilePrice
@@ -257,7 +255,7 @@ namespace Kernel.Domain.Services
                                 var _model = JsonConvert.DeserializeObject<List<CurveViewModel>>(en_exam.curves);
                                 if (_model != null && _model.Count > 0)
                                 {
-                                    urgency = (double)_model[0].price;
+                                    price = (double)_model[0].price;
                                 }
                             }
                         }
@@ -270,24 +268,24 @@ namespace Kernel.Domain.Services
                         if (config_tax)
                         {
                             double CSF = 1 + (value_tax / 100);
-                            urgency = urgency / CSF;
-                            urgency = FormatTruncateNumber(urgency, takeNumberDecimals);
+                            price = price / CSF;
+                            price = FormatTruncateNumber(price, takeNumberDecimals);
                             if (item.is_urgent)
                             {
-                                urgency = urgency + price;
-                                urgency = FormatTruncateNumber(urgency, takeNumberDecimals);
+                                price = price + urgency;
+                                price = FormatTruncateNumber(price, takeNumberDecimals);
                             }
-                            taxIva = ((urgency - (double)discount) * value_tax) / 100;
+                            taxIva = ((price - (double)discount) * value_tax) / 100;
                             taxIva = FormatTruncateNumber(taxIva, takeNumberDecimals);
                         }
                         else
                         {
                             if (item.is_urgent)
                             {
-                                urgency = urgency + price;
-                                urgency = FormatTruncateNumber(urgency, takeNumberDecimals);
+                                price = price + urgency;
+                                price = FormatTruncateNumber(price, takeNumberDecimals);
                             }
-                            taxIva = ((urgency - (double)discount) * value_tax) / 100;
+                            taxIva = ((price - (double)discount) * value_tax) / 100;
                             taxIva = FormatTruncateNumber(taxIva, takeNumberDecimals);
                         }
 
@@ -312,14 +310,14 @@ namespace Kernel.Domain.Services
                                 name = name_profile,
                                 discount = (double)discount,
                                 tax = taxIva,
-                                urgent_price = price,
+                                urgent_price = urgency,
                                 delivery_time = null
                             });
                         }
                         else
                         {
-                            subtotalW += urgency;
-                            totalUrgency += price;
+                            subtotalW += price;
+                            totalUrgency += urgency;
                             totalDiscountW += (double)discount;
                             totalTaxW += taxIva;
                             var priceSpecimen2 = (double)item.ProfilePrice.price;
@@ -351,10 +349,10 @@ namespace Kernel.Domain.Services
                                 id_profile = item.id_profile,
                                 code = item.profile.code,
                                 name = name_profile,
-                                price = urgency,
+                                price = price,
                                 discount = (double)discount,
                                 tax = taxIva,
-                                urgent_price = price,
+                                urgent_price = urgency,
                                 delivery_time = null
                             });
                         }
@@ -696,11 +694,11 @@ namespace Kernel.Domain.Services
                         if (serverUlr == "https://lab-one.example" && id_sc == 0)
                         {
                             DateTime fecha_actual = DateTime.Now;
-                            string code_cbush = workOrder.branch.code.Substring(workOrder.branch.code.Length - 2);
+                            string branch_code_end = workOrder.branch.code.Substring(workOrder.branch.code.Length - 2);
                             string fecha_current = fecha_actual.ToString("MMdd");
                             string nim2 = workOrder.nim.Substring(workOrder.nim.Length - 3);
                             var categoria = 5;
-                            string barcode2 = code_cbush + fecha_current + nim2 + categoria.ToString();
+                            string barcode2 = branch_code_end + fecha_current + nim2 + categoria.ToString();
                             payload.codebar = barcode2;
                         }
                         else
@@ -836,7 +834,7 @@ namespace Kernel.Domain.Services
                .ThenInclude(x => x.profile)
                .Include(x => x.exam)
                .ThenInclude(x => x.SpecimenProvenance)
-               .Where(x => x.id_work_order == id_work_order && x.id_estatus_exam != 20)
+               .Where(x => x.id_work_order == id_work_order && x.id_estatus_exam != (int)EnumStatusExams.cancelado)
                .ToListAsync();
 
             // ToListAsync returns an empty list when there are no rows. An order with no tests
@@ -1078,7 +1076,7 @@ namespace Kernel.Domain.Services
                 .Include(x => x.exam)
                 .ThenInclude(x => x.Specimen)
                 .Include(x => x.Price)
-                .Where(x => x.id_work_order == id_work_order && x.id_estatus_exam != 20 && x.id_work_order_profile == null)
+                .Where(x => x.id_work_order == id_work_order && x.id_estatus_exam != (int)EnumStatusExams.cancelado && x.id_work_order_profile == null)
                 .ToListAsync();
 
                 if (exams.Count() > 0)
@@ -1183,7 +1181,7 @@ namespace Kernel.Domain.Services
                         // test that is not in status 20. Otherwise it comes from ProfilePrice.
                         if (item.profile.is_curve)
                         {
-                            var en_exam = await _context.WorkOrderExam.Where(x => x.id_work_order_profile == item.id_work_order_profile && x.id_estatus_exam != 20).FirstOrDefaultAsync();
+                            var en_exam = await _context.WorkOrderExam.Where(x => x.id_work_order_profile == item.id_work_order_profile && x.id_estatus_exam != (int)EnumStatusExams.cancelado).FirstOrDefaultAsync();
                             if (en_exam != null && !string.IsNullOrEmpty(en_exam.curves))
                             {
                                 var _model = JsonConvert.DeserializeObject<List<CurveViewModel>>(en_exam.curves);
@@ -1208,7 +1206,7 @@ namespace Kernel.Domain.Services
                         if (config_tax)
                         {
                             double CSF = 1 + (value_tax / 100);
-                            var urgency = 0.00;
+                            var discount_amount = 0.00;
                             var price_urgent = 0.00;
                             if (item.is_urgent)
                             {
@@ -1220,17 +1218,17 @@ namespace Kernel.Domain.Services
                             price = (double)item.ProfilePrice.price / CSF;
                             if (discount > 0)
                             {
-                                urgency = (price + price_urgent) * (discount / 100d);
+                                discount_amount = (price + price_urgent) * (discount / 100d);
                             }
-                            var tax = ((price + price_urgent) - urgency) * value_tax / 100;
+                            var tax = ((price + price_urgent) - discount_amount) * value_tax / 100;
 
                             subtotal += price;
-                            descuento += urgency;
+                            descuento += discount_amount;
                             tax_iva += tax;
                         }
                         else
                         {
-                            var urgency = 0.00;
+                            var discount_amount = 0.00;
                             var price_urgent = 0.00;
                             if (item.is_urgent)
                             {
@@ -1241,12 +1239,12 @@ namespace Kernel.Domain.Services
                             // above and is not divided.
                             if (discount > 0)
                             {
-                                urgency = (price + price_urgent) * (discount / 100d);
+                                discount_amount = (price + price_urgent) * (discount / 100d);
                             }
-                            var tax = ((price + price_urgent) - urgency) * value_tax / 100;
+                            var tax = ((price + price_urgent) - discount_amount) * value_tax / 100;
 
                             subtotal += price;
-                            descuento += urgency;
+                            descuento += discount_amount;
                             tax_iva += tax;
                         }
 
@@ -1278,7 +1276,7 @@ namespace Kernel.Domain.Services
 
                         // A bundle whose tests are all in status 20 is left off the ticket,
                         // although its pending specimens were already added above.
-                        var existe_en = await _context.WorkOrderExam.Where(x => x.id_work_order_profile == item.id_work_order_profile && x.id_estatus_exam != 20).FirstOrDefaultAsync();
+                        var existe_en = await _context.WorkOrderExam.Where(x => x.id_work_order_profile == item.id_work_order_profile && x.id_estatus_exam != (int)EnumStatusExams.cancelado).FirstOrDefaultAsync();
                         if (existe_en != null)
                         {
                             listTestTicket.Add(new ListTestTicket

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Kernel.Domain.DTO.Configuration;
 using Kernel.Domain.DTO.Configuration.ProcessExam;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Utilities;
 using Kernel.Data;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
@@ -369,7 +370,7 @@ namespace Kernel.Domain.Services
 				// Only exams in status 6 are logged as authorized with status 10; the check
 				// against 20 excludes nothing beyond what the equality already does.
 				var work_order_exams = await _context.WorkOrderExam.Where(x => x.id_work_order == work_order.id_work_order &&
-				x.id_estatus_exam != 20 && x.id_estatus_exam == 6).ToListAsync();
+				x.id_estatus_exam != (int)EnumStatusExams.cancelado && x.id_estatus_exam == 6).ToListAsync();
 
 				foreach (var exam in work_order_exams) 
 				{

@@ -139,10 +139,10 @@ namespace Kernel.Domain.Services
 
             // Distinct makes a profile that contains several of the given exams get recalculated
             // only once.
-            List<int> path = tempIdProfile.Distinct().ToList();
+            List<int> ids_profiles = tempIdProfile.Distinct().ToList();
 
 
-            foreach(int profile in path)
+            foreach(int profile in ids_profiles)
             {
                 await this.StorePriceProfile(profile);
             }

@@ -841,7 +841,7 @@ namespace Kernel.Domain.Services
         /// </summary>
         private (IQueryable<WorkOrderExam> exams, IQueryable<WorkOrderProfile> profiles) BillableTests(int id_company, int? id_agreement, string? from, string? to, int? id_exam, int? id_profile)
         {
-            var orders = _context.WorkOrder.Where(x => x.id_company == id_company && x.id_estatus_order != 20);
+            var orders = _context.WorkOrder.Where(x => x.id_company == id_company && x.id_estatus_order != (int)EnumStatusWorkOrder.cancelado);
             if (id_agreement != null)
                 orders = orders.Where(x => _context.AgreementTransaction.Any(t => t.id_agreement == id_agreement && t.id_work_order == x.id_work_order));
             if (!string.IsNullOrEmpty(from))
@@ -882,12 +882,11 @@ namespace Kernel.Domain.Services
             labels.Add("Exámenes/Perfiles Facturados");
             labels.Add("Exámenes/Perfiles S/Facturar");
 
-            ExamPercentageInvoiceViewModel ceipv = new ExamPercentageInvoiceViewModel()
+            return new ExamPercentageInvoiceViewModel()
             {
                 series = series,
                 labels = labels
             };
-            return ceipv;
         }
 
         /// <summary>
@@ -906,12 +905,11 @@ namespace Kernel.Domain.Services
             labels.Add("Exámenes/Perfiles Total Facturados");
             labels.Add("Exámenes/Perfiles Total S/Facturar");
 
-            ExamPercentageInvoiceViewModel ceipv = new ExamPercentageInvoiceViewModel()
+            return new ExamPercentageInvoiceViewModel()
             {
                 series = series,
                 labels = labels
             };
-            return ceipv;
         }
     }
 }

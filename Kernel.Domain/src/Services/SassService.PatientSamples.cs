@@ -12,6 +12,7 @@ using Kernel.Domain.DTO;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Utilities;
 using Kernel.Domain.DTO.Configuration.Sass;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 
@@ -43,8 +44,8 @@ namespace Kernel.Domain.Services
             }
             else
             {
-                ResponsePatientSample tt = new ResponsePatientSample();
-                List<ListFilterSamplePatient> rr = new List<ListFilterSamplePatient>();
+                ResponsePatientSample response = new ResponsePatientSample();
+                List<ListFilterSamplePatient> orders = new List<ListFilterSamplePatient>();
                 // Exam ids from the single tests go into one set and micro detail sample ids into
                 // another. The sets are declared outside the per-order loop, so a detail sample is listed
                 // only once in the whole response, under the first order that reaches it.
@@ -56,7 +57,7 @@ namespace Kernel.Domain.Services
                 // Orders come back newest first, and this order is kept in lista_pruebas. Order
                 // rows with no patient use the company's name and code for the name and mail
                 // fields, and all other patient fields stay null.
-                rr = await _context.WorkOrder
+                orders = await _context.WorkOrder
                     .OrderByDescending(a => a.created_at)
                     .Include(a => a.patient)
                     .Include(a => a.branch)
@@ -84,7 +85,7 @@ namespace Kernel.Domain.Services
                     }).ToListAsync();
 
                 //consulta perfiles/examenes/servicios por orden de trabajo
-                foreach (var item in rr)
+                foreach (var item in orders)
                 {
 
                     // Profiles, tests and micro samples are filled in only when a department is
@@ -124,7 +125,7 @@ namespace Kernel.Domain.Services
                                 var examsProfile = await _context.WorkOrderExam
                                  .Include(pe => pe.exam)
                                  .Where(pe => pe.id_work_order_profile == profileWork.id_work_order_profile
-                                     && pe.id_estatus_exam != 20)
+                                     && pe.id_estatus_exam != (int)EnumStatusExams.cancelado)
                                     .Select(pe => new ListExamWorkOrder
                                     {
                                         id_exam = pe.id_exam,
@@ -154,7 +155,7 @@ namespace Kernel.Domain.Services
                                                 // non-excluded row for the same exam within this
                                                 // profile. If a profile holds the same exam twice,
                                                 // both entries get that first row's value.
-                                                var _Check = await _context.WorkOrderExam.Include(x => x.exam).Where(x => x.id_exam == exp.id_exam).Where(pe => pe.id_estatus_exam != 20)
+                                                var _Check = await _context.WorkOrderExam.Include(x => x.exam).Where(x => x.id_exam == exp.id_exam).Where(pe => pe.id_estatus_exam != (int)EnumStatusExams.cancelado)
                                                 .Where(x => x.id_work_order_profile == profileWork.id_work_order_profile).FirstOrDefaultAsync();
                                                 if (_Check != null)
                                                 {
@@ -180,7 +181,7 @@ namespace Kernel.Domain.Services
                         item.listExam = await _context.WorkOrderExam
                         .OrderBy(e => e.exam.name)
                         .Where(e => e.id_work_order == idWorkOrder
-                            && e.id_estatus_exam != 20
+                            && e.id_estatus_exam != (int)EnumStatusExams.cancelado
                             && e.id_work_order_profile == null)
                         .Include(x => x.exam)
                             .Select(e => new ListExamWorkOrder
@@ -286,9 +287,9 @@ namespace Kernel.Domain.Services
 
                 }
 
-                tt.lista_pruebas = rr;
+                response.lista_pruebas = orders;
 
-                return tt;
+                return response;
             }
 
 

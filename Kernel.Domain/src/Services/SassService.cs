@@ -87,7 +87,7 @@ namespace Kernel.Domain.Services
                             end_global_time = null,
                         };
                     }
-                    var asd = lector["examen"];
+                    var exam_name = lector["examen"];
                     // A null sample type reads as an empty string, so it is stored as 0 instead of
                     // making Convert.ToInt32 fail.
                     string tipo_muestra = string.IsNullOrEmpty(lector["id_tipo_muestra"].ToString()) ? "0" : lector["id_tipo_muestra"].ToString();
@@ -246,7 +246,7 @@ namespace Kernel.Domain.Services
                             // each profile.
                             List<ListExamWorkOrder> listExamProfile = await _context.WorkOrderExam.Include(x => x.exam)
                               .Where(pe => pe.id_work_order_profile == profileWork.id_work_order_profile)
-                              .Where(pe => pe.id_estatus_exam != 20)
+                              .Where(pe => pe.id_estatus_exam != (int)EnumStatusExams.cancelado)
                               .Where(pe => pe.check_forwarded == false)
                               .Select(pe => new ListExamWorkOrder
                               {
@@ -280,7 +280,7 @@ namespace Kernel.Domain.Services
                                             // check_specimen is refreshed from the first stored
                                             // row for this exam in the profile, still excluding
                                             // status 20.
-                                            var verify = await _context.WorkOrderExam.Include(x => x.exam).Where(x => x.id_exam == exp.id_exam).Where(pe => pe.id_estatus_exam != 20).Where(x => x.id_work_order_profile == profileWork.id_work_order_profile).FirstOrDefaultAsync();
+                                            var verify = await _context.WorkOrderExam.Include(x => x.exam).Where(x => x.id_exam == exp.id_exam).Where(pe => pe.id_estatus_exam != (int)EnumStatusExams.cancelado).Where(x => x.id_work_order_profile == profileWork.id_work_order_profile).FirstOrDefaultAsync();
                                             if (verify != null)
                                             {
                                                 exp.check_specimen = verify.check_specimen;
@@ -297,7 +297,7 @@ namespace Kernel.Domain.Services
                     item.listExam = await _context.WorkOrderExam.Include(x => x.exam)
                        .OrderBy(e => e.exam.name)
                        .Where(e => e.id_work_order == id_work_order && e.id_work_order_profile == null)
-                       .Where(e => e.id_estatus_exam != 20)
+                       .Where(e => e.id_estatus_exam != (int)EnumStatusExams.cancelado)
                        .Where(pe => pe.check_forwarded == false)
                        .Select(e => new ListExamWorkOrder
                        {

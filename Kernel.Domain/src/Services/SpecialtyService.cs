@@ -28,14 +28,12 @@ namespace Kernel.Domain.Services
 
         public async Task<List<SpecialtyViewModel>> List()
         {
-            var specialists = await this._context.Specialty
+            return await this._context.Specialty
                 .Select(x => new SpecialtyViewModel
                 {
                     id_specialty = x.id_specialty,
                     name = x.name
                 }).ToListAsync();
-
-            return specialists;
         }
 
         public async Task<SpecialtyViewModel> Create(CreateViewModel model)

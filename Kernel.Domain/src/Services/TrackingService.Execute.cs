@@ -2,6 +2,7 @@ using CsvHelper;
 using Kernel.Domain.DTO.Configuration.Trackings;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
 using Microsoft.EntityFrameworkCore;
 using System.Diagnostics;
@@ -52,7 +53,7 @@ namespace Kernel.Domain.Services
                     // Only exams of the requested section are taken, and only those not in status
                     // 20, not refused at specimen check and not yet marked is_send3. An empty
                     // result skips the loop and commits with no changes.
-                    var exams = await _context.WorkOrderExam.Include(x => x.exam).ThenInclude(x => x.Section).Include(x => x.workOrder).Include(x => x.exam).ThenInclude(x => x.Specimen).Where(x => x.workOrder.nim == model.nim).Where(x => x.exam.id_section == section.id_section).Where(x => x.exam.Section.abbreviation == section.abbreviation).Where(x => x.id_estatus_exam != 20).Where(x => x.refused_check_specimen != true).Where(x => x.is_send3 != true).ToListAsync();
+                    var exams = await _context.WorkOrderExam.Include(x => x.exam).ThenInclude(x => x.Section).Include(x => x.workOrder).Include(x => x.exam).ThenInclude(x => x.Specimen).Where(x => x.workOrder.nim == model.nim).Where(x => x.exam.id_section == section.id_section).Where(x => x.exam.Section.abbreviation == section.abbreviation).Where(x => x.id_estatus_exam != (int)EnumStatusExams.cancelado).Where(x => x.refused_check_specimen != true).Where(x => x.is_send3 != true).ToListAsync();
 
                     foreach (var item in exams)
                     {
@@ -226,7 +227,7 @@ namespace Kernel.Domain.Services
                                         // A step must stay open at least one minute. The stored
                                         // value is truncated, so 1.9 minutes is saved as 1.
                                         var minutes = beginDate - tracking.init_time;
-                                        var total_minutes = (double)minutes.TotalMinutes;
+                                        var total_minutes = minutes.TotalMinutes;
                                         if (total_minutes < 1)
                                         {
                                             response.code = 409;

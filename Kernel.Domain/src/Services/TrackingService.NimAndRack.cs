@@ -13,6 +13,7 @@ using Microsoft.EntityFrameworkCore;
 
 using Kernel.Entities.Configuration;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Utilities;
 using Kernel.Data;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.DTO.Configuration.Trackings;
@@ -49,7 +50,7 @@ namespace Kernel.Domain.Services
                         .Where(x => x.id_work_order == item.id_work_order)
                         .Where(x => x.id_work_order_exam == item.id_work_order_exam)
                         .Where(x => x.exam.id_section == section.id_section)
-                        .Where(x => x.id_estatus_exam != 20)
+                        .Where(x => x.id_estatus_exam != (int)EnumStatusExams.cancelado)
                         .FirstOrDefaultAsync();
 
                     if (work_order_exam != null)
@@ -140,7 +141,7 @@ namespace Kernel.Domain.Services
                                 .Where(x => x.id_work_order == track.id_work_order)
                                 .Where(x => x.id_work_order_exam == track.id_work_order_exam)
                                 .Where(x => x.exam.id_section == id_section)
-                                .Where(x => x.id_estatus_exam != 20)
+                                .Where(x => x.id_estatus_exam != (int)EnumStatusExams.cancelado)
                                 .FirstOrDefaultAsync();
 
                             if (work_order_exam != null)

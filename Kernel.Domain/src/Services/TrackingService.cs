@@ -3,6 +3,7 @@ using Kernel.Domain.DTO.Configuration.Results;
 using Kernel.Domain.DTO.Configuration.Sass;
 using Kernel.Domain.DTO.Configuration.Trackings;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
 using Microsoft.EntityFrameworkCore;
@@ -66,7 +67,7 @@ namespace Kernel.Domain.Services
                             .Where(x => x.exam.id_section == section.id_section)
                             .Where(x => x.exam.Section.abbreviation == section.abbreviation)
                             .Where(x => x.workOrder.nim == model.nim)
-                            .Where(x => x.id_estatus_exam != 20)
+                            .Where(x => x.id_estatus_exam != (int)EnumStatusExams.cancelado)
                             .Where(x => x.refused_check_specimen != true)
                             .ToListAsync();
 
@@ -195,7 +196,7 @@ namespace Kernel.Domain.Services
                     .Where(x => x.exam.id_section == section.id_section)
                     .Where(x => x.exam.Section.abbreviation == section.abbreviation)
                     .Where(x => x.workOrder.nim == model.nim)
-                    .Where(x => x.id_estatus_exam != 20)
+                    .Where(x => x.id_estatus_exam != (int)EnumStatusExams.cancelado)
                     .Where(x => x.refused_check_specimen != true)
                     .ToListAsync();
 

@@ -175,7 +175,7 @@ namespace Kernel.Domain.Services
                             {
                                 v_work_order_exam.is_canceled = true;
                                 await _context.SaveChangesAsync();
-                                await _examService.UpdateLogs(20, v_work_order_exam.id_work_order_exam, v_work_order_exam.id_work_order, model.id_user, v_work_order_exam.id_exam, "N/A", null, 0, 0);
+                                await _examService.UpdateLogs((int)EnumStatusExams.cancelado, v_work_order_exam.id_work_order_exam, v_work_order_exam.id_work_order, model.id_user, v_work_order_exam.id_exam, "N/A", null, 0, 0);
 
                                 if (v_work_order_exam.is_canceled == true)
                                 {
@@ -218,7 +218,7 @@ namespace Kernel.Domain.Services
                                 await _context.SaveChangesAsync();
                                 foreach (var exam in v_work_order_exam)
                                 {
-                                    await _examService.UpdateLogs(20, exam.id_work_order_exam, exam.id_work_order, model.id_user, v_work_order_profile.id_profile, "N/A", null, 0, 0);
+                                    await _examService.UpdateLogs((int)EnumStatusExams.cancelado, exam.id_work_order_exam, exam.id_work_order, model.id_user, v_work_order_profile.id_profile, "N/A", null, 0, 0);
                                 }
 
                                 if (v_work_order_profile.is_canceled == true)

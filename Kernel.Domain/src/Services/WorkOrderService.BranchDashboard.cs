@@ -1,5 +1,6 @@
 using Kernel.Domain.DTO.Configuration.WorkOrder;
 using Kernel.Domain.Interfaces;
+using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
 using Microsoft.AspNetCore.Http;
@@ -328,7 +329,7 @@ namespace Kernel.Domain.Services
             // profile row id.
             List<ListExamWorkOrder> List_ExamsWorker = await _context.WorkOrderExam
                                                                      .Include(pe => pe.exam)
-                                                                     .Where(pe => ids_work_order_profiles.Contains(pe.id_work_order_profile ?? 0) && pe.id_estatus_exam != 20)
+                                                                     .Where(pe => ids_work_order_profiles.Contains(pe.id_work_order_profile ?? 0) && pe.id_estatus_exam != (int)EnumStatusExams.cancelado)
                                                                      .Select(pe => new ListExamWorkOrder
                                                                      {
                                                                          id_work_order_profile = pe.id_work_order_profile,
@@ -350,7 +351,7 @@ namespace Kernel.Domain.Services
             // specimen-check flag onto the matching profile exam.
             var List_WorkOrderExams = await _context.WorkOrderExam
                                                     .Include(x => x.exam)
-                                                    .Where(x => ids_exams_workExams.Contains(x.id_exam) && x.id_estatus_exam != 20 && ids_work_order_profiles.Contains(x.id_work_order_profile ?? 0))
+                                                    .Where(x => ids_exams_workExams.Contains(x.id_exam) && x.id_estatus_exam != (int)EnumStatusExams.cancelado && ids_work_order_profiles.Contains(x.id_work_order_profile ?? 0))
                                                     .ToListAsync();
 
             // Exams ordered on their own: the profile link is null. They are kept apart from
@@ -359,7 +360,7 @@ namespace Kernel.Domain.Services
                 await _context.WorkOrderExam
                                             .Where(e => ids_work_orders.Contains(e.id_work_order) &&
                                                         e.id_work_order_profile == null &&
-                                                        e.id_estatus_exam != 20)
+                                                        e.id_estatus_exam != (int)EnumStatusExams.cancelado)
                                             .Include(e => e.exam)
                                             .Select(e => new ListExamWorkOrder
                                             {
@@ -451,7 +452,7 @@ namespace Kernel.Domain.Services
 
                         // Status-20 exams are filtered out again here, because the list assigned
                         // below replaces the profile's exam list.
-                        var listAux = List_ExamsWorker.Where(pe => pe.id_work_order_profile == profileWork.id_work_order_profile && pe.id_estatus_exam != 20)
+                        var listAux = List_ExamsWorker.Where(pe => pe.id_work_order_profile == profileWork.id_work_order_profile && pe.id_estatus_exam != (int)EnumStatusExams.cancelado)
                                                                     .ToList();
 
                         if (listAux != null)
@@ -459,7 +460,7 @@ namespace Kernel.Domain.Services
                             foreach (var exp in listAux)
                             {
                                 //obtenemos el check de toma de muestra
-                                var list2 = List_WorkOrderExams.Where(x => x.id_exam == exp.id_exam && x.id_estatus_exam != 20 && x.id_work_order_profile == profileWork.id_work_order_profile).FirstOrDefault();
+                                var list2 = List_WorkOrderExams.Where(x => x.id_exam == exp.id_exam && x.id_estatus_exam != (int)EnumStatusExams.cancelado && x.id_work_order_profile == profileWork.id_work_order_profile).FirstOrDefault();
 
                                 if (list2 != null)
                                 {
@@ -476,7 +477,7 @@ namespace Kernel.Domain.Services
 
                 // Only exams ordered on their own are attached here. Profile exams are reached
                 // through listProfileWorkOrders.
-                item.listExam = List_Exams.OrderBy(e => e.name).Where(e => (e.id_work_order == id_workOrder) && (e.id_work_order_profile == null) && (e.id_estatus_exam != 20)).ToList();
+                item.listExam = List_Exams.OrderBy(e => e.name).Where(e => (e.id_work_order == id_workOrder) && (e.id_work_order_profile == null) && (e.id_estatus_exam != (int)EnumStatusExams.cancelado)).ToList();
 
                 var valid_invoice = false;
 

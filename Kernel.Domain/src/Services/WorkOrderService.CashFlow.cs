@@ -138,7 +138,7 @@ namespace Kernel.Domain.Services
                     var workOrdenPayment = await (_context.WorkOrderPayments.Include(x => x.WorkOrder).ThenInclude(x => x.patient)
                                                                     .Where(x => x.id_work_order == item.id_work_order)
                                                                     .Where(x => x.id_pay_method == 10)
-                                                                    .Where(x => x.WorkOrder.id_estatus_order != 20)
+                                                                    .Where(x => x.WorkOrder.id_estatus_order != (int)EnumStatusWorkOrder.cancelado)
                                                                     .ToListAsync());
 
                     foreach (var payment in workOrdenPayment)

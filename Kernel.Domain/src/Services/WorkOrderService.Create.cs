@@ -340,8 +340,7 @@ namespace Kernel.Domain.Services
 
                                                         is_imagenology = examen.Section != null ? examen.Section.is_imagenology : false;
                                                         double priceExam = 0;
-                                                        var examQryCom = await _tabPriceExamService.GetPriceExamByCommercialLine(id_exam, obj_branch.id_commercial_line);
-                                                        var temp_price = examQryCom;
+                                                        var temp_price = await _tabPriceExamService.GetPriceExamByCommercialLine(id_exam, obj_branch.id_commercial_line);
 
                                                         var pecl = await _context.ProfileExamCommercialLines
                                                                                 .Where(x => x.id_commercial_line == obj_branch.id_commercial_line)

@@ -87,7 +87,7 @@ namespace Kernel.Domain.Services
             // 2024-06-14 this gives 23, and from 2024-06-15 it gives 24.
             age = (DateTime.Today.AddTicks(-bday.Ticks).Year) - 1;
 
-            var vdwo = new ViewDetailWorkOrder
+            return new ViewDetailWorkOrder
             {
                 nim = workOrder.nim,
                 name_patient = workOrder.patient.name + " " + workOrder.patient.paternal_surname + " " + workOrder.patient.maternal_surname,
@@ -107,8 +107,6 @@ namespace Kernel.Domain.Services
                 listExam = listExam,
                 listDoctorsWorkOrders = doctors,
             };
-
-            return vdwo;
         }
     }
 }

@@ -42,7 +42,7 @@ public partial class WorkOrderService : IWorkOrderService
         {
             // Refunds are returned as stored, with no filtering. iva is cast to decimal, so a null
             // iva on a refund row makes the query fail.
-            List<ListaDevolution> o = await _context.WorkOrderDevolution.Where(x => x.id_work_order == workOrder.id_work_order)
+            List<ListaDevolution> devolutions = await _context.WorkOrderDevolution.Where(x => x.id_work_order == workOrder.id_work_order)
                .Select(x => new ListaDevolution()
                {
                    id_work_order_devolution = x.id_work_order_devolution,
@@ -57,7 +57,7 @@ public partial class WorkOrderService : IWorkOrderService
             // Where runs after the projection because it filters on the pay method name. For a
             // company order only fully paid rows are kept. For a patient order a row is dropped
             // only when it is a "CREDITO" row already fully paid, as its payment has a row of its own.
-            List<ListUpdatePayMethods> ls = await _context.WorkOrderPayments.Include(p => p.PayMethod)
+            List<ListUpdatePayMethods> payMethods = await _context.WorkOrderPayments.Include(p => p.PayMethod)
                                     .Where(p => p.id_work_order == workOrder.id_work_order)
                                     .Select(p => new ListUpdatePayMethods()
                                     {
@@ -73,7 +73,7 @@ public partial class WorkOrderService : IWorkOrderService
 
             // isCommercialPartner is flattened to a plain bool, with null read as false. A doctor
             // without a specialty gets an empty specialty name.
-            List<ListDoctors> @or = await _context.WorkOrderDoctors
+            List<ListDoctors> doctors = await _context.WorkOrderDoctors
                 .Include(d => d.Doctor).ThenInclude(d => d.Specialty)
                 .Where(d => d.id_work_order == workOrder.id_work_order)
                 .Select(d => new ListDoctors()
@@ -562,9 +562,9 @@ public partial class WorkOrderService : IWorkOrderService
                 ListTest = studies,
                 listIndicationsExams = listIndicationsExams,
                 listIndicationsProfile = listIndicationsProfile,
-                listPayMethods = ls,
-                listDoctors = @or,
-                listdevolution = o,
+                listPayMethods = payMethods,
+                listDoctors = doctors,
+                listdevolution = devolutions,
                 paid = workOrder.paid,
                 checkDiscount = checkDiscount,
                 is_pay_for_company = workOrder.is_pay_for_company,

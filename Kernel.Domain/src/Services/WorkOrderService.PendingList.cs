@@ -114,8 +114,8 @@ namespace Kernel.Domain.Services
                         {
                             // Adding to the found profile's exam list updates the profile already
                             // held in the work order entry.
-                            var fodoo = valid_profile.listExam;
-                            fodoo.Add(new ListExamWorkOrder
+                            var profileExams = valid_profile.listExam;
+                            profileExams.Add(new ListExamWorkOrder
                             {
                                 id_exam = wExam.id_exam,
                                 name = wExam.exam.name,

@@ -209,29 +209,29 @@ namespace Kernel.Domain.Services
                 resultDate = Convert.ToDateTime(datecut.initial_date);
             }
             List<IncomeCashier> incomeCashiers = await _context.IncomeCashier.Where(ic => ic.id_branch == id_branch && ic.registration_date >=resultDate).ToListAsync();
-            decimal a2 = 0, a3 = 0, a4 = 0, a5 = 0, a6 = 0;
+            decimal sumCash = 0, sumSales = 0, sumCardTransfer = 0, sumExpenses = 0, sumOther = 0;
             if (incomeCashiers != default && incomeCashiers.Count >= 1)
             {
                 foreach (var incomeCashier in incomeCashiers)
                 {
                     // Movements are classified in order: payment 1 with operation true is cash;
                     // payment 2 with operation true is card or transfer; any operation false is an
-                    // expense; every other operation true goes to a6.
+                    // expense; every other operation true goes to sumOther.
                     if (incomeCashier.id_payment == 1 && incomeCashier.operation == true)
                     {
-                        a2 = a2 + (decimal)incomeCashier.cash;
+                        sumCash = sumCash + (decimal)incomeCashier.cash;
                     }
                     else if (incomeCashier.id_payment == 2 && incomeCashier.operation == true)
                     {
-                        a4 = a4 + (decimal)incomeCashier.cash;
+                        sumCardTransfer = sumCardTransfer + (decimal)incomeCashier.cash;
                     }
                     else if (incomeCashier.operation == false)
                     {
-                        a5 = a5 + (decimal)incomeCashier.cash;
+                        sumExpenses = sumExpenses + (decimal)incomeCashier.cash;
                     }
                     else
                     {
-                        a6 = a6 + (decimal)incomeCashier.cash;
+                        sumOther = sumOther + (decimal)incomeCashier.cash;
                     }
                 }
             }
@@ -240,20 +240,20 @@ namespace Kernel.Domain.Services
             {
                 foreach (var sale in sales)
                 {
-                    a3 = a3 + (decimal)sale.amount;
+                    sumSales = sumSales + (decimal)sale.amount;
                 }
             }
-            // total = a6 + a2 + a4 - a5. Sales (a3) are reported separately and never enter the
-            // total. For example, cash 500, card 300, other 50 and expenses 120 give a total of
-            // 730.
-            decimal total = (decimal.Subtract((decimal.Add((decimal.Add(a6, a2)), a4)), a5));
+            // total = sumOther + sumCash + sumCardTransfer - sumExpenses. Sales (sumSales) are
+            // reported separately and never enter the total. For example, cash 500, card 300,
+            // other 50 and expenses 120 give a total of 730.
+            decimal total = (decimal.Subtract((decimal.Add((decimal.Add(sumOther, sumCash)), sumCardTransfer)), sumExpenses));
             // These Parse(ToString()) round trips give back the same decimal values.
             decimal Totalfinal = decimal.Parse(total.ToString());
-            decimal incomeCash = decimal.Parse(a2.ToString());
-            decimal incomeCardorTransfer = decimal.Parse(a4.ToString());
-            decimal expenses = decimal.Parse(a5.ToString());
-            decimal salesAmount = decimal.Parse(a3.ToString());
-            decimal incomeUtilities = decimal.Parse(a6.ToString());
+            decimal incomeCash = decimal.Parse(sumCash.ToString());
+            decimal incomeCardorTransfer = decimal.Parse(sumCardTransfer.ToString());
+            decimal expenses = decimal.Parse(sumExpenses.ToString());
+            decimal salesAmount = decimal.Parse(sumSales.ToString());
+            decimal incomeUtilities = decimal.Parse(sumOther.ToString());
 
             workOrderCut.total = Totalfinal;
             workOrderCut.income_cash = incomeCash;

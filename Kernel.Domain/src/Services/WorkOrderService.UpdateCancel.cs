@@ -6,6 +6,7 @@ using Kernel.Domain.Utilities;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Operation;
 using Kernel.Entities.Security;
+using Kernel.Utils;
 using Microsoft.EntityFrameworkCore;
 
 namespace Kernel.Domain.Services
@@ -403,7 +404,7 @@ namespace Kernel.Domain.Services
 
                 var specimen = id_work_order_profile == null ? test.specimenExam : test.listSpecimen?.FirstOrDefault(x => x.id_specimen == exam.id_specimen);
                 bool check_specimen = specimen?.check_specimen ?? false;
-                int id_estatus = check_specimen ? 1 : 14;
+                int id_estatus = check_specimen ? (int)EstatusExam.Muestra_Generada : (int)EstatusExam.Comentario_Muestra_recolectada;
                 var work_order_exam = new WorkOrderExam
                 {
                     id_work_order = work_order.id_work_order,

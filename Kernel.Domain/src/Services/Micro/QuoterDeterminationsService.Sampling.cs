@@ -258,7 +258,7 @@ namespace Kernel.Domain.Services.Micro
         /// </summary>
         public async Task<QuoterReturn> Update(UpdateQuoter model, int id_user)
         {
-            var omv = 100;
+            var percent_base = 100;
             var quoter = await _context.Quoter.Where(x => x.id_quoter == model.id_quoter && x.is_micro == true).FirstOrDefaultAsync();
             if (quoter == null)
             {
@@ -321,7 +321,7 @@ namespace Kernel.Domain.Services.Micro
                             row.price = test.price;
                             row.price_discount = test.price_discount;
                             row.discount_par = discount_par;
-                            row.price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / omv));
+                            row.price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / percent_base));
                             row.observations_det = test.observations_det;
                         }
                         await _context.SaveChangesAsync();
@@ -347,7 +347,7 @@ namespace Kernel.Domain.Services.Micro
                             price = test.price,
                             price_discount = test.price_discount,
                             discount_par = discount_par,
-                            price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / omv)),
+                            price_discount_par = no_patient ? 0 : test.price - (test.price * (discount_par / percent_base)),
                             id_estatus = 1,
                             list_nom = JsonConvert.SerializeObject(test.list_nom ?? new List<ListNom>()),
                             observations_det = test.observations_det

@@ -32,7 +32,7 @@ namespace Kernel.Domain.Services.Micro
 
         public async Task<QuoterReturn> Create(CreateQuoterModel model, int id_user)
         {
-            var omv = 100;
+            var percent_base = 100;
             var company_data = await _context.CompanyBusinessNames.Where(x => x.id_company == model.id_company).FirstOrDefaultAsync();
             string code = "";
             DateTime date_sample = DateTime.Parse("2024-04-05");
@@ -129,7 +129,7 @@ namespace Kernel.Domain.Services.Micro
                                                 price = test.price,
                                                 price_discount = test.price_discount,
                                                 discount_par = (model.id_patient == null || model.id_patient == 0) ? 0 : test.discount_par,
-                                                price_discount_par = (model.id_patient == null || model.id_patient == 0) ? 0 : test.price - (test.price * (test.discount_par / omv)),
+                                                price_discount_par = (model.id_patient == null || model.id_patient == 0) ? 0 : test.price - (test.price * (test.discount_par / percent_base)),
                                                 id_estatus = 1,
                                                 list_nom = JsonConvert.SerializeObject(list_nom),
                                                 observations_det = test.observations_det
@@ -142,7 +142,7 @@ namespace Kernel.Domain.Services.Micro
                                             {
                                                 id_quoter = quoter.id_quoter,
                                                 id_quoter_determination = quoterProfile.id_quoter_determination,
-                                                id_quoter_type_samples = (int)typeSample.id_quoter_type_samples,
+                                                id_quoter_type_samples = typeSample.id_quoter_type_samples,
                                                 name_human = sample.name_human,
                                                 paternal_surname_human = sample.paternal_human,
                                                 maternal_surname_human = sample.maternal_human
@@ -241,7 +241,7 @@ namespace Kernel.Domain.Services.Micro
                                                 price = test.price,
                                                 price_discount = test.price_discount,
                                                 discount_par = (model.id_patient == null || model.id_patient == 0 ) ? 0 : test.discount_par,
-                                                price_discount_par = (model.id_patient == null || model.id_patient == 0) ? 0 : test.price - (test.price * (test.discount_par / omv)),
+                                                price_discount_par = (model.id_patient == null || model.id_patient == 0) ? 0 : test.price - (test.price * (test.discount_par / percent_base)),
                                                 id_estatus = 1,
                                                 list_nom = JsonConvert.SerializeObject(list_nom),
                                                 observations_det = test.observations_det
@@ -254,7 +254,7 @@ namespace Kernel.Domain.Services.Micro
                                             {
                                                 id_quoter = quoter.id_quoter,
                                                 id_quoter_determination = quoterProfile.id_quoter_determination,
-                                                id_quoter_type_samples = (int)typeSample.id_quoter_type_samples,
+                                                id_quoter_type_samples = typeSample.id_quoter_type_samples,
                                                 name_human = sample.name_human,
                                                 paternal_surname_human = sample.paternal_human,
                                                 maternal_surname_human = sample.maternal_human
