@@ -475,7 +475,7 @@ namespace Kernel.Domain.Utilities
             string docName = String.Empty;
             // Ticks are 100 ns units, so dividing by 10000 gives milliseconds. For example, 15000
             // ticks become 1. Two headers created within the same millisecond share one file name.
-            docName = "workSheet_" + ((DateTime.Now).Ticks / 10000).ToString();
+            docName = "workSheet_" + (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString();
             _path.Add($"{docName}.html");
             string path = Path.Combine(_path.ToArray());
 

@@ -40,9 +40,9 @@ namespace Kernel.Domain.Utilities
             // old one. Only the bare file name is returned, not the full path.
             filePrefix = $"{model.serie}-{model.folio}_{(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond)}";
 
-            List<string> LValueRet = parts.ToList();
-            LValueRet.Add(filePrefix + ".pdf");
-            string filePath = Path.GetFullPath(Path.Combine(LValueRet.ToArray()));
+            List<string> pdfPathParts = parts.ToList();
+            pdfPathParts.Add(filePrefix + ".pdf");
+            string filePath = Path.GetFullPath(Path.Combine(pdfPathParts.ToArray()));
             string logoPath = "";
             var logo = Convert.ToString(_config["GlobalVariables:logo"]);
             logoPath = Path.GetFullPath(Path.Combine(new string[] { "Storage", "Images", "DefaultLogo", logo }));

@@ -197,7 +197,7 @@ namespace Kernel.Domain.Utilities
                 int index = 1, count = listQuoterProfiles.Count();
                 foreach (var profile in listQuoterProfiles)
                 {
-                    var urgentCostAux = Convert.ToDouble(0);
+                    var netPrice = Convert.ToDouble(0);
                     var urgentCost = Convert.ToDouble(0);
                     var priceAux = Convert.ToDouble(0);
 
@@ -233,19 +233,17 @@ namespace Kernel.Domain.Utilities
                             urgentCost = Convert.ToDouble(profile.price_urgent);
                         }
                         
-                        // Despite its name, urgentCostAux holds the package's net price here, not
-                        // an urgency amount.
-                        urgentCostAux = Convert.ToDouble(priceAux / ivaAux);
-                        var totalIvaAux = ((urgentCostAux + urgentCost) * ivaValue / 100);
+                        netPrice = priceAux / ivaAux;
+                        var totalIvaAux = ((netPrice + urgentCost) * ivaValue / 100);
 
-                        totalCostAux += Convert.ToDouble(urgentCostAux);
-                        totalByIva += Convert.ToDouble(totalIvaAux);
-                        totalCost += Convert.ToDouble(urgentCostAux) + Convert.ToDouble(urgentCost) + Convert.ToDouble(totalIvaAux);
+                        totalCostAux += netPrice;
+                        totalByIva += totalIvaAux;
+                        totalCost += netPrice + urgentCost + totalIvaAux;
                     } else
                     {
                         // With iva off the stored price is already net: price 100 and urgency 50
                         // at rate 16 give tax 24 and a line total of 174.
-                        urgentCostAux = Convert.ToDouble(priceAux);
+                        netPrice = priceAux;
 
                         if(profile.is_urgent == true)
                         {
@@ -253,10 +251,10 @@ namespace Kernel.Domain.Utilities
                             urgentCost += Convert.ToDouble(profile.price_urgent);
                         }
 
-                        var totalIvaAux = ((urgentCostAux + urgentCost) * ivaValue / 100);
-                        totalCostAux += Convert.ToDouble(urgentCostAux);
-                        totalByIva += Convert.ToDouble(totalIvaAux);
-                        totalCost += Convert.ToDouble(urgentCostAux) + Convert.ToDouble(urgentCost) + Convert.ToDouble(totalIvaAux);
+                        var totalIvaAux = ((netPrice + urgentCost) * ivaValue / 100);
+                        totalCostAux += netPrice;
+                        totalByIva += totalIvaAux;
+                        totalCost += netPrice + urgentCost + totalIvaAux;
                     }
 
                     // The last package gets a trailing comma only when single tests follow, so the

@@ -121,8 +121,8 @@ namespace Kernel.Domain.Utilities
             string fileName = "cotizacion_header_" + Guid.NewGuid().ToString("N");
             // Writes to Storage/Temp/cotizacion_header_<id>.html relative to the working directory. The
             // name is unique per call, so concurrent calls do not overwrite each other's header file.
-            var pdfPath = Path.Combine(new[] { "Storage", "Temp" }.ToList().Append(fileName + ".html").ToArray());
-            doc.Save(pdfPath);
+            var htmlPath = Path.Combine(new[] { "Storage", "Temp" }.ToList().Append(fileName + ".html").ToArray());
+            doc.Save(htmlPath);
 
             // Returns only the base name without folder or extension; the caller must rebuild the
             // path and add ".html".

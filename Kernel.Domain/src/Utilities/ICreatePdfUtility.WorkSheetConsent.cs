@@ -4,6 +4,7 @@ using iTextSharp.text.pdf;
 using Kernel.Data;
 using Kernel.Domain.DTO.Configuration.Sample;
 using Kernel.Domain.DTO.Configuration.WorkOrder;
+using Kernel.Entities.Command;
 using Microsoft.Extensions.Configuration;
 using System.IO.Compression;
 
@@ -104,7 +105,7 @@ namespace Kernel.Domain.Utilities
                             // Analytes of type 7 are dropped before the layout pass, so the
                             // row-splitting below counts only the analytes that will actually
                             // print.
-                            item2.list_analytes = item2.list_analytes.Where(x=>x.id_type_analyte != 7).ToList();
+                            item2.list_analytes = item2.list_analytes.Where(x=>x.id_type_analyte != AnalyteType.Complex).ToList();
                             foreach (var analytesFromExam in item2.list_analytes)
                             {
                                 int columns = 1;

@@ -76,7 +76,7 @@ public partial class ICreatePdfUtility
         // Ticks / 10000 is milliseconds, so the name differs only between calls at least a
         // millisecond apart. The header and footer use their own prefixes with the same suffix
         // scheme.
-        var nameFileReport = $"analytes_notvalidation_{DateTime.Now.Ticks / 10000}";
+        var nameFileReport = $"analytes_notvalidation_{DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond}";
         var fileReport = pathFile.ToList();
         fileReport.Add(nameFileReport + ".html");
         var pathDocument = System.IO.Path.Combine(fileReport.ToArray());
@@ -115,7 +115,7 @@ public partial class ICreatePdfUtility
         content.Add(HtmlNode.CreateNode($"<div style='text-align: center;'><h2>REPORTE DE ORDENES DE TRABAJO</h2><h3>ANALITOS SIN VALIDAR / SIN RESULTADO</h3></div>"));
         contentNode.AppendChildren(content);
         var pathFile = new[] { "Storage", "Temp" };
-        var nameFileReport = $"analytes_notvalidation_header_{DateTime.Now.Ticks / 10000}";
+        var nameFileReport = $"analytes_notvalidation_header_{DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond}";
         var fileReport = pathFile.ToList();
         fileReport.Add(nameFileReport + ".html");
         var pathDocument = Path.Combine(fileReport.ToArray());
@@ -130,7 +130,7 @@ public partial class ICreatePdfUtility
         HtmlDocument doc = new HtmlDocument();
         doc.Load(Path.Combine("Storage", "Templates", "WorkOrderReports", "Footer.html"));
         var pathFile = new[] { "Storage", "Temp" };
-        var nameFileReport = $"analytes_notvalidation_footer_{DateTime.Now.Ticks / 10000}";
+        var nameFileReport = $"analytes_notvalidation_footer_{DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond}";
         var fileReport = pathFile.ToList();
         fileReport.Add(nameFileReport + ".html");
         var pathDocument = Path.Combine(fileReport.ToArray());

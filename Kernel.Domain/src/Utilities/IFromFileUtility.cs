@@ -33,7 +33,7 @@ namespace Kernel.Domain.Utilities
           throw new KernelConflictException();
         // Ticks are 100 ns units, so dividing by TicksPerMillisecond (10,000) gives milliseconds;
         // for example 638,000,000,000,000,000 ticks becomes 63,800,000,000,000.
-        fileName = defaultName + (((long)DateTime.Now.Ticks / (long)TimeSpan.TicksPerMillisecond)).ToString() + "." + ext;
+        fileName = defaultName + (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString() + "." + ext;
         List<string> pack = route.ToList();
         pack.Add(fileName);
         var filepath = Path.Combine(pack.ToArray());
@@ -57,7 +57,7 @@ namespace Kernel.Domain.Utilities
       {
         // The extension comes from ImageFormat.Png's ToString, and the image is always written as
         // PNG, whatever its source format.
-        fileName = defaultName + (((long)DateTime.Now.Ticks / (long)TimeSpan.TicksPerMillisecond)).ToString() + "." + (ImageFormat.Png)?.ToString();
+        fileName = defaultName + (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString() + "." + (ImageFormat.Png)?.ToString();
         List<string> pack = route.ToList();
         pack.Add(fileName);
         var filepath = Path.Combine(pack.ToArray());
@@ -92,7 +92,7 @@ namespace Kernel.Domain.Utilities
       using (MemoryStream ms = new MemoryStream(bytes, 0, bytes.Length))
       {
         Image image = Image.FromStream(ms, true);
-        string fileName = defaultName + (((long)DateTime.Now.Ticks / (long)TimeSpan.TicksPerMillisecond)).ToString() + ".png";
+        string fileName = defaultName + (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString() + ".png";
         List<string> pack = route.ToList();
         pack.Add(fileName);
         var filepath = Path.Combine(pack.ToArray());
@@ -112,7 +112,7 @@ namespace Kernel.Domain.Utilities
           filePdf.CopyTo(ms);
           byteArray = ms.ToArray();
         }
-        fileName = defaultName + "-" + (((long)DateTime.Now.Ticks / (long)TimeSpan.TicksPerMillisecond)).ToString() + ".pdf";
+        fileName = defaultName + "-" + (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString() + ".pdf";
         List<string> pack = route.ToList();
         pack.Add(fileName);
         var filepath = Path.Combine(pack.ToArray());

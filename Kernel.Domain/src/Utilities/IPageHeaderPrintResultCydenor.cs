@@ -198,9 +198,9 @@ namespace Kernel.Domain.Utilities
         {
             base.OnEndPage(writer, document);
 
-            int pageW = writer.PageNumber;
+            int pageNumber = writer.PageNumber;
 
-            String text = "Página " + pageW + " de ";
+            String text = "Página " + pageNumber + " de ";
 
             // The width is measured with the same font and size used below. The template is then
             // placed exactly where "de " ends.

@@ -299,10 +299,10 @@ namespace Kernel.Domain.Utilities
         public string patient_birthday(DateTime age)
         {
             DateTime today = DateTime.Now.Date;
-            DateTime currentSraleMap = age;
+            DateTime birthDate = age;
 
-            double year = today.Year - currentSraleMap.Year;
-            double month = today.Month - currentSraleMap.Month;
+            double year = today.Year - birthDate.Year;
+            double month = today.Month - birthDate.Month;
 
             TimeSpan totalDays = System.DateTime.Now.Subtract(age);
 
@@ -316,13 +316,13 @@ namespace Kernel.Domain.Utilities
             }
             else if (year == 0 && month > 0)
             {
-                if (today.Day < currentSraleMap.Day) month--;
+                if (today.Day < birthDate.Day) month--;
                 _counting = month > 0 ? month + (month == 1 ? " mes" : " meses") : day + (day > 1 ? " dias" : " dia");
             }
-            else if (month < 0 || month == 0 && today.Day < currentSraleMap.Day)
+            else if (month < 0 || month == 0 && today.Day < birthDate.Day)
             {
                 year--;
-                double months = month + 12 - (today.Day < currentSraleMap.Day ? 1 : 0);
+                double months = month + 12 - (today.Day < birthDate.Day ? 1 : 0);
                 _counting = year > 0 ? year + " año(s)" : months > 0 ? months + (months == 1 ? " mes" : " meses") : day + (day > 1 ? " dias" : " dia");
             }
             else

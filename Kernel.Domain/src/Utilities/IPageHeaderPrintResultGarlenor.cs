@@ -286,11 +286,11 @@ namespace Kernel.Domain.Utilities
             // Year and month come from today's date, but days_ below uses the current time, so a
             // birth time-of-day can shift days_ by one.
             DateTime Now = DateTime.Now.Date;
-            DateTime Age = age;
-            int years = Now.Year - Age.Year;
-            int months = Now.Month - Age.Month;
+            DateTime birthDate = age;
+            int years = Now.Year - birthDate.Year;
+            int months = Now.Month - birthDate.Month;
             int days_ = DateTime.Now.Subtract(age).Days;
-            int total_months = years * 12 + months - (Now.Day < Age.Day ? 1 : 0);
+            int total_months = years * 12 + months - (Now.Day < birthDate.Day ? 1 : 0);
             string calculation = "";
 
             // The birthday is parsed without a time, so days_ here counts full days since birth.
@@ -303,7 +303,7 @@ namespace Kernel.Domain.Utilities
             {
                 calculation = total_months.ToString() + (total_months == 1 ? " mes" : " meses");
             }
-            else if (months < 0 || ((months == 0) && Now.Day < Age.Day))
+            else if (months < 0 || ((months == 0) && Now.Day < birthDate.Day))
             {
                 years--;
                 calculation = years.ToString() + " año(s)";

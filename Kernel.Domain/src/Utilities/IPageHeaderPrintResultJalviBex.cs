@@ -307,11 +307,11 @@ namespace Kernel.Domain.Utilities
         public string patient_birthday(DateTime age)
         {
             DateTime today = DateTime.Now.Date;
-            DateTime currentSraleMap = age;
+            DateTime birthDate = age;
 
-            double year = today.Year - currentSraleMap.Year;
-            double month = today.Month - currentSraleMap.Month;
-            double months = year * 12 + month - (today.Day < currentSraleMap.Day ? 1 : 0);
+            double year = today.Year - birthDate.Year;
+            double month = today.Month - birthDate.Month;
+            double months = year * 12 + month - (today.Day < birthDate.Day ? 1 : 0);
 
             // Uses the current time rather than the date alone, so days are counted as whole
             // 24-hour spans.
@@ -329,7 +329,7 @@ namespace Kernel.Domain.Utilities
             {
                 _counting = months + (months == 1 ? " mes" : " meses");
             }
-            else if (month < 0 || month == 0 && today.Day < currentSraleMap.Day)
+            else if (month < 0 || month == 0 && today.Day < birthDate.Day)
             {
                 year--;
                 _counting = year + " año(s)";

@@ -178,9 +178,9 @@ namespace Kernel.Domain.Utilities
         {
             base.OnEndPage(writer, document);
 
-            int pageW = writer.PageNumber;
+            int pageNumber = writer.PageNumber;
 
-            String text = "Página " + pageW + " de ";
+            String text = "Página " + pageNumber + " de ";
 
             // The width is measured with the same font and size, so the template lands right after
             // "de ".

@@ -238,9 +238,9 @@ namespace Kernel.Domain.Utilities
         public string patient_birthday(DateTime age)
         {
             DateTime Now = DateTime.Now.Date;
-            DateTime Age = age;
-            int years = Now.Year - Age.Year;
-            int months = Now.Month - Age.Month;
+            DateTime birthDate = age;
+            int years = Now.Year - birthDate.Year;
+            int months = Now.Month - birthDate.Month;
             int days_ = DateTime.Now.Subtract(age).Days;
             string calculation = "";
 
@@ -251,17 +251,17 @@ namespace Kernel.Domain.Utilities
             }
             else if (years == 0 && months > 0)
             {
-                if (Now.Day < Age.Day) months--;
+                if (Now.Day < birthDate.Day) months--;
                 calculation = months > 0 ? months.ToString() + (months == 1 ? " mes" : " meses") : days_.ToString() + (days_ > 1 ? " dias" : " dia");
             }
-            else if (months < 0 || ((months == 0) && Now.Day < Age.Day))
+            else if (months < 0 || ((months == 0) && Now.Day < birthDate.Day))
             {
                 years--;
                 calculation = years.ToString() + " año(s)";
                 if (years == 0)
                 {
                     months += 12;
-                    if (Now.Day < Age.Day) months--;
+                    if (Now.Day < birthDate.Day) months--;
                     calculation = months > 0
                         ? months.ToString() + (months == 1 ? " mes" : " meses")
                         : days_.ToString() + (days_ > 1 ? " dias" : " dia");
