@@ -219,6 +219,10 @@ public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var seed = await Order(factory, "F2001");
         await Stamp(seed);
         Assert.Equal("101", (await Stamp(await Another(seed))).folio);
+        // GenerateInvoiceAsync called with no folio takes the series' next one.
+        var settings = await factory.Data(db => db.InvoiceSettings.Where(x => x.id_branch == seed.branch).Select(x => x.id_invoice_settings).SingleAsync());
+        var id = await factory.Call<IInvoicesService, int>(x => x.GenerateInvoiceAsync(Model(seed), false, "", "", 1, "", false, true, "", settings, null, "A"));
+        Assert.Equal("102", (await factory.Data(db => db.Invoice.SingleAsync(x => x.id_invoice == id))).folio);
 
         var bare = await Order(factory, "F2002", series: false);
         var error = await Assert.ThrowsAsync<KernelConflictException>(() => Stamp(bare));

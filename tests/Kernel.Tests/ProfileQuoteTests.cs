@@ -106,6 +106,20 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IProfileService>(s => s.DeleteExamProfile(id, -1)));
     }
 
+    /// <summary>RecorteCadena cuts a number to the analyte's digit counts; an analyte with none is not found.</summary>
+    [Fact]
+    public async Task Numbers_are_cut_to_the_analyte_digits()
+    {
+        var (cut, bare) = await factory.Data(db =>
+        {
+            var exam = db.Row(new Exam { code = "NUM", name = "NUMEROS" });
+            var analyte = db.Row(new Analyte { id_exam = exam.id_exam, name = "Glucosa", AnalyteNumber = new AnalyteNumber { integers = 2, decimals = 1 } });
+            return Task.FromResult((analyte.id_analyte, db.Row(new Analyte { id_exam = exam.id_exam, name = "Urea" }).id_analyte));
+        });
+        Assert.EndsWith("el resultado es: -> 12.4, el resultado formateado es el siguiente: 12.4", await Profile(s => s.RecorteCadena("123.456", cut)));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Profile(s => s.RecorteCadena("1.5", bare)));
+    }
+
     [Fact]
     public async Task Profile_prices_sum_the_discounted_exam_prices()
     {

@@ -178,14 +178,16 @@ public class SecurityTests : IClassFixture<KernelFactory>
 
         var client = factory.CreateClient();
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/samples/5")).StatusCode);
-        async Task<HttpStatusCode> As(string username)
+        async Task<HttpStatusCode> As(string username, string path = "/api/samples/5")
         {
             var token = (await Login(s => s.Login(new LoginViewModel { username = username, password = Password }))).token;
-            var request = new HttpRequestMessage(HttpMethod.Get, "/api/samples/5") { Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) } };
+            var request = new HttpRequestMessage(HttpMethod.Get, path) { Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) } };
             return (await client.SendAsync(request)).StatusCode;
         }
         Assert.NotEqual(HttpStatusCode.Unauthorized, await As("gate"));
         Assert.Equal(HttpStatusCode.Unauthorized, await As("outsider"));
+        // The stored pattern covers the whole path: a longer path under it is another endpoint.
+        Assert.Equal(HttpStatusCode.Unauthorized, await As("gate", "/api/samples/5/results"));
         Assert.NotEqual(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/users/login")).StatusCode);
     }
 

@@ -83,6 +83,8 @@ public class TrackingTests : IClassFixture<KernelFactory>
         Assert.Equal((409, "Esta muestra no ha pasado el tiempo minimo en proceso, intente más tarde."), (early.code, (string)early.message));
         await State(lab.P1, lab.User.id_user);
         Assert.Equal((409, false), (state.code_error, state.check));
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<ITrackingService, List<ExamViewModel>>(s => s.GetExamsFromNim(
+            new DataNimViewModel { nim = "SIN00001", id_section = lab.Section.id_section, id_process = lab.P1.id_process, id_user = lab.User.id_user }))); // no such order
         var open = Assert.Single(Assert.Single(await factory.Call<ITrackingService, List<TrackingGroupByNim>>(s => s.GetTrackings(lab.User.id_user, lab.Section.id_section, lab.P1.id_process))).exams);
         Assert.Equal(lab.Order.nim + " " + lab.Exam.exam.name, open.nim + " " + open.name);
 

@@ -332,6 +332,11 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Assert.Equal((300f, 30f, 270f, "Descuento comun"), (common.price, common.discount, common.price_discount, common.type_discount));
         Assert.Equal(2, (await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 0, $"U{DateTime.Now:yyMMdd}0002"))).Count);
         Both(o, await WO(s => s.GetInformationWorkOrder(new GetInformationWorkOrder { id_work_order = discounted, username = "1001", password = "htds-1001" })));
+
+        // The discount of a profile with curves is taken on the order's running total; the catalog price stays.
+        profile.curves_aux = new() { new() { price = 100 } };
+        await o.Create(WithProfile(o, profile, 2000));
+        Assert.Equal(300m, await factory.Data(db => db.ProfilePrices.Where(x => x.id_profile_price == profile.id_price).Select(x => x.price).SingleAsync()));
     }
 
     [Fact]

@@ -93,7 +93,7 @@ namespace Kernel.Domain.Services
                 string match = null;
                 foreach (var swaggerResource in swaggerResources)
                 {
-                    Regex rx = new Regex(swaggerResource.url, RegexOptions.IgnoreCase);
+                    Regex rx = new Regex("^" + swaggerResource.url + "$", RegexOptions.IgnoreCase);
 
                     if (rx.IsMatch(currentPath))
                     {
@@ -161,7 +161,7 @@ namespace Kernel.Domain.Services
                     List<int> ids_views = new List<int>();
                     foreach (var r in _resources.Where(r => r.url.StartsWith(start_url) && r.method == httpContext.Request.Method.ToLower()).ToList())
                     {
-                        Regex rx = new Regex(r.url, RegexOptions.IgnoreCase);
+                        Regex rx = new Regex("^" + r.url + "$", RegexOptions.IgnoreCase);
                         if (rx.IsMatch(currentPath))
                         {
                             ids_views.Add(r.id_view);

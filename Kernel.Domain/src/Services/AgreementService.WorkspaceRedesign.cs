@@ -158,7 +158,7 @@ namespace Kernel.Domain.Services
                 else if(serie.mes >= 9 && serie.mes < 12)
                 {
                     quarterGoal = targets
-                       .FirstOrDefault(f => f.num_meta == 3 && f.num_trimestre == 3).num_valor;
+                       .FirstOrDefault(f => f.num_meta == 4 && f.num_trimestre == 4).num_valor;
                     yearlyGoal = targets
                         .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year).num_valor;
                 }

@@ -127,6 +127,8 @@ namespace Kernel.Domain.Services
                             // The row's first column is appended to the message so the failing
                             // exam code can be found in the console output.
                             Console.WriteLine(e.Message + rows[0]);
+                            // The failed row's entities leave the context, so later saves do not retry them.
+                            _context.ChangeTracker.Clear();
                         }
                     }
                 }

@@ -349,9 +349,9 @@ namespace Kernel.Domain.Services
                 else
                 {
                     // A folio is requested from the invoice settings for every new document. It
-                    // replaces the folio passed in only when that argument is non-null.
+                    // replaces the folio passed in whenever the settings give one.
                     var res_folio = await GetFolio(id_invoice_settings);
-                    if (folio != null)
+                    if (res_folio != null)
                     {
                         _folio = res_folio;
                     }

@@ -424,9 +424,10 @@ namespace Kernel.Domain.Services
         public async Task<string> RecorteCadena(string numero, int id_analyte)
         {
 
-            // If the analyte has no AnalyteNumbers row, search is null and the lines after the if
-            // block throw NullReferenceException.
+            // An analyte with no AnalyteNumbers row has no digit counts to apply: it is not found.
             var search = await _context.AnalyteNumbers.Where(x => x.id_analyte == id_analyte).FirstOrDefaultAsync();
+            if (search == null)
+                throw new KernelNotFoundException();
 
             var cadenas = numero.Split('.');
             string integer = "";

@@ -1008,7 +1008,7 @@ namespace Kernel.Domain.Services
 
 
             //Cálculo con descuento por gold membresía
-            model.TotalPrice = totalPriceFinalProfile - model.DiscountGoldMembership;
+            model.TotalPrice = totalPriceProfile - model.DiscountGoldMembership;
 
             // TotalPriceOriginal and TotalPriceFinal subtract the supplier discount but not the
             // membership share.

@@ -46,7 +46,6 @@ namespace Kernel.Domain.Services
             string nim_complemento = nim.Substring(0, 9);
             string nim_real = nim.Substring(9);
             string cadenaConexion = _config.GetConnectionString("Sass");                      
-            SqlConnection conexion;
             // The legacy nim is built as id_toma_random followed by id_toma_consecutivo
             // left-padded to 4 digits, e.g. random 12345 and consecutive 7 give "123450007". A
             // consecutive above 9999 keeps only its last 4 digits. The WHERE clause compares @nim
@@ -55,9 +54,9 @@ namespace Kernel.Domain.Services
             // then to nothing. maquila is 1 only when a sass_examen_referencia row exists for that
             // sample and exam. Each returned row is one ordered test of the sample.
             string sql = @"SELECT TOP 100 orden.id, toma.id_origen, origen.codigo_origen, CASE WHEN er.id_toma IS NULL THEN 0 ELSE 1 END AS maquila, toma.id_toma_random, toma.id_toma_consecutivo, examen.id_tipo_muestra, toma.id_toma, toma.id_paciente, orden.id_examen, (CAST(toma.id_toma_random AS VARCHAR)+RIGHT('000'+CAST(toma.id_toma_consecutivo AS VARCHAR), 4)) AS nim,  (CAST(toma.id_toma_random AS VARCHAR)+RIGHT('000'+CAST(toma.id_toma_consecutivo AS VARCHAR), 4)+ISNULL(CAST(examen.id_tipo_muestra AS VARCHAR),ISNULL(CAST(examen.tipo_muestra_instrumento AS VARCHAR),''))) AS etiqueta_tubo, paciente.nombre, paciente.apellidos, orden.seccion, examen.examen, examen.abreviatura, examen.tipo_muestra, examen.abrev, toma.estatus, toma.fechaalta FROM LPCV_TOMA as toma LEFT JOIN PACIENTES AS paciente ON toma.id_paciente = paciente.id_paciente LEFT JOIN LPCV_ORIGEN AS origen ON toma.id_origen = origen.id_origen LEFT JOIN LPCV_TOMA_ORDENAMIENTO AS orden ON toma.id_toma = orden.id_toma LEFT JOIN (SELECT EX.id_examen, EX.Examen as examen ,EX.abreviatura,EX.contabilizar_uno, TP.tipo_muestra, TP.tipo_muestra_instrumento, TMI.id as id_tipo_muestra, TMI.abrev  FROM LPCV_EXAMEN as EX LEFT JOIN  ( select id_examen, max(id_tipo_muestra) as id_tipo_muestra from LPCV_EXAMEN_MATERIALES GROUP BY id_examen ) as EM ON EX.id_examen = EM.id_examen LEFT JOIN LPCV_TIPO_MUESTRA as TP ON EM.id_tipo_muestra = TP.id_tipo_muestra LEFT JOIN sass_tipo_muestra_instrumento as TMI ON TP.tipo_muestra_instrumento = TMI.codigo_muestra ) as examen ON orden.id_examen = examen.id_examen LEFT JOIN sass_examen_referencia AS er ON toma.id_toma = er.id_toma AND orden.id_examen = er.id_examen WHERE(CAST(toma.id_toma_random AS VARCHAR) + RIGHT('000' + CAST(toma.id_toma_consecutivo AS VARCHAR), 4)) = @nim";
-            conexion = new SqlConnection(cadenaConexion); //Se crea el objeto de conexión usando la cadena de conexión obtenida anteriormente
+            using SqlConnection conexion = new SqlConnection(cadenaConexion); //Se crea el objeto de conexión usando la cadena de conexión obtenida anteriormente
             conexion.Open(); //Se abre la conexión
-            SqlCommand command = new SqlCommand(sql, conexion); //Se crea SQLCommand para ejecutar sentencia sql y la conexión creada
+            using SqlCommand command = new SqlCommand(sql, conexion); //Se crea SQLCommand para ejecutar sentencia sql y la conexión creada
             command.Parameters.AddWithValue("@nim", nim);
             PatientSampleCollection paciente = new PatientSampleCollection();
             List<PatientSampleCollectionExam> lista_pruebas = new List<PatientSampleCollectionExam>();

@@ -26,14 +26,14 @@ namespace Kernel.Domain.Services
         public async Task<List<ExamViewModel>> GetExamsFromNim(DataNimViewModel model)
         {
             WorkOrder work_order = await _context.WorkOrder.Where(x => x.nim == model.nim).FirstOrDefaultAsync();
-            WorkOrderExam validSend = await _context.WorkOrderExam.Where(x => x.id_work_order == work_order.id_work_order).FirstOrDefaultAsync();
+            WorkOrderExam validSend = await _context.WorkOrderExam.Where(x => x.workOrder.nim == model.nim).FirstOrDefaultAsync();
 
             bool enable_tracking_toma = Convert.ToBoolean(_config["UseToma:enable_tracking_toma"]);
             bool type_sass = true;
 
 
             List<ExamViewModel> list_exams = new List<ExamViewModel>();
-            if (work_order != null)
+            if (work_order == null)
             {
                 DataModel pService = new DataModel
                 {

@@ -503,7 +503,7 @@ namespace Kernel.Domain.Services
                                             {
                                                 if (item.auto_redeem)
                                                 {
-                                                    var profilePrice = await _context.ProfilePrices.FindAsync(item.id_price);
+                                                    var profilePrice = await _context.ProfilePrices.AsNoTracking().FirstOrDefaultAsync(x => x.id_profile_price == item.id_price);
 
                                                     if (item.curves_aux != null && item.curves_aux.Count > 0)
                                                     {

@@ -1,7 +1,7 @@
 namespace Kernel.Domain.DTO.Configuration.Metadata
 {
     /// <summary>
-    /// One invoice metadata row. total is float, about 7 significant digits, and dates are strings.
+    /// One invoice metadata row. total is decimal, keeping its cents, and dates are strings.
     /// </summary>
     public class ListMetadataViewModel
     {
@@ -11,7 +11,7 @@ namespace Kernel.Domain.DTO.Configuration.Metadata
         public string rfc_receptor { get; set; }
         public string nombre_emisor { get; set; }
         public string nombre_receptor { get; set; }
-        public float total { get; set; }
+        public decimal total { get; set; }
         public string tipo_cfdi { get; set; }
         public string tipo { get; set; }
         public string fecha { get; set; }
