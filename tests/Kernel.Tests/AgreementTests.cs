@@ -82,6 +82,8 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         Assert.Equal(1, (await Agreement(s => s.ListClientsAgreements())).Single(c => c.id_company == a.id_company).cont_agreements);
         Assert.Equal((400f, 8000f), (await Agreement(s => s.UpdateFromPeriod(a.id_agreement, 0))) is var p ? (p.used, p.limit) : default);
         Assert.Equal("CONV-1", (await Agreement(s => s.AgreementFind(a.id_agreement, false, 1, true))).contract_number);
+        Assert.Empty((await Agreement(s => s.AgreementFind(a.id_agreement, false, 0, true))).listTransactions); // no period taken: an empty statement
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => Agreement(s => s.GetInformationAgreementById(-1)));
 
         // The exam's test: for one exam its range 1-10 gives the company 12 % (the open range comes after); its cost of today
         // (not tomorrow's) stands as production price, with its profit of 10 % on that cost

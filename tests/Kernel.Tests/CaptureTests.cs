@@ -72,6 +72,12 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal((lab.adult, lab.adult_alert, $"[{lab.adult_text}]", lab.method, lab.exam_method),
             (first.id_analyte_age_gender_range, first.id_analyte_number_alert, first.ids_analyte_text_alerts, first.id_method, first.id_app_code_or_method_exam));
         Assert.Equal((3, 2), await Statuses(lab));
+
+        // the alerts recorded on a value: its own list, which may be empty
+        Task<List<ListAnalyteTextAlerts>> Recorded() => factory.Call<IExamService, List<ListAnalyteTextAlerts>>(s => s.GetAnalytesTextAlertsByAgeGender(lab.adult, first.id_work_order_exam_analyte));
+        Assert.Equal(lab.adult_text, Assert.Single(await Recorded()).id_analyte_text_alert);
+        await factory.Data(async db => { (await db.WorkOrderExamAnalyte.FindAsync(first.id_work_order_exam_analyte))!.ids_analyte_text_alerts = "[]"; return await db.SaveChangesAsync(); });
+        Assert.Empty(await Recorded());
     }
 
     [Fact]
@@ -335,7 +341,10 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
             return (result, bacterium);
         });
 
-        var found = (await factory.Call<IExamService, List<BacteriumCapture>>(s => s.GetWorkOrderExamResultAsync(result, null!))).Single();
+        // each bacterium carries its own entry of the result's antibiogram list
+        var antibiograms = $"[{{\"id_mic_bacterium\":{bacterium + 1},\"id_mic_antibiogram\":3}},{{\"id_mic_bacterium\":{bacterium},\"id_mic_antibiogram\":7}}]";
+        var found = (await factory.Call<IExamService, List<BacteriumCapture>>(s => s.GetWorkOrderExamResultAsync(result, antibiograms))).Single();
         Assert.Equal((bacterium, "E. coli", "1000 UFC", "", false), (found.id_mic_bacterium, found.name_bacterium, found.cantidad_numero, found.cantidad_texto, found.isValidate));
+        Assert.Equal(7, Newtonsoft.Json.JsonConvert.DeserializeObject<AntibiogramModel>(found.antibiogram!)!.id_mic_antibiogram);
     }
 }

@@ -326,6 +326,8 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         // the exams whose analytes an analyser code reports
         var exam = await NewExam("pot");
         await Add(new Analyte { id_exam = exam.id_exam, name = "Potasio", code = "K", id_info_analyte = info.id_info_analyte, TypeAnalyte = new TypeAnalyte { name = "NUMERICO" } });
+        // a code saved without a brand is listed too
+        await factory.Call<IAppCodeService>(s => s.Create(new AppCodeView { id_machine_model = model.id_machine_model, id_info_analyte = info.id_info_analyte, code = "K0", convertion_factor = "1", methods = new() }));
         Assert.Equal("[ POT ] GLUCOSA POT", (await Codes(s => s.ListInterfaceAppCodes(model.id_machine_model))).First().name_exam);
         Assert.Equal("POT", Assert.Single(Assert.Single(await Codes(s => s.ListAppCodesExam(new() { new() { machine_model = "cobas K", app_code = "k2" } }))).exams).code);
         var byCode = await Codes(s => s.ListExamsByAppCode(new Kernel.Domain.DTO.Apis.AppCodesApi.ModelViewByAppCode { machine_model = "COBAS k", app_codes = new() { new() { app_code = "K2" } } }));

@@ -121,6 +121,8 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         var web = Assert.Single(await models(), m => m.model == "XS-500I");
         await factory.Call<IMachineModelService>(s => s.Update(new ModelDto.UpdateViewModel { id_machine_model = web.id_machine_model, brand = "sigma", model = "xs-600" }));
         Assert.Equal(new[] { "G1", "XS-600" }, (await models()).Select(m => m.model).Order());
+        await factory.Call<IMachineModelService>(s => s.Update(new ModelDto.UpdateViewModel { id_machine_model = web.id_machine_model, brand = "sigma", model = "xs-600" })); // its own brand and model
+        await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IMachineModelService>(s => s.Update(new ModelDto.UpdateViewModel { id_machine_model = web.id_machine_model, brand = "gamma", model = "g1" })));
         await Add(new Machine { id_machine_model = web.id_machine_model, id_branch = branch.id_branch, id_section = section.id_section, serial_number = "W" });
 
         for (var i = 0; i < 2; i++)
@@ -281,6 +283,7 @@ public class ListsAndPricesTests : IClassFixture<KernelFactory>
         Assert.Equal(1, await factory.Data(db => db.AgreementPayments.CountAsync()));
 
         await factory.Call<IAgreementPaymentService>(s => s.Delete(first.id_agreement_payment));
+        Assert.Null((await factory.Data(db => db.AgreementPeriod.SingleAsync(p => p.id_agreement_period == closed.id_agreement_period))).payment_at);
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IAgreementPaymentService>(s => s.Delete(first.id_agreement_payment)));
     }
 

@@ -219,5 +219,18 @@ public class MicroTests : IClassFixture<KernelFactory>
         var company = await factory.Data(db => Task.FromResult(db.Row(new Company { name = "AGUAS DEL NORTE", code = "ADN" })));
         await factory.Call<IQuoterDeterminationsService, QuoterReturn>(s => s.Update(new UpdateQuoter { id_quoter = quote.id_quoter, id_company = company.id_company, id_branch = edit.id_branch, observations = "pozo 2", is_sampling = true }, lab.User.id_user));
         Assert.Contains("CLIENTE: AGUAS DEL NORTE", PrintTests.PdfText(Path.Combine("Storage", "Temp", await factory.Call<IQuoterDeterminationsService, string>(s => s.CreatePdfQuoter(new GetQuoterModel { id_quoter = quote.id_quoter })))));
+
+        // A profile with an exam that has no first-option method is refused, and the quote is not kept.
+        var bare = await factory.Data(async db =>
+        {
+            var profile = new Profile { code = "PSM", name = "PERFIL SIN METODO", abbreviation = "PSM" };
+            db.Add(new ProfileExam { Profile = profile, Exam = new Exam { id_section = second.id_section, id_specimen = second.id_specimen, id_specimen_provenance = second.id_specimen_provenance, code = "SM", alias = "SM", name = "SIN METODO", abbreviation = "SM" } });
+            await db.SaveChangesAsync();
+            return profile.id_profile;
+        });
+        var refused = await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<IQuoterDeterminationsService, QuoterReturn>(s => s.Create(new CreateQuoterModel { id_branch = lab.Order.id_branch, observations = "",
+            list_type_samples = new() { new ListTypeSamples { id = type.id_mic_type_sample, cant = 1, list_determinations = new() { new ListDeterminations { id_profile = bare, id_price = 1, list_nom = new() } } } } }, lab.User.id_user)));
+        Assert.Equal("No se encontro el metodo del examen: SIN METODO", refused.Message);
+        Assert.Equal(1, await factory.Data(db => db.Quoter.CountAsync()));
     }
 }

@@ -118,7 +118,11 @@ public class PatientsTests : IClassFixture<KernelFactory>
         var shortened = await Read(id);
         Assert.Equal(("card-9", "M-9", null), (shortened.unique_uuid, shortened.membership, shortened.maternal_surname));
         Assert.Equal(scan, (await factory.Call<IPatientService, PatientDto.FindPatientViewModel>(s => s.FindPatientId(id))).scan_ine_name);
-        form.scan_ine_check = false; form.setFileINE = null;
+        // Keeping the check with no new upload keeps the stored scan.
+        form.setFileINE = null;
+        await factory.Call<IPatientService>(s => s.UpdateShort(form));
+        Assert.Equal(scan, (await factory.Call<IPatientService, PatientDto.FindPatientViewModel>(s => s.FindPatientId(id))).scan_ine_name);
+        form.scan_ine_check = false;
         await factory.Call<IPatientService>(s => s.UpdateShort(form));
         Assert.Null((await Read(id)).scan_ine_name);
         Assert.False(System.IO.File.Exists(Path.Combine("Storage", "Patients", "OCRIneTemp", shortened.scan_ine_name)));

@@ -170,6 +170,17 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         Both(o, inRange.Single(x => x.id_work_order == second.id_work_order));
         range.end_range_nim = 1; // equal bounds: that one number
         Assert.Equal(first.id_work_order, Assert.Single(await WO(s => s.GetWorkOrdersFromRangeNim(range))).id_work_order);
+        // Exams all sent out to one branch give the order one entry, of that branch.
+        var outside = await Orders.Seed(factory, "C9");
+        await factory.Data(async db =>
+        {
+            foreach (var exam in await db.WorkOrderExam.Where(x => x.id_work_order == second.id_work_order).Select(x => x.id_exam).ToListAsync())
+                db.Add(new ExamBranchesMaquila { id_branch_origin = o.Branch.id_branch, id_exam = exam, id_branch_destination = outside.Branch.id_branch });
+            return await db.SaveChangesAsync();
+        });
+        Assert.Equal(outside.Branch.id_branch, Assert.Single(await WO(s => s.SearchWorkOrderFromNim($"C{DateTime.Now:yyMMdd}0002"))).id_brach);
+        range.init_range_nim = range.end_range_nim = 2;
+        Assert.Equal(outside.Branch.id_branch, Assert.Single(await WO(s => s.GetWorkOrdersFromRangeNim(range))).id_brach);
         Assert.Equal(o.Exam.name, Assert.Single(await factory.Call<IWorkOrderService, List<ListTestWorkOrder>>(s => s.ListTestWorkOrder(first.id_work_order))).name_test);
 
         var detail = await factory.Call<IWorkOrderService, ViewDetailWorkOrder>(s => s.DetailWorkOrder(first.id_work_order));
@@ -319,6 +330,7 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var updated = await o.Order(id);
         Assert.Equal(("EN AYUNAS", 2, 600m), (updated.observations, updated.WorkOrderExams!.Count, updated.WorkOrderPayments!.Sum(x => x.amount)));
 
+        await Add(new Profile { code = "QX" + o.Branch.code, name = "SIN ORDEN", abbreviation = "QX" }); // profile ids run ahead of order-profile ids
         var (profile, _) = await Profile(o);
         profile.id_common_discount = (await factory.Data(db => Task.FromResult(db.Row(new CommonDiscount { name = "COMUN", code = "COMUN", auto_redeem = true })))).id_common_discount;
         (profile.auto_redeem, profile.discount) = (true, 10);
@@ -329,13 +341,15 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var discount = Assert.Single(await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 1, "NA")));
         Assert.Equal((500f, 25f, 475f, "Descuento especial"), (discount.price, discount.discount, discount.price_discount, discount.type_discount));
         var common = Assert.Single(await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 2, "NA")));
-        Assert.Equal((300f, 30f, 270f, "Descuento comun"), (common.price, common.discount, common.price_discount, common.type_discount));
+        Assert.Equal((300f, 30f, 270f, "Descuento comun", profile.id_profile), (common.price, common.discount, common.price_discount, common.type_discount, common.id_profile));
         Assert.Equal(2, (await WO(s => s.GetWorkOrdersDiscounts(Today, Today, 0, $"U{DateTime.Now:yyMMdd}0002"))).Count);
         Both(o, await WO(s => s.GetInformationWorkOrder(new GetInformationWorkOrder { id_work_order = discounted, username = "1001", password = "htds-1001" })));
 
         // The discount of a profile with curves is taken on the order's running total; the catalog price stays.
+        // The curve is priced once for the profile's two exams: 500 + 100, less 10%, is paid.
         profile.curves_aux = new() { new() { price = 100 } };
-        await o.Create(WithProfile(o, profile, 2000));
+        var curved = await o.Create(WithProfile(o, profile, 2000));
+        Assert.Equal(540m, (await o.Order(curved.id_work_order)).WorkOrderPayments!.Sum(x => x.amount));
         Assert.Equal(300m, await factory.Data(db => db.ProfilePrices.Where(x => x.id_profile_price == profile.id_price).Select(x => x.price).SingleAsync()));
     }
 

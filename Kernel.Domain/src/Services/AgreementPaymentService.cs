@@ -232,8 +232,10 @@ namespace Kernel.Domain.Services
             if (payment == null)
                 throw new KernelNotFoundException();
 
-            // Only the payment row is removed here; the shown code does not touch its period rows
-            // or the payment_at dates it set.
+            // The periods this payment went to are no longer paid; its period rows go with it.
+            foreach (var paid in await _context.AgreementPaymentPeriod.Include(x => x.AgreementPeriod).Where(x => x.id_agreement_payment == id_agreement_payment).ToListAsync())
+                paid.AgreementPeriod.payment_at = null;
+
             _context.AgreementPayments.Remove(payment);
             await _context.SaveChangesAsync();
         }

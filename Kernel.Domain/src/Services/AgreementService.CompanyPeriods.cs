@@ -721,7 +721,7 @@ namespace Kernel.Domain.Services
             {
                 var lastDayOfMonth = 0;
                 // Conditional Expression
-                lastDayOfMonth = (DateTime.Today.Month == 12) ? 31 : 32 - DateTime.Today.AddMonths(1).Day;
+                lastDayOfMonth = (DateTime.Today.Month == 12) ? 31 : DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month);
 
                 if (DateTime.Today.Day <= lastDayOfMonth)
                 {

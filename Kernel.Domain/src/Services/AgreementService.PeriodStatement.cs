@@ -63,11 +63,10 @@ public partial class AgreementService : IAgreementService
                     getAgreementPeriod = this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement).OrderBy(x => x.id_agreement_period).ToList();
                     getAgreementPeriodGral = await this._context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement).OrderBy(x => x.id_agreement_period).Take(number_period).ToListAsync();
                 }
-                // Last throws InvalidOperationException when no period matches the filters above.
-                // A number_period of 0 also leaves the list empty. Otherwise the last row taken is
-                // the period the rest of the method reports on. For example, number_period 3
-                // selects the third row taken.
-                newAgreementPeriod = getAgreementPeriodGral.Last();
+                // The last row taken is the period the rest of the method reports on. For example,
+                // number_period 3 selects the third row taken. When no period matches the filters
+                // above, or number_period is 0, an empty period gives an empty statement.
+                newAgreementPeriod = getAgreementPeriodGral.LastOrDefault() ?? new AgreementPeriod();
                 int count = 1;
                 var optionPeriods = new List<ListPeriods>();
                 // count gives a 1-based value per period, in the same numbering the caller passes

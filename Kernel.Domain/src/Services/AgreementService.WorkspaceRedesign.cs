@@ -72,6 +72,7 @@ namespace Kernel.Domain.Services
             List<decimal> monthsPercentageProgress = new List<decimal>();
             List<decimal> quarterResults = new List<decimal>();
             List<decimal> monthsResults = new List<decimal>();
+            List<decimal> quarterGoals = new List<decimal>();
 
 
 
@@ -188,12 +189,13 @@ namespace Kernel.Domain.Services
                     quarterResults.Add(quarterGoal - (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
                     monthsResults.Add(yearlyGoal - (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
                 }
+                quarterGoals.Add(quarterGoal);
             }
 
             // Indexes 0 to 11 require that dataForMonths produced exactly twelve entries in month
             // order and that dataForProcess has twelve items. Fewer entries throw an
-            // ArgumentOutOfRangeException. The goal fields all receive the values left from the
-            // last loop iteration, so every row carries the same quarterGoal and yearlyGoal.
+            // ArgumentOutOfRangeException. Each row carries its own month's quarter goal; the
+            // yearly goal is the same for every month.
             List<ReportSeriesAgreementStatus> result = new List<ReportSeriesAgreementStatus>()
             {
                 new ReportSeriesAgreementStatus
@@ -201,7 +203,7 @@ namespace Kernel.Domain.Services
                     // Row names are fixed Spanish month names, and the January and February rows
                     // fill the quarter1 fields.
                     name = "Enero",
-                    quarter1_goal = quarterGoal,
+                    quarter1_goal = quarterGoals[0],
                     quarter1_percentage_progress = quarterPercentageProgress[0],
                     quarter1_results = quarterResults[0],
                     months_goal = yearlyGoal,
@@ -212,7 +214,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Febrero",
-                    quarter1_goal = quarterGoal,
+                    quarter1_goal = quarterGoals[1],
                     quarter1_percentage_progress = quarterPercentageProgress[1],
                     quarter1_results = quarterResults[1],
                     months_goal = yearlyGoal,
@@ -223,7 +225,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Marzo",
-                    quarter2_goal = quarterGoal,
+                    quarter2_goal = quarterGoals[2],
                     quarter2_percentage_progress = quarterPercentageProgress[2],
                     quarter2_results = quarterResults[2],
                     months_goal = yearlyGoal,
@@ -234,7 +236,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Abril",
-                    quarter2_goal = quarterGoal,
+                    quarter2_goal = quarterGoals[3],
                     quarter2_percentage_progress = quarterPercentageProgress[3],
                     quarter2_results = quarterResults[3],
                     months_goal = yearlyGoal,
@@ -245,7 +247,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Mayo",
-                    quarter2_goal = quarterGoal,
+                    quarter2_goal = quarterGoals[4],
                     quarter2_percentage_progress = quarterPercentageProgress[4],
                     quarter2_results = quarterResults[4],
                     months_goal = yearlyGoal,
@@ -256,7 +258,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Junio",
-                    quarter2_goal = quarterGoal,
+                    quarter2_goal = quarterGoals[5],
                     quarter2_percentage_progress = quarterPercentageProgress[5],
                     quarter2_results = quarterResults[5],
                     months_goal = yearlyGoal,
@@ -267,7 +269,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Julio",
-                    quarter3_goal = quarterGoal,
+                    quarter3_goal = quarterGoals[6],
                     quarter3_percentage_progress = quarterPercentageProgress[6],
                     quarter3_results = quarterResults[6],
                     months_goal = yearlyGoal,
@@ -278,7 +280,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Agosto",
-                    quarter3_goal = quarterGoal,
+                    quarter3_goal = quarterGoals[7],
                     quarter3_percentage_progress = quarterPercentageProgress[7],
                     quarter3_results = quarterResults[7],
                     months_goal = yearlyGoal,
@@ -289,7 +291,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Septiembre",
-                    quarter3_goal = quarterGoal,
+                    quarter3_goal = quarterGoals[8],
                     quarter3_percentage_progress = quarterPercentageProgress[8],
                     quarter3_results = quarterResults[8],
                     months_goal = yearlyGoal,
@@ -300,7 +302,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Octubre",
-                    quarter4_goal = quarterGoal,
+                    quarter4_goal = quarterGoals[9],
                     quarter4_percentage_progress = quarterPercentageProgress[9],
                     quarter4_results = quarterResults[9],
                     months_goal = yearlyGoal,
@@ -311,7 +313,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Noviembre",
-                    quarter4_goal = quarterGoal,
+                    quarter4_goal = quarterGoals[10],
                     quarter4_percentage_progress = quarterPercentageProgress[10],
                     quarter4_results = quarterResults[10],
                     months_goal = yearlyGoal,
@@ -322,7 +324,7 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Diciembre",
-                    quarter4_goal = quarterGoal,
+                    quarter4_goal = quarterGoals[11],
                     quarter4_percentage_progress = quarterPercentageProgress[11],
                     quarter4_results = quarterResults[11],
                     months_goal = yearlyGoal,

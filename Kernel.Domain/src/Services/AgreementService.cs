@@ -233,6 +233,9 @@ namespace Kernel.Domain.Services
                 .Where(a => a.id_agreement == id_agreement)
                 .FirstOrDefaultAsync();
 
+            if (agreement == null)
+                throw new KernelNotFoundException();
+
             // Returns the whole commercial line and branch tree. Each branch linked to this
             // agreement is marked state 1. A line becomes state 1 if any of its branches is
             // linked, otherwise 2.

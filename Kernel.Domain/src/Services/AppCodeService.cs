@@ -273,7 +273,7 @@ namespace Kernel.Domain.Services
                     listCodes.Add(new AppCodesInterfaz
                     {
                         id_app_code = item.id_app_code,
-                        id_brand = item.id_brand.Value,
+                        id_brand = item.id_brand,
                         id_info_analyte = item.id_info_analyte,
                         app_code = item.code,
                         code_info_analyte = item.InfoAnalyte.code,

@@ -78,8 +78,8 @@ namespace Kernel.Domain.Services
                 }
 
 
-                // The antibiogram property holds the incoming string serialized once more as a
-                // JSON string literal, not the parsed entry for this bacterium.
+                // The antibiogram property holds this bacterium's parsed entry, serialized again,
+                // or "" when the input has none for it.
                 BacteriumCapture bacteriumCapture = new BacteriumCapture
                 {
                     id_mic_bacterium = _bacterium.id_mic_bacterium,
@@ -91,7 +91,7 @@ namespace Kernel.Domain.Services
                     cantidad_numero = cantidad_numero,
                     id_mic_identification_test = _last.id_mic_identification_test ?? null,
 
-                    antibiogram = antibiogram != null ? JsonConvert.SerializeObject(antibiogram) : "",
+                    antibiogram = antibiogramBacterium != null ? JsonConvert.SerializeObject(antibiogramBacterium) : "",
                     capture = new ExamAnalyteCapture()
                     {
                         id_user = _last.id_user,

@@ -224,10 +224,9 @@ namespace Kernel.Domain.Services
                 if (work_order_exam_analyte.ids_analyte_text_alerts != null)
                 {
                     // The stored ids are a bracketed, comma-separated list such as "[3,7]", which
-                    // gives "3" and "7". A value like "[]" gives one empty element, and
-                    // Convert.ToInt32 on it fails in the query.
+                    // gives "3" and "7". An empty list such as "[]" gives no alerts.
                     string[] ids = work_order_exam_analyte.ids_analyte_text_alerts.Trim('[', ']').Split(',');
-                    if (work_order_exam_analyte.ids_analyte_text_alerts.Length > 0)
+                    if (work_order_exam_analyte.ids_analyte_text_alerts.Trim('[', ']').Length > 0)
                     {
                         foreach (var id in ids)
                         {

@@ -116,10 +116,10 @@ namespace Kernel.Domain.Services
 				throw new KernelNotFoundException("No se ha seleccionado ningún equipo" + model.id_machine_model);
 			}
 
-			// This duplicate check does not exclude the row being edited, so saving it with an
-			// unchanged brand and model raises the conflict too.
+			// The row being edited is left out of the duplicate check, so it can keep its own
+			// brand and model.
 			var equip = await _context.MachineModel.FirstOrDefaultAsync(mm => mm.brand.ToUpper() == model.brand.ToUpper()
-			&& mm.model.ToUpper() == model.model.ToUpper());
+			&& mm.model.ToUpper() == model.model.ToUpper() && mm.id_machine_model != model.id_machine_model);
 
 			if (equip != null)
 			{

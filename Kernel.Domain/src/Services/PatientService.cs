@@ -606,9 +606,9 @@ namespace Kernel.Domain.Services
                 rutaImagen = fromFileUtility.loadImage(model.setFileINE, "ine_", new string[] { "Storage", "Patients", "OCRIneTemp" }, new[] { "jpg", "png", "jpeg" });
             }
 
-            // Any previously recorded image file is deleted, whether or not a new one was
-            // uploaded. It is removed only when its name resolves inside the ID folder.
-            if((patient.scan_ine_name != "" && patient.scan_ine_name != null) || !model.scan_ine_check)
+            // A previously recorded image file is deleted when a new one was uploaded or the check
+            // was cleared. It is removed only when its name resolves inside the ID folder.
+            if(model.setFileINE != null || !model.scan_ine_check)
             {
                 if(patient.scan_ine_name != "" && patient.scan_ine_name != null && IsInIneFolder(patient.scan_ine_name))
                 {
@@ -634,9 +634,9 @@ namespace Kernel.Domain.Services
             patient.is_complete = true;
             patient.membership = (model.membership != "" && model.membership != null) ? model.membership : null;
             patient.unique_uuid = unique_uuid;
-            // With scan_ine_check set but no upload, rutaImagen is still "", so the patient keeps
-            // an empty name. With the check cleared the name becomes null.
-            patient.scan_ine_name = model.scan_ine_check ? rutaImagen : null;
+            // With scan_ine_check set but no upload, the patient keeps the stored image. With the
+            // check cleared the name becomes null.
+            patient.scan_ine_name = model.scan_ine_check ? (model.setFileINE != null ? rutaImagen : patient.scan_ine_name) : null;
 
             patient.cp = model.cp;
             patient.colony = model.colony;

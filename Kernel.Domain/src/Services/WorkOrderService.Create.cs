@@ -378,7 +378,9 @@ namespace Kernel.Domain.Services
                                                             if (item.curves_aux != null && item.curves_aux.Count > 0)
                                                             {
                                                                 curves = JsonConvert.SerializeObject(item.curves_aux);
-                                                                amountAdditionals += item.curves_aux[0].price;
+                                                                // The curve is priced once for the profile, not once per exam.
+                                                                if (profileExam == list_ProfileExams[0])
+                                                                    amountAdditionals += item.curves_aux[0].price;
                                                             }
 
                                                             id_estatus = 1;

@@ -85,7 +85,7 @@ namespace Kernel.Domain.Services
                 }
                 else
                 {
-                    det.id_profile = row.workOrderProfile.id_work_order_profile;
+                    det.id_profile = row.workOrderProfile.id_profile;
                     temp = row.workOrderProfile;
                     det.nim = temp.workOrder.nim;
                     det.name_profile = temp.profile.name + "[" + temp.profile.abbreviation + "]";

@@ -299,6 +299,11 @@ namespace Kernel.Domain.Services
             model.send_mail_res = workOrder.IsSendEMail;
             model.send_mail_bill = workOrder.IsSendBill;
             model.working_place_org_id = workOrder.Working_place_org_id;
+            model.ListTest = listTest;
+            model.listIndicationsExams = ListIndications;
+            model.listIndicationsProfile = ListIndicationProfile;
+            model.listPayMethods = listPayMethod;
+            model.listDoctors = DocDDL;
 
             return model;
         }

@@ -66,9 +66,9 @@ namespace Kernel.Domain.Services
                         // and is not updated as later exams are appended.
                         listProfiles.Add(new ListProfileStatusView
                         {
-                            id_profile = search_profile.id_profile,
+                            id_profile = wExams.workOrderProfile.id_profile,
                             id_work_order_profile = wExams.id_work_order_profile,
-                            name_profile = search_profile.name,
+                            name_profile = search_profile?.name,
                             listExam = listExam,
                             id_status=wExams.id_estatus_exam
                         }) ;

@@ -116,10 +116,11 @@ namespace Kernel.Domain.Services
                     .ToList();
 
 
-                // The template's stored imaging values are matched by classification id alone,
-                // whichever work order they belong to. Every match is copied to the new order.
+                // The template's stored imaging values are those of its classifications that belong
+                // to no work order; other orders' values stay theirs. Every match is copied to the
+                // new order.
                 var valores_imagenologicos = _context.ValuesImageProcedure
-                    .Where(vip => procedimientos_originales
+                    .Where(vip => vip.id_work_order == 0 && procedimientos_originales
                         .Select(c => c.id_item_clasification)
                         .Contains(vip.id_item_clasification))
                     .ToList();

@@ -83,9 +83,9 @@ namespace Kernel.Domain.Services
                         id_new_branch = valid_maquila.id_branch_destination;
                     }
 
-                    // Earlier rows of the same order are merged into the entry already built for
-                    // it, rather than creating a second one.
-                    var valid_work_order = listWorkOrderDay.Where(x => x.id_work_order == wExams.workOrder.id_work_order && x.id_brach == wExams.workOrder.id_branch).FirstOrDefault();
+                    // Earlier rows of the same order and branch are merged into the entry already
+                    // built for them, rather than creating a second one.
+                    var valid_work_order = listWorkOrderDay.Where(x => x.id_work_order == wExams.workOrder.id_work_order && x.id_brach == id_new_branch).FirstOrDefault();
 
                     // The branch is looked up even when the order is already listed. Its name is
                     // used only when a new entry is built.
@@ -242,9 +242,8 @@ namespace Kernel.Domain.Services
                             });
                         }
 
-                        // The order entry is built only from its first matching row. Its branch id
-                        // and branch name reflect the outsourcing of that row's exam, not of later
-                        // exams.
+                        // An entry is built from the first row of its order and branch. Its branch
+                        // id and branch name reflect the outsourcing of that row's exam.
                         var _work_order_CU = new ListFilterWorkOrder
                         {
                             nim = wExams.workOrder.nim == "" ? null : wExams.workOrder.nim,

@@ -14,9 +14,9 @@ namespace Kernel.Domain.Services
     public partial class WorkOrderService : IWorkOrderService
     {
         /// <summary>
-        /// Returns one entry per work order whose order number, or whose patient name joined as
-        /// "name paternal maternal", contains the trimmed search text. Each entry groups that
-        /// order's exams, profiles and lab sections.
+        /// Returns one entry per work order and branch, for the orders whose order number, or whose
+        /// patient name joined as "name paternal maternal", contains the trimmed search text. Each
+        /// entry groups the exams, profiles and lab sections that the order has in that branch.
         /// </summary>
         public async Task<List<ListFilterWorkOrder>> SearchWorkOrderFromNim(string nim)
         {
@@ -63,12 +63,11 @@ namespace Kernel.Domain.Services
                     id_new_branch = valid_maquila.id_branch_destination;
                 }
 
-                // An entry is only reused when its stored branch equals the order's own branch.
-                // The stored branch is id_new_branch, so this match depends on whether the first
-                // exam seen was sent out.
+                // An entry is reused when its stored branch equals this exam's branch, id_new_branch,
+                // so the exams an order sends to one branch share one entry.
                 var valid_work_order = listWorkOrderDay.Where(x =>
                 x.id_work_order == wExams.workOrder.id_work_order &&
-                x.id_brach == wExams.workOrder.id_branch
+                x.id_brach == id_new_branch
                 ).FirstOrDefault();
 
                 // Looked up for every row, but only read when a new entry is created below.

@@ -167,7 +167,6 @@ namespace Kernel.Domain.Services.Micro
 
                                                     if (exam == null)
                                                     {
-                                                        transaction.Rollback();
                                                         throw new KernelConflictException("No se encontro un examen del perfil");
                                                     }
 
@@ -177,7 +176,6 @@ namespace Kernel.Domain.Services.Micro
 
                                                     if (method == null && !is_imagenology)
                                                     {
-                                                        transaction.Rollback();
                                                         throw new KernelConflictException($"No se encontro el metodo del examen: {exam.name}");
                                                     }
                                                 }

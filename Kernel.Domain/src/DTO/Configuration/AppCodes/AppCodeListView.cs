@@ -50,7 +50,7 @@ namespace Kernel.Domain.DTO.Configuration.AppCodes
     public class AppCodesInterfaz
     {
         public int id_app_code { get; set; }
-        public int id_brand { get; set; }
+        public int? id_brand { get; set; }
         public int id_info_analyte { get; set; }
         public string? app_code { get; set; }
         public string? code_info_analyte { get; set; }
