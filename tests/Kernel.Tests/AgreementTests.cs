@@ -81,6 +81,7 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         Assert.Equal(new[] { "-", "-", "Crédito" }, detail.listTransactions.Select(t => t.type).OrderBy(t => t));
         Assert.Equal(1, (await Agreement(s => s.ListClientsAgreements())).Single(c => c.id_company == a.id_company).cont_agreements);
         Assert.Equal((400f, 8000f), (await Agreement(s => s.UpdateFromPeriod(a.id_agreement, 0))) is var p ? (p.used, p.limit) : default);
+        Assert.Equal((400f, 8000f), (await Agreement(s => s.UpdateFromPeriod(a.id_agreement, 0, true))) is var statement ? (statement.used, statement.limit) : default); // the client's statement
         Assert.Equal("CONV-1", (await Agreement(s => s.AgreementFind(a.id_agreement, false, 1, true))).contract_number);
         Assert.Empty((await Agreement(s => s.AgreementFind(a.id_agreement, false, 0, true))).listTransactions); // no period taken: an empty statement
         await Assert.ThrowsAsync<KernelNotFoundException>(() => Agreement(s => s.GetInformationAgreementById(-1)));

@@ -4,6 +4,7 @@ using PText = Kernel.Domain.DTO.Configuration.PrecodedTexts;
 using Kernel.Domain.Exceptions;
 using Kernel.Domain.Interfaces;
 using Kernel.Entities.Configuration;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using StackExchange.Redis;
 using Xunit;
@@ -79,6 +80,11 @@ public class AnalyteTests : IClassFixture<KernelFactory>
         var full = await Exam(s => s.GetAnalytes(exam));
         Assert.Equal(new[] { "Numerico", "Texto", "Cualitativo", "Precodificado" }, full.Select(x => x.name_type_analyte));
         Assert.Equal(1, full[0].decimals);
+        // a unit to convert to is named with the unit
+        var mg = await Add(new Unit { unit = "miligramos", abbreviation = "mg" });
+        await factory.Data(db => db.AnalyteNumbers.Where(x => x.id_analyte == a["Glucosa"].id_analyte).ExecuteUpdateAsync(x => x.SetProperty(n => n.id_unit_to, mg.id_unit)));
+        var converted = (await Exam(s => s.GetAnalytes(exam)))[0];
+        Assert.Equal(("miligramos (mg)", "x*18"), (converted.name_unit_to, converted.compute));
         Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { "Glucosa", "Observaciones", "Antigeno", "Aspecto" }.Select(n => a[n].position));
         // groups: made by name once per exam, found again in any case
         var group = Assert.Single(await Exam(s => s.GetGroupAnalytes(exam)));

@@ -223,7 +223,7 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var mobile = (await factory.Call<IExamService, CaptureResultViewModel>(s => s.CaptureFromNim(new CaptureFromNimModel { id_work_order = lab.order }))).result!;
         Assert.Equal((lab.order, 2), (mobile.id_work_order, mobile.profiles.Count));
         Assert.Equal([(lab.woe, lab.analyte, "Enzimatico"), (more.woe, more.analyte, "Enzimatico")],
-            mobile.profiles[0].exams.Select(x => x.analytes.Single()).Select(x => (x.id_work_order_exam, x.id_analyte, x.exam_method)).OrderBy(x => x.id_work_order_exam));
+            mobile.profiles.Select(x => x.exams.Single().analytes.Single()).Select(x => (x.id_work_order_exam, x.id_analyte, x.exam_method)).OrderBy(x => x.id_work_order_exam)); // each exam once, in its own profile
     }
 
     [Fact]

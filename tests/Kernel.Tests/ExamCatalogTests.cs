@@ -268,6 +268,10 @@ public class ExamCatalogTests : IClassFixture<KernelFactory>
         Assert.DoesNotContain(await Methods(s => s.List()), m => m.id_exam_method == first.id_exam_method);
         await NotFound(() => factory.Call<IExamMethodService>(s => s.Delete(-1)));
         Assert.Contains(await factory.Call<IAppCodeMethodService, List<Acm.AppCodeMethodView>>(s => s.ListFromExam(exam.id_exam)), m => m.id_method == second.id_exam_method);
+        // the analyser's method picked again once retired: the exam still takes it as default
+        await factory.Data(db => { foreach (var m in db.ExamMethods.Where(x => x.id_exam == exam.id_exam)) m.is_active = false; return db.SaveChangesAsync(); });
+        await Methods(s => s.UpdateExamMethodMachine(new Met.AppCodeMethodView { id_exam = exam.id_exam, id_app_code_method = link.id_app_code_method }));
+        Assert.Equal(link.id_app_code_method, (await factory.Data(db => db.Exams.FindAsync(exam.id_exam).AsTask()))!.id_app_code_method_default);
     }
 
     [Fact]

@@ -211,6 +211,15 @@ public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var related = await factory.Data(db => db.InvoiceReleated.Where(x => x.id_invoice == created || x.id_invoice == note.id_invoice).ToListAsync());
         Assert.Equal(new int?[] { created, note.id_invoice }, related.Select(x => (int?)x.id_invoice).Distinct().Order());
         Assert.All(related, r => Assert.Equal((stamped.id_invoice, 58m, 50m, 8m), (r.id_invoice_relationship, r.total, r.subtotal, r.total_tax)));
+
+        // A payment document saved again keeps one complement row for its one payment.
+        await factory.Data(db => Task.FromResult(db.Row(new InvoiceSettings { id_branch = seed.branch, serie = "P", initial_folio = 1, TypeDocument = new TypeDocument { code = "P", name = "Pago" } })));
+        var payment = Model(seed);
+        payment.type_document = "P";
+        payment.ListInvoicesPayments = [new() { id_invoice = stamped.id_invoice, id_pay_method = seed.pay, id_coin = seed.coin, code_pay_method = "01", code_coin = "MXN", name_type_method = "Efectivo", parciality_number = 1, previous_amount = 116, payment_amount = 116, uuid = stamped.UUID }];
+        payment.id_invoice = (await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(payment, true))).id_invoice;
+        await factory.Call<IInvoicesService, DetailViewModel>(x => x.CreateOrUpdateInvoice(payment, true));
+        Assert.Equal(116m, (await factory.Data(db => db.InvoicePaymentComplement.SingleAsync(x => x.id_invoice == payment.id_invoice))).payment_amount);
     }
 
     [Fact]

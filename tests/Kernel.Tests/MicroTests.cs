@@ -232,5 +232,7 @@ public class MicroTests : IClassFixture<KernelFactory>
             list_type_samples = new() { new ListTypeSamples { id = type.id_mic_type_sample, cant = 1, list_determinations = new() { new ListDeterminations { id_profile = bare, id_price = 1, list_nom = new() } } } } }, lab.User.id_user)));
         Assert.Equal("No se encontro el metodo del examen: SIN METODO", refused.Message);
         Assert.Equal(1, await factory.Data(db => db.Quoter.CountAsync()));
+        // A company with no business name on record is quoted without an e-mail.
+        Assert.Equal("COT-00002", (await factory.Call<IQuoterDeterminationsService, QuoterReturn>(s => s.Create(new CreateQuoterModel { id_company = company.id_company, id_branch = lab.Order.id_branch, observations = "", list_type_samples = new() }, lab.User.id_user))).code);
     }
 }

@@ -56,6 +56,7 @@ public class PatientsTests : IClassFixture<KernelFactory>
 
         var page = await factory.Call<IPatientService, PageResult<PatientDto.PatientViewModel>>(s => s.ListPatient(All, search: "ibarra"));
         Assert.Equal(2, page.total_records);
+        Assert.Equal(2, (await factory.Call<IPatientService, PageResult<PatientDto.PatientViewModel>>(s => s.ListPatient(All, search: "ibarra", curp: "PELA9"))).total_records);
         var expected = new PngByteQRCode(new QRCodeGenerator().CreateQrCode(patient.unique_uuid, QRCodeGenerator.ECCLevel.Q)).GetGraphic(10);
         Assert.Equal(Convert.ToBase64String(expected), page.results.Single(p => p.id_patient == created.id_patient).qr_unique_id);
         Assert.Null(page.results.Single(p => p.id_patient == plain.id_patient).qr_unique_id);
@@ -118,10 +119,11 @@ public class PatientsTests : IClassFixture<KernelFactory>
         var shortened = await Read(id);
         Assert.Equal(("card-9", "M-9", null), (shortened.unique_uuid, shortened.membership, shortened.maternal_surname));
         Assert.Equal(scan, (await factory.Call<IPatientService, PatientDto.FindPatientViewModel>(s => s.FindPatientId(id))).scan_ine_name);
-        // Keeping the check with no new upload keeps the stored scan.
-        form.setFileINE = null;
+        // Keeping the check with no new upload keeps the stored scan, and no card number keeps the card.
+        (form.setFileINE, form.cardnumber) = (null, null);
         await factory.Call<IPatientService>(s => s.UpdateShort(form));
         Assert.Equal(scan, (await factory.Call<IPatientService, PatientDto.FindPatientViewModel>(s => s.FindPatientId(id))).scan_ine_name);
+        Assert.Equal("card-9", (await Read(id)).unique_uuid);
         form.scan_ine_check = false;
         await factory.Call<IPatientService>(s => s.UpdateShort(form));
         Assert.Null((await Read(id)).scan_ine_name);

@@ -167,16 +167,20 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         Assert.Equal(new[] { "GLUCOSA", "LIPIDOS Q" }, edit.ListQuoterTestViewModel.Select(t => t.name).OrderBy(n => n));
         Assert.Contains(await Quoter(s => s.List()), q => q.code == made.code && !q.status);
         var listed = Assert.Single(await Quoter(s => s.FindQuoter(branch, line, made.code)));
+        Assert.Empty(await Quoter(s => s.FindQuoter(branch, line, made.code, "2000-01-01"))); // the code's quote, of another day
         Assert.Equal((100m, 150m), (listed.ListExamPrices!.Single().price, listed.ListProfilePrices!.Single().price));
         var forOrder = await Quoter(s => s.ListTestWorkOrder(made.code.ToLower(), branch, line));
         Assert.Equal((2, e1.id_exam, profile), (forOrder.ListTestQuoter.Count, forOrder.ListExamPrices!.Single().id_exam, forOrder.ListProfilePrices!.Single().id_profile));
         Assert.Contains((await Quoter(s => s.ReportQuoter())).listQuoters, q => q.code == made.code);
 
-        // Update adds an exam; its test row can then go, and so can the profile's
+        // Update adds an exam and checks the profile exams' specimen; the exam's test row can then go, and so can the profile's
+        var quoterProfile = edit.ListQuoterTestViewModel.Single(t => t.id_quoter_profile != null).id_quoter_profile;
         await factory.Call<IQuoterService>(s => s.Update(new() { id_quoter = made.id_quoter, observations = "sin ayuno", ListQuoterTests = new() {
-            new() { id_exam = e2.id_exam, id_price = price } } }));
+            new() { id_exam = e2.id_exam, id_price = price },
+            new() { id_profile = profile, id_quoter_profile = quoterProfile, id_profile_price = profilePrice, array_specimens = new() { new() { id_specimen = e1.id_specimen, check_specimen = true } } } } }));
         edit = await Quoter(s => s.EditQuoter(made.id_quoter));
         Assert.Equal(3, edit.ListQuoterTestViewModel.Count);
+        Assert.Equal(new[] { true, true }, await factory.Data(db => db.QuoterExam.Where(x => x.id_quoter_profile == quoterProfile).Select(x => x.check_specimen).ToListAsync()));
 
         // The PDF holds the quote; the e-mail carries it to the SMTP sink, to the address given, else to the quote's own
         var pdf = await Quoter(s => s.CreatePdfQuoter(new() { id_quoter = made.id_quoter, send_email = true, email_client = "cliente@mail.example" }));

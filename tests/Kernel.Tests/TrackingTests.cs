@@ -7,7 +7,9 @@ using Kernel.Domain.Interfaces;
 using Kernel.Domain.Services;
 using Kernel.Entities.Configuration;
 using Kernel.Entities.Security;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Kernel.Tests;
@@ -72,7 +74,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
         other.id_user = lab.User.id_user + 100;
         ExamViewModel state = null!;
         async Task State(Process p, int user) => state = Assert.Single(await factory.Call<ITrackingService, List<ExamViewModel>>(s => s.GetExamsFromNim(
-            new DataNimViewModel { nim = lab.Order.nim, id_section = lab.Section.id_section, id_process = p.id_process, id_user = user })));
+            new DataNimViewModel { nim = lab.Order.nim, id_section = lab.Section.id_section, id_process = p.id_process, id_user = user, id_branch = lab.Order.id_branch })));
 
         Assert.Equal("Tiene procesos anteriores sin realizar, verifica su estatus.", (await Execute(lab.Model(lab.P2.id_process))).message);
         var start = await Execute(lab.Model(lab.P1.id_process));
@@ -83,6 +85,8 @@ public class TrackingTests : IClassFixture<KernelFactory>
         Assert.Equal((409, "Esta muestra no ha pasado el tiempo minimo en proceso, intente más tarde."), (early.code, (string)early.message));
         await State(lab.P1, lab.User.id_user);
         Assert.Equal((409, false), (state.code_error, state.check));
+        Assert.Empty(await factory.Call<ITrackingService, List<ExamViewModel>>(s => s.GetExamsFromNim(
+            new DataNimViewModel { nim = lab.Order.nim, id_section = lab.Section.id_section, id_process = lab.P1.id_process, id_user = lab.User.id_user, id_branch = lab.Order.id_branch + 1 }))); // of another branch
         await Assert.ThrowsAsync<KernelConflictException>(() => factory.Call<ITrackingService, List<ExamViewModel>>(s => s.GetExamsFromNim(
             new DataNimViewModel { nim = "SIN00001", id_section = lab.Section.id_section, id_process = lab.P1.id_process, id_user = lab.User.id_user }))); // no such order
         var open = Assert.Single(Assert.Single(await factory.Call<ITrackingService, List<TrackingGroupByNim>>(s => s.GetTrackings(lab.User.id_user, lab.Section.id_section, lab.P1.id_process))).exams);
@@ -136,6 +140,10 @@ public class TrackingTests : IClassFixture<KernelFactory>
         var unsent = await Seed(factory, "INI00002");
         response = await factory.Call<ITrackingService, ResponseViewModel>(s => s.InitTracking(unsent.Model(unsent.P1.id_process), null));
         Assert.Equal((false, "No se ha recibido el envio del pedido"), ((bool)response.status, ((List<string>)response.message)[0]));
+        using var toma = factory.WithWebHostBuilder(b => b.UseSetting("UseToma:enable_tracking_toma", "true"));
+        using var scope = toma.Services.CreateScope();
+        response = await scope.ServiceProvider.GetRequiredService<ITrackingService>().InitTracking(unsent.Model(unsent.P1.id_process), null);
+        Assert.Equal((false, "No se ha recibido el envio del pedido"), ((bool)response.status, ((List<string>)response.message)[0])); // the same with sample taking tracked
     }
 
     /// <summary>

@@ -269,10 +269,12 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         var (profile, chemistry) = await Profile(o);
         int mine = (await o.Create((Orders.Cash, 500))).id_work_order, theirs = (await ForCompany(o, company, WithProfile(o, profile))).id_work_order;
         var sections = new List<ListSectionsWorkSheetDay> { new() { id_section = o.Exam.id_section }, new() { id_section = chemistry } };
+        await factory.Data(db => db.WorkOrderExam.Where(x => x.id_work_order == theirs).ExecuteUpdateAsync(x => x.SetProperty(e => e.check_forwarded, true)));
 
         var filtered = await WO(s => s.ListFilter(Today, Today, o.Branch.id_branch, sections, 0));
         Assert.Equal(new[] { theirs, mine }, filtered.Select(x => x.id_work_order));
         Both(o, filtered[0]);
+        Assert.All(filtered[0].listProfile[0].listExam, x => Assert.True(x.check_forwarded)); // each exam of the profile with its own flags
         await Assert.ThrowsAsync<KernelConflictException>(() => WO(s => s.ListFilter(Today, Today, o.Branch.id_branch, sections, 9)));
         var pendingToday = await WO(s => s.ListPending(Today, Today, o.Branch.id_branch, 1, sections, true));
         Assert.Equal(2, pendingToday.Count);
@@ -292,6 +294,12 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         });
         var pending = await WO(s => s.GetListPending(new IPaginationUtility(), o.Branch.id_branch));
         Assert.Equal((1, mine), (pending.total_records, Assert.Single(pending.results).id_work_order));
+
+        // A company's order without a patient is found by its number, and listed.
+        var nim = (await o.Order(theirs)).nim;
+        await factory.Data(db => db.WorkOrder.Where(x => x.id_work_order == theirs).ExecuteUpdateAsync(x => x.SetProperty(w => w.id_patient, (int?)null)));
+        Assert.Equal("", Assert.Single(await WO(s => s.SearchWorkOrderFromNim(nim))).name_patient);
+        Assert.Contains(await WO(s => s.List()), x => x.id_work_order == theirs);
     }
 
     [Fact]
@@ -476,14 +484,22 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         {
             foreach (var (type, name) in new[] { (1, "Examen"), (2, "Perfil"), (3, "Descuento") })
                 _ = db.Set<TypeAgreementTransaction>().Find(type) ?? db.Row(new TypeAgreementTransaction { id_type_agreement_transaction = type, name = name });
-            return Task.FromResult(db.Row(new Agreement { id_company = company.id_company, id_commercial_line = o.Branch.id_commercial_line, FinancingMethods = new FinancingMethods { name = "CREDITO" },
-                credit_limit = 10000, status = true, validity = DateTime.Today.AddDays(30) }));
+            var credit = db.Row(new Agreement { id_company = company.id_company, id_commercial_line = o.Branch.id_commercial_line, FinancingMethods = new FinancingMethods { name = "CREDITO" },
+                credit_limit = 10000, status = true, validity = DateTime.Today.AddDays(30) });
+            db.Row(new AgreementPeriod { id_agreement = credit.id_agreement, from = DateTime.Today.AddMonths(-1), to = DateTime.Today }); // closed
+            return Task.FromResult(credit);
         });
         var model = WithProfile(o, profile, 450 + 270);
         model.listExamProfile.ForEach(x => (x.id_agreement, x.discount) = (agreement.id_agreement, 10));
         int theirs = (await ForCompany(o, company, model)).id_work_order;
-        var moves = await factory.Data(db => db.AgreementTransaction.Where(x => x.id_work_order == theirs).OrderBy(x => x.id_agreement_transaction).Select(x => new { x.amount, x.id_type_agreement_transaction }).ToListAsync());
-        Assert.Equal(new[] { (-500m, 1), (50m, 3), (-300m, 2), (30m, 3) }, moves.Select(x => (x.amount, x.id_type_agreement_transaction)));
+        var moves = await factory.Data(db => db.AgreementTransaction.Where(x => x.id_work_order == theirs).OrderBy(x => x.id_agreement_transaction).Select(x => new { x.amount, x.id_type_agreement_transaction, x.AgreementPeriod!.to }).ToListAsync());
+        Assert.Equal(new[] { (-500m, 1, (DateTime?)null), (50m, 3, null), (-300m, 2, null), (30m, 3, null) }, moves.Select(x => (x.amount, x.id_type_agreement_transaction, x.to))); // all in the open period
+        // A profile that takes the used credit (720) over the limit is refused.
+        await factory.Data(db => db.Agreements.Where(x => x.id_agreement == agreement.id_agreement).ExecuteUpdateAsync(x => x.SetProperty(a => a.credit_limit, (decimal?)800)));
+        var over = WithProfile(o, profile, 270);
+        over.listExamProfile.RemoveAt(0);
+        over.listExamProfile.ForEach(x => (x.id_agreement, x.discount) = (agreement.id_agreement, 10));
+        await Assert.ThrowsAsync<KernelNotFoundException>(() => ForCompany(o, company, over));
 
         var client = Assert.Single(await Svc(s => s.get_client_orders_invoice(o.Patient.id_patient)));
         Assert.Equal((mine, "500,300"), (client.id_work_order, string.Join(",", client.ExamsProfiles.Select(x => x.price))));

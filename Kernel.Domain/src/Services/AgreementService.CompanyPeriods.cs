@@ -426,11 +426,11 @@ namespace Kernel.Domain.Services
                     }
 
                     // For credit accounts, the negated balance of the previous period is added to
-                    // the current one. For example, a previous sum of -300 and a current sum of
-                    // -200 give 300 + -200 = 100.
+                    // the negated current one. For example, a previous sum of -300 and a current sum
+                    // of -200 give 200 + 300 = 500.
                     previous_balance = periodo_anterior * decimal.MinusOne;
                     limite = item.credit_limit ?? 0;
-                    saldo = periodo_actual + previous_balance;
+                    saldo = periodo_actual * decimal.MinusOne + previous_balance;
                 }
 
             }

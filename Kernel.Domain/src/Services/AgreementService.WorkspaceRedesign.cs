@@ -113,7 +113,7 @@ namespace Kernel.Domain.Services
                     mes = (int)s.Key.mes,
                     proyecto_meta = s.Key.num_valor,
                     agrupado = s.ToList()
-                }).ToList();
+                }).OrderBy(s => s.mes).ToList();
 
             //Obteniendo los procesos a los cuales le pertenecen las series seleccionadas
             var dataForProcess = await this.GetSeriesByProcess(agreement.id_workspace, year);
@@ -135,33 +135,32 @@ namespace Kernel.Domain.Services
                 // outside these ranges keeps the goals set by the previous iteration.
                 if(serie.mes < 3)
                 {
-                    // FirstOrDefault returns null when no target matches, and reading num_valor
-                    // then throws a NullReferenceException.
+                    // A goal with no matching target is 0.
                     quarterGoal = targets
-                        .FirstOrDefault(f => f.num_meta == 1 && f.num_trimestre == 1).num_valor;
+                        .FirstOrDefault(f => f.num_meta == 1 && f.num_trimestre == 1)?.num_valor ?? 0;
                     yearlyGoal = targets
-                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year).num_valor;
+                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year)?.num_valor ?? 0;
                 }
                 if(serie.mes >= 3 && serie.mes < 6)
                 {
                     quarterGoal = targets
-                        .FirstOrDefault(f => f.num_meta == 2 && f.num_trimestre == 2).num_valor;
+                        .FirstOrDefault(f => f.num_meta == 2 && f.num_trimestre == 2)?.num_valor ?? 0;
                     yearlyGoal = targets
-                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year).num_valor;
+                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year)?.num_valor ?? 0;
                 }
                 else if(serie.mes >= 6 && serie.mes < 9)
                 {
                     quarterGoal = targets
-                       .FirstOrDefault(f => f.num_meta == 3 && f.num_trimestre == 3).num_valor;
+                       .FirstOrDefault(f => f.num_meta == 3 && f.num_trimestre == 3)?.num_valor ?? 0;
                     yearlyGoal = targets
-                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year).num_valor;
+                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year)?.num_valor ?? 0;
                 }
                 else if(serie.mes >= 9 && serie.mes < 12)
                 {
                     quarterGoal = targets
-                       .FirstOrDefault(f => f.num_meta == 4 && f.num_trimestre == 4).num_valor;
+                       .FirstOrDefault(f => f.num_meta == 4 && f.num_trimestre == 4)?.num_valor ?? 0;
                     yearlyGoal = targets
-                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year).num_valor;
+                        .FirstOrDefault(f => f.num_meta == null && f.num_trimestre == 4 && f.num_anio == year)?.num_valor ?? 0;
                 }
 
                 // When proyecto_meta is true, the summed num_valor_proyecto is compared without
@@ -192,8 +191,8 @@ namespace Kernel.Domain.Services
                 quarterGoals.Add(quarterGoal);
             }
 
-            // Indexes 0 to 11 require that dataForMonths produced exactly twelve entries in month
-            // order and that dataForProcess has twelve items. Fewer entries throw an
+            // Indexes 0 to 11 require that dataForMonths produced exactly twelve entries, sorted by
+            // month above, and that dataForProcess has twelve items. Fewer entries throw an
             // ArgumentOutOfRangeException. Each row carries its own month's quarter goal; the
             // yearly goal is the same for every month.
             List<ReportSeriesAgreementStatus> result = new List<ReportSeriesAgreementStatus>()

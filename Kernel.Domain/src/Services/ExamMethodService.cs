@@ -247,13 +247,12 @@ namespace Kernel.Domain.Services
                         }
                     }
 
-                    // FirstAsync throws when the matching method has been retired, because only
-                    // active rows are searched; the null check below then never takes effect.
+                    // A retired matching method is not found here, so it is not marked first.
                     var first = await _context.ExamMethods
                         .Where(x => x.id_exam == model.id_exam)
                         .Where(x => x.id_app_code_method == app_code_method.id_app_code_method)
                         .Where(x => x.is_active == true)
-                        .FirstAsync();
+                        .FirstOrDefaultAsync();
                     if (first != null)
                     {
                         first.firstOption = true;

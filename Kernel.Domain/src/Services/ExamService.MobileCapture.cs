@@ -42,11 +42,19 @@ namespace Kernel.Domain.Services
                 .ThenInclude(x => x.Unit)
                 .Include(a => a.AnalyteNumber)
                 .Include(a => a.AnalyteNumber).ThenInclude(a => a.Unit)
+                .Include(a => a.AnalyteNumber).ThenInclude(a => a.UnitTo)
+                .Include(a => a.AnalyteNumber).ThenInclude(a => a.AnalyteCompute)
+                .Include(a => a.ComplexAnalyteCompute)
+                .Include(a => a.Loinc)
                 .Include(a => a.AnalyteNumber).ThenInclude(a => a.AnalyteRange).ThenInclude(a => a.TypePrecodedText)
                 .Include(a => a.InfoAnalyte)
                 .Include(a => a.AnalyteReference).ThenInclude(a => a.TypeAnalyte)
                 .Include(a => a.AnalyteReference).ThenInclude(a => a.AnalytePrecodedText).ThenInclude(a => a.TypePrecodedText)
                 .Include(a => a.AnalyteReference).ThenInclude(a => a.AnalyteNumber).ThenInclude(a => a.Unit)
+                .Include(a => a.AnalyteReference).ThenInclude(a => a.AnalyteNumber).ThenInclude(a => a.UnitTo)
+                .Include(a => a.AnalyteReference).ThenInclude(a => a.AnalyteNumber).ThenInclude(a => a.AnalyteCompute)
+                .Include(a => a.AnalyteReference).ThenInclude(a => a.ComplexAnalyteCompute)
+                .Include(a => a.AnalyteReference).ThenInclude(a => a.Loinc)
                 .Include(a => a.AnalyteReference).ThenInclude(a => a.AnalyteNumber).ThenInclude(a => a.AnalyteRange).ThenInclude(a => a.TypePrecodedText)
                 .Include(a => a.AnalyteReference).ThenInclude(a => a.InfoAnalyte)
                 .ToListAsync())
@@ -951,7 +959,7 @@ namespace Kernel.Domain.Services
                 profileCaptures.Add(new ProfileCapture()
                 {
                     id_exam = workOrderExam.id_exam,
-                    exams = examCaptures,
+                    exams = examCaptures.Where(a => a.id_exam == workOrderExam.id_exam).ToList(),
                 });
 
             }

@@ -256,8 +256,10 @@ namespace Kernel.Domain.Services
                     else if(model.type_document == "P") //complemento
                     {
                         // Each payment line becomes one complement row linked both to this
-                        // document and to the invoice being paid. The exchange rate is fixed at 1,
-                        // and the payment date is the server's local time at saving.
+                        // document and to the invoice being paid, in place of the rows the document
+                        // had. The exchange rate is fixed at 1, and the payment date is the server's
+                        // local time at saving.
+                        _context.InvoicePaymentComplement.RemoveRange(await _context.InvoicePaymentComplement.Where(x => x.id_invoice == _invoice.id_invoice).ToListAsync());
                         foreach (var item in model.ListInvoicesPayments)
                         {
                             var _payment = item;

@@ -275,9 +275,7 @@ namespace Kernel.Domain.Services
             var query = _context.Patients.OrderBy(p => p.code).AsQueryable();
             if(!string.IsNullOrEmpty(curp) && !string.IsNullOrWhiteSpace(curp))
             {
-                // The stored CURP is lowered but the argument is not, so an upper-case filter only
-                // matches lower-case stored text.
-                query = query.Where(p => p.curp.ToLower().Contains(curp));
+                query = query.Where(p => p.curp.ToLower().Contains(curp.ToLower()));
             }
             if (!string.IsNullOrEmpty(name) && !string.IsNullOrWhiteSpace(name))
             {
@@ -291,7 +289,7 @@ namespace Kernel.Domain.Services
             }
             if (!string.IsNullOrEmpty(email) && !string.IsNullOrWhiteSpace(email))
             {
-                query = query.Where(p => p.email.ToLower().Contains(email));
+                query = query.Where(p => p.email.ToLower().Contains(email.ToLower()));
             }
             // true keeps only members, false keeps only non-members, and null applies no
             // membership filter.
@@ -567,9 +565,9 @@ namespace Kernel.Domain.Services
             // An empty or null maternal surname is stored as null, not as empty text.
             var maternalSurnameTrim = (model.maternal_surname != "" && model.maternal_surname != null) ? model.maternal_surname.Trim(trims) : null;
 
-            // With a membership, a card number from the caller always wins. Without one, a fresh
-            // id is generated, even when the patient already had a card id, so the old QR stops
-            // matching. No membership clears the card id.
+            // With a membership, a card number from the caller always wins. Without one, the
+            // patient's card id is kept, and a fresh id is generated only when there is none.
+            // No membership clears the card id.
             string? unique_uuid = null;
             if (model.membership != "" && model.membership != null)
             {
@@ -586,9 +584,7 @@ namespace Kernel.Domain.Services
                 }else{
                     if(model.cardnumber == "" || model.cardnumber == null || model.cardnumber == "")
                     {
-                        var uuid = Guid.NewGuid();
-                        string myStringValue = uuid.ToString();
-                        unique_uuid = Regex.Replace(myStringValue, "[-]", ""); //-> GUID -> UUID
+                        unique_uuid = patient.unique_uuid;
                     }else{
                         unique_uuid = model.cardnumber;
                     }

@@ -589,7 +589,7 @@ namespace Kernel.Domain.Services
                         // Each existing exam row of the bundle is kept if its exam is still in the
                         // bundle's current definition, and removed if it is not. Exams newly added
                         // to the definition are not inserted here.
-                        var listExamsProfile = await _context.ProfileExams.Where(x => x.id_profile == item.id_profile).ToListAsync();
+                        var listExamsProfile = await _context.ProfileExams.Include(x => x.Exam).Where(x => x.id_profile == item.id_profile).ToListAsync();
                         var listOldExam = await _context.QuoterExam.Where(x => x.id_quoter_profile == item.id_quoter_profile).ToListAsync();
                         if (listOldExam.Count > 0)
                         {
@@ -600,7 +600,7 @@ namespace Kernel.Domain.Services
 
                                 if (findExam != null)
                                 {
-                                    var specimen = item.array_specimens.Where(x => x.id_specimen == findExam.id_exam)
+                                    var specimen = item.array_specimens.Where(x => x.id_specimen == findExam.Exam.id_specimen)
                                     .Select(x => new ExamSpecimenViewModel
                                     {
                                         id_specimen = x.id_specimen,
@@ -886,7 +886,7 @@ namespace Kernel.Domain.Services
             {
                 if (quoters.Count > 0)
                 {
-                    quoters.Where(x => x.date == date).ToList();
+                    quoters = quoters.Where(x => x.date == date).ToList();
                 }
                 else
                 {

@@ -47,7 +47,7 @@ namespace Kernel.Domain.Services
             {
                 if (work_order.id_branch != model.id_branch)
                 {
-                    work_order = null;
+                    return list_exams;
                 }
             }
             if (enable_tracking_toma)
@@ -603,6 +603,20 @@ namespace Kernel.Domain.Services
                             }
 
                         }
+                        else
+                        {
+                            response.status = false;
+                            response.code = 200;
+                            response.message.Add("No se ha recibido el segundo envio del pedido");
+                            response.data = null;
+                        }
+                    }
+                    else
+                    {
+                        response.status = false;
+                        response.code = 200;
+                        response.message.Add("No se ha recibido el envio del pedido");
+                        response.data = null;
                     }
                 }
             }

@@ -615,7 +615,7 @@ namespace Kernel.Domain.Services
 
                                                 if (agreemntp.id_company != null && agreemntp.id_doctor == null)
                                                 {
-                                                    var newAgreementPeriod = _context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement).FirstOrDefault();
+                                                    var newAgreementPeriod = _context.AgreementPeriod.Where(x => x.id_agreement == item.id_agreement && x.to == null).OrderByDescending(x => x.id_agreement_period).FirstOrDefault();
 
                                                     if (newAgreementPeriod == null)
                                                     {
@@ -634,6 +634,8 @@ namespace Kernel.Domain.Services
                                                         double AmmountCredit = (double)agreemntp.credit_limit;
                                                         var agreementTranstPerAmount = _context.AgreementTransaction
                                                             .Where(x => x.id_agreement == item.id_agreement).Where(x => x.id_agreement_period == newAgreementPeriod.id_agreement_period).Sum(x => x.amount);
+                                                        agreementTranstPerAmount -= (profilePrice.price - amountDis);
+                                                        agreementTranstPerAmount = agreementTranstPerAmount * -1;
 
                                                         switch (agreemntp.Company.category)
                                                         {

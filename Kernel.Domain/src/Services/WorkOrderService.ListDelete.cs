@@ -22,6 +22,7 @@ namespace Kernel.Domain.Services
         public async Task<ResultViewModel> Create(CreateViewModel model, int id_user)
         {
                 var LIST_KEYS_ERRORS = new string[] { nameof(model.medical_order) };
+            using var transaction = _context.Database.BeginTransaction();
             try
             {
                 var userExist = await _context.User.FirstOrDefaultAsync(u => u.id_user == id_user);
@@ -65,8 +66,9 @@ namespace Kernel.Domain.Services
 
                 _context.WorkOrder.Add(new_work_order);
                 // Saving here makes the database assign new_work_order.id_work_order, which every
-                // value, index and detail row created below copies. The order is already stored
-                // when the tariff, template or prototype checks further down throw.
+                // value, index and detail row created below copies. When the tariff, template or
+                // prototype checks further down throw, the transaction is not committed and the
+                // order is not kept.
                 await _context.SaveChangesAsync();
 
 
@@ -204,6 +206,7 @@ namespace Kernel.Domain.Services
 
                 _context.WorkOrderDetailHistory.AddRange(workOrderDetailHistories);
                 await _context.SaveChangesAsync();
+                await transaction.CommitAsync();
 
                 return new ResultViewModel()
                 {
@@ -264,7 +267,7 @@ namespace Kernel.Domain.Services
                 .Select(wo => new WorkOrderViewModel
                 {
                     id_work_order = wo.id_work_order,
-                    id_patient = (int)wo.id_patient,
+                    id_patient = wo.id_patient ?? 0,
                     id_branch = wo.id_branch,
                     id_company = wo.id_company,
                     id_work_order_priority = null,

@@ -116,7 +116,11 @@ namespace Kernel.Domain.Services
                                 branch_maquila = valid_maquila == null ? "" : valid_maquila.BranchDestination.name,
                                 id_branch_maquila = valid_maquila != null ? valid_maquila.id_branch_destination : null,
                                 id_work_order_exam = wExams.id_work_order_exam,
-                                refused_check_specimen = wExams.refused_check_specimen
+                                refused_check_specimen = wExams.refused_check_specimen,
+                                check_forwarded = wExams.check_forwarded,
+                                is_send1 = wExams.is_send1,
+                                is_send2 = wExams.is_send2,
+                                is_send3 = wExams.is_send3
                             });
                         }
                         else

@@ -290,7 +290,7 @@ namespace Kernel.Domain.Services
                         nim = (wExams.workOrder.nim == "") ? null : wExams.workOrder.nim,
                         admision_date = wExams.workOrder.created_at.Date.ToString("dd/MM/yyyy"),
 
-                        name_patient = wExams.workOrder.patient.name + " " + wExams.workOrder.patient.paternal_surname + " " + wExams.workOrder.patient.maternal_surname,
+                        name_patient = wExams.workOrder.patient == null ? "" : wExams.workOrder.patient.name + " " + wExams.workOrder.patient.paternal_surname + " " + wExams.workOrder.patient.maternal_surname,
                         id_brach = id_new_branch,
                         name_branch = (data_branch!= null) ? data_branch.name : "",
                         id_work_order = wExams.id_work_order,

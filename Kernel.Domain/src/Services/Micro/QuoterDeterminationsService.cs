@@ -66,7 +66,7 @@ namespace Kernel.Domain.Services.Micro
                     check_sample = model.is_sampling,
                     code = code,
                     observations = model.observations.ToUpper(),
-                    email = (model.id_company == 0 || model.id_company == null) ? null : company_data.email,
+                    email = (model.id_company == 0 || model.id_company == null) ? null : company_data?.email,
                     roleUser = model.roleUser
                 };
 
