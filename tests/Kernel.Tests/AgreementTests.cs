@@ -119,6 +119,11 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         Assert.Equal(("PC1", 230m, 100m, 10m), await Profile() is var pi ? (pi.code, pi.price, pi.production_price, pi.production_profit_price) : default);
         await factory.Data(db => Task.FromResult(db.Row(new AgreementTest { id_agreement = a.id_agreement, id_profile = profile })));
         Assert.Equal("El perfil PERFIL C1, ya existe en el convenio: CONV-1", (await Assert.ThrowsAsync<KernelConflictException>(Profile)).Message);
+
+        // With three periods the client's statement takes the last as current and the one before as previous: 20 + 80
+        await factory.Data(db => Task.FromResult(new[] { -80m, -20m }.Select(amount => db.Row(new AgreementTransaction { id_agreement = a.id_agreement, amount = amount, created_at = DateTime.Now,
+            AgreementPeriod = new AgreementPeriod { id_agreement = a.id_agreement, from = DateTime.Today } })).ToList()));
+        Assert.Equal(100f, (await Agreement(s => s.UpdateFromPeriod(a.id_agreement, 0, true))).used);
     }
 
     [Fact]
@@ -162,13 +167,16 @@ public class AgreementTests(KernelFactory factory) : IClassFixture<KernelFactory
         // The daily job reads the last period of every active agreement: only this one is due here, beside one still open and one with no period yet
         await factory.Data(db => db.Agreements.Where(x => x.id_agreement != a.id_agreement).ExecuteUpdateAsync(u => u.SetProperty(x => x.status, false)));
         await NewAgreement("CONV-OPEN");
+        // one more ended yesterday, its period begun on today's day of the month: suspended, and taken back on its own day
+        var monthly = (await NewAgreement("CONV-MONTH", to: DateTime.Today.AddDays(-1))).a;
+        await factory.Data(db => db.AgreementPeriod.Where(x => x.id_agreement == monthly.id_agreement).ExecuteUpdateAsync(u => u.SetProperty(x => x.from, DateTime.Today.AddYears(-1))));
         var bare = await factory.Data(db => Task.FromResult(db.Row(new Agreement { contract_number = "CONV-BARE", Company = new Company { name = "EMPRESA BARE" }, id_financing_methods = 3,
             credit_limit = 1000, status = true, validity = DateTime.Now.AddDays(30), id_use_cfdi = 1, Seller = new Seller { name = "VENDEDOR" } })));
         Assert.Equal((0f, 1000f, 0), Assert.Single((await Agreement(s => s.ListAgreementsFromCompany(bare.id_company!.Value))).agreementViews) is var d ? (d.used, d.limit, d.listTransactions.Count) : default);
 
         var pending = Assert.Single(await Agreement(s => s.ListAgreementsPendingPay()));
         Assert.Equal(("EMPRESA CONV-PAY", -1000m, -1160m, "5550001"), (pending.corporate_reason, pending.amount, pending.amount_with_tax, pending.telephone));
-        Assert.False((await factory.Data(db => db.Agreements.FindAsync(a.id_agreement).AsTask()))!.status);
+        Assert.Equal((false, true), await factory.Data(async db => ((await db.Agreements.FindAsync(a.id_agreement))!.status, (await db.Agreements.FindAsync(monthly.id_agreement))!.status)));
         Assert.Contains((await Agreement(s => s.GetExpiredWallet())).Expired, w => w.idExpired == a.id_agreement);
 
         // Both closed periods are due: 400 less a payment of 150 on the first (20 days ago), 1000 on the last (yesterday)

@@ -173,6 +173,9 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         var alert = (await factory.Call<IExamService, List<AnalyteTextAlertViewModel>>(s => s.GetAlertByAnalytes(lab.exam, lab.analyte, "120", lab.order, null))).Single();
         Assert.Equal(("Ayuno 7", "Perfil 7", 2), (alert.alert_text!.Single(), alert.alert_profile!.Single(), alert.id_print_interpretative_data));
         Assert.Empty(await factory.Call<IExamService, List<AnalyteTextAlertViewModel>>(s => s.GetAlertByAnalytes(lab.exam + 1, lab.analyte, "120", lab.order, null)));
+        var plain = await Order("C5002"); // an analyte with no profile link, on an order with a price
+        await factory.Data(async db => { (await db.WorkOrder.FindAsync(plain.order))!.id_price = 7; return await db.SaveChangesAsync(); });
+        Assert.Null((await factory.Call<IExamService, List<AnalyteTextAlertViewModel>>(s => s.GetAlertByAnalytes(plain.exam, plain.analyte, "120", plain.order, null))).Single().alert_profile);
     }
 
     [Fact]
@@ -224,6 +227,8 @@ public class CaptureTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal((lab.order, 2), (mobile.id_work_order, mobile.profiles.Count));
         Assert.Equal([(lab.woe, lab.analyte, "Enzimatico"), (more.woe, more.analyte, "Enzimatico")],
             mobile.profiles.Select(x => x.exams.Single().analytes.Single()).Select(x => (x.id_work_order_exam, x.id_analyte, x.exam_method)).OrderBy(x => x.id_work_order_exam)); // each exam once, in its own profile
+        var unlogged = await Order("C5203"); // nothing captured yet, so the order has no log row
+        Assert.Equal(unlogged.order, (await factory.Call<IExamService, CaptureResultViewModel>(s => s.CaptureFromNim(new CaptureFromNimModel { id_work_order = unlogged.order }))).result!.id_work_order);
     }
 
     [Fact]

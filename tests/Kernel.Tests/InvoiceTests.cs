@@ -210,6 +210,7 @@ public class InvoiceTests(KernelFactory factory) : IClassFixture<KernelFactory>
         Assert.Equal(1, (await factory.Data(db => db.Invoice.SingleAsync(x => x.id_invoice == note.id_invoice))).status_invoice);
         var related = await factory.Data(db => db.InvoiceReleated.Where(x => x.id_invoice == created || x.id_invoice == note.id_invoice).ToListAsync());
         Assert.Equal(new int?[] { created, note.id_invoice }, related.Select(x => (int?)x.id_invoice).Distinct().Order());
+        Assert.Single(related, r => r.id_invoice == note.id_invoice); // saved again, the note keeps one row for its one line
         Assert.All(related, r => Assert.Equal((stamped.id_invoice, 58m, 50m, 8m), (r.id_invoice_relationship, r.total, r.subtotal, r.total_tax)));
 
         // A payment document saved again keeps one complement row for its one payment.

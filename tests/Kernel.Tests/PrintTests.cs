@@ -296,6 +296,18 @@ public class PrintTests(KernelFactory factory) : IClassFixture<KernelFactory>
             Assert.StartsWith("T52612130001", Assert.Single(PdfCodes(file)));
         }
         await Assert.ThrowsAsync<KernelNotFoundException>(() => factory.Call<IPrintTicketService, string>(s => s.makeTicket(-1)));
+
+        // A curve bundle is priced from its curve, net of tax: 232 gives 200 (its list price is 580)
+        var curve = await ReleasedOrder(factory, "T52612130002");
+        await factory.Data(db =>
+        {
+            var profile = db.Row(new Profile { code = "CTG", name = "CURVA DE TOLERANCIA", is_curve = true });
+            var bundle = db.Row(new WorkOrderProfile { id_work_order = curve.id_work_order, id_profile = profile.id_profile, ProfilePrice = new ProfilePrices { id_profile = profile.id_profile, price = 580 } });
+            return Task.FromResult(db.Row(new WorkOrderExam { id_work_order = curve.id_work_order, id_exam = db.WorkOrderExam.First(x => x.id_work_order == curve.id_work_order).id_exam,
+                id_work_order_profile = bundle.id_work_order_profile, curves = "[{\"number_sampling\":3,\"price\":232}]" }));
+        });
+        foreach (var make in new Func<IPrintTicketService, Task<string>>[] { s => s.makeTicket(curve.id_work_order), s => s.makeTicketWOUpdate(curve.id_work_order) })
+            Assert.Contains("$200.00", PdfText(Path.Combine("Storage", "Temp", await factory.Call(make) + ".pdf")));
     }
 }
 

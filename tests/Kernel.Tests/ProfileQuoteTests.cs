@@ -172,6 +172,7 @@ public class ProfileQuoteTests(KernelFactory factory) : IClassFixture<KernelFact
         var forOrder = await Quoter(s => s.ListTestWorkOrder(made.code.ToLower(), branch, line));
         Assert.Equal((2, e1.id_exam, profile), (forOrder.ListTestQuoter.Count, forOrder.ListExamPrices!.Single().id_exam, forOrder.ListProfilePrices!.Single().id_profile));
         Assert.Contains((await Quoter(s => s.ReportQuoter())).listQuoters, q => q.code == made.code);
+        Assert.Contains((await Quoter(s => s.ReportQuoter("2000-01-01"))).listQuoters, q => q.code == made.code); // one date only: today's
 
         // Update adds an exam and checks the profile exams' specimen; the exam's test row can then go, and so can the profile's
         var quoterProfile = edit.ListQuoterTestViewModel.Single(t => t.id_quoter_profile != null).id_quoter_profile;

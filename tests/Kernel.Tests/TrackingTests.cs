@@ -104,8 +104,8 @@ public class TrackingTests : IClassFixture<KernelFactory>
 
     /// <summary>
     /// InitTracking (tracking with sends): opens the step, makes the exam's aliquots when the step validates itself and
-    /// closes the next step when that one validates everything; the next call ends the step; an operative step taken
-    /// by another user and an order not yet sent are refused.
+    /// closes the next step when that one validates everything; the next call ends the step, keeping its start; an
+    /// operative step while another user's step is open and an order not yet sent are refused.
     /// </summary>
     [Fact]
     public async Task InitTracking_opens_and_ends_a_step_with_its_aliquots()
@@ -116,6 +116,7 @@ public class TrackingTests : IClassFixture<KernelFactory>
             db.Attach(lab.P1).Entity.automatic_validate = true;
             lab.P1.is_operative = true;
             db.Attach(lab.P2).Entity.without_treatment = true;
+            lab.P2.is_operative = true;
             lab.P2.automatic_validate_all = true;
             db.ExamProcesses.Single(x => x.id_process == lab.P1.id_process).number_of_tubes = 2;
             return db.SaveChangesAsync();
@@ -130,11 +131,15 @@ public class TrackingTests : IClassFixture<KernelFactory>
         var rows = await Trackings(lab);
         Assert.Equal(new[] { (lab.P1.id_process, lab.User.id_user, false), (lab.P2.id_process, 2, true) }, rows.Select(x => (x.id_process, x.id_user, x.end_time != null)));
 
+        var started = rows[0].init_time;
         await factory.Call<ITrackingService, ResponseViewModel>(s => s.InitTracking(lab.Model(lab.P1.id_process), null));
-        Assert.NotNull((await Trackings(lab))[0].end_time);
+        Assert.Equal((started, true), (await Trackings(lab))[0] is var ended ? (ended.init_time, ended.end_time != null) : default); // ending keeps the start
+        // With its steps ended the sample is free: another user takes the step again, and while it is open the
+        // operative next step is refused
         var taken = lab.Model(lab.P1.id_process);
         taken.id_user++;
-        response = await factory.Call<ITrackingService, ResponseViewModel>(s => s.InitTracking(taken, null));
+        Assert.True((bool)(await factory.Call<ITrackingService, ResponseViewModel>(s => s.InitTracking(taken, null))).status);
+        response = await factory.Call<ITrackingService, ResponseViewModel>(s => s.InitTracking(lab.Model(lab.P2.id_process), null));
         Assert.Equal((false, 401, "Esta muestra ya esta en proceso"), ((bool)response.status, response.code, ((List<string>)response.message)[0]));
 
         var unsent = await Seed(factory, "INI00002");
@@ -144,6 +149,12 @@ public class TrackingTests : IClassFixture<KernelFactory>
         using var scope = toma.Services.CreateScope();
         response = await scope.ServiceProvider.GetRequiredService<ITrackingService>().InitTracking(unsent.Model(unsent.P1.id_process), null);
         Assert.Equal((false, "No se ha recibido el envio del pedido"), ((bool)response.status, ((List<string>)response.message)[0])); // the same with sample taking tracked
+        var taking = await Seed(factory, "INI00003", sent: true); // there, an operative step starts after the step before it ended
+        await factory.Data(db => { db.Attach(taking.P2).Entity.is_operative = true; return db.SaveChangesAsync(); });
+        var service = scope.ServiceProvider.GetRequiredService<ITrackingService>();
+        await service.InitTracking(taking.Model(taking.P1.id_process), null);
+        await service.InitTracking(taking.Model(taking.P1.id_process), null);
+        Assert.True((bool)(await service.InitTracking(taking.Model(taking.P2.id_process), null)).status);
     }
 
     /// <summary>
@@ -234,7 +245,8 @@ public class TrackingTests : IClassFixture<KernelFactory>
         await Assert.ThrowsAsync<KernelNotFoundException>(() => State(new DataNimViewModel { nim = lab.Order.nim, id_user = -1 }));
         var today = await factory.Call<ITrackingService, TrackingViewsNim>(s => s.DetailNimTracking(lab.User.id_user, 0));
         Assert.Equal((lab.Order.nim, 1, 0), (Assert.Single(today.TrackingListNim).nim, today.total_nim, today.total_refused));
-        Assert.True(Assert.Single((await factory.Call<ITrackingService, TrackingViewsNim>(s => s.DetailNimTracking2(lab.User.id_user, 0, lab.Section.id_section))).TrackingListNim).complete);
+        var second = await factory.Call<ITrackingService, TrackingViewsNim>(s => s.DetailNimTracking2(lab.User.id_user, 0, lab.Section.id_section));
+        Assert.Equal((true, 1, 0), (Assert.Single(second.TrackingListNim).complete, second.total_nim, second.total_refused));
 
         Assert.Equal("Exito", await factory.Call<ITrackingService, string>(s => s.RefusedNimPatient(new() { new DataRefusedViewModel { id_work_order = lab.Order.id_work_order, id_return_reason = 4 } })));
         var exam = await factory.Data(db => db.WorkOrderExam.AsNoTracking().FirstAsync(x => x.id_work_order_exam == lab.Exam.id_work_order_exam));

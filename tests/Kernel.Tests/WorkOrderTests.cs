@@ -237,6 +237,20 @@ public class WorkOrderTests : IClassFixture<KernelFactory>
         await Assert.ThrowsAsync<KernelConflictException>(() => o.Create(unknown));
         await Assert.ThrowsAsync<KernelConflictException>(() => o.Create((Orders.Cash, 100)));
         Assert.False(await factory.Data(db => db.WorkOrder.AnyAsync(x => x.id_branch == o.Branch.id_branch)));
+
+        // An admission of a company with consecutive numbers that fails inside the numbered section (an unknown income
+        // type) leaves the section free for the next one
+        var numbered = o.Model((Orders.Cash, 500));
+        numbered.id_company = (await NewCompany("RC")).id_company;
+        await factory.Data(db => db.Company.Where(x => x.id_company == numbered.id_company).ExecuteUpdateAsync(u => u.SetProperty(x => x.consecutive_number, true)));
+        numbered.id_income_type = -1;
+        await Assert.ThrowsAsync<DbUpdateException>(() => o.Create(numbered));
+        Assert.True(await Task.Factory.StartNew(() => // on a thread of its own, which can't hold the section already
+        {
+            var free = WorkOrderService.blocked_list.WaitOne(0);
+            if (free) WorkOrderService.blocked_list.ReleaseMutex();
+            return free;
+        }, TaskCreationOptions.LongRunning));
     }
 
     [Fact]

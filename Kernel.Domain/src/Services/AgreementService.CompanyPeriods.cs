@@ -353,8 +353,8 @@ namespace Kernel.Domain.Services
             // is dereferenced without a null check, so an unknown id_agreement throws earlier.
             var selectedPeriod = newAgreementPeriod[number_period];
 
-            // The statement-report totals ignore selectedPeriod. They use only periods [0] and
-            // [1], and they treat [1] as current only when exactly two periods exist.
+            // The statement-report totals ignore selectedPeriod. With two or more periods they
+            // take the last as current and the one before it as previous; with one, it is current.
             if (isReportStatementClient)
             {
                 if (item.FinancingMethods.name == "SALDO")
@@ -362,15 +362,14 @@ namespace Kernel.Domain.Services
                     decimal periodo_anterior = 0;
                     decimal periodo_actual = 0;
 
-                    // With three or more periods, only period [0] is summed as current.
-                    if(newAgreementPeriod.Count() == 2)
+                    if(newAgreementPeriod.Count() >= 2)
                     {
                         periodo_anterior = (from x in _context.AgreementTransaction
-                        where x.id_agreement_period == newAgreementPeriod[0].id_agreement_period
+                        where x.id_agreement_period == newAgreementPeriod[newAgreementPeriod.Count() - 2].id_agreement_period
                         select x.amount).Sum();
 
                         periodo_actual = (from x in _context.AgreementTransaction
-                        where x.id_agreement_period == newAgreementPeriod[1].id_agreement_period
+                        where x.id_agreement_period == newAgreementPeriod.Last().id_agreement_period
                         where x.is_period_transaction == false
                         select x.amount).Sum();
                     }
@@ -408,14 +407,14 @@ namespace Kernel.Domain.Services
                     decimal periodo_anterior = 0;
                     decimal periodo_actual = 0;
 
-                    if(newAgreementPeriod.Count() == 2)
+                    if(newAgreementPeriod.Count() >= 2)
                     {
                         periodo_anterior = (from x in _context.AgreementTransaction
-                        where x.id_agreement_period == newAgreementPeriod[0].id_agreement_period
+                        where x.id_agreement_period == newAgreementPeriod[newAgreementPeriod.Count() - 2].id_agreement_period
                         select x.amount).Sum();
 
                         periodo_actual = (from x in _context.AgreementTransaction
-                        where x.id_agreement_period == newAgreementPeriod[1].id_agreement_period
+                        where x.id_agreement_period == newAgreementPeriod.Last().id_agreement_period
                         select x.amount).Sum();
                     }
                     else
@@ -661,7 +660,7 @@ namespace Kernel.Domain.Services
         {
             List<AgreementPendingPay> lstAgreement = new List<AgreementPendingPay>();
             var lstOfAgreements = await _context.Agreements.Include(x => x.Company).Where(x => x.status == true).ToListAsync();
-            var originalDayOfMonth = 0;
+            var originalDayOfMonth = new Dictionary<int, int>();
 
             foreach (var agreement in lstOfAgreements)
             {
@@ -671,12 +670,9 @@ namespace Kernel.Domain.Services
                 if (actual == null)
                     continue;
 
-                // Only the first agreement's period start day is kept. The reactivation check near
-                // the end compares today against that single day for all agreements.
-                if(originalDayOfMonth == 0)
-                {
-                    originalDayOfMonth = actual.from.Day;
-                }
+                // Each agreement's period start day is kept. The reactivation check near the end
+                // compares today against each agreement's own day.
+                originalDayOfMonth[agreement.id_agreement] = actual.from.Day;
 
                 // This is the period end minus five days. For example, a "to" of the 20th gives a
                 // payment deadline of the 15th. It is null while the period is open.
@@ -717,7 +713,7 @@ namespace Kernel.Domain.Services
                 }
             }
 
-            if (DateTime.Today.Day == originalDayOfMonth)
+            if (originalDayOfMonth.ContainsValue(DateTime.Today.Day))
             {
                 var lastDayOfMonth = 0;
                 // Conditional Expression
@@ -727,9 +723,9 @@ namespace Kernel.Domain.Services
                 {
                     foreach (var agreement in lstOfAgreements)
                     {
-                        // Reactivates every agreement loaded at the start, including ones
-                        // suspended earlier in this same run.
-                        if (!agreement.status)
+                        // Reactivates every agreement loaded at the start whose period starts on
+                        // today's day, including ones suspended earlier in this same run.
+                        if (!agreement.status && originalDayOfMonth.GetValueOrDefault(agreement.id_agreement) == DateTime.Today.Day)
                         {
                             agreement.status = true;
                         }

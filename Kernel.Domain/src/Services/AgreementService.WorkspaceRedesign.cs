@@ -167,10 +167,10 @@ namespace Kernel.Domain.Services
                 // rounding. Otherwise the summed num_valor is rounded first.
                 if(serie.proyecto_meta == true)
                 {
-                    // Decimal division throws DivideByZeroException when the month's sum is zero.
-                    // For example, a goal of 300 over a sum of 250 gives 1.2.
-                    quarterPercentageProgress.Add(quarterGoal / (decimal)serie.agrupado.Sum(s => s.num_valor_proyecto));
-                    monthsPercentageProgress.Add(yearlyGoal / (decimal)serie.agrupado.Sum(s => s.num_valor_proyecto));
+                    // A month whose sum is zero gives a progress of 0. For example, a goal of 300
+                    // over a sum of 250 gives 1.2.
+                    quarterPercentageProgress.Add(serie.agrupado.Sum(s => s.num_valor_proyecto) == 0 ? 0 : quarterGoal / (decimal)serie.agrupado.Sum(s => s.num_valor_proyecto));
+                    monthsPercentageProgress.Add(serie.agrupado.Sum(s => s.num_valor_proyecto) == 0 ? 0 : yearlyGoal / (decimal)serie.agrupado.Sum(s => s.num_valor_proyecto));
 
                     // The result is the goal minus the actual, so it is positive while the actual
                     // is still below the goal. For example, 300 - 250 = 50.
@@ -181,9 +181,9 @@ namespace Kernel.Domain.Services
                 {
                     // Math.Round on a double uses round-half-to-even. For example, a sum of 79.6
                     // becomes 80, so a goal of 100 gives 1.25 progress and a result of 20, while a
-                    // sum of 80.5 becomes 80.
-                    quarterPercentageProgress.Add(quarterGoal / (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
-                    monthsPercentageProgress.Add(yearlyGoal / (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
+                    // sum of 80.5 becomes 80. A sum that rounds to zero gives a progress of 0.
+                    quarterPercentageProgress.Add(Math.Round(serie.agrupado.Sum(s => s.num_valor)) == 0 ? 0 : quarterGoal / (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
+                    monthsPercentageProgress.Add(Math.Round(serie.agrupado.Sum(s => s.num_valor)) == 0 ? 0 : yearlyGoal / (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
 
                     quarterResults.Add(quarterGoal - (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
                     monthsResults.Add(yearlyGoal - (decimal)Math.Round(serie.agrupado.Sum(s => s.num_valor)));
@@ -199,8 +199,8 @@ namespace Kernel.Domain.Services
             {
                 new ReportSeriesAgreementStatus
                 {
-                    // Row names are fixed Spanish month names, and the January and February rows
-                    // fill the quarter1 fields.
+                    // Row names are fixed Spanish month names, and the January, February and March
+                    // rows fill the quarter1 fields.
                     name = "Enero",
                     quarter1_goal = quarterGoals[0],
                     quarter1_percentage_progress = quarterPercentageProgress[0],
@@ -224,9 +224,9 @@ namespace Kernel.Domain.Services
                 new ReportSeriesAgreementStatus
                 {
                     name = "Marzo",
-                    quarter2_goal = quarterGoals[2],
-                    quarter2_percentage_progress = quarterPercentageProgress[2],
-                    quarter2_results = quarterResults[2],
+                    quarter1_goal = quarterGoals[2],
+                    quarter1_percentage_progress = quarterPercentageProgress[2],
+                    quarter1_results = quarterResults[2],
                     months_goal = yearlyGoal,
                     months_percentage_progress = monthsPercentageProgress[2],
                     months_results = monthsResults[2],

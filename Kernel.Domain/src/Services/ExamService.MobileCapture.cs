@@ -140,8 +140,8 @@ namespace Kernel.Domain.Services
                 {
                     // The price id of the work order is looked up again for each filter here.
                     // Every alert list holds only texts whose id_price equals the order's price
-                    // id. When the order has no price id, alert_profile is null, not an empty
-                    // list.
+                    // id. When the order has no price id, or the analyte no profile link of its own
+                    // or by reference, alert_profile is null, not an empty list.
                     return new AnalyteTextAlertViewModel()
                     {
                         alert_text = (a.AnalyteReference ?? a).AnalyteNumber == null ? (a.AnalyteReference ?? a).AnalytePrecodedText.TypePrecodedText.TypePrecodedTextPositive.TypePrecodedTextPositiveAlertText.Where(x => x.id_price == ApiLordario.Domain.Services.PriceByWorkOrder.GetPriceIdByWorkOrder(_context, id_work_order)).Select(a => a.alert_text).ToList()
@@ -155,7 +155,7 @@ namespace Kernel.Domain.Services
                         id_analyte = a.id_analyte,
                         alert_profile = ApiLordario.Domain.Services.PriceByWorkOrder.GetPriceIdByWorkOrder(_context, id_work_order) != null ?
                             (a.ProfielAnalyte != null ? (a.ProfielAnalyte.ProfileAnalyteAlertText.Where(x => x.id_price == ApiLordario.Domain.Services.PriceByWorkOrder.GetPriceIdByWorkOrder(_context, id_work_order)).Select(a => a.alert_text).ToList()) :
-                            (a.AnalyteReference ?? a).ProfielAnalyteReference.ProfileAnalyteAlertText.Where(x => x.id_price == ApiLordario.Domain.Services.PriceByWorkOrder.GetPriceIdByWorkOrder(_context, id_work_order)).Select(a => a.alert_text).ToList()) : null
+                            (a.AnalyteReference ?? a).ProfielAnalyteReference?.ProfileAnalyteAlertText.Where(x => x.id_price == ApiLordario.Domain.Services.PriceByWorkOrder.GetPriceIdByWorkOrder(_context, id_work_order)).Select(a => a.alert_text).ToList()) : null
                     };
                 })
                 .ToList();
@@ -198,7 +198,7 @@ namespace Kernel.Domain.Services
             // the branch by name.
             WorkOrderLogs workOrderLogs = await _context.Work_Order_Logs.Where(a => a.id_work_order == model.id_work_order).FirstOrDefaultAsync();
 
-            Branch branch = await _context.Branch.Where(a => a.name == workOrderLogs.branch).FirstOrDefaultAsync();
+            Branch branch = await _context.Branch.Where(a => a.name == (workOrderLogs == null ? null : workOrderLogs.branch)).FirstOrDefaultAsync();
 
             // ------ Area que obtiene todos los analitos de los examenes; solo los capturados se muestran.
             List<Analyte> analytes = await _context.Analytes

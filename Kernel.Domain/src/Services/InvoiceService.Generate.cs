@@ -302,7 +302,8 @@ namespace Kernel.Domain.Services
                     else if (model.type_document == "E")
                     {
                         // Each credit line is matched by UUID to an existing invoice, and the
-                        // relation row records both ids.
+                        // relation row records both ids, in place of the rows the document had.
+                        _context.InvoiceReleated.RemoveRange(await _context.InvoiceReleated.Where(x => x.id_invoice == _invoice.id_invoice).ToListAsync());
                         foreach (var item in model.ListInvoicesEgreesses)
                         {
                             var _egreess = item;

@@ -1213,9 +1213,9 @@ namespace Kernel.Domain.Services
                                 total_urgent_price += (double)item.price_urgent;
                                 price_urgent = (double)item.price_urgent;
                             }
-                            // With tax on, the net price is always taken from ProfilePrice, which
-                            // also applies to curve bundles.
-                            price = (double)item.ProfilePrice.price / CSF;
+                            // With tax on, the net price is the curve or ProfilePrice value chosen
+                            // above, divided by the tax factor.
+                            price = price / CSF;
                             if (discount > 0)
                             {
                                 discount_amount = (price + price_urgent) * (discount / 100d);

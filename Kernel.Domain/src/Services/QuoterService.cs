@@ -998,7 +998,7 @@ namespace Kernel.Domain.Services
         public async Task<QuoterInformation> ReportQuoter(string? dateIni = null, string? dateEnd = null)
         {
             var quoter_detail = new QuoterInformation();
-            // With no dates given, the report covers today only, from midnight up to the current
+            // Without both dates, the report covers today only, from midnight up to the current
             // date.
             var hoy = DateTime.Now.ToString("yyyy-MM-dd") + " 00:00:00";
             int tota_Quoter_used = 0;
@@ -1008,7 +1008,7 @@ namespace Kernel.Domain.Services
                             .Include(x => x.Patient)
                             .Include(x => x.User)
                             .Where(x => x.is_micro == null)
-                            .Where(x => (dateIni == null && dateEnd == null ? x.created_at.Date >= DateTime.Parse(hoy).Date && x.created_at.Date <= DateTime.Now.Date : x.created_at.Date >= DateTime.Parse(dateIni).Date && x.created_at.Date <= DateTime.Parse(dateEnd).Date))
+                            .Where(x => (dateIni == null || dateEnd == null ? x.created_at.Date >= DateTime.Parse(hoy).Date && x.created_at.Date <= DateTime.Now.Date : x.created_at.Date >= DateTime.Parse(dateIni).Date && x.created_at.Date <= DateTime.Parse(dateEnd).Date))
                             .Select(d => new ListQuoter
                             {
                                 id_quoter = d.id_quoter,

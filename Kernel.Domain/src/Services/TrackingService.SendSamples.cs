@@ -204,7 +204,7 @@ public partial class TrackingService: ITrackingService
 
     /// <summary>
     /// Lists the distinct nims this user tracked today in the given process and section, counted
-    /// from local midnight up to now. The totals stay at zero.
+    /// from local midnight up to now. Each listed nim adds to total_nim, or total_refused if refused.
     /// </summary>
     public async Task<TrackingViewsNim> DetailNimTracking2(int id_user, int id_process,int id_section)
     {
@@ -265,6 +265,15 @@ public partial class TrackingService: ITrackingService
                     complete= status
                     
                 });
+
+                if (nim.is_refused == true)
+                {
+                    countNimR++;
+                }
+                else
+                {
+                    countNim++;
+                }
 
             }
         }

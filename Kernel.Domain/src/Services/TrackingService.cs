@@ -357,7 +357,7 @@ namespace Kernel.Domain.Services
                             if (exists_init == null)
                             {
                                 Tracking tracking = await _context.Trackings.Where(x => x.id_work_order_exam == model.id_work_order_exam).Where(x => x.is_sampling == false).OrderByDescending(x => x.id_tracking).FirstOrDefaultAsync();
-                                if (process.is_operative ? (tracking == null || (tracking != null && tracking.id_user == model.id_user && tracking.id_process == model.id_process)) : true)
+                                if (process.is_operative ? (tracking == null || tracking.end_time != null || (tracking != null && tracking.id_user == model.id_user && tracking.id_process == model.id_process)) : true)
                                 {
                                     if (patient_section.enable_reception ? model.reception : true)
                                     {
@@ -488,7 +488,6 @@ namespace Kernel.Domain.Services
                                         exists_init.id_user = model.id_user;
                                         exists_init.end_time = DateTime.Now;
                                         exists_init.is_refused = model.is_refused == true;
-                                        exists_init.init_time = DateTime.Now;
 
                                         if (exams.Count > 0)
                                         {
@@ -645,7 +644,7 @@ namespace Kernel.Domain.Services
                             if (exists_init == null)
                             {
                                 Tracking tracking = await _context.Trackings.Where(x => x.id_work_order_exam == model.id_work_order_exam).Where(x => x.is_sampling == false).OrderByDescending(x => x.id_tracking).FirstOrDefaultAsync();
-                                if (process.is_operative ? (tracking == null || (tracking != null && tracking.id_user == model.id_user && tracking.id_process == model.id_process)) : true)
+                                if (process.is_operative ? (tracking == null || tracking.end_time != null || (tracking != null && tracking.id_user == model.id_user && tracking.id_process == model.id_process)) : true)
                                 {
                                     if (patient_section.enable_reception ? (tracking_reception != null || process.id_process == 1 || model.reception) : true)
                                     {
@@ -770,7 +769,6 @@ namespace Kernel.Domain.Services
                                         exists_init.id_user = model.id_user;
                                         exists_init.end_time = DateTime.Now;
                                         exists_init.is_refused = model.is_refused == true;
-                                        exists_init.init_time = DateTime.Now;
 
 
                                         if (exams.Count > 0)

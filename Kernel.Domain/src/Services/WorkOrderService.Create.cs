@@ -133,54 +133,57 @@ namespace Kernel.Domain.Services
                     if (consecutive_number)
                     {
                         blocked_list.WaitOne();
-
-                        int CompanyConsecutiveNumber = 1;
-                        var workorder =  _context.WorkOrder.Where(w => w.id_company == company).OrderByDescending(w => w.company_consecutive_number).FirstOrDefault();
-
-                        if (workorder != null)
-                            CompanyConsecutiveNumber = (workorder.company_consecutive_number == null ? 1 : (int)workorder.company_consecutive_number + 1);
-
-                        workOrder = new WorkOrder
+                        try
                         {
-                            id_patient = patient,
-                            id_branch = branch,
-                            id_company = company,
-                            id_income_type = model.id_income_type,
-                            id_work_order_priority = null,
-                            id_user = id_user,
-                            medical_order = medical_orders_string,
-                            nim = numberWorkOrder,
-                            observations = observations,
-                            observations_sample = model.observations_sample,
-                            observations_general = model.observations_general,
-                            print_results = print_results,
-                            send_email = send_email,
-                            send_whatsapp = send_whatsapp,
-                            send_doctor = send_doctor,
-                            results_partial = results_partial,
-                            company_consecutive_number = CompanyConsecutiveNumber,
-                            id_estatus_order = id_estatus_order,
-                            paid = paid,
-                            is_pay_for_company = model.is_pay_for_company,
-                            required_invoice = model.requiered_invoice
-                        };
-                        _context.WorkOrder.Add(workOrder);
+                            int CompanyConsecutiveNumber = 1;
+                            var workorder =  _context.WorkOrder.Where(w => w.id_company == company).OrderByDescending(w => w.company_consecutive_number).FirstOrDefault();
 
-                        _context.SaveChanges();
+                            if (workorder != null)
+                                CompanyConsecutiveNumber = (workorder.company_consecutive_number == null ? 1 : (int)workorder.company_consecutive_number + 1);
 
-                        workOrderLog = new WorkOrderLogs
+                            workOrder = new WorkOrder
+                            {
+                                id_patient = patient,
+                                id_branch = branch,
+                                id_company = company,
+                                id_income_type = model.id_income_type,
+                                id_work_order_priority = null,
+                                id_user = id_user,
+                                medical_order = medical_orders_string,
+                                nim = numberWorkOrder,
+                                observations = observations,
+                                observations_sample = model.observations_sample,
+                                observations_general = model.observations_general,
+                                print_results = print_results,
+                                send_email = send_email,
+                                send_whatsapp = send_whatsapp,
+                                send_doctor = send_doctor,
+                                results_partial = results_partial,
+                                company_consecutive_number = CompanyConsecutiveNumber,
+                                id_estatus_order = id_estatus_order,
+                                paid = paid,
+                                is_pay_for_company = model.is_pay_for_company,
+                                required_invoice = model.requiered_invoice
+                            };
+                            _context.WorkOrder.Add(workOrder);
+
+                            _context.SaveChanges();
+
+                            workOrderLog = new WorkOrderLogs
+                            {
+                                id_work_order = workOrder.id_work_order,
+                                id_estatus = id_estatus_order,
+                                id_user = id_user,
+                            };
+
+                            _context.Work_Order_Logs.Add(workOrderLog);
+
+                            _context.SaveChanges();
+                        }
+                        finally
                         {
-                            id_work_order = workOrder.id_work_order,
-                            id_estatus = id_estatus_order,
-                            id_user = id_user,
-                        };
-
-                        _context.Work_Order_Logs.Add(workOrderLog);
-
-                        _context.SaveChanges();
-
-                        
-                        blocked_list.ReleaseMutex(); //liberamos el acceso a la seccion critica
+                            blocked_list.ReleaseMutex(); //liberamos el acceso a la seccion critica
+                        }
 
 
                     }
